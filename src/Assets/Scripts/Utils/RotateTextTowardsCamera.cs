@@ -1,0 +1,9 @@
+namespace Evrivik.RCTM.Utils
+{
+    using UnityEngine.UI;
+
+    public class RotateTextTowardsCamera : RotateCanvasTowardsCamera
+    {
+        public Text text;
+    }
+}

@@ -1,0 +1,7 @@
+namespace Evrivik.RCTM.Views {
+    public enum SettingViewFilters {
+        General,
+        Tech,
+        Languages
+    }
+}

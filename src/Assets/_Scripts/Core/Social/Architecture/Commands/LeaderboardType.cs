@@ -1,0 +1,6 @@
+namespace Evrivik.RCTM.Social {
+    public enum LeaderboardType {
+        Global,
+        Local
+    }
+}

@@ -1,0 +1,6 @@
+namespace Evrivik.RCTM.Social {
+    public enum SocialNetworkType {
+        GamingNetwork,
+        Facebook
+    }
+}

@@ -1,0 +1,7 @@
+namespace Evrivik.RCTM.Views {
+    public enum SocialViewFilters {
+        Friends,
+        GlobalLeaderboard,
+        LocalLeaderboard
+    }
+}

@@ -1,0 +1,3 @@
+namespace Evrivik.RCTM.Utils {
+    public delegate void GetMessagesBuffer();
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+
+namespace Evrivik.RCTM.Views
+{
+	public class DebugInfoView : BaseView
+	{
+		public DebugInfoView() {
+
+		}
+	}
+}

@@ -1,0 +1,69 @@
+using System.Collections;
+using Copper.Module.ViewManagerSystem;
+using Evrivik.RCTM.Coaster;
+using Evrivik.RCTM.Events;
+using Evrivik.RCTM.Game;
+using Evrivik.RCTM.GameState;
+using Evrivik.RCTM.Platform;
+using Evrivik.RCTM.Player;
+using Evrivik.RCTM.Prestige;
+using Evrivik.RCTM.Spaceboy.Process;
+using Evrivik.RCTM.View;
+using UnityEngine;
+using DG.Tweening;
+using Copper.Utils;
+using Evrivik.RCTM.Views;
+
+public class CelebrationManager {
+
+    public static CelebrationFXManager celebrationFXManager;
+    public static bool levelUpCeremonyOngoing = false;
+
+
+    public static bool IsInNormalGameState = true;
+
+    public static void PlayLevelUpCelebration() {
+        if (!levelUpCeremonyOngoing) {
+            levelUpCeremonyOngoing = true;
+            CoroutineRunner.RunCoroutine(PlayLevelUpCelebrationWhenReady(1 + PlayerLevel.lastPlayerLevel));
+        }
+    }
+
+    static IEnumerator PlayLevelUpCelebrationWhenReady(int playerLevel) {
+        var viewManager = ViewManager.Instance;
+
+        if (viewManager.IsActiveView(Constants.Game.View_ID.PARK_BUILDER)) {
+            {
+                var endDelay = new WaitForSeconds(0.5f);
+                while (viewManager.IsActiveView(Constants.Game.View_ID.BUILD_PICTURE)
+                    || viewManager.IsActiveView(Constants.Game.View_ID.PARK_ENTRANCE_CUSTOMIZATION_VIEW)) {
+                    yield return endDelay;
+                }    
+            }
+
+            
+            viewManager.RemoveView(Constants.Game.View_ID.PARK_BUILDER, null, false);
+            viewManager.AddView(Constants.Game.View_ID.PARK_CRUISER, null);
+            viewManager.AddView(Constants.Game.View_ID.GAME_HUD_LITE, null);
+            viewManager.AddView(Constants.Game.View_ID.PARK_ENTRANCE_OPENING_CELEBRATION, null);
+            EventSystem.Dispatch<GameStateEvent>(GameStateEvent.NormalGameState, null);
+        }
+
+        while (!IsInNormalGameState || ViewManager.Instance.IsOverlayOpen()) {
+            yield return null;
+        }
+        MainHUDView.ClearScreen();
+        ParkManager.currentPark.GetParkEntrance().PlayLevelUpVFX();
+        for (int i = playerLevel, playerLevel2 = Account.Instance.PlayerLevel; i <= playerLevel2; i++) {
+            ViewManager.Instance.AddView(Constants.Game.View_ID.LEVEL_UP_CEREMONY_VIEW, i);
+            yield return null;
+            while (ViewManager.Instance.IsActiveView(Constants.Game.View_ID.LEVEL_UP_CEREMONY_VIEW)) {
+                yield return null;
+            }
+        }
+
+        CelebrationManager.levelUpCeremonyOngoing = false;
+    }
+
+
+}

@@ -1,0 +1,8 @@
+using Evrivik.RCTM.GeneratedEnums;
+using System;
+
+[Serializable]
+public class CoasterStationData : CollectiblePEData
+{
+	public CoasterTypeEnum coasterType;
+}

@@ -1,0 +1,24 @@
+using System;
+
+[Serializable]
+public class CoasterTrainModifierData : BaseCoasterPartData
+{
+	public int[] maxCapacity;
+
+	public bool GetBonusMaxCapacity(int level, out int result)
+	{
+		if (this.maxCapacity == null)
+		{
+			result = 0;
+			return false;
+		}
+		if (this.maxCapacity.Length == 0)
+		{
+			result = 0;
+			return false;
+		}
+		int num = Math.Max(0, Math.Min(level - 1, this.maxCapacity.Length - 1));
+		result = this.maxCapacity[num];
+		return true;
+	}
+}

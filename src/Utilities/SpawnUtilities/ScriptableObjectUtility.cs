@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public static class ScriptableObjectUtility
+{
+	public static void CreateAsset<T>() where T : ScriptableObject
+	{}
+}
