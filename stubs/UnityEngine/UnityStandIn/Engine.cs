@@ -1,0 +1,298 @@
+// Stand-in for the Unity engine: the engine loop. Not a Unity API: the Player and the tests share it to start the game
+// (every [RuntimeInitializeOnLoadMethod]), run frames, deliver input, find objects and print the scene.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace UnityStandIn
+{
+    public static class Engine
+    {
+        internal const int PrefabScene = -1;
+        internal const int DontDestroyOnLoadScene = -2;
+        internal static readonly Dictionary<int, string> sceneNames = new Dictionary<int, string>();
+        internal static int ActiveSceneHandle = 1;
+        static readonly List<GameObject> objects = new List<GameObject>();
+        static readonly List<(Object target, float at)> pendingDestroys = new List<(Object, float)>();
+        static (string name, LoadSceneMode mode, AsyncOperation operation)? pendingLoad;
+        static bool inFrame;
+
+        /// <summary>Exceptions the game's code threw inside engine calls; Unity logs them and goes on, and so does this loop.</summary>
+        public static readonly List<Exception> Exceptions = new List<Exception>();
+
+        public static bool QuitRequested { get; internal set; }
+
+        /// <summary>Clears every object and every engine state: a fresh process, as far as the engine is concerned.</summary>
+        public static void Reset()
+        {
+            foreach (GameObject go in objects.ToArray()) go.destroyed = true;
+            objects.Clear();
+            pendingDestroys.Clear();
+            pendingLoad = null;
+            sceneNames.Clear();
+            sceneNames[DontDestroyOnLoadScene] = "DontDestroyOnLoad";
+            ActiveSceneHandle = 1;
+            sceneNames[ActiveSceneHandle] = "menu";
+            Exceptions.Clear();
+            QuitRequested = false;
+            Coroutines.Reset();
+            Time.Reset();
+            Input.Reset();
+            Resources.Reset();
+            PlayerPrefs.Reset();
+        }
+
+        /// <summary>Resets the engine and starts the game: every static method marked [RuntimeInitializeOnLoadMethod], once.</summary>
+        public static void Start()
+        {
+            Reset();
+            try { Assembly.Load(new AssemblyName("Assembly-CSharp")); } catch (System.IO.FileNotFoundException) { }
+            var starts = AppDomain.CurrentDomain.GetAssemblies()
+                .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
+                .SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                .Where(m => m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>() != null)
+                .OrderBy(m => m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>().loadType == RuntimeInitializeLoadType.BeforeSceneLoad ? 0 : 1)
+                .ToList();
+            foreach (MethodInfo m in starts) Call(() => m.Invoke(null, null));
+        }
+
+        /// <summary>Runs one frame: Start, Update, coroutines, LateUpdate, end of frame, destroys, scene loads; then time advances.</summary>
+        public static void Frame()
+        {
+            Time.Advance();
+            inFrame = true;
+            Input.BeginFrame();
+            foreach (MonoBehaviour b in Behaviours().Where(b => !b.started).ToList())
+                if (b.isActiveAndEnabled && !b.started)
+                {
+                    b.started = true;
+                    Lifecycle.Send(b, "Start");
+                }
+            foreach (MonoBehaviour b in Behaviours().Where(b => b.started).ToList())
+                if (b.isActiveAndEnabled) Lifecycle.Send(b, "Update");
+            Coroutines.Tick(false);
+            foreach (MonoBehaviour b in Behaviours().Where(b => b.started).ToList())
+                if (b.isActiveAndEnabled) Lifecycle.Send(b, "LateUpdate");
+            Coroutines.Tick(true);
+            foreach (var pending in pendingDestroys.Where(p => p.at <= Time.time).ToList())
+            {
+                pendingDestroys.Remove(pending);
+                DestroyNow(pending.target);
+            }
+            if (pendingLoad.HasValue) LoadPendingScene();
+            inFrame = false;
+        }
+
+        public static void Frames(int count)
+        {
+            for (int i = 0; i < count && !QuitRequested; i++) Frame();
+        }
+
+        public static void Seconds(float seconds) { Frames(Mathf.CeilToInt(seconds / (Time.FrameLength * Time.timeScale))); }
+
+        /// <summary>Sends OnApplicationPause(paused) to every active behaviour, as a phone does when the game goes to the background.</summary>
+        public static void Pause(bool paused)
+        {
+            foreach (MonoBehaviour b in Behaviours().ToList())
+            {
+                MethodInfo m = Lifecycle.FindMessage(b.GetType(), "OnApplicationPause", paused);
+                if (m != null && b.isActiveAndEnabled) Call(() => m.Invoke(b, new object[] { paused }));
+            }
+        }
+
+        internal static IEnumerable<MonoBehaviour> Behaviours()
+        {
+            return SceneObjects().SelectMany(g => g.components.OfType<MonoBehaviour>());
+        }
+
+        internal static void Call(Action action)
+        {
+            try { action(); }
+            catch (Exception e)
+            {
+                while (e is TargetInvocationException && e.InnerException != null) e = e.InnerException;
+                Exceptions.Add(e);
+                Debug.LogException(e);
+            }
+        }
+
+        internal static void Register(GameObject go) { objects.Add(go); }
+
+        internal static int SceneOf(GameObject go) { return go.transform.root.gameObject.sceneHandle; }
+
+        internal static IEnumerable<GameObject> SceneObjects()
+        {
+            return objects.Where(g => !g.destroyed && SceneOf(g) != PrefabScene).ToList();
+        }
+
+        internal static IEnumerable<GameObject> Hierarchy(GameObject root)
+        {
+            yield return root;
+            foreach (Transform child in root.transform.children.ToList())
+                foreach (GameObject g in Hierarchy(child.gameObject)) yield return g;
+        }
+
+        internal static void ScheduleDestroy(Object target, float delay)
+        {
+            if (delay <= 0f && !inFrame) DestroyNow(target);
+            else pendingDestroys.Add((target, Time.time + delay));
+        }
+
+        internal static void DestroyNow(Object target)
+        {
+            if ((object)target == null || target.destroyed) return;
+            if (target is GameObject go)
+            {
+                foreach (GameObject g in Hierarchy(go).Reverse().ToList())
+                {
+                    foreach (Component c in g.components.ToList()) DestroyComponent(c);
+                    g.destroyed = true;
+                    objects.Remove(g);
+                }
+                go.transform.SetParent(null, false);
+            }
+            else if (target is Transform t) DestroyNow(t.gameObject);
+            else if (target is Component c)
+            {
+                DestroyComponent(c);
+                c.gameObject.components.Remove(c);
+            }
+            else target.destroyed = true;
+        }
+
+        static void DestroyComponent(Component c)
+        {
+            if (c is MonoBehaviour b) Lifecycle.Destroyed(b);
+            c.destroyed = true;
+        }
+
+        internal static void RequestSceneLoad(string name, LoadSceneMode mode, AsyncOperation operation)
+        {
+            pendingLoad = (name, mode, operation);
+        }
+
+        static void LoadPendingScene()
+        {
+            var (name, mode, operation) = pendingLoad.Value;
+            pendingLoad = null;
+            if (mode == LoadSceneMode.Single)
+                foreach (GameObject root in SceneObjects().Where(g => g.transform.parent == null && g.sceneHandle != DontDestroyOnLoadScene).ToList())
+                    DestroyNow(root);
+            int handle = sceneNames.Keys.Max() + 1;
+            sceneNames[handle] = name;
+            if (mode == LoadSceneMode.Single) ActiveSceneHandle = handle;
+            if (operation != null) operation.isDone = true;
+            SceneManager.RaiseSceneLoaded(new Scene(handle), mode);
+        }
+
+        /// <summary>The active object named NAME, or at the path A/B/C from a root.</summary>
+        public static GameObject Find(string name)
+        {
+            GameObject go = GameObject.Find(name);
+            if (go != null) return go;
+            return SceneObjects().FirstOrDefault(g => g.activeInHierarchy && Path(g).EndsWith("/" + name));
+        }
+
+        static string Path(GameObject g) { return (g.transform.parent == null ? "" : Path(g.transform.parent.gameObject)) + "/" + g.name; }
+
+        /// <summary>Calls a public method on the named object's components, as Unity calls a handler wired in a prefab.</summary>
+        public static bool Send(string objectName, string method, string argument)
+        {
+            GameObject go = Find(objectName);
+            if (go == null) return false;
+            foreach (Component c in go.components.ToList())
+            {
+                MethodInfo m = c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
+                    .FirstOrDefault(x => x.Name == method && x.GetParameters().Length == (argument == null ? 0 : 1));
+                if (m == null) continue;
+                object[] args = argument == null ? null : new[] { Convert(argument, m.GetParameters()[0].ParameterType) };
+                Call(() => m.Invoke(c, args));
+                return true;
+            }
+            return false;
+        }
+
+        static object Convert(string text, Type type)
+        {
+            if (type == typeof(string)) return text;
+            if (type.IsEnum) return Enum.Parse(type, text, true);
+            return System.Convert.ChangeType(text, type, System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>Invokes the named object's Button, as a tap on it does.</summary>
+        public static bool Click(string objectName)
+        {
+            UnityEngine.UI.Button button = Find(objectName)?.GetComponent<UnityEngine.UI.Button>();
+            if (button == null || !button.interactable) return false;
+            Call(() => button.onClick.Invoke());
+            return true;
+        }
+
+        /// <summary>Types into the named object's InputField and ends the edit.</summary>
+        public static bool Type(string objectName, string text)
+        {
+            UnityEngine.UI.InputField field = Find(objectName)?.GetComponent<UnityEngine.UI.InputField>();
+            if (field == null) return false;
+            Call(() => field.text = text);
+            Call(() => field.onEndEdit.Invoke(text));
+            return true;
+        }
+
+        /// <summary>A tap at a screen point: the touch begins on one frame and ends on the next.</summary>
+        public static void Touch(float x, float y)
+        {
+            Input.Queue(TouchPhase.Began, new Vector2(x, y));
+            Input.Queue(TouchPhase.Ended, new Vector2(x, y));
+            Frames(2);
+        }
+
+        /// <summary>A drag from one screen point to another over ten frames.</summary>
+        public static void Drag(float x1, float y1, float x2, float y2)
+        {
+            Vector2 from = new Vector2(x1, y1), to = new Vector2(x2, y2);
+            Input.Queue(TouchPhase.Began, from);
+            for (int i = 1; i <= 10; i++) Input.Queue(TouchPhase.Moved, Vector2.Lerp(from, to, i / 10f));
+            Input.Queue(TouchPhase.Ended, to);
+            Frames(12);
+        }
+
+        /// <summary>A finger held still at a screen point for one second.</summary>
+        public static void Hold(float x, float y)
+        {
+            Vector2 at = new Vector2(x, y);
+            Input.Queue(TouchPhase.Began, at);
+            for (int i = 0; i < 30; i++) Input.Queue(TouchPhase.Stationary, at);
+            Input.Queue(TouchPhase.Ended, at);
+            Frames(32);
+        }
+
+        /// <summary>The active scene and the kept objects: each active object, indented, its components and what a player reads on it.</summary>
+        public static string Tree()
+        {
+            var text = new StringBuilder();
+            text.AppendLine("scene " + SceneManager.GetActiveScene().name);
+            foreach (GameObject root in SceneObjects().Where(g => g.transform.parent == null && g.activeInHierarchy))
+                Print(root, 0, text);
+            return text.ToString();
+        }
+
+        static void Print(GameObject go, int depth, StringBuilder text)
+        {
+            text.Append(' ', depth * 2).Append(go.name).Append(" [");
+            text.Append(string.Join(", ", go.components.Where(c => !(c is Transform) || c is RectTransform).Select(c => c.GetType().Name)));
+            text.Append(']');
+            foreach (Component c in go.components)
+            {
+                string shown = StandInText.Of(c);
+                if (shown != null) text.Append(' ').Append(shown);
+            }
+            text.AppendLine();
+            foreach (Transform child in go.transform.children)
+                if (child.gameObject.activeSelf) Print(child.gameObject, depth + 1, text);
+        }
+    }
+}

@@ -1,0 +1,142 @@
+// Stand-in for the Unity engine: builds a prefab from its text file, one line per object:
+//   <path from the root, . for the root>: <Component> [field[N]] [field=value], <Component> ...
+// A component's serialized fields of a UnityEngine.Object type still null are then filled with blank placeholders: a
+// child object named after the field carrying that component, or a blank asset; arrays and lists stay empty unless
+// the line gives a size (field[3]). The word "inactive" in a line's list makes that object inactive.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+
+namespace UnityStandIn
+{
+    internal static class Prefabs
+    {
+        const int PlaceholderDepth = 2;
+
+        internal static GameObject Build(string name, string[] lines)
+        {
+            var root = new GameObject(name, Engine.PrefabScene);
+            var entries = new List<(GameObject go, string spec)>();
+            var inactive = new List<GameObject>();
+            foreach (string raw in lines)
+            {
+                string line = raw.Trim();
+                if (line.Length == 0 || line.StartsWith("#")) continue;
+                int colon = line.IndexOf(':');
+                string path = (colon < 0 ? line : line.Substring(0, colon)).Trim();
+                GameObject go = path == "." ? root : Child(root.transform, path);
+                if (colon < 0) continue;
+                foreach (string spec in line.Substring(colon + 1).Split(',').Select(s => s.Trim()).Where(s => s.Length > 0))
+                {
+                    if (spec == "inactive") inactive.Add(go);
+                    else entries.Add((go, spec));
+                }
+            }
+            var built = new List<(Component component, Dictionary<string, string> values)>();
+            foreach (var (go, spec) in entries)
+            {
+                string[] words = spec.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                Type type = FindType(words[0]) ?? throw new TypeLoadException("Prefab " + name + ": no type " + words[0]);
+                Component c = go.GetComponent(type) ?? go.AddComponent(type);
+                built.Add((c, words.Skip(1).ToDictionary(w => w.Split('=', '[')[0], w => w)));
+            }
+            foreach (var (component, values) in built) Fill(component, values, 0);
+            foreach (GameObject go in inactive) go.SetActive(false);
+            return root;
+        }
+
+        static GameObject Child(Transform parent, string path)
+        {
+            foreach (string part in path.Split('/'))
+            {
+                Transform next = parent.Find(part);
+                if (next == null)
+                {
+                    next = new GameObject(part, Engine.PrefabScene).transform;
+                    next.SetParent(parent, false);
+                }
+                parent = next;
+            }
+            return parent.gameObject;
+        }
+
+        internal static Type FindType(string fullName)
+        {
+            foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                Type t = a.GetType(fullName);
+                if (t != null) return t;
+            }
+            return null;
+        }
+
+        static void Fill(Component c, Dictionary<string, string> values, int depth)
+        {
+            foreach (FieldInfo f in Serialized.Fields(c.GetType()))
+            {
+                values.TryGetValue(f.Name, out string given);
+                Type element = Serialized.ElementType(f.FieldType);
+                if (given != null && given.Contains("="))
+                    f.SetValue(c, Value(given.Substring(given.IndexOf('=') + 1), f.FieldType));
+                else if (typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType))
+                {
+                    if ((UnityEngine.Object)f.GetValue(c) == null && depth <= PlaceholderDepth)
+                        f.SetValue(c, Placeholder(c.gameObject, f.Name, f.FieldType, depth));
+                }
+                else if (element != null && f.GetValue(c) == null)
+                {
+                    int size = given != null && given.Contains("[") ? int.Parse(given.Split('[', ']')[1], CultureInfo.InvariantCulture) : 0;
+                    var items = new List<object>();
+                    for (int i = 0; i < size; i++)
+                        items.Add(typeof(UnityEngine.Object).IsAssignableFrom(element) ? Placeholder(c.gameObject, f.Name + i, element, depth) : Serialized.New(element));
+                    f.SetValue(c, Collection(f.FieldType, element, items));
+                }
+                else if (f.FieldType == typeof(string) && f.GetValue(c) == null) f.SetValue(c, "");
+                else if (f.FieldType.IsClass && f.FieldType != typeof(string) && f.GetValue(c) == null) f.SetValue(c, Serialized.New(f.FieldType));
+            }
+        }
+
+        static object Collection(Type type, Type element, List<object> items)
+        {
+            if (type.IsArray)
+            {
+                Array array = Array.CreateInstance(element, items.Count);
+                for (int i = 0; i < items.Count; i++) array.SetValue(items[i], i);
+                return array;
+            }
+            var list = (IList)Activator.CreateInstance(type);
+            foreach (object item in items) list.Add(item);
+            return list;
+        }
+
+        static object Placeholder(GameObject owner, string name, Type type, int depth)
+        {
+            if (type == typeof(GameObject)) return Child(owner.transform, name);
+            if (typeof(Component).IsAssignableFrom(type))
+            {
+                if (type.IsAbstract || type == typeof(Component)) return null;
+                GameObject child = Child(owner.transform, name);
+                Component existing = child.GetComponent(type);
+                if (existing != null) return existing;
+                Component added = child.AddComponent(type);
+                if (!(added is Transform)) Fill(added, new Dictionary<string, string>(), depth + 1);
+                return added;
+            }
+            if (type.IsAbstract || type == typeof(UnityEngine.Object)) return null;
+            var asset = (UnityEngine.Object)Activator.CreateInstance(type, true);
+            asset.name = name;
+            return asset;
+        }
+
+        static object Value(string text, Type type)
+        {
+            if (type == typeof(string)) return text;
+            if (type.IsEnum) return Enum.Parse(type, text, true);
+            return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+        }
+    }
+}

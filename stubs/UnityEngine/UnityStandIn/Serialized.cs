@@ -1,0 +1,46 @@
+// Stand-in for the Unity engine: which fields Unity serializes (public or [SerializeField], not static, const, readonly or [NonSerialized]).
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+
+namespace UnityStandIn
+{
+    internal static class Serialized
+    {
+        static readonly Dictionary<Type, List<FieldInfo>> cache = new Dictionary<Type, List<FieldInfo>>();
+
+        internal static List<FieldInfo> Fields(Type type)
+        {
+            if (cache.TryGetValue(type, out List<FieldInfo> fields)) return fields;
+            fields = new List<FieldInfo>();
+            if (type.BaseType != null && type.BaseType != typeof(object) && type.BaseType != typeof(ValueType)) fields.AddRange(Fields(type.BaseType));
+            foreach (FieldInfo f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+            {
+                if (f.IsInitOnly || f.IsNotSerialized || f.IsDefined(typeof(System.Runtime.CompilerServices.CompilerGeneratedAttribute))) continue;
+                if (!f.IsPublic && !f.IsDefined(typeof(SerializeField))) continue;
+                if (IsSerializable(f.FieldType)) fields.Add(f);
+            }
+            cache[type] = fields;
+            return fields;
+        }
+
+        internal static bool IsSerializable(Type t)
+        {
+            if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(UnityEngine.Object).IsAssignableFrom(t)) return true;
+            Type element = ElementType(t);
+            if (element != null) return ElementType(element) == null && IsSerializable(element);
+            if (t.IsGenericType || t.IsAbstract || t.IsInterface || t.IsPointer) return false;
+            return t.IsDefined(typeof(SerializableAttribute), false) && (t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null);
+        }
+
+        internal static Type ElementType(Type t)
+        {
+            if (t.IsArray && t.GetArrayRank() == 1) return t.GetElementType();
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return t.GetGenericArguments()[0];
+            return null;
+        }
+
+        internal static object New(Type t) { return Activator.CreateInstance(t, true); }
+    }
+}
