@@ -1,0 +1,100 @@
+// Stand-in for the Unity engine: Random.
+using System;
+
+namespace UnityEngine
+{
+    public static class Random
+    {
+        [Serializable]
+        public struct State
+        {
+            internal uint s0, s1, s2, s3;
+        }
+
+        static State s = Init(Environment.TickCount);
+        static readonly object gate = new object();
+        static int currentSeed;
+
+        static State Init(int seed)
+        {
+            currentSeed = seed;
+            var st = new State();
+            st.s0 = (uint)seed;
+            st.s1 = st.s0 * 1812433253u + 1u;
+            st.s2 = st.s1 * 1812433253u + 1u;
+            st.s3 = st.s2 * 1812433253u + 1u;
+            return st;
+        }
+
+        static uint Next()
+        {
+            lock (gate)
+            {
+                uint t = s.s0 ^ (s.s0 << 11);
+                s.s0 = s.s1; s.s1 = s.s2; s.s2 = s.s3;
+                s.s3 = s.s3 ^ (s.s3 >> 19) ^ t ^ (t >> 8);
+                return s.s3;
+            }
+        }
+
+        public static void InitState(int seed) { lock (gate) s = Init(seed); }
+        public static int seed { get => currentSeed; set => InitState(value); }
+        public static State state { get { lock (gate) return s; } set { lock (gate) s = value; } }
+
+        public static float value => (Next() & 0x7FFFFFu) / 8388607f;
+
+        public static float Range(float minInclusive, float maxInclusive)
+        {
+            float t = value;
+            return minInclusive * (1f - t) + maxInclusive * t;
+        }
+
+        public static int Range(int minInclusive, int maxExclusive)
+        {
+            if (minInclusive < maxExclusive) return (int)(minInclusive + Next() % (uint)((long)maxExclusive - minInclusive));
+            if (minInclusive > maxExclusive) return (int)(minInclusive - Next() % (uint)((long)minInclusive - maxExclusive));
+            return minInclusive;
+        }
+
+        public static Vector2 insideUnitCircle
+        {
+            get
+            {
+                float angle = value * Mathf.PI * 2f;
+                float r = Mathf.Sqrt(value);
+                return new Vector2(r * Mathf.Cos(angle), r * Mathf.Sin(angle));
+            }
+        }
+
+        public static Vector3 onUnitSphere
+        {
+            get
+            {
+                float z = Range(-1f, 1f);
+                float angle = value * Mathf.PI * 2f;
+                float r = Mathf.Sqrt(1f - z * z);
+                return new Vector3(r * Mathf.Cos(angle), r * Mathf.Sin(angle), z);
+            }
+        }
+
+        public static Vector3 insideUnitSphere => onUnitSphere * (float)Math.Pow(value, 1.0 / 3.0);
+
+        public static Quaternion rotation
+        {
+            get
+            {
+                float u1 = value, u2 = value * Mathf.PI * 2f, u3 = value * Mathf.PI * 2f;
+                float a = Mathf.Sqrt(1f - u1), b = Mathf.Sqrt(u1);
+                return new Quaternion(a * Mathf.Sin(u2), a * Mathf.Cos(u2), b * Mathf.Sin(u3), b * Mathf.Cos(u3));
+            }
+        }
+
+        public static Color ColorHSV() => ColorHSV(0f, 1f, 0f, 1f, 0f, 1f, 1f, 1f);
+        public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax, float valueMin, float valueMax, float alphaMin, float alphaMax)
+        {
+            Color c = Color.HSVToRGB(Mathf.Lerp(hueMin, hueMax, value), Mathf.Lerp(saturationMin, saturationMax, value), Mathf.Lerp(valueMin, valueMax, value));
+            c.a = Mathf.Lerp(alphaMin, alphaMax, value);
+            return c;
+        }
+    }
+}

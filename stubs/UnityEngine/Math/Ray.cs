@@ -1,0 +1,18 @@
+// Stand-in for the Unity engine: Ray.
+using System;
+
+namespace UnityEngine
+{
+    public struct Ray
+    {
+        Vector3 m_Origin;
+        Vector3 m_Direction;
+
+        public Ray(Vector3 origin, Vector3 direction) { m_Origin = origin; m_Direction = direction.normalized; }
+
+        public Vector3 origin { get => m_Origin; set => m_Origin = value; }
+        public Vector3 direction { get => m_Direction; set => m_Direction = value.normalized; }
+        public Vector3 GetPoint(float distance) => m_Origin + m_Direction * distance;
+        public override string ToString() => string.Format("Origin: {0}, Dir: {1}", m_Origin.ToString("F2"), m_Direction.ToString("F2"));
+    }
+}
