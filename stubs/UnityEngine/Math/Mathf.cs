@@ -12,25 +12,6 @@ namespace UnityEngine
         public const float Rad2Deg = 1f / Deg2Rad;
         public static readonly float Epsilon = float.Epsilon;
 
-        // Time is defined elsewhere in the stand-in; resolved lazily so this file builds on its own.
-        static Func<float> deltaTimeSource;
-        internal static float DeltaTime
-        {
-            get
-            {
-                if (deltaTimeSource == null)
-                {
-                    var t = typeof(Mathf).Assembly.GetType("UnityEngine.Time");
-                    var p = t?.GetProperty("deltaTime");
-                    var f = t?.GetField("deltaTime");
-                    if (p != null) deltaTimeSource = () => Convert.ToSingle(p.GetValue(null));
-                    else if (f != null) deltaTimeSource = () => Convert.ToSingle(f.GetValue(null));
-                    else deltaTimeSource = () => 0.02f;
-                }
-                return deltaTimeSource();
-            }
-        }
-
         public static float Sin(float f) => (float)Math.Sin(f);
         public static float Cos(float f) => (float)Math.Cos(f);
         public static float Tan(float f) => (float)Math.Tan(f);
@@ -123,9 +104,9 @@ namespace UnityEngine
             Abs(b - a) < Max(1E-06f * Max(Abs(a), Abs(b)), Epsilon * 8f);
 
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime) =>
-            SmoothDamp(current, target, ref currentVelocity, smoothTime, Infinity, DeltaTime);
+            SmoothDamp(current, target, ref currentVelocity, smoothTime, Infinity, Time.deltaTime);
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed) =>
-            SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, DeltaTime);
+            SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
         {
             smoothTime = Max(0.0001f, smoothTime);
@@ -148,7 +129,7 @@ namespace UnityEngine
             return output;
         }
         public static float SmoothDampAngle(float current, float target, ref float currentVelocity, float smoothTime) =>
-            SmoothDamp(current, current + DeltaAngle(current, target), ref currentVelocity, smoothTime, Infinity, DeltaTime);
+            SmoothDamp(current, current + DeltaAngle(current, target), ref currentVelocity, smoothTime, Infinity, Time.deltaTime);
 
         public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0f, length);
         public static float PingPong(float t, float length)

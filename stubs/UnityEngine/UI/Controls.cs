@@ -1,0 +1,139 @@
+// Stand-in for the Unity engine: the UI controls. They hold their state and raise their events (onClick,
+// onValueChanged, onEndEdit); the engine loop's click and type commands drive them as a player's taps would.
+using System;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+    public class Selectable : UIBehaviour
+    {
+        public bool interactable = true;
+
+        public Image image { get { return GetComponent<Image>(); } set { } }
+    }
+
+    public class Button : Selectable
+    {
+        public class ButtonClickedEvent : UnityEvent { }
+
+        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+    }
+
+    public class Toggle : Selectable
+    {
+        public class ToggleEvent : UnityEvent<bool> { }
+
+        [SerializeField] bool m_IsOn;
+
+        public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
+
+        public bool isOn
+        {
+            get { return m_IsOn; }
+            set
+            {
+                if (m_IsOn == value) return;
+                m_IsOn = value;
+                onValueChanged.Invoke(value);
+            }
+        }
+    }
+
+    public class Slider : Selectable
+    {
+        public class SliderEvent : UnityEvent<float> { }
+
+        public float minValue, maxValue = 1f;
+        [SerializeField] float m_Value;
+
+        public SliderEvent onValueChanged { get; set; } = new SliderEvent();
+
+        public float value
+        {
+            get { return m_Value; }
+            set
+            {
+                float clamped = Mathf.Clamp(value, minValue, maxValue);
+                if (m_Value == clamped) return;
+                m_Value = clamped;
+                onValueChanged.Invoke(clamped);
+            }
+        }
+
+        public float normalizedValue
+        {
+            get { return Mathf.Approximately(minValue, maxValue) ? 0f : Mathf.InverseLerp(minValue, maxValue, m_Value); }
+            set { this.value = Mathf.Lerp(minValue, maxValue, value); }
+        }
+    }
+
+    public class Scrollbar : Selectable
+    {
+        public float size = 0.2f;
+        public float value;
+    }
+
+    public class ScrollRect : UIBehaviour
+    {
+        public RectTransform content;
+        public bool horizontal = true;
+        public Scrollbar horizontalScrollbar;
+        public float horizontalNormalizedPosition;
+    }
+
+    public class InputField : Selectable
+    {
+        public class SubmitEvent : UnityEvent<string> { }
+
+        public class OnChangeEvent : UnityEvent<string> { }
+
+        [SerializeField] string m_Text = "";
+
+        public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
+
+        public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
+
+        public string text
+        {
+            get { return m_Text; }
+            set
+            {
+                value = value ?? "";
+                if (m_Text == value) return;
+                m_Text = value;
+                onValueChanged.Invoke(value);
+            }
+        }
+    }
+
+    public class LayoutElement : UIBehaviour { }
+
+    public class ContentSizeFitter : UIBehaviour { }
+
+    public abstract class LayoutGroup : UIBehaviour { }
+
+    public class GridLayoutGroup : LayoutGroup
+    {
+        public int constraintCount = 2;
+    }
+}
+
+namespace UnityStandIn
+{
+    internal static class StandInText
+    {
+        /// <summary>What a player reads on a UI part, for the engine loop's scene print.</summary>
+        internal static string Of(UnityEngine.Component c)
+        {
+            switch (c)
+            {
+                case UnityEngine.UI.Text t: return "\"" + t.text.Replace("\n", "\\n") + "\"";
+                case UnityEngine.UI.InputField f: return "input \"" + f.text + "\"";
+                case UnityEngine.UI.Toggle g: return g.isOn ? "on" : "off";
+                case UnityEngine.UI.Slider s: return "value " + s.value.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                default: return null;
+            }
+        }
+    }
+}
