@@ -14,7 +14,8 @@ namespace StandIn
         /// <summary>Called once every frame, after the queued answers.</summary>
         public static event Action EveryFrame;
 
-        static void Ensure()
+        /// <summary>Makes sure the runner exists (an EveryFrame user calls this before it needs frames).</summary>
+        public static void Ensure()
         {
             if (instance != null) return;
             nextFrame.Clear();
@@ -28,11 +29,6 @@ namespace StandIn
         {
             Ensure();
             nextFrame.Add(action);
-        }
-
-        public static void Watch()
-        {
-            Ensure();
         }
 
         void Update()
