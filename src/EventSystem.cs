@@ -82,7 +82,7 @@ namespace Evrivik.RCTM.Events
         /// </summary>
         /// <param name="observer">GameObject which is registering himself on listening of specified game event named <b>eventType</b></param>
         /// <param name="eventTypes">Type of game events that the observer listens to</param>
-        public static void Register(IEventObserver observer, Type[] eventTypes)
+        public static void Register(IEventObserver observer, params Type[] eventTypes)
         {
             Instance.RegisterInternal(observer, eventTypes);
         }
@@ -92,7 +92,7 @@ namespace Evrivik.RCTM.Events
         /// </summary>
         /// <param name="observer">Observer whose registration shoud be removed</param>
         /// <param name="eventTypes">GameEvent types to remove observers registrations from.</param>
-        public static void Unregister(IEventObserver observer, Type[] eventTypes)
+        public static void Unregister(IEventObserver observer, params Type[] eventTypes)
         {
             Instance.UnregisterInternal(observer, eventTypes);
         }
@@ -114,6 +114,11 @@ namespace Evrivik.RCTM.Events
         /// <param name="gameEvent">GameEvent to dispatch to all it's registered observers.</param>
         /// <param name="data">Event metadata, data describing the event and used for processing it.</param>
         public static void Dispatch<T>(T gameEvent, object data = null) where T : IComparable
+        {
+            Instance.DispatchInternal(gameEvent, data);
+        }
+
+        public static void Dispatch<T>(T gameEvent, params object[] data) where T : IComparable
         {
             Instance.DispatchInternal(gameEvent, data);
         }
