@@ -17,7 +17,7 @@ namespace StandIn
         /// <summary>Makes sure the runner exists (an EveryFrame user calls this before it needs frames).</summary>
         public static void Ensure()
         {
-            if (instance != null) return;
+            if (instance != null && instance.gameObject != null) return; // an engine restart destroys its object
             nextFrame.Clear();
             var go = new GameObject("[PluginRunner]");
             DontDestroyOnLoad(go);
