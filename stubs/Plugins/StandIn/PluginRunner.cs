@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityStandIn;
 
 namespace StandIn
 {
@@ -17,7 +18,7 @@ namespace StandIn
         /// <summary>Makes sure the runner exists (an EveryFrame user calls this before it needs frames).</summary>
         public static void Ensure()
         {
-            if (instance != null && instance.gameObject != null) return; // an engine restart destroys its object
+            if (instance != null) return;
             nextFrame.Clear();
             var go = new GameObject("[PluginRunner]");
             DontDestroyOnLoad(go);
@@ -35,8 +36,8 @@ namespace StandIn
         {
             Action[] due = nextFrame.ToArray();
             nextFrame.Clear();
-            foreach (Action action in due) action();
-            EveryFrame?.Invoke();
+            foreach (Action action in due) Engine.Call(action);
+            if (EveryFrame != null) Engine.Call(EveryFrame);
         }
     }
 }

@@ -30,7 +30,11 @@ namespace UnityStandIn
         /// <summary>Clears every object and every engine state: a fresh process, as far as the engine is concerned.</summary>
         public static void Reset()
         {
-            foreach (GameObject go in objects.ToArray()) go.destroyed = true;
+            foreach (GameObject go in objects.ToArray())
+            {
+                go.destroyed = true;
+                foreach (Component c in go.components) c.destroyed = true;
+            }
             objects.Clear();
             pendingDestroys.Clear();
             pendingLoad = null;
@@ -110,7 +114,8 @@ namespace UnityStandIn
             return SceneObjects().SelectMany(g => g.components.OfType<MonoBehaviour>());
         }
 
-        internal static void Call(Action action)
+        /// <summary>Runs a call into the game's code as the engine does: an exception is logged and recorded, and the loop goes on.</summary>
+        public static void Call(Action action)
         {
             try { action(); }
             catch (Exception e)
