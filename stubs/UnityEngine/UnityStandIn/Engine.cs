@@ -45,6 +45,7 @@ namespace UnityStandIn
             Input.Reset();
             Resources.Reset();
             PlayerPrefs.Reset();
+            RenderSettings.Reset();
         }
 
         /// <summary>Resets the engine and starts the game: every static method marked [RuntimeInitializeOnLoadMethod], once.</summary>
