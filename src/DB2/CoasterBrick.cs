@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Evrivik.RCTM.Data;
-using FullSerializer;
 using UnityEngine;
 using System;
 using Evrivik.RCTM.UI;

@@ -1,7 +1,6 @@
 using System.Linq;
 using UnityEngine.UI;
 using System;
-using Ideafixxxer.CsvParser;
 
 [System.Serializable]
 public class BathroomData : BaseParkEntityData

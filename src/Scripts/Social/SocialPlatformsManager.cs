@@ -23,7 +23,6 @@ using PlayFab;
 using PlayFab.ClientModels;
 using Evrivik.RCTM.Social;
 using System.Collections;
-using Tapjoy;
 
 namespace Evrivik.RCTM.Social
 {

@@ -8,8 +8,6 @@ using Evrivik.AndroidSupport;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.Utils;
-using Fabric.Answers;
-using Fabric;
 using UnityEngine.SocialPlatforms;
 using UnityEngine;
 using Evrivik.Protobuf;

@@ -1,5 +1,4 @@
 using System;
-using DarkTonic.MasterAudio;
 using Evrivik.RCTM.Config;
 using Evrivik.RCTM.Core.AI;
 using Evrivik.RCTM.Core.GameState;
