@@ -116,15 +116,7 @@ namespace UnityEngine
             if (element != null)
             {
                 var items = json.ValueKind == JsonValueKind.Array ? json.EnumerateArray().Select(e => ReadValue(e, element, null)).ToList() : new List<object>();
-                if (type.IsArray)
-                {
-                    Array array = Array.CreateInstance(element, items.Count);
-                    for (int i = 0; i < items.Count; i++) array.SetValue(items[i], i);
-                    return array;
-                }
-                var list = (IList)Activator.CreateInstance(type);
-                foreach (object item in items) list.Add(item);
-                return list;
+                return Serialized.Collection(type, element, items);
             }
             if (json.ValueKind != JsonValueKind.Object) return current;
             return ReadObject(json, current ?? Serialized.New(type));

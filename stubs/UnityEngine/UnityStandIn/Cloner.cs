@@ -86,15 +86,7 @@ namespace UnityStandIn
             if (element != null)
             {
                 var items = ((IEnumerable)value).Cast<object>().Select(v => CopyValue(v, element, map)).ToList();
-                if (type.IsArray)
-                {
-                    Array array = Array.CreateInstance(element, items.Count);
-                    for (int i = 0; i < items.Count; i++) array.SetValue(items[i], i);
-                    return array;
-                }
-                var list = (IList)Activator.CreateInstance(type);
-                foreach (object item in items) list.Add(item);
-                return list;
+                return Serialized.Collection(type, element, items);
             }
             object copy = Serialized.New(value.GetType());
             CopyFields(value, copy, map);

@@ -216,18 +216,11 @@ namespace UnityStandIn
                 MethodInfo m = c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
                     .FirstOrDefault(x => x.Name == method && x.GetParameters().Length == (argument == null ? 0 : 1));
                 if (m == null) continue;
-                object[] args = argument == null ? null : new[] { Convert(argument, m.GetParameters()[0].ParameterType) };
+                object[] args = argument == null ? null : new[] { Serialized.Parse(argument, m.GetParameters()[0].ParameterType) };
                 Call(() => m.Invoke(c, args));
                 return true;
             }
             return false;
-        }
-
-        static object Convert(string text, Type type)
-        {
-            if (type == typeof(string)) return text;
-            if (type.IsEnum) return Enum.Parse(type, text, true);
-            return System.Convert.ChangeType(text, type, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         /// <summary>Invokes the named object's Button, as a tap on it does.</summary>

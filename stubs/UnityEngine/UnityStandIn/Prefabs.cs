@@ -81,7 +81,7 @@ namespace UnityStandIn
                 values.TryGetValue(f.Name, out string given);
                 Type element = Serialized.ElementType(f.FieldType);
                 if (given != null && given.Contains("="))
-                    f.SetValue(c, Value(given.Substring(given.IndexOf('=') + 1), f.FieldType));
+                    f.SetValue(c, Serialized.Parse(given.Substring(given.IndexOf('=') + 1), f.FieldType));
                 else if (typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType))
                 {
                     if ((UnityEngine.Object)f.GetValue(c) == null && depth <= PlaceholderDepth)
@@ -93,24 +93,11 @@ namespace UnityStandIn
                     var items = new List<object>();
                     for (int i = 0; i < size; i++)
                         items.Add(typeof(UnityEngine.Object).IsAssignableFrom(element) ? Placeholder(c.gameObject, f.Name + i, element, depth) : Serialized.New(element));
-                    f.SetValue(c, Collection(f.FieldType, element, items));
+                    f.SetValue(c, Serialized.Collection(f.FieldType, element, items));
                 }
                 else if (f.FieldType == typeof(string) && f.GetValue(c) == null) f.SetValue(c, "");
                 else if (f.FieldType.IsClass && f.FieldType != typeof(string) && f.GetValue(c) == null) f.SetValue(c, Serialized.New(f.FieldType));
             }
-        }
-
-        static object Collection(Type type, Type element, List<object> items)
-        {
-            if (type.IsArray)
-            {
-                Array array = Array.CreateInstance(element, items.Count);
-                for (int i = 0; i < items.Count; i++) array.SetValue(items[i], i);
-                return array;
-            }
-            var list = (IList)Activator.CreateInstance(type);
-            foreach (object item in items) list.Add(item);
-            return list;
         }
 
         static object Placeholder(GameObject owner, string name, Type type, int depth)
@@ -130,13 +117,6 @@ namespace UnityStandIn
             var asset = (UnityEngine.Object)Activator.CreateInstance(type, true);
             asset.name = name;
             return asset;
-        }
-
-        static object Value(string text, Type type)
-        {
-            if (type == typeof(string)) return text;
-            if (type.IsEnum) return Enum.Parse(type, text, true);
-            return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
         }
     }
 }

@@ -42,5 +42,26 @@ namespace UnityStandIn
         }
 
         internal static object New(Type t) { return Activator.CreateInstance(t, true); }
+
+        internal static object Collection(Type type, Type element, List<object> items)
+        {
+            if (type.IsArray)
+            {
+                Array array = Array.CreateInstance(element, items.Count);
+                for (int i = 0; i < items.Count; i++) array.SetValue(items[i], i);
+                return array;
+            }
+            var list = (System.Collections.IList)Activator.CreateInstance(type);
+            foreach (object item in items) list.Add(item);
+            return list;
+        }
+
+        /// <summary>A value written as text (a prefab line's field=value, a Player command's argument).</summary>
+        internal static object Parse(string text, Type type)
+        {
+            if (type == typeof(string)) return text;
+            if (type.IsEnum) return Enum.Parse(type, text, true);
+            return Convert.ChangeType(text, type, System.Globalization.CultureInfo.InvariantCulture);
+        }
     }
 }
