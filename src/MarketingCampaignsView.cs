@@ -34,12 +34,12 @@ namespace Evrivik.RCTM.Views
 
         public override void TransitionIn(ViewTransitionComplete onInComplete)
         {
-            ViewManager.Instance.GetStayAliveView<MainHUDView>(Views.Views.MainHUDView).ViewLostFocus();
+            ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewID.MainHUDView).ViewLostFocus();
             OnBackButtonPressed += CloseView;
-            if (ViewManager.Instance.IsActiveView(Views.Views.SilverSale))
-                ViewManager.Instance.RemoveView(Views.Views.SilverSale);
+            if (ViewManager.Instance.IsActiveView(ViewID.SilverSale))
+                ViewManager.Instance.RemoveView(ViewID.SilverSale);
 
-            if (ViewManager.Instance.IsActiveView(Views.Views.PeepsThoughtsBubble))
+            if (ViewManager.Instance.IsActiveView(ViewID.ThoughtBubblesView))
                 PeepsThoughtsDisplayManager.Instance.OnThoughtBubblesViewTapped();
 
             marketingData = SimulationParameters.GetMarketingBonusValue();
@@ -62,7 +62,7 @@ namespace Evrivik.RCTM.Views
         {
             MemoryCleaner.CleanMemory();
             SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.PopupClose);
-            ViewManager.Instance.GetStayAliveView<MainHUDView>(Views.Views.MainHUDView).ViewGainedFocus();
+            ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewID.MainHUDView).ViewGainedFocus();
             base.TransitionOut(onOutComplete);
         }
 
@@ -79,7 +79,7 @@ namespace Evrivik.RCTM.Views
 
         public void UI_OpenTicketStore()
         {
-            ViewManager.Instance.GetStayAliveView<MainHUDView>(Views.Views.MainHUDView).UI_OpenShopTicket();
+            ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewID.MainHUDView).UI_OpenShopTicket();
             CloseView();
         }
 
@@ -101,7 +101,7 @@ namespace Evrivik.RCTM.Views
 
         private void CloseView()
         {
-            ViewManager.Instance.RemoveView(Views.Views.MarketingCampaigns);
+            ViewManager.Instance.RemoveView(ViewID.MarketingCampaignsView);
         }
     }
 }

@@ -71,11 +71,11 @@ namespace Evrivik.RCTM.Views
 
         public void UI_CloseView()
         {
-            ViewManager.Instance.RemoveView(Views.Views.NewRankPopup);
+            ViewManager.Instance.RemoveView(ViewID.NewRankPopupView);
             EventSystem.Dispatch(GameStateEvent.NormalGameState);
 
             if (SocialPlatformsManager.Instance.ShouldShowTitleNews())
-                ViewManager.Instance.AddView(Views.Views.TitleNews, SocialPlatformsManager.Instance.TitleNews);
+                ViewManager.Instance.AddView(ViewID.PlayfabNewsPopupView, SocialPlatformsManager.Instance.TitleNews);
         }
 
         #endregion

@@ -149,7 +149,7 @@ namespace Evrivik.RCTM.Views
                 dialog.acceptButtonString = localization.GetLocalizedString("generic__yes");
                 dialog.acceptButtonCallback = DispatchDeleteParkEntityEvent;
 
-                ViewManager.Instance.AddView(Views.Views.GameDialog, dialog);
+                ViewManager.Instance.AddView(ViewID.GameDialogView, dialog);
             }
             else
             {
@@ -176,10 +176,10 @@ namespace Evrivik.RCTM.Views
         {
             ViewManager viewManager = ViewManager.Instance;
 
-            viewManager.GetStayAliveView<MainHUDView>(Views.Views.MainHUDView).ViewLostFocus();
+            viewManager.GetStayAliveView<MainHUDView>(ViewID.MainHUDView).ViewLostFocus();
 
-            if (viewManager.IsActiveView(Views.Views.EggRollPopup))
-                viewManager.RemoveView(Views.Views.EggRollPopup);
+            if (viewManager.IsActiveView(ViewID.EggRollPopup))
+                viewManager.RemoveView(ViewID.EggRollPopup);
 
             OnBackButtonPressed += UI_CancelButton;
             SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.PopupOpen);
@@ -191,9 +191,9 @@ namespace Evrivik.RCTM.Views
             MemoryCleaner.CleanMemory();
 
             ViewManager viewManager = ViewManager.Instance;
-            viewManager.GetStayAliveView<MainHUDView>(Views.Views.MainHUDView).ViewGainedFocus();
+            viewManager.GetStayAliveView<MainHUDView>(ViewID.MainHUDView).ViewGainedFocus();
 
-            viewManager.AddView(Views.Views.EggRollPopup);
+            viewManager.AddView(ViewID.EggRollPopup);
             SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.PopupClose);
             base.TransitionOut(onOutComplete);
         }

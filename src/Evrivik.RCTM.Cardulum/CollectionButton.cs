@@ -44,9 +44,9 @@ public class CollectionButton : MonoBehaviour
         isOpen = open;
         Refresh();
 
-        if (ViewManager.Instance.IsActiveView(ViewIdEnum.ParkEntitySelectionView))
+        if (ViewManager.Instance.IsActiveView(ViewID.ParkEntitySelectionView))
         {
-            ViewManager.Instance.UpdateView(ViewIdEnum.ParkEntitySelectionView,
+            ViewManager.Instance.UpdateView(ViewID.ParkEntitySelectionView,
                 ParkEntitySelectionView.SelectionViewUpdateType.RefreshSelectionList);
         }
     }

@@ -187,7 +187,7 @@ public class ParkEntrance : MonoBehaviour
 
         Wallet.Instance.AddSoftCurrency(amount);
 
-        MainHUDView mainHUDView = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewEnum.MainHUD);
+        MainHUDView mainHUDView = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewID.MainHUDView);
         if (mainHUDView != null)
         {
             mainHUDView.StartRefreshLerpSoftCurrency(oldSoftcurrency, Wallet.Instance.SoftCurrency);

@@ -90,9 +90,9 @@ namespace Evrivik.RCTM.Views {
 			
 			ViewManager viewManager = ViewManager.Instance;
 			
-			viewManager.RemoveView(Views.BUILD_ESTIMATE, null, false);
-			viewManager.RemoveView(Views.BUILD_TRACK, null, false);
-			viewManager.RemoveView(Views.PARK_RIDE_CONTROL, null, false);
+			viewManager.RemoveView(ViewID.BUILD_ESTIMATE, null, false);
+			viewManager.RemoveView(ViewID.BUILD_TRACK, null, false);
+			viewManager.RemoveView(ViewID.PARK_RIDE_CONTROL, null, false);
 
 			base.TransitionIn(onInComplete);
 		}
@@ -595,10 +595,10 @@ namespace Evrivik.RCTM.Views {
 
 			ViewManager viewManager = ViewManager.Instance;
 			
-			viewManager.RemoveView(Views.PARK_ENTITY_SELECTION, null, false);
-			viewManager.AddView(Views.BUILD_ESTIMATE);
-			viewManager.AddView(Views.BUILD_TRACK);
-			viewManager.AddView(Views.PARK_RIDE_CONTROL);
+			viewManager.RemoveView(ViewID.ParkEntitySelectionView, null, false);
+			viewManager.AddView(ViewID.BUILD_ESTIMATE);
+			viewManager.AddView(ViewID.BUILD_TRACK);
+			viewManager.AddView(ViewID.PARK_RIDE_CONTROL);
 			
 			EventSystem.Dispatch(GameStateEvent.NormalGameState);
 		}

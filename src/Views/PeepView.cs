@@ -46,10 +46,10 @@ namespace Evrivik.RCTM.Views
         public override void TransitionIn(ViewTransitionComplete onInComplete) {
             ViewManager viewManager = ViewManager.Instance;
             
-            viewManager.GetStayAliveView<MainHUDView>(Views.MAIN_HUD).ViewLostFocus();
+            viewManager.GetStayAliveView<MainHUDView>(ViewID.MainHUDView).ViewLostFocus();
             
-            if (viewManager.IsActiveView(Views.MAIN_MENU)) {
-                viewManager.RemoveView(Views.MAIN_MENU, null, false);
+            if (viewManager.IsActiveView(ViewID.MainMenu)) {
+                viewManager.RemoveView(ViewID.MainMenu, null, false);
             }
 
             OnBackButtonPressed = CloseView;
@@ -59,7 +59,7 @@ namespace Evrivik.RCTM.Views
         }
 
         public override void TransitionOut(ViewTransitionComplete onOutComplete) {
-            ViewManager.Instance.GetStayAliveView<MainHUDView>(Views.MAIN_HUD).ViewGainedFocus();
+            ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewID.MainHUDView).ViewGainedFocus();
 
             base.TransitionOut(onOutComplete);
         }
@@ -112,7 +112,7 @@ namespace Evrivik.RCTM.Views
         #region User Input Callbacks
 
         private void CloseView(){
-            ViewManager.Instance.RemoveView(Views.PEEP, null, false);
+            ViewManager.Instance.RemoveView(ViewID.PeepView, null, false);
             
             PeepsThoughtsDisplayManager.Instance.OnThoughtBubblesViewTapped();
         }

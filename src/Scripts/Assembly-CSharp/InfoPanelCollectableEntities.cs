@@ -459,7 +459,7 @@ public class InfoPanelCollectableEntities : InfoPanelCollectable
     public void UI_CoasterBuilderButton()
     {
         ViewManager.Instance.RemoveAllViews();
-        ViewManager.Instance.AddView(ViewId.HudOverlay_OnlyLevelAndMoney, MainHUDView.UpdateViewCommand.ChangeToOnlyLevelAndMoneyView);
+        ViewManager.Instance.AddView(ViewID.MainHUDView, MainHUDView.UpdateViewCommand.ChangeToOnlyLevelAndMoneyView);
 
         EventSystem.Dispatch(ParkEditorEvent.CoasterBuilderEnter);
     }
@@ -470,11 +470,11 @@ public class InfoPanelCollectableEntities : InfoPanelCollectable
 
 		var entity = currentParkEntity; // Reference before ChangeGameState
 		EventSystem.Dispatch(GameStateEvent.ColorVariationState);
-		viewManager.AddView(ViewId.ColorVariationView, currentParkEntity);
-		viewManager.RemoveView(ViewId.ClockView);
-		viewManager.RemoveView(ViewId.DecorationValueView);
-		viewManager.RemoveView(ViewId.GameModeSelectorView);
-		viewManager.RemoveView(ViewId.MoneyDisplayView);
+		viewManager.AddView(ViewID.ChangeColorView, currentParkEntity);
+		viewManager.RemoveView(ViewID.ClockView);
+		viewManager.RemoveView(ViewID.DecorationValueView);
+		viewManager.RemoveView(ViewID.GameModeSelectorView);
+		viewManager.RemoveView(ViewID.MoneyDisplayView);
     }
 	#endregion UI Events
     

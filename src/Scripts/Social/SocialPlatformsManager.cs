@@ -774,10 +774,10 @@ namespace Evrivik.RCTM.Social
 
 							SwitchPlayfabIDs = false;
 
-							if (ViewManager.Instance.IsActiveView (ViewType.ConnectionViewID)) {
-								ViewManager.Instance.RemoveView (ViewType.ConnectionViewID);
+							if (ViewManager.Instance.IsActiveView (ViewID.ConnectionViewID)) {
+								ViewManager.Instance.RemoveView (ViewID.ConnectionViewID);
 							}
-							ViewManager.Instance.AddView (ViewType.PlayerConfirmationViewID, IsFacebookConnectionActive);
+							ViewManager.Instance.AddView (ViewID.PlayerConfirmationViewID, IsFacebookConnectionActive);
 
 							if (hasEnteredPark) {
 								MainHUDView.ClearScreen ();
@@ -868,19 +868,19 @@ namespace Evrivik.RCTM.Social
 				dialog.acceptButtonCallback = AcceptToggleFacebookConnectionStatus;
 				dialog.acceptButtonString = Localization.Instance.GetLocalizedString ("generic__yes");
 				dialog.closeButtonCallback = RefuseToggleFacebookConnectionStatus;
-				ViewManager.Instance.AddView (ViewType.FBDisconnectionWarningViewID, dialog);
+				ViewManager.Instance.AddView (ViewID.FBDisconnectionWarningViewID, dialog);
 			} else {
 				CoroutineRunner.RunCoroutine(CheckInternetConnectionAndToggleFacebookConnectionStatus());
 			}
 		}
 
 		private void AcceptToggleFacebookConnectionStatus (System.Object data) {
-			ViewManager.Instance.RemoveView (ViewType.FBDisconnectionWarningViewID);
+			ViewManager.Instance.RemoveView (ViewID.FBDisconnectionWarningViewID);
 			CoroutineRunner.RunCoroutine(CheckInternetConnectionAndToggleFacebookConnectionStatus());
 		}
 
 		private void RefuseToggleFacebookConnectionStatus (System.Object data) {
-			ViewManager.Instance.RemoveView (ViewType.FBDisconnectionWarningViewID);
+			ViewManager.Instance.RemoveView (ViewID.FBDisconnectionWarningViewID);
 		}
 
 		private IEnumerator CheckInternetConnectionAndToggleFacebookConnectionStatus () {
@@ -1209,7 +1209,7 @@ namespace Evrivik.RCTM.Social
 			}
 
 			if (LeaderboardsManager.Instance.ShouldShowNewRankPopup()) {
-				ViewManager.Instance.AddView (ViewType.NewRankPopup, LeaderboardsManager.Instance.NewRankData);
+				ViewManager.Instance.AddView (ViewID.NewRankPopupView, LeaderboardsManager.Instance.NewRankData);
 			}
 		}
 
@@ -1430,9 +1430,9 @@ namespace Evrivik.RCTM.Social
 		}
 
 		private IEnumerator ShowWifiWarning () {
-			ViewManager.Instance.AddView(ViewType.WifiWarningViewID);
+			ViewManager.Instance.AddView(ViewID.WifiWarningViewID);
 			yield return new WaitForSeconds (2f);
-			ViewManager.Instance.RemoveView (ViewType.WifiWarningViewID);
+			ViewManager.Instance.RemoveView (ViewID.WifiWarningViewID);
 		}
 
 		public DateTime? GetLastPlayedDateTime () {

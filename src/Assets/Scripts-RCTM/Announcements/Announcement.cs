@@ -23,8 +23,8 @@ public class Announcement : MonoBehaviour {
 
 	#region Buttons
 	public void UI_Generic_Close_AnnouncementView_Function_Button(){
-		if(ViewManager.Instance.IsActiveView((int)ViewsManager.VIEW_ID.ANNOUNCEMENT_VIEW)){
-			ViewManager.Instance.UpdateView((int)ViewsManager.VIEW_ID.ANNOUNCEMENT_VIEW, AnnouncementView.ViewCommand.CloseView);
+		if(ViewManager.Instance.IsActiveView((int)ViewID.AnnouncementView)){
+			ViewManager.Instance.UpdateView((int)ViewID.AnnouncementView, AnnouncementView.ViewCommand.CloseView);
 		}
 	}
 

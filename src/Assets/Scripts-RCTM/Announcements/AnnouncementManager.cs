@@ -85,7 +85,7 @@ public class AnnouncementManager : IEventObserver {
 			UnloadAnnouncements();
 			return false;
 		}
-		ViewManager.Instance.AddView((int)ViewsManager.VIEW_ID.ANNOUNCEMENT_VIEW, announcement);
+		ViewManager.Instance.AddView((int)ViewID.AnnouncementView, announcement);
 		return true;
 	}
 
@@ -109,7 +109,7 @@ public class AnnouncementManager : IEventObserver {
 					data.command = SocialGiftView.SocialGiftUpdateViewCommand.InitializeSocialGiftView;
 					data.data = itemsInInventory;
 					
-					ViewManager.Instance.AddView((int)ViewsManager.VIEW_ID.SOCIALGIFTVIEW, data);
+					ViewManager.Instance.AddView((int)ViewID.SocialGiftView, data);
 					break;
 				}
 			}
@@ -118,14 +118,14 @@ public class AnnouncementManager : IEventObserver {
 		}
 
 		
-		if(!ViewManager.Instance.IsActiveView((int)ViewsManager.VIEW_ID.SOCIALGIFTVIEW)) {
+		if(!ViewManager.Instance.IsActiveView((int)ViewID.SocialGiftView)) {
 			ReadyToShowAnnouncement();
 		}
 		
-		if (!ViewManager.Instance.IsActiveView((int)ViewsManager.VIEW_ID.SOCIALGIFTVIEW) && !ViewManager.Instance.IsActiveView((int)ViewsManager.VIEW_ID.ANNOUNCEMENT_VIEW) && LeaderboardsManager.Instance.ShouldShowNewRankPopup()) {
-			ViewManager.Instance.AddView((int)ViewsManager.VIEW_ID.LEADERBOARDNEWRANKPOPUP, LeaderboardsManager.Instance.NewRankData);
-		} else if (!ViewManager.Instance.IsActiveView((int)ViewsManager.VIEW_ID.SOCIALGIFTVIEW) && !ViewManager.Instance.IsActiveView((int)ViewsManager.VIEW_ID.ANNOUNCEMENT_VIEW) && SocialPlatformsManager.Instance.ShouldShowTitleNews()) {
-			ViewManager.Instance.AddView((int)ViewsManager.VIEW_ID.TITLE_NEWS, SocialPlatformsManager.Instance.TitleNews);
+		if (!ViewManager.Instance.IsActiveView((int)ViewID.SocialGiftView) && !ViewManager.Instance.IsActiveView((int)ViewID.AnnouncementView) && LeaderboardsManager.Instance.ShouldShowNewRankPopup()) {
+			ViewManager.Instance.AddView((int)ViewID.NewRankPopupView, LeaderboardsManager.Instance.NewRankData);
+		} else if (!ViewManager.Instance.IsActiveView((int)ViewID.SocialGiftView) && !ViewManager.Instance.IsActiveView((int)ViewID.AnnouncementView) && SocialPlatformsManager.Instance.ShouldShowTitleNews()) {
+			ViewManager.Instance.AddView((int)ViewID.PlayfabNewsPopupView, SocialPlatformsManager.Instance.TitleNews);
 		}
 	}
 

@@ -52,7 +52,7 @@ namespace Evrivik.RCTM.Cardulum
 				if (IsUpgradable())
 				{
 					int upgradeCost = entityData.GetCostToMerge();
-					if (Wallet.Instance.HasEnoughSoftCurrency(upgradeCost, !ViewManager.Instance.IsActiveView((int)ViewManager.EViews.SHOP)))
+					if (Wallet.Instance.HasEnoughSoftCurrency(upgradeCost, !ViewManager.Instance.IsActiveView((int)ViewID.ShopView)))
 					{
 						Wallet.Instance.ConsumeSoftCurrency(upgradeCost);
 						amount -= entityData.GetAmountToMerge();
@@ -116,9 +116,9 @@ namespace Evrivik.RCTM.Cardulum
 					else
 					{	
 						// Add error popup
-						if (ViewManager.Instance.IsActiveView((int)ViewManager.EViews.SHOP) && !ViewManager.Instance.IsActiveView((int)ViewManager.EViews.ERROR))
+						if (ViewManager.Instance.IsActiveView((int)ViewID.ShopView) && !ViewManager.Instance.IsActiveView((int)ViewID.ERROR))
 						{
-							ViewManager.Instance.AddView((int)ViewManager.EViews.ERROR, Localization.Instance.GetLocalizedString("card__upgrade__error__not_enough_money"));
+							ViewManager.Instance.AddView((int)ViewID.ERROR, Localization.Instance.GetLocalizedString("card__upgrade__error__not_enough_money"));
 						}
 					}
 						
@@ -127,9 +127,9 @@ namespace Evrivik.RCTM.Cardulum
 				else
 				{	
 					// Add error popup
-					if (!ViewManager.Instance.IsActiveView((int)ViewManager.EViews.ERROR))
+					if (!ViewManager.Instance.IsActiveView((int)ViewID.ERROR))
 					{
-						ViewManager.Instance.AddView((int)ViewManager.EViews.ERROR, Localization.Instance.GetLocalizedString("card__upgrade__error__not_enough_cards"));
+						ViewManager.Instance.AddView((int)ViewID.ERROR, Localization.Instance.GetLocalizedString("card__upgrade__error__not_enough_cards"));
 					}
 				}
 			}
@@ -137,9 +137,9 @@ namespace Evrivik.RCTM.Cardulum
 			else
 			{
 				// Add error popup
-				if (!ViewManager.Instance.IsActiveView((int)ViewManager.EViews.ERROR))
+				if (!ViewManager.Instance.IsActiveView((int)ViewID.ERROR))
 				{
-					ViewManager.Instance.AddView((int)ViewManager.EViews.ERROR, Localization.Instance.GetLocalizedString("card__upgrade__error__no_upgrade_available"));
+					ViewManager.Instance.AddView((int)ViewID.ERROR, Localization.Instance.GetLocalizedString("card__upgrade__error__no_upgrade_available"));
 				}
 			}
 			

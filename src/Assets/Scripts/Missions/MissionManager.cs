@@ -1643,7 +1643,7 @@ public class MissionManager : IEventObserver
 			gameDialog.acceptButtonCallbackData = pos;
 			gameDialog.ticketIconEnabled = true;
 			gameDialog.cost = m.MissionTable.skipValue.ToString();
-			ViewManager.Instance.AddView(UIViews.MODAL_DIALOGUE, gameDialog);
+			ViewManager.Instance.AddView(ViewID.GameDialogView, gameDialog);
 		}
 	}
 

@@ -209,11 +209,11 @@ public class ParkEditor : IEventObserver
             {
                 case GameStateEvent.ParkEntered:
                     ViewManager viewManager = ViewManager.Instance;
-                    viewManager.AddView(ViewID.MAIN_HUD_VIEW_ID, null);
+                    viewManager.AddView(ViewID.MainHUDView, null);
                     viewManager.AddView(ViewID.ADVANCED_UI_VIEW_ID, null);
                     viewManager.AddView(ViewID.HORIZONTAL_CARDS_MENU_VIEW_ID, null);
                     viewManager.AddView(ViewID.NOTIFICATIONS_VIEW_ID, null);
-                    viewManager.AddView(ViewID.HEATMAPS_VIEW_ID, null);
+                    viewManager.AddView(ViewID.HeatmapsView, null);
                     RegisterInputEvents();
                     break;
 
@@ -228,7 +228,7 @@ public class ParkEditor : IEventObserver
                     paintingLocked = false;
                     inDrawFenceMode = false;
                     textureToPaint = ParkConstants.TileTextureType.Path;
-                    ViewManager.Instance.AddView(ViewID.TERRAFORM_EDITOR_HUD_VIEW_ID, null);
+                    ViewManager.Instance.AddView(ViewID.TerraformToolSelectionView, null);
                     EventSystem.Dispatch(ParkEditorEvent.PaintingPathStart);
                     break;
 
@@ -244,7 +244,7 @@ public class ParkEditor : IEventObserver
                     RegisterInputEvents();
                     parkExpansionManager.RemoveParkExpansionsTint();
                     ParkManager.currentPark.RemoveParkSurroundingsTint();
-                    ViewManager.Instance.AddView(ViewID.HEATMAPS_VIEW_ID, null);
+                    ViewManager.Instance.AddView(ViewID.HeatmapsView, null);
                     break;
 
                 case GameStateEvent.CoasterBuildingState:
@@ -358,7 +358,7 @@ public class ParkEditor : IEventObserver
                                     currentParkEntity.CancelledEditing(worldObject);
                                     viewManager.AddView(ViewID.HORIZONTAL_CARDS_MENU_VIEW_ID, null);
                                     viewManager.AddView(ViewID.ADVANCED_UI_VIEW_ID, null);
-                                    viewManager.AddView(ViewID.HEATMAPS_VIEW_ID, null);
+                                    viewManager.AddView(ViewID.HeatmapsView, null);
                                     EventSystem.Dispatch(GameStateEvent.NormalGameState);
                                     EventSystem.Dispatch(GameStateEvent.CheckParkEntitiesConnections);
                                     currentParkEntity = null;
@@ -382,7 +382,7 @@ public class ParkEditor : IEventObserver
                             CoasterBuildingView.CoasterBuildingViewCommandStruct coasterBuidlingViewData = new CoasterBuildingView.CoasterBuildingViewCommandStruct();
                             coasterBuidlingViewData.command = CoasterBuildingView.COASTER_BUILDING_VIEW_COMMAND.INITIALIZE;
                             coasterBuidlingViewData.parkEntity = currentParkEntity;
-                            viewManager.AddView(ViewID.COASTER_BUILDING_HUD_VIEW_ID, coasterBuidlingViewData);
+                            viewManager.AddView(ViewID.CoasterBuildingView, coasterBuidlingViewData);
                             CoasterBuildingView.UpdateViewFirstNodeSelected(CoasterSuperNode.InfluenceType.None);
                         }
                         else
@@ -390,7 +390,7 @@ public class ParkEditor : IEventObserver
                             currentParkEntity.gameObject.transform.parent = ParkEntitiesParent.transform;
                             viewManager.AddView(ViewID.HORIZONTAL_CARDS_MENU_VIEW_ID, null);
                             viewManager.AddView(ViewID.ADVANCED_UI_VIEW_ID, null);
-                            viewManager.AddView(ViewID.HEATMAPS_VIEW_ID, null);
+                            viewManager.AddView(ViewID.HeatmapsView, null);
                             EventSystem.Dispatch(GameStateEvent.NormalGameState);
                             EventSystem.Dispatch(GameStateEvent.CheckParkEntitiesConnections);
                         }
@@ -458,7 +458,7 @@ public class ParkEditor : IEventObserver
                     movingParkEntity = false;
                     viewManager.AddView(ViewID.HORIZONTAL_CARDS_MENU_VIEW_ID, null);
                     viewManager.AddView(ViewID.ADVANCED_UI_VIEW_ID, null);
-                    viewManager.AddView(ViewID.HEATMAPS_VIEW_ID, null);
+                    viewManager.AddView(ViewID.HeatmapsView, null);
                     EventSystem.Dispatch(GameStateEvent.NormalGameState);
                     EventSystem.Dispatch(GameStateEvent.CheckParkEntitiesConnections);
                     InfluenceSystem.Instance.StoppedEditingParkEntity(currentParkEntity, !editingExistingParkEntity);
@@ -492,7 +492,7 @@ public class ParkEditor : IEventObserver
                     currentParkEntity.Dispose();
                     float oldUpdateSoftCurrency = Wallet.Instance.SoftCurrency;
                     Wallet.Instance.AddSoftCurrency(currentParkEntity.GetRefundAmount());
-                    MainHUDView mainHUDView = viewManager.GetStayAliveView<MainHUDView>(ViewID.MAIN_HUD_VIEW_ID);
+                    MainHUDView mainHUDView = viewManager.GetStayAliveView<MainHUDView>(ViewID.MainHUDView);
                     if (mainHUDView != null)
                     {
                         mainHUDView.StartRefreshLerpSoftCurrency(oldUpdateSoftCurrency, Wallet.Instance.SoftCurrency);
@@ -504,7 +504,7 @@ public class ParkEditor : IEventObserver
                     currentParkEntity = null;
                     viewManager.AddView(ViewID.HORIZONTAL_CARDS_MENU_VIEW_ID, null);
                     viewManager.AddView(ViewID.ADVANCED_UI_VIEW_ID, null);
-                    viewManager.AddView(ViewID.HEATMAPS_VIEW_ID, null);
+                    viewManager.AddView(ViewID.HeatmapsView, null);
                     EventSystem.Dispatch(GameStateEvent.NormalGameState);
                     EventSystem.Dispatch(GameStateEvent.CheckParkEntitiesConnections);
                     ParkChangedEventParameter deletedParkChangedEvent = new ParkChangedEventParameter();
@@ -566,7 +566,7 @@ public class ParkEditor : IEventObserver
                     ViewManager viewManager = ViewManager.Instance;
                     viewManager.AddView(ViewID.HORIZONTAL_CARDS_MENU_VIEW_ID, null);
                     viewManager.AddView(ViewID.ADVANCED_UI_VIEW_ID, null);
-                    viewManager.AddView(ViewID.HEATMAPS_VIEW_ID, null);
+                    viewManager.AddView(ViewID.HeatmapsView, null);
                     EventSystem.Dispatch(GameStateEvent.NormalGameState);
                     EventSystem.Dispatch(GameStateEvent.CheckParkEntitiesConnections);
                     worldObject.PlacePathProps();
@@ -647,8 +647,8 @@ public class ParkEditor : IEventObserver
                     AnalyticsWrapper.SendEvent(AnalyticsConstants.CheckHeatmapsEventName, new Dictionary<string, object> { { "checkHeatMapPlayerLevel", Account.Instance.PlayerLevel } });
                     MainHUDView.ClearScreen();
                     ViewManager viewManager = ViewManager.Instance;
-                    viewManager.RemoveView(ViewID.HEATMAPS_VIEW_ID);
-                    viewManager.AddView(ViewID.MAIN_HUD_VIEW_ID, MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIView);
+                    viewManager.RemoveView(ViewID.HeatmapsView);
+                    viewManager.AddView(ViewID.MainHUDView, MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIView);
                     viewManager.AddView(ViewID.HORIZONTAL_CARDS_MENU_VIEW_ID, null);
                     viewManager.AddView(ViewID.PARK_ENTRANCE_INFO_VIEW_ID, null);
                     break;
@@ -664,11 +664,11 @@ public class ParkEditor : IEventObserver
     {
         yield return null;
         InfluenceSystem.Instance.UpdateWithUpgradedCard(cardData);
-        if (ViewManager.Instance.IsActiveView(ViewID.INFO_PANEL_VIEW_ID))
+        if (ViewManager.Instance.IsActiveView(ViewID.InfoPanelView))
         {
             InfoPanelView.InfoPanelViewCommandStruct infoPanelRefreshCommand = new InfoPanelView.InfoPanelViewCommandStruct();
             infoPanelRefreshCommand.command = InfoPanelView.INFO_PANEL_VIEW_COMMAND.REFRESH_VIEW;
-            ViewManager.Instance.UpdateView(ViewID.INFO_PANEL_VIEW_ID, infoPanelRefreshCommand);
+            ViewManager.Instance.UpdateView(ViewID.InfoPanelView, infoPanelRefreshCommand);
         }
         InfluenceSystem.Instance.UpdateInfluenceableParkEntityVisualsOnCardUpgraded(currentParkEntity);
         if (cardData.entityData.GetCoasterType() == CoasterType.NONE)
@@ -836,7 +836,7 @@ public class ParkEditor : IEventObserver
             placementSafety = isSafePlacement,
             parkEntity = currentParkEntity
         };
-        ViewManager.Instance.AddView(ViewID.PARK_EDITOR_HUD_VIEW_ID, viewCommand);
+        ViewManager.Instance.AddView(ViewID.ParkEditorView, viewCommand);
     }
 
     private void StartConstructionMode()
@@ -866,7 +866,7 @@ public class ParkEditor : IEventObserver
             placementSafety = isSafePlacement,
             parkEntity = currentParkEntity
         };
-        ViewManager.Instance.AddView(ViewID.PARK_EDITOR_HUD_VIEW_ID, viewCommand);
+        ViewManager.Instance.AddView(ViewID.ParkEditorView, viewCommand);
         try {
             currentParkEntity.construction.GetBrick<BasicBrick>().StopHighlightAnimation();
             currentParkEntity.StartedEditing();
@@ -1116,11 +1116,11 @@ public class ParkEditor : IEventObserver
         currentParkEntity = worldObject.CheckTile(gridPosition);
         if (currentParkEntity == null)
         {
-            if (ViewManager.Instance.IsActiveView(ViewID.INFO_PANEL_VIEW_ID))
+            if (ViewManager.Instance.IsActiveView(ViewID.InfoPanelView))
             {
                 InfoPanelView.InfoPanelViewCommandStruct infoPanelCloseCommand = new InfoPanelView.InfoPanelViewCommandStruct();
                 infoPanelCloseCommand.command = InfoPanelView.INFO_PANEL_VIEW_COMMAND.CLOSE_VIEW;
-                ViewManager.Instance.UpdateView(ViewID.INFO_PANEL_VIEW_ID, infoPanelCloseCommand);
+                ViewManager.Instance.UpdateView(ViewID.InfoPanelView, infoPanelCloseCommand);
             }
             return;
         }
@@ -1154,13 +1154,13 @@ public class ParkEditor : IEventObserver
     {
         InfoPanelView.InfoPanelViewCommandStruct openInfoPanelCommand = new InfoPanelView.InfoPanelViewCommandStruct();
         openInfoPanelCommand.command = InfoPanelView.INFO_PANEL_VIEW_COMMAND.SHOW_PARK_ENTRANCE;
-        if (ViewManager.Instance.IsActiveView(ViewID.INFO_PANEL_VIEW_ID))
+        if (ViewManager.Instance.IsActiveView(ViewID.InfoPanelView))
         {
-            ViewManager.Instance.UpdateView(ViewID.INFO_PANEL_VIEW_ID, openInfoPanelCommand);
+            ViewManager.Instance.UpdateView(ViewID.InfoPanelView, openInfoPanelCommand);
         }
         else
         {
-            ViewManager.Instance.AddView(ViewID.INFO_PANEL_VIEW_ID, openInfoPanelCommand);
+            ViewManager.Instance.AddView(ViewID.InfoPanelView, openInfoPanelCommand);
         }
     }
 
@@ -1189,13 +1189,13 @@ public class ParkEditor : IEventObserver
         InfoPanelView.InfoPanelViewCommandStruct panelViewCommand = new InfoPanelView.InfoPanelViewCommandStruct();
         panelViewCommand.command = InfoPanelView.INFO_PANEL_VIEW_COMMAND.INITIALIZE;
         panelViewCommand.parkEntity = currentParkEntity;
-        if (ViewManager.Instance.IsActiveView(ViewID.INFO_PANEL_VIEW_ID))
+        if (ViewManager.Instance.IsActiveView(ViewID.InfoPanelView))
         {
-            ViewManager.Instance.UpdateView(ViewID.INFO_PANEL_VIEW_ID, panelViewCommand);
+            ViewManager.Instance.UpdateView(ViewID.InfoPanelView, panelViewCommand);
         }
         else
         {
-            ViewManager.Instance.AddView(ViewID.INFO_PANEL_VIEW_ID, panelViewCommand);
+            ViewManager.Instance.AddView(ViewID.InfoPanelView, panelViewCommand);
         }
     }
 
@@ -1227,7 +1227,7 @@ public class ParkEditor : IEventObserver
             breakableBrick.Repair();
         }
 
-        ViewManager.Instance.RemoveView(ViewID.INFO_PANEL_VIEW_ID);
+        ViewManager.Instance.RemoveView(ViewID.InfoPanelView);
         if (currentParkEntity != null)
         {
             InfluenceBrick currentInfluenceBrick = currentParkEntity.construction.GetBrick<InfluenceBrick>();
@@ -1445,17 +1445,17 @@ public class ParkEditor : IEventObserver
                 placementValidity = isValidPlacement,
                 placementSafety = isSafePlacement
             };
-            ViewManager.Instance.UpdateView(ViewID.PARK_EDITOR_HUD_VIEW_ID, viewCommand);
+            ViewManager.Instance.UpdateView(ViewID.ParkEditorView, viewCommand);
         }
     }
 
     private void CloseInfoPanelView()
     {
-        if (ViewManager.Instance.IsActiveView(ViewID.INFO_PANEL_VIEW_ID))
+        if (ViewManager.Instance.IsActiveView(ViewID.InfoPanelView))
         {
             InfoPanelView.InfoPanelViewCommandStruct infoPanelCloseCommand = new InfoPanelView.InfoPanelViewCommandStruct();
             infoPanelCloseCommand.command = InfoPanelView.INFO_PANEL_VIEW_COMMAND.CLOSE_VIEW;
-            ViewManager.Instance.UpdateView(ViewID.INFO_PANEL_VIEW_ID, infoPanelCloseCommand);
+            ViewManager.Instance.UpdateView(ViewID.InfoPanelView, infoPanelCloseCommand);
         }
     }
 

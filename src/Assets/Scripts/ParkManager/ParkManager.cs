@@ -180,7 +180,7 @@ public class ParkManager : IEventObserver
 	{
 		PrepareToExitPark();
 
-		ViewManager.Instance.AddView(ParkManagerViews.Menu);
+		ViewManager.Instance.AddView(ViewID.MainMenu);
 	}
 
 	private static void PrepareToExitPark()
@@ -219,7 +219,7 @@ public class ParkManager : IEventObserver
 	{
 		PrepareToExitPark();
 
-		ViewManager.Instance.AddView(ParkManagerViews.LoadingScreen);
+		ViewManager.Instance.AddView(ViewID.InterstitialLoadingView);
 
 		OpenPark();
 	}
@@ -375,7 +375,7 @@ public class ParkManager : IEventObserver
 			popup.acceptButtonCallbackData = new object[]{ message, info };
 			popup.closeButtonEnabled = false;
 
-			ViewManager.Instance.AddView(ParkManagerViews.GameDialog, popup);
+			ViewManager.Instance.AddView(ViewID.GameDialogView, popup);
         }
 		else
 		{
@@ -470,7 +470,7 @@ public class ParkManager : IEventObserver
 		gd.closeButtonEnabled = true;
 		gd.closeButtonCallback = AppQuit;
 
-		ViewManager.Instance.AddView(ParkManagerViews.GameDialog, gd);
+		ViewManager.Instance.AddView(ViewID.GameDialogView, gd);
 	}
 
 	private bool firstTimeLaunched = true;
@@ -543,7 +543,7 @@ public class ParkManager : IEventObserver
 			dialog.acceptButtonCallbackData = null;
 			dialog.closeButtonEnabled = false;
 
-			ViewManager.Instance.AddView(ParkManagerViews.SufficientHardwarePopup, dialog);
+			ViewManager.Instance.AddView(ViewID.SufficientHardwarePopup, dialog);
 		}
 	}
 
@@ -551,7 +551,7 @@ public class ParkManager : IEventObserver
 	{
 		if (dialog != null)
 		{
-			ViewManager.Instance.RemoveView(ParkManagerViews.SufficientHardwarePopup, null, false);
+			ViewManager.Instance.RemoveView(ViewID.SufficientHardwarePopup, null, false);
 			dialog = null;
 		}
 	}
@@ -588,7 +588,7 @@ public class ParkManager : IEventObserver
 		while (!asyncOperation.isDone)
 		{
 			float updatedLoadingValue = asyncOperation.progress * LOADING_BAR_UPDATE_SIZE_SMALL;
-			ViewManager.Instance.UpdateView(ParkManagerViews.LoadingScreen, updatedLoadingValue - currentLoadingValue);
+			ViewManager.Instance.UpdateView(ViewID.InterstitialLoadingView, updatedLoadingValue - currentLoadingValue);
 			currentLoadingValue = updatedLoadingValue;
 
 			yield return asyncOperation;
@@ -607,7 +607,7 @@ public class ParkManager : IEventObserver
 	{
 		FindObjectOfType<ParkCamera>().SetBB2D(worldObject.GetWorldBounds());
 
-		ViewManager.Instance.UpdateView(ParkManagerViews.LoadingScreen, LOADING_BAR_UPDATE_SIZE_SMALL);
+		ViewManager.Instance.UpdateView(ViewID.InterstitialLoadingView, LOADING_BAR_UPDATE_SIZE_SMALL);
 
 		yield return null;
 
@@ -630,7 +630,7 @@ public class ParkManager : IEventObserver
 			loadedParkSaveData.CompileLoadedData();
 
 			ParkEntitySaveData[] loadedParkEntitiesSaveData = loadedParkSaveData.parkEntitiesSaveData;
-			ViewManager.Instance.UpdateView(ParkManagerViews.LoadingScreen, LOADING_BAR_UPDATE_SIZE_MEDIUM);
+			ViewManager.Instance.UpdateView(ViewID.InterstitialLoadingView, LOADING_BAR_UPDATE_SIZE_MEDIUM);
 
 			yield return null;
 
@@ -648,7 +648,7 @@ public class ParkManager : IEventObserver
 			}
 
 			currentPark.GetParkEntrance().InitializeParkEntrance(loadedParkSaveData.parkEntranceSaveData);
-			ViewManager.Instance.UpdateView(ParkManagerViews.LoadingScreen, LOADING_BAR_UPDATE_SIZE_MEDIUM);
+			ViewManager.Instance.UpdateView(ViewID.InterstitialLoadingView, LOADING_BAR_UPDATE_SIZE_MEDIUM);
 
 			yield return null;
 		}
@@ -667,7 +667,7 @@ public class ParkManager : IEventObserver
 			currentPark.GetParkEntrance().InitializeParkEntranceForNewPark();
 			currentPark.SavePark();
 
-			ViewManager.Instance.UpdateView(ParkManagerViews.LoadingScreen, 0.2f);
+			ViewManager.Instance.UpdateView(ViewID.InterstitialLoadingView, 0.2f);
 
 			yield return null;
 		}
@@ -692,7 +692,7 @@ public class ParkManager : IEventObserver
 
 		InfluenceSystem.Instance.InitializeInfluenceSubsystems();
 
-		ViewManager.Instance.UpdateView(ParkManagerViews.LoadingScreen, LOADING_BAR_UPDATE_SIZE_XSMALL);
+		ViewManager.Instance.UpdateView(ViewID.InterstitialLoadingView, LOADING_BAR_UPDATE_SIZE_XSMALL);
 
 		yield return null;
 
@@ -702,7 +702,7 @@ public class ParkManager : IEventObserver
 		SoundManager.Instance.SetSettingsFromPrefs();
 		ParkSettingsManager.Instance.EnableShadows();
 
-		ViewManager.Instance.UpdateView(ParkManagerViews.LoadingScreen, LOADING_BAR_UPDATE_SIZE_MEDIUM);
+		ViewManager.Instance.UpdateView(ViewID.InterstitialLoadingView, LOADING_BAR_UPDATE_SIZE_MEDIUM);
 
 		yield return null;
 
@@ -714,7 +714,7 @@ public class ParkManager : IEventObserver
 		{
 			pourcentageLoadingValue += LOADING_BAR_UPDATE_SIZE_XSMALL;
 			if (pourcentageLoadingValue < LOADING_BAR_UPDATE_SIZE_XLARGE)
-				ViewManager.Instance.UpdateView(ParkManagerViews.LoadingScreen, LOADING_BAR_UPDATE_SIZE_XSMALL);
+				ViewManager.Instance.UpdateView(ViewID.InterstitialLoadingView, LOADING_BAR_UPDATE_SIZE_XSMALL);
 
 			yield return null;
 		}
@@ -737,12 +737,12 @@ public class ParkManager : IEventObserver
 
 		SaveManager.BackupGameSave();
 
-		ViewManager.Instance.UpdateView(ParkManagerViews.LoadingScreen, LOADING_BAR_UPDATE_SIZE_COMPLETE);
+		ViewManager.Instance.UpdateView(ViewID.InterstitialLoadingView, LOADING_BAR_UPDATE_SIZE_COMPLETE);
 
 		yield return null;
 
 		MemoryCleaner.CleanMemory();
-		ViewManager.Instance.RemoveView(ParkManagerViews.LoadingScreen);
+		ViewManager.Instance.RemoveView(ViewID.InterstitialLoadingView);
 
 		SceneManager.sceneLoaded -= OnSceneLoadComplete;
 

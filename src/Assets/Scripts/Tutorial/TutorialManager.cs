@@ -332,12 +332,12 @@ public class TutorialManager : IEventObserver {
 				AnalyticsWrapper.SendEvent(AnalyticsConstants.GetDeltaDnaAnalyticFormat(currentTuto.logOnStart));
 			}
 
-			ViewManager.Instance.AddView((int)View.Tutorial, currentTuto);
+			ViewManager.Instance.AddView((int)ViewID.Tutorial, currentTuto);
 		}
 	}
 
 	public void FinishStep(bool skip = false) {
-		if (ViewManager.Instance.IsActiveView((int)View.Tutorial)) {
+		if (ViewManager.Instance.IsActiveView((int)ViewID.Tutorial)) {
 			TutorialView tutoView = Object.FindObjectOfType<TutorialView>();
 			if (tutoView) {
 				tutoView.isInView = false;
@@ -406,8 +406,8 @@ public class TutorialManager : IEventObserver {
 
 		if (skip) {
 			// remove the last view if open
-			if (ViewManager.Instance.IsActiveView((int)View.Tutorial)) {
-				ViewManager.Instance.RemoveView((int)View.Tutorial);
+			if (ViewManager.Instance.IsActiveView((int)ViewID.Tutorial)) {
+				ViewManager.Instance.RemoveView((int)ViewID.Tutorial);
 			}
 
 			// Open pack when skip
@@ -441,7 +441,7 @@ public class TutorialManager : IEventObserver {
 	}
 
 	public static void RefreshMainHud() {
-		var view = ViewManager.Instance.GetStayAliveView<MainHUDView>((int)View.MainHUD);
+		var view = ViewManager.Instance.GetStayAliveView<MainHUDView>((int)ViewID.MainHUDView);
 		if (view) {
 			view.SetMainHUDViewType(view.lastCommand);
 		}
@@ -449,8 +449,8 @@ public class TutorialManager : IEventObserver {
 
 	private void RunNextStep() {
 		// remove the last view if open
-		if (ViewManager.Instance.IsActiveView((int)View.Tutorial)) {
-			ViewManager.Instance.RemoveView((int)View.Tutorial);
+		if (ViewManager.Instance.IsActiveView((int)ViewID.Tutorial)) {
+			ViewManager.Instance.RemoveView((int)ViewID.Tutorial);
 		}
 
 		RunStepAfterAllSet(GetNextStep(currentTuto));
@@ -466,7 +466,7 @@ public class TutorialManager : IEventObserver {
 
 	private IEnumerator DelayedRunStep(TutorialSequenceData tuto) {
 		if (CelebrationManager.celebrationFXManager.IsPlayingVFX()) {
-			if (ViewManager.Instance.IsActiveView((int)View.Tutorial)) {
+			if (ViewManager.Instance.IsActiveView((int)ViewID.Tutorial)) {
 				Object.FindObjectOfType<TutorialView>().ResetBlockGrayed();
 			}
 			while (CelebrationManager.celebrationFXManager.IsPlayingVFX()) {

@@ -817,16 +817,16 @@ public class CardOpening : MonoBehaviour
             TutorialView.CheckReceiveJanitorBooth();
         }
 
-        if (ViewManager.Instance.IsActiveView(Views.CARD_REWARD))
+        if (ViewManager.Instance.IsActiveView(ViewID.CARD_REWARD))
         {
             EventSystem.Dispatch(TutorialEvent.Tutorial, "ClaimTrophy");
             TutorialView.CheckOnEnoughTicket();
         }
         TutorialView.CheckReceiveColor(pack);
 
-        if (ViewManager.Instance.IsActiveView(Views.PARK_ENTITY_SELECTION))
+        if (ViewManager.Instance.IsActiveView(ViewID.ParkEntitySelectionView))
         {
-            ViewManager.Instance.UpdateView(Views.PARK_ENTITY_SELECTION, ParkEntitySelectionView.SelectionViewUpdateType.RefreshSelectionList);
+            ViewManager.Instance.UpdateView(ViewID.ParkEntitySelectionView, ParkEntitySelectionView.SelectionViewUpdateType.RefreshSelectionList);
         }
 
         MainHUDView.triggerOpenPackCeremony = null;

@@ -127,7 +127,7 @@ public class FenceMenu : MonoBehaviour {
 					GameDialog gameDialog = new GameDialog(loc.GetLocalizedString ("menu__terraform__new_fence_popup_message"));
 					gameDialog.title = loc.GetLocalizedString("menu__terraform__new_fence_popup_title");
 					gameDialog.acceptButtonString = loc.GetLocalizedString("generic__ok");
-					ViewManager.Instance.AddView(GameDialog.ViewID, gameDialog);
+					ViewManager.Instance.AddView(ViewID.GameDialogView, gameDialog);
 				}
 			}
 		}

@@ -124,16 +124,16 @@ public abstract class InfoPanel : MonoBehaviour {
 	/// Open the generic upgrades view, with the current pe
 	/// </summary>
 	public virtual void UI_UpgradeButtonPressed() {
-		ViewManager.Instance.AddView(ParkEntityDataButton.ViewID,ParkEntityDataButton.ViewCommand.InitializePEButtonData,currentParkEntity.parkEntityData);
+		ViewManager.Instance.AddView(ViewID.ParkEntityDataButton,new object[] {ParkEntityDataButton.ViewCommand.InitializePEButtonData,currentParkEntity.parkEntityData});
 
 		EventSystem.Dispatch<UIEvent>(UIEvent.MainHUDUIButtonPressed);
 		EventSystem.Dispatch<UIEvent>(UIEvent.BuildButtonPressed, false);
 		
 		//kind of redundant, just to make sure that the info ui is disabled/enabled after the dispatch to initialize pe button data
-		ViewManager.Instance.UpdateView(MainHUDView.ViewID, MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIView);
+		ViewManager.Instance.UpdateView(ViewID.MainHUDView, MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIView);
 
 		ViewManager.Instance.RemoveView (1787026596);
-		ViewManager.Instance.RemoveView (CoasterInfoPanel.ViewID);
+		ViewManager.Instance.RemoveView (ViewID.CoasterInfoPanel);
 		ViewManager.Instance.RemoveView (-113180429);
 
 	}

@@ -215,11 +215,11 @@ public class PlayerNotificationPopupManager : IEventObserver
 					|| PlayerNotificationPopupManager.needShowRateTheAppPopup
 					|| PlayerNotificationPopupManager.needShowConnectToFacebookPopup
 					|| PlayerNotificationPopupManager.needShowChallengePopup
-					|| ViewManager.Instance.IsActiveView(ViewId.UnlockingModule)
-					|| ViewManager.Instance.IsActiveView(ViewId.RateTheApp)
-					|| ViewManager.Instance.IsActiveView(ViewId.ConnectToFacebookPopup)
-					|| ViewManager.Instance.IsActiveView(ViewId.PushNotificationPopup)
-					|| ViewManager.Instance.IsActiveView(ViewId.PushNotificationPopupCustom)
+					|| ViewManager.Instance.IsActiveView(ViewID.UnlockingModule)
+					|| ViewManager.Instance.IsActiveView(ViewID.RateTheAppPopupView)
+					|| ViewManager.Instance.IsActiveView(ViewID.ConnectToFacebookPopupView)
+					|| ViewManager.Instance.IsActiveView(ViewID.PushNotificationsPopupView)
+					|| ViewManager.Instance.IsActiveView(ViewID.PushNotificationPopupCustom)
 					|| TutorialManager.Instance.IsInSequence
 					|| !CelebrationManager.IsInNormalGameState
 					|| ViewManager.Instance.IsOverlayOpen()))
@@ -262,9 +262,9 @@ public class PlayerNotificationPopupManager : IEventObserver
 					|| PlayerNotificationPopupManager.needShowPushNotificationsPopup
 					|| PlayerNotificationPopupManager.needShowRateTheAppPopup
 					|| PlayerNotificationPopupManager.needShowConnectToFacebookPopup
-					|| ViewManager.Instance.IsActiveView(ViewId.PushNotificationPopup)
-					|| ViewManager.Instance.IsActiveView(ViewId.PushNotificationPopup)
-					|| ViewManager.Instance.IsActiveView(ViewId.ConnectToFacebookPopup)
+					|| ViewManager.Instance.IsActiveView(ViewID.PushNotificationsPopupView)
+					|| ViewManager.Instance.IsActiveView(ViewID.PushNotificationsPopupView)
+					|| ViewManager.Instance.IsActiveView(ViewID.ConnectToFacebookPopupView)
 					|| TutorialManager.Instance.IsInSequence
 					|| !CelebrationManager.IsInNormalGameState
 					|| ViewManager.Instance.IsOverlayOpen()))
@@ -322,7 +322,7 @@ public class PlayerNotificationPopupManager : IEventObserver
 
 		MainHUDView.ClearScreen();
 
-		ViewManager.Instance.AddView(ViewId.PushNotificationPopup);
+		ViewManager.Instance.AddView(ViewID.PushNotificationsPopupView);
 		needShowPushNotificationsPopup = false;
 	}
 
@@ -340,7 +340,7 @@ public class PlayerNotificationPopupManager : IEventObserver
 			yield return null;
 		}
 
-		ViewManager.Instance.AddView(ViewId.RateTheApp);
+		ViewManager.Instance.AddView(ViewID.RateTheAppPopupView);
 		needShowRateTheAppPopup = false;
 	}
 
@@ -357,7 +357,7 @@ public class PlayerNotificationPopupManager : IEventObserver
 			yield return null;
 		}
 
-		ViewManager.Instance.AddView(ViewId.ConnectToFacebookPopup);
+		ViewManager.Instance.AddView(ViewID.ConnectToFacebookPopupView);
 		needShowConnectToFacebookPopup = false;
 	}
 

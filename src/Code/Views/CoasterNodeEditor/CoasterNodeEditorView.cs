@@ -54,22 +54,22 @@ namespace Evrivik.RCTM.Views {
         }
         
         public static void TurnOffNodeWidgets() {
-            if (ViewManager.Instance.IsActiveView((int)ViewsKeys.CoasterNodeEditorView)) {
+            if (ViewManager.Instance.IsActiveView((int)ViewID.CoasterNodeEditorView)) {
                 CoasterNodeEditorData data = new CoasterNodeEditorData();
 
                 data.updateType = CoasterNodeEditorUpdateType.TurnOffNodeWidgets;
 
-                ViewManager.Instance.UpdateView((int)ViewsKeys.CoasterNodeEditorView, data);
+                ViewManager.Instance.UpdateView((int)ViewID.CoasterNodeEditorView, data);
             }
         }
 
         public static void TurnOnNodeWidgets() {
-            if (ViewManager.Instance.IsActiveView((int)ViewsKeys.CoasterNodeEditorView)) {
+            if (ViewManager.Instance.IsActiveView((int)ViewID.CoasterNodeEditorView)) {
                 CoasterNodeEditorData data = new CoasterNodeEditorData();
 
                 data.updateType = CoasterNodeEditorUpdateType.TurnOnNodeWidgets;
 
-                ViewManager.Instance.UpdateView((int)ViewsKeys.CoasterNodeEditorView, data);
+                ViewManager.Instance.UpdateView((int)ViewID.CoasterNodeEditorView, data);
             }
         }
     }

@@ -53,7 +53,7 @@ namespace Evrivik.RCTM.Views
         private void CloseView() {
             MemoryCleaner.CleanMemory();
 
-            ViewManager.Instance.RemoveView((int)ViewsKeys.PlayerConnectedReward);
+            ViewManager.Instance.RemoveView((int)ViewID.ConnectToFacebookPopupView);
         }
 	}
 }

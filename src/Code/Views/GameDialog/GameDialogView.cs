@@ -35,7 +35,7 @@ public class GameDialogView : Evrivik.RCTM.Views.BaseView {
     protected int viewId;
 
 	public GameDialogView () {
-        viewId = (int)ViewsKeys.DefaultDialogView;
+        viewId = (int)ViewID.GameDialogView;
     }
 
 	public override void UpdateView (object data) {

@@ -65,7 +65,7 @@ public class GameWarningMessageView : Evrivik.RCTM.Views.BaseView {
 			}
 		}
 
-        ViewManager.Instance.RemoveView((int)ViewsKeys.GameWarningMessageView);
+        ViewManager.Instance.RemoveView((int)ViewID.GameWarningMessageView);
 
         closeMessageCoroutine = null;
         lastWarning = null;

@@ -77,7 +77,7 @@ public class DebugPlayerSettingsView : Evrivik.RCTM.Views.BaseView {
     public void UI_SeasonalRemoveButton() { }
     
     public void UI_ExitButton() {
-        ViewManager.Instance.RemoveView((int)ViewsKeys.DebugPlayerSettingsView);
+        ViewManager.Instance.RemoveView((int)ViewID.DebugPlayerSettingsView);
     }
 
     public void UI_ConsoleLogButton() { }

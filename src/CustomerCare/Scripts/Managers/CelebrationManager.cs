@@ -32,20 +32,20 @@ public class CelebrationManager {
     static IEnumerator PlayLevelUpCelebrationWhenReady(int playerLevel) {
         var viewManager = ViewManager.Instance;
 
-        if (viewManager.IsActiveView(Constants.Game.View_ID.PARK_BUILDER)) {
+        if (viewManager.IsActiveView(ViewID.PARK_BUILDER)) {
             {
                 var endDelay = new WaitForSeconds(0.5f);
-                while (viewManager.IsActiveView(Constants.Game.View_ID.BUILD_PICTURE)
-                    || viewManager.IsActiveView(Constants.Game.View_ID.PARK_ENTRANCE_CUSTOMIZATION_VIEW)) {
+                while (viewManager.IsActiveView(ViewID.BUILD_PICTURE)
+                    || viewManager.IsActiveView(ViewID.PARK_ENTRANCE_CUSTOMIZATION_VIEW)) {
                     yield return endDelay;
                 }    
             }
 
             
-            viewManager.RemoveView(Constants.Game.View_ID.PARK_BUILDER, null, false);
-            viewManager.AddView(Constants.Game.View_ID.PARK_CRUISER, null);
-            viewManager.AddView(Constants.Game.View_ID.GAME_HUD_LITE, null);
-            viewManager.AddView(Constants.Game.View_ID.PARK_ENTRANCE_OPENING_CELEBRATION, null);
+            viewManager.RemoveView(ViewID.PARK_BUILDER, null, false);
+            viewManager.AddView(ViewID.PARK_CRUISER, null);
+            viewManager.AddView(ViewID.GAME_HUD_LITE, null);
+            viewManager.AddView(ViewID.PARK_ENTRANCE_OPENING_CELEBRATION, null);
             EventSystem.Dispatch<GameStateEvent>(GameStateEvent.NormalGameState, null);
         }
 
@@ -55,9 +55,9 @@ public class CelebrationManager {
         MainHUDView.ClearScreen();
         ParkManager.currentPark.GetParkEntrance().PlayLevelUpVFX();
         for (int i = playerLevel, playerLevel2 = Account.Instance.PlayerLevel; i <= playerLevel2; i++) {
-            ViewManager.Instance.AddView(Constants.Game.View_ID.LEVEL_UP_CEREMONY_VIEW, i);
+            ViewManager.Instance.AddView(ViewID.LevelUpView, i);
             yield return null;
-            while (ViewManager.Instance.IsActiveView(Constants.Game.View_ID.LEVEL_UP_CEREMONY_VIEW)) {
+            while (ViewManager.Instance.IsActiveView(ViewID.LevelUpView)) {
                 yield return null;
             }
         }

@@ -298,7 +298,7 @@ public class CollectableBrick : Brick
 
         float oldCurrency = Wallet.Instance.SoftCurrency;
         Wallet.Instance.AddSoftCurrency(amount);
-        MainHUDView mainHUDView = ViewManager.Instance.GetStayAliveView<MainHUDView>(Constants.VIEW_MAINHUD_REF);
+        MainHUDView mainHUDView = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewID.MainHUDView);
 
         if (mainHUDView != null)
         {

@@ -211,7 +211,7 @@ namespace Evrivik.RCTM.AI.Peeps
 			PeepViewData peepData = new PeepViewData();
 			peepData.peepComponent = this;
 			
-			ViewManager.Instance.AddView(PeepViewConsts.VIEW_ID, peepData);
+			ViewManager.Instance.AddView(ViewID.PeepView, peepData);
 			DebugLogger.Instance.OpenDebugWindow(DebugLogger.DebugMsgType.SinglePeepMsg, actor);
 			
 			
@@ -233,9 +233,9 @@ namespace Evrivik.RCTM.AI.Peeps
 					Object.Destroy(block);
 				}
 				
-				if (ViewManager.Instance.IsActiveView(PeepViewConsts.VIEW_ID))
+				if (ViewManager.Instance.IsActiveView(ViewID.PeepView))
 				{
-					ViewManager.Instance.RemoveView(PeepViewConsts.VIEW_ID, null, false);
+					ViewManager.Instance.RemoveView(ViewID.PeepView, null, false);
 				}
 			}
 		}

@@ -17,7 +17,7 @@ public class AnnouncementView : Evrivik.RCTM.Views.BaseView
 	{
 		OnBackButtonPressed = UI_CloseButton;
 		Copper.Module.ViewManagerSystem.ViewManager.Instance.UpdateView(
-			Copper.Module.ViewManagerSystem.ViewID.MainHUDView, 
+			ViewID.MainHUDView, 
 			Evrivik.RCTM.Views.MainHUDView.UpdateViewCommand.ChangeToFullView
 		);
 		
@@ -44,15 +44,15 @@ public class AnnouncementView : Evrivik.RCTM.Views.BaseView
 	private void CloseView()
 	{
 		Evrivik.RCTM.Player.Account.Instance.StoreLastSeenAnnouncement( currentAnnouncement );
-		Copper.Module.ViewManagerSystem.ViewManager.Instance.RemoveView( Copper.Module.ViewManagerSystem.ViewID.AnnouncementView );
+		Copper.Module.ViewManagerSystem.ViewManager.Instance.RemoveView( ViewID.AnnouncementView );
 
 		if( Evrivik.RCTM.Social.LeaderboardsManager.Instance.ShouldShowNewRankPopup() ) {
 			Copper.Module.ViewManagerSystem.ViewManager.Instance.AddView(
-				Copper.Module.ViewManagerSystem.ViewID.NewRankView, Evrivik.RCTM.Social.LeaderboardsManager.Instance.NewRankData
+				ViewID.NewRankPopupView, Evrivik.RCTM.Social.LeaderboardsManager.Instance.NewRankData
 			);
 		} else if( Evrivik.RCTM.Social.SocialPlatformsManager.Instance.ShouldShowTitleNews() ) {
 			Copper.Module.ViewManagerSystem.ViewManager.Instance.AddView(
-				Copper.Module.ViewManagerSystem.ViewID.TitleNews, Evrivik.RCTM.Social.SocialPlatformsManager.Instance.TitleNews
+				ViewID.PlayfabNewsPopupView, Evrivik.RCTM.Social.SocialPlatformsManager.Instance.TitleNews
 			);
 		} else {
 			Evrivik.RCTM.Events.EventSystem.Dispatch( Evrivik.RCTM.GameState.GameStateEvent.NormalGameState );

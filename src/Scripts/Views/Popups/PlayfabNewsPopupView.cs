@@ -31,9 +31,9 @@ namespace Evrivik.RCTM.Views
         {
             MemoryCleaner.CleanMemory();
 
-            ViewManager.Instance.AddView((int)ViewsEnum.Menu_Background, null);
-            ViewManager.Instance.AddView((int)ViewsEnum.Menu_BackgroundTransition, null);
-            ViewManager.Instance.AddView((int)ViewsEnum.Menu_HeaderTransition, null);
+            ViewManager.Instance.AddView((int)ViewID.Menu_Background, null);
+            ViewManager.Instance.AddView((int)ViewID.Menu_BackgroundTransition, null);
+            ViewManager.Instance.AddView((int)ViewID.Menu_HeaderTransition, null);
 
             base.TransitionOut(onOutComplete);
         }
@@ -45,7 +45,7 @@ namespace Evrivik.RCTM.Views
                 PlayerPrefsX.SetString(SocialPlatformsManager.TitleNewsId, itemNews.NewsId);
             }
 
-            ViewManager.Instance.RemoveView((int)ViewsEnum.News_PopupView, null);
+            ViewManager.Instance.RemoveView((int)ViewID.PlayfabNewsPopupView, null);
         }
 
         public void UI_Facebook_LikeUs_Button()

@@ -23,9 +23,9 @@ public class PushNotificationsPopupView : BaseView
 
     public override void TransitionOut(ViewTransitionComplete onOutComplete)
     {
-        ViewManager.Instance.AddView((int)ViewsEnum.Menu_Background, null);
-        ViewManager.Instance.AddView((int)ViewsEnum.Menu_BackgroundTransition, null);
-        ViewManager.Instance.AddView((int)ViewsEnum.Menu_HeaderTransition, null);
+        ViewManager.Instance.AddView((int)ViewID.Menu_Background, null);
+        ViewManager.Instance.AddView((int)ViewID.Menu_BackgroundTransition, null);
+        ViewManager.Instance.AddView((int)ViewID.Menu_HeaderTransition, null);
 
         MemoryCleaner.CleanMemory();
 
@@ -46,7 +46,7 @@ public class PushNotificationsPopupView : BaseView
         parameters.Add("pNPopupAnswer", "Accept");
 
         AnalyticsWrapper.SendEvent(eventName, parameters);
-        ViewManager.Instance.RemoveView((int)ViewsEnum.PushNote_PopupView, null);
+        ViewManager.Instance.RemoveView((int)ViewID.PushNotificationsPopupView, null);
     }
 
     public void UI_LaterButton()
@@ -57,7 +57,7 @@ public class PushNotificationsPopupView : BaseView
         parameters.Add("pNPopupAnswer", "Later");
 
         AnalyticsWrapper.SendEvent(eventName, parameters);
-        ViewManager.Instance.RemoveView((int)ViewsEnum.PushNote_PopupView, null);
+        ViewManager.Instance.RemoveView((int)ViewID.PushNotificationsPopupView, null);
     }
 
     public void UI_Close()
@@ -71,7 +71,7 @@ public class PushNotificationsPopupView : BaseView
         parameters.Add("pNPopupAnswer", "No");
 
         AnalyticsWrapper.SendEvent(eventName, parameters);
-        ViewManager.Instance.RemoveView((int)ViewsEnum.PushNote_PopupView, null);
+        ViewManager.Instance.RemoveView((int)ViewID.PushNotificationsPopupView, null);
     }
     #endregion
 }

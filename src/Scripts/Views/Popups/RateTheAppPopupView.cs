@@ -51,9 +51,9 @@ namespace Evrivik.RCTM.Views
         {
             MemoryCleaner.CleanMemory();
 
-            ViewManager.Instance.AddView((int)ViewsEnum.Menu_Background, null);
-            ViewManager.Instance.AddView((int)ViewsEnum.Menu_BackgroundTransition, null);
-            ViewManager.Instance.AddView((int)ViewsEnum.Menu_HeaderTransition, null);
+            ViewManager.Instance.AddView((int)ViewID.Menu_Background, null);
+            ViewManager.Instance.AddView((int)ViewID.Menu_BackgroundTransition, null);
+            ViewManager.Instance.AddView((int)ViewID.Menu_HeaderTransition, null);
 
             PlayerNotificationPopupManager.Instance.IsShowingRatePopup = false;
             base.TransitionOut(onOutComplete);
@@ -64,9 +64,9 @@ namespace Evrivik.RCTM.Views
         {
             if (!hasRated)
             {
-                if (!ViewManager.Instance.IsActiveView((int)ViewsEnum.ToastMessage))
+                if (!ViewManager.Instance.IsActiveView((int)ViewID.ToastMessage))
                 {
-                    ViewManager.Instance.AddView((int)ViewsEnum.ToastMessage, L10N.Localization.Instance.GetLocalizedString("popup__rating__error"));
+                    ViewManager.Instance.AddView((int)ViewID.ToastMessage, L10N.Localization.Instance.GetLocalizedString("popup__rating__error"));
                 }
                 
                 return;
@@ -127,7 +127,7 @@ namespace Evrivik.RCTM.Views
 
         public void UI_CloseView()
         {
-            ViewManager.Instance.RemoveView((int)ViewsEnum.RateTheApp_PopupView, null);
+            ViewManager.Instance.RemoveView((int)ViewID.RateTheAppPopupView, null);
         }
 
         public void UI_SelectStar(int index)

@@ -128,7 +128,7 @@ public class SendaGiftDialogView : BaseView
 
         base.TransitionIn(onInComplete);
 
-        ViewManager.Instance.UpdateView((int)ViewsEnum.MainHUD, MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIView);
+        ViewManager.Instance.UpdateView((int)ViewID.MainHUDView, MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIView);
 
         SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.MenuOpen, 1.0f);
     }
@@ -300,8 +300,8 @@ public class SendaGiftDialogView : BaseView
 
     public void UI_CloseView()
     {
-        ViewManager.Instance.RemoveView((int)ViewsEnum.SendAGiftDialog, null);
-        ViewManager.Instance.AddView((int)ViewsEnum.FriendFinder, null);
+        ViewManager.Instance.RemoveView((int)ViewID.SendaGiftDialogView, null);
+        ViewManager.Instance.AddView((int)ViewID.FriendFinder, null);
     }
 
     private void OnUserDataRetrieved(FriendInfo friendInfo)

@@ -144,7 +144,7 @@ public class DailyReward : MonoBehaviour
 				dialog.acceptButtonString = localization.GetLocalizedString("generic__yes");
 				dialog.acceptButtonCallback = PlayVideo;
 				dialog.closeButtonCallback = DismissedVideoAdPopup;
-				Copper.Module.ViewManagerSystem.ViewManager.Instance.AddView((int)View.DialogView, dialog);
+				Copper.Module.ViewManagerSystem.ViewManager.Instance.AddView((int)ViewID.GameDialogView, dialog);
 			}
 			else
 			{

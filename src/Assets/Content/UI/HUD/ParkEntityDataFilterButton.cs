@@ -48,7 +48,7 @@ public class ParkEntityDataFilterButton : MonoBehaviour
 		{
 			SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.TabSelect);
 		}
-		ViewManager.Instance.UpdateView((int)View.ParkEntitySelectionView, new object[] { ParkEntitySelectionView.SelectionViewUpdateType.SetFilter, this.filter });
+		ViewManager.Instance.UpdateView((int)ViewID.ParkEntitySelectionView, new object[] { ParkEntitySelectionView.SelectionViewUpdateType.SetFilter, this.filter });
 	}
 
 }

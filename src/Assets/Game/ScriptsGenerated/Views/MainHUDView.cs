@@ -168,7 +168,7 @@ namespace Evrivik.RCTM.Views
         public void UI_OpenSettings()
         {
             EventSystem.Dispatch<UIEvent>(UIEvent.MainHUDUIButtonPressed);
-            ViewManager.Instance.AddView((int)ViewManager.VIEW_ID.SETTINGS_MENU);
+            ViewManager.Instance.AddView((int)ViewID.SETTINGS_MENU);
         }
         public void UI_TerraformButton()
         {
@@ -205,13 +205,13 @@ namespace Evrivik.RCTM.Views
             gameDialog.title = "Push Note Test";
             gameDialog.closeButtonEnabled = false;
             gameDialog.acceptButtonString = "Ok";
-            ViewManager.Instance.AddView((int)ViewManager.VIEW_ID.DIALOG, gameDialog);
+            ViewManager.Instance.AddView((int)ViewID.GameDialogView, gameDialog);
         }
 
         public void UI_ShowFacebookFriends()
         {
             EventSystem.Dispatch<UIEvent>(UIEvent.MainHUDUIButtonPressed);
-            ViewManager.Instance.AddView((int)ViewManager.VIEW_ID.FACEBOOK_FRIENDS_VIEW);
+            ViewManager.Instance.AddView((int)ViewID.FACEBOOK_FRIENDS_VIEW);
         }
 
         public void UI_ToggleEditMode()
@@ -263,7 +263,7 @@ namespace Evrivik.RCTM.Views
         public void UI_OpenAchievements()
         {
             EventSystem.Dispatch<UIEvent>(UIEvent.MainHUDUIButtonPressed);
-            ViewManager.Instance.AddView((int)ViewManager.VIEW_ID.ACHIEVEMENTS_VIEW);
+            ViewManager.Instance.AddView((int)ViewID.AchievementsView);
         }
 
         public void Awake()
@@ -538,45 +538,45 @@ namespace Evrivik.RCTM.Views
         public static void ClearScreen()
         {
             // Close info panel.
-            if (ViewManager.Instance.IsActiveView((int)ViewManager.VIEW_ID.INFO_PANEL))
+            if (ViewManager.Instance.IsActiveView((int)ViewID.InfoPanelView))
             {
                 InfoPanelView.InfoPanelViewCommandStruct infoPanelViewCommandStruct = new InfoPanelView.InfoPanelViewCommandStruct();
                 infoPanelViewCommandStruct.command = InfoPanelView.INFO_PANEL_VIEW_COMMAND.CLOSE_VIEW;
-                ViewManager.Instance.UpdateView((int)ViewManager.VIEW_ID.INFO_PANEL, infoPanelViewCommandStruct);
+                ViewManager.Instance.UpdateView((int)ViewID.InfoPanelView, infoPanelViewCommandStruct);
             }
 
             // Close card details overlay.
-            if (ViewManager.Instance.IsActiveView((int)ViewManager.VIEW_ID.CARD_DETAILS_VIEW))
+            if (ViewManager.Instance.IsActiveView((int)ViewID.CARD_DETAILS_VIEW))
             {
-                ViewManager.Instance.RemoveView((int)ViewManager.VIEW_ID.CARD_DETAILS_VIEW);
+                ViewManager.Instance.RemoveView((int)ViewID.CARD_DETAILS_VIEW);
             }
 
             // Close card inventory view
-            if (ViewManager.Instance.IsActiveView((int)ViewManager.VIEW_ID.CARD_INVENTORY))
+            if (ViewManager.Instance.IsActiveView((int)ViewID.CARD_INVENTORY))
             {
-                ViewManager.Instance.RemoveView((int)ViewManager.VIEW_ID.CARD_INVENTORY);
+                ViewManager.Instance.RemoveView((int)ViewID.CARD_INVENTORY);
             }
 
             // Close settings view
-            if (ViewManager.Instance.IsActiveView((int)ViewManager.VIEW_ID.SETTINGS_MENU))
+            if (ViewManager.Instance.IsActiveView((int)ViewID.SETTINGS_MENU))
             {
-                ViewManager.Instance.RemoveView((int)ViewManager.VIEW_ID.SETTINGS_MENU);
+                ViewManager.Instance.RemoveView((int)ViewID.SETTINGS_MENU);
             }
 
             // Close facebook list view
-            if (ViewManager.Instance.IsActiveView((int)ViewManager.VIEW_ID.FACEBOOK_FRIENDS_VIEW))
+            if (ViewManager.Instance.IsActiveView((int)ViewID.FACEBOOK_FRIENDS_VIEW))
             {
-                ViewManager.Instance.RemoveView((int)ViewManager.VIEW_ID.FACEBOOK_FRIENDS_VIEW);
+                ViewManager.Instance.RemoveView((int)ViewID.FACEBOOK_FRIENDS_VIEW);
             }
 
             // Close mission bubble
             MissionBubble.CloseMissionBubble();
 
             // Open Default views
-            ViewManager.Instance.AddView((int)ViewManager.VIEW_ID.CAMPAIGN_STATUS);
-            ViewManager.Instance.AddView((int)ViewManager.VIEW_ID.WALLET_STATUS);
-            ViewManager.Instance.AddView((int)ViewManager.VIEW_ID.MAIN_HUD);
-            ViewManager.Instance.AddView((int)ViewManager.VIEW_ID.SHOP_PROMO_PANEL);
+            ViewManager.Instance.AddView((int)ViewID.CAMPAIGN_STATUS);
+            ViewManager.Instance.AddView((int)ViewID.WALLET_STATUS);
+            ViewManager.Instance.AddView((int)ViewID.MainHUDView);
+            ViewManager.Instance.AddView((int)ViewID.SHOP_PROMO_PANEL);
 
             EventSystem.Dispatch<GameStateEvent>(GameStateEvent.NormalGameState);
         }
@@ -963,7 +963,7 @@ namespace Evrivik.RCTM.Views
 			gameDialog.acceptButtonString = localizationInstance.GetLocalizedString("generic__yes");
 			gameDialog.acceptButtonCallback = QuitGame;
 			gameDialog.closeButtonEnabled = true;
-			ViewManager.Instance.AddView((int)ViewManager.VIEW_ID.DIALOG, gameDialog);
+			ViewManager.Instance.AddView((int)ViewID.GameDialogView, gameDialog);
         }
 
         private void QuitGame(System.Object data = null)

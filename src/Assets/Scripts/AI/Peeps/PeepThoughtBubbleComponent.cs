@@ -235,13 +235,13 @@ public class PeepThoughtBubbleComponent : MonoBehaviour
             
             PeepViewData peepViewData = new PeepViewData();
             peepViewData.peepComponent = thinkingPeep;
-            if(Copper.Module.ViewManagerSystem.ViewManager.Instance.IsActiveView((int)ViewName.PeepView))
+            if(Copper.Module.ViewManagerSystem.ViewManager.Instance.IsActiveView((int)ViewID.PeepView))
             {
-                Copper.Module.ViewManagerSystem.ViewManager.Instance.UpdateView((int)ViewName.PeepView, peepViewData);
+                Copper.Module.ViewManagerSystem.ViewManager.Instance.UpdateView((int)ViewID.PeepView, peepViewData);
             }
             else
             {
-                Copper.Module.ViewManagerSystem.ViewManager.Instance.AddView((int)ViewName.PeepView, peepViewData);
+                Copper.Module.ViewManagerSystem.ViewManager.Instance.AddView((int)ViewID.PeepView, peepViewData);
             }
             
             currentThoughtText = this;
@@ -317,7 +317,7 @@ public class PeepThoughtBubbleComponent : MonoBehaviour
 
         if(currentThoughtText == this)
         {
-            Copper.Module.ViewManagerSystem.ViewManager.Instance.RemoveView((int)ViewName.PeepView);
+            Copper.Module.ViewManagerSystem.ViewManager.Instance.RemoveView((int)ViewID.PeepView);
             
 			CoroutineRunner.RunCoroutine(OnTextDismissed(this));
             

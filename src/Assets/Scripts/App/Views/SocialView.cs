@@ -93,7 +93,7 @@ namespace Evrivik.RCTM.Views
 
             // views
             ViewManager m_vm = ViewManager.Instance;
-            m_vm.UpdateView(MainHUDView.ViewID, MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIView);
+            m_vm.UpdateView(ViewID.MainHUDView, MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIView);
 
             if (m_vm.IsActiveView((int)ViewID.HelpView))
                 m_vm.RemoveView((int)ViewID.HelpView, null);
@@ -397,7 +397,7 @@ namespace Evrivik.RCTM.Views
 
             // Close social
             m_vw.RemoveView((int)ViewID.SocialView);
-            m_vw.UpdateView(MainHUDView.ViewID, MainHUDView.UpdateViewCommand.ChangeToFullView);
+            m_vw.UpdateView(ViewID.MainHUDView, MainHUDView.UpdateViewCommand.ChangeToFullView);
 
             // Open the buttons manager 
             m_vw.AddView((int)ViewID.BuildMenuView);

@@ -98,7 +98,7 @@ public class MarketingCampaignButton : MonoBehaviour, IEventObserver
 
         if(MarketingCampaignsManager.Instance.CurrentMarketingState == MarketingCampaignState.None)
         {
-            ViewManager.Instance.AddView(ViewManager.ViewTypes.MarketingCampaignsList);
+            ViewManager.Instance.AddView(ViewID.MarketingCampaignsView);
         }
         else
         {

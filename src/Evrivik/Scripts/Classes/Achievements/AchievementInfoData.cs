@@ -178,7 +178,7 @@ public class AchievementInfoData : MonoBehaviour
             if (tierNumber > 1)
             {
                 startingPack.OpenPack();
-                ViewManager.Instance.AddView(AchievementView.ViewId, startingPack);
+                ViewManager.Instance.AddView(ViewID.AchievementsView, startingPack);
             }
             else
             {
@@ -199,7 +199,7 @@ public class AchievementInfoData : MonoBehaviour
     {
         CelebrationManager.celebrationFXManager.PlayAchievementVFX(new GameObject[] { ticketsVFX, additionalCanvasVFX });
         Wallet.Instance.AddHardCurrency(ticketReward);
-        var mainHudView = ViewManager.Instance.GetStayAliveView<MainHUDView>(MainHUDView.ViewId);
+        var mainHudView = ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewID.MainHUDView);
         if (mainHudView)
             mainHudView.StartRefreshLerpHardCurrency(lastHardCurrency, lastHardCurrency + ticketReward);
         

@@ -367,7 +367,7 @@ public class ChallengeManager
             isVerified = false;
             RefreshUI();
 
-            if (ViewManager.Instance.IsActiveView(ViewManager.HASH_CODE_BUILDER_VIEW_COASTER))
+            if (ViewManager.Instance.IsActiveView(ViewID.CoasterBuildingView))
             {
                 CoasterBuildingView cbv = UnityEngine.Object.FindObjectOfType<CoasterBuildingView>();
                 if (cbv != null)
@@ -415,7 +415,7 @@ public class ChallengeManager
                 SaveChallenge();
                 RefreshUI();
 
-                if (ViewManager.Instance.IsActiveView(ViewManager.HASH_CODE_BUILDER_VIEW_COASTER))
+                if (ViewManager.Instance.IsActiveView(ViewID.CoasterBuildingView))
                 {
                     CoasterBuildingView cbv = UnityEngine.Object.FindObjectOfType<CoasterBuildingView>();
                     if (cbv != null)

@@ -48,7 +48,7 @@ namespace Evrivik.RCTM.Views
                 yield return null;
             }
 
-            ViewManager.Instance.AddView((int) ViewType.MAIN_MENU_VIEW);
+            ViewManager.Instance.AddView((int) ViewID.MainMenu);
 
             // Start the game by opening the park:
             ParkManager.OpenPark();

@@ -1095,7 +1095,7 @@ public class ParkEntity : IEventObserver
     {
         // Will only hide markers based on which screen is currently rendered. 
         // No UI view === render in loading screen == in scene restaurant. IMPORTANT, note that this is a very rare situation!
-        bool markerIsBehind = !Copper.Module.ViewManagerSystem.ViewManager.Instance.IsActiveView(ViewIndex.NO_VIEW);
+        bool markerIsBehind = !Copper.Module.ViewManagerSystem.ViewManager.Instance.IsActiveView(ViewID.NO_VIEW);
         ParkEntitiesIconMarkerManager.Instance.HideParkEntityIconMarker(this, markerIsBehind);
     }
 

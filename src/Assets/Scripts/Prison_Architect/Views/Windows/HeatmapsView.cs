@@ -98,7 +98,7 @@ public class HeatmapsView : BaseView, IEventObserver {
     public override void TransitionIn(ViewTransitionComplete onInComplete) {
         OnBackButtonPressed = UI_CloseButton;
 
-        ViewManager.Instance.RemoveView((int)MenuViewID.Menu, null, false);
+        ViewManager.Instance.RemoveView((int)ViewID.MainMenu, null, false);
 
         EventSystem.Register(this, eventsToListen);
         SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.MenuOpen, 1.0f);
@@ -341,7 +341,7 @@ public class HeatmapsView : BaseView, IEventObserver {
             CoroutineRunner.StopCoroutine(heatmapLoadingCoroutine);
             heatmapLoadingCoroutine = null;
         }
-        ViewManager.Instance.AddView((int)MenuViewID.EmptyOverlayWindow, null);
+        ViewManager.Instance.AddView((int)ViewID.EmptyOverlayWindow, null);
 
         // Begin the effects to add to the park
         heatmapLoadingCoroutine = TintParkEntitiesAndEntrance(currentHeatmap);
@@ -349,9 +349,9 @@ public class HeatmapsView : BaseView, IEventObserver {
     }
 
     public void UI_CloseButton() {
-        ViewManager.Instance.RemoveView((int)MenuViewID.HeatmapsMenu);
+        ViewManager.Instance.RemoveView((int)ViewID.HeatmapsView);
         EventSystem.Dispatch<GameStateEvent>(GameStateEvent.NormalGameState);
-        ViewManager.Instance.AddView((int)MenuViewID.Menu, null);
+        ViewManager.Instance.AddView((int)ViewID.MainMenu, null);
 
         if (inDebugSimMode) {
             debugSim.UI_FinishButtonPressed();
@@ -632,7 +632,7 @@ public class HeatmapsView : BaseView, IEventObserver {
         }
         
         // Once we finish, hide the empty overlay and re-enable interaction
-        ViewManager.Instance.RemoveView((int)MenuViewID.EmptyOverlayWindow);
+        ViewManager.Instance.RemoveView((int)ViewID.EmptyOverlayWindow);
 
         heatmapLoadingCoroutine = null;
         ViewGainedFocus();

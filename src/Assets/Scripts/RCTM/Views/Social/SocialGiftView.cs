@@ -66,7 +66,7 @@ public class SocialGiftView : BaseView
     {
         base.TransitionIn(onInComplete);
         MemoryCleaner.CleanMemory();
-        ViewManager.Instance.UpdateView(Copper.Utils.StringHasher.AdHocHash(MainHUDView.name), MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIWithoutShopButtonsView);
+        ViewManager.Instance.UpdateView(Copper.Utils.StringHasher.AdHocHash(nameof(MainHUDView)), MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIWithoutShopButtonsView);
 
         SoundManager.Instance.PlaySoundFX (SoundManager.Instance.SoundBank.MenuOpen);
     }
@@ -115,18 +115,18 @@ public class SocialGiftView : BaseView
     #region View Managment
     public static void CloseGiftView()
     {
-        ViewManager.Instance.RemoveView(ViewNames.SocialGifts, null, false);
+        ViewManager.Instance.RemoveView(ViewID.SocialGiftView, null, false);
         if (AnnouncementManager.Instance.HasAnnouncementToShow())
         {
-            ViewManager.Instance.AddView(ViewNames.Announcement);
+            ViewManager.Instance.AddView(ViewID.AnnouncementView);
         }
         else if (LeaderboardsManager.Instance.ShouldShowNewRankPopup())
         {
-            ViewManager.Instance.AddView(ViewNames.NewRankPopup, LeaderboardsManager.Instance.NewRankData);
+            ViewManager.Instance.AddView(ViewID.NewRankPopupView, LeaderboardsManager.Instance.NewRankData);
         }
         else if (SocialPlatformsManager.Instance.ShouldShowTitleNews())
         {
-            ViewManager.Instance.AddView(ViewNames.TitleNews, SocialPlatformsManager.Instance.TitleNews);
+            ViewManager.Instance.AddView(ViewID.PlayfabNewsPopupView, SocialPlatformsManager.Instance.TitleNews);
         }
         else
         {
@@ -295,6 +295,6 @@ public class SocialGiftView : BaseView
         SocialGiftUpdateViewData commandData;
         commandData.command = SocialGiftUpdateViewCommand.OnGiftReceivedCelebrationOver;
         commandData.data = giftData;
-        ViewManager.Instance.UpdateView(ViewNames.SocialGifts, commandData);
+        ViewManager.Instance.UpdateView(ViewID.SocialGiftView, commandData);
     }
 }

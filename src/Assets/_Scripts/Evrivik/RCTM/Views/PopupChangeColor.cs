@@ -186,12 +186,12 @@ namespace Evrivik.RCTM.Views
 
         public static void OpenView(ParkEntity entity)
         {
-            ViewManager.Instance.AddView(ViewIndex.View__PopupChangeColor, entity);
+            ViewManager.Instance.AddView(ViewID.ChangeColorView, entity);
         }
 
         public static void CloseView()
         {
-            ViewManager.Instance.RemoveView(ViewIndex.View__PopupChangeColor, null);
+            ViewManager.Instance.RemoveView(ViewID.ChangeColorView, null);
         }
 
         #endregion

@@ -115,7 +115,7 @@ namespace Evrivik.RCTM.Views
             {
                 SocialPlatformsManager.Instance.TakeServerSaveGameOnFacebookConnected();
             }
-            ViewManager.Instance.RemoveView(ViewIndex.View__Popup_ChooseSaveGame, null);
+            ViewManager.Instance.RemoveView(ViewID.ChooseSaveGamePopupView, null);
         }
 
         public void UI_TakeLocalSave()
@@ -123,7 +123,7 @@ namespace Evrivik.RCTM.Views
             if (SocialPlatformsManager.Instance.IsInLoadingScreen && this.IsGamingNetworkPopup)
             {
                 SocialPlatformsManager.Instance.TakeLocalSaveGameOnFacebookConnected(isLogging: true);
-                ViewManager.Instance.RemoveView(ViewIndex.View__Popup_ChooseSaveGame, null);
+                ViewManager.Instance.RemoveView(ViewID.ChooseSaveGamePopupView, null);
             }
             else
             {
@@ -147,10 +147,10 @@ namespace Evrivik.RCTM.Views
             MemoryCleaner.CleanMemory();
 
             var ins = ViewManager.Instance;
-            ins.RemoveView(ViewIndex.View__Popup_ChooseSaveGame, null);
-            ins.AddView(ViewIndex.View__TopMenu, null);
-            ins.AddView(ViewIndex.View__BottomMenu, null);
-            ins.AddView(ViewIndex.View__Quests, null);
+            ins.RemoveView(ViewID.ChooseSaveGamePopupView, null);
+            ins.AddView(ViewID.View__TopMenu, null);
+            ins.AddView(ViewID.View__BottomMenu, null);
+            ins.AddView(ViewID.View__Quests, null);
         }
 
         #endregion
@@ -181,14 +181,14 @@ namespace Evrivik.RCTM.Views
 
                 if (value == false)
                 {
-                    if (ViewManager.Instance.IsActiveView(ViewIndex.View__Popup__FacebookConnect) == true)
+                    if (ViewManager.Instance.IsActiveView(ViewID.ConnectToFacebookPopupView) == true)
                     {
-                        ViewManager.Instance.RemoveView(ViewIndex.View__Popup__FacebookConnect, null);
+                        ViewManager.Instance.RemoveView(ViewID.ConnectToFacebookPopupView, null);
                     }
 
-                    if (ViewManager.Instance.IsActiveView(ViewIndex.View__StartPlaying) == true)
+                    if (ViewManager.Instance.IsActiveView(ViewID.View__StartPlaying) == true)
                     {
-                        ViewManager.Instance.RemoveView(ViewIndex.View__StartPlaying, null);
+                        ViewManager.Instance.RemoveView(ViewID.View__StartPlaying, null);
                     }
                 }
             }

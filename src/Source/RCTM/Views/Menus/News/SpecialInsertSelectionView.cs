@@ -442,24 +442,24 @@ namespace Evrivik.RCTM.Views
             commandStruct.viewCardType = viewCardType;
             commandStruct.coasterBrick = coasterBrick;
 
-            ViewManager.Instance.AddView((int)ViewType.COASTER_SPECIAL_INSERT_SELECTION_VIEW, commandStruct);
+            ViewManager.Instance.AddView((int)ViewID.SpecialInsertSelectionView, commandStruct);
         }
 
         public static void RefreshView()
         {
-            if (ViewManager.Instance.IsActiveView((int)ViewType.COASTER_SPECIAL_INSERT_SELECTION_VIEW))
+            if (ViewManager.Instance.IsActiveView((int)ViewID.SpecialInsertSelectionView))
             {
                 CoasterCardSelectionViewCommandStruct commandStruct = new CoasterCardSelectionViewCommandStruct();
                 commandStruct.viewCommand = ViewCommand.REFRESH_VIEW;
 
-                ViewManager.Instance.UpdateView((int)ViewType.COASTER_SPECIAL_INSERT_SELECTION_VIEW, commandStruct);
+                ViewManager.Instance.UpdateView((int)ViewID.SpecialInsertSelectionView, commandStruct);
             }
         }
 
         public static void CloseView()
         {
-            if (ViewManager.Instance.IsActiveView((int)ViewType.COASTER_SPECIAL_INSERT_SELECTION_VIEW))
-                ViewManager.Instance.RemoveView((int)ViewType.COASTER_SPECIAL_INSERT_SELECTION_VIEW);
+            if (ViewManager.Instance.IsActiveView((int)ViewID.SpecialInsertSelectionView))
+                ViewManager.Instance.RemoveView((int)ViewID.SpecialInsertSelectionView);
 
             CoasterBuildingView.OpenButtonsPanel();
             CoasterBuildingView.OpenSuggestedActionText();

@@ -335,7 +335,7 @@ namespace Evrivik.RCTM.Social
 				return;
 			}
 
-			ViewManager.Instance.AddView(EventViewID.LoadingView, null);
+			ViewManager.Instance.AddView(ViewID.InterstitialLoadingView, null);
 
 			var request = new GetLeaderboardRequest { StatisticName = statisticName, MaxResultsCount = NumberOfRequestedEntries };
 			try

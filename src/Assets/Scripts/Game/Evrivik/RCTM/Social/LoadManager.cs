@@ -21,7 +21,7 @@ namespace Evrivik.RCTM.Social
 		/// </summary>
 		public void	Start()
 		{			
-			ViewManager.Instance.AddView(EventViewID.LoadingView, null);
+			ViewManager.Instance.AddView(ViewID.InterstitialLoadingView, null);
 
 			ParkManager.OpenPark();
 		}

@@ -113,7 +113,7 @@ public class GiftFriendData : MonoBehaviour
 
         CelebrationManager.celebrationFXManager.PlayGiftVFX (itemID, this, coinsVFX);
 
-        MainHUDView mainHUDView = ViewManager.Instance.GetStayAliveView<MainHUDView> (ViewConstants.HUD_ID);
+        MainHUDView mainHUDView = ViewManager.Instance.GetStayAliveView<MainHUDView> (ViewID.MainHUDView);
 
         if (mainHUDView)
         {
@@ -131,7 +131,7 @@ public class GiftFriendData : MonoBehaviour
 
         CelebrationManager.celebrationFXManager.PlayGiftVFX (itemID, this, ticketsVFX);
 
-        MainHUDView mainHUDView = ViewManager.Instance.GetStayAliveView<MainHUDView> (ViewConstants.HUD_ID);
+        MainHUDView mainHUDView = ViewManager.Instance.GetStayAliveView<MainHUDView> (ViewID.MainHUDView);
 
         if (mainHUDView)
         {

@@ -94,8 +94,8 @@ namespace Evrivik.RCTM.IAP
 			} 
 			else
 			{
-				if(ViewManager.Instance.IsActiveView(ViewConstants.PURCHASE_VIEW_ID))
-					ViewManager.Instance.RemoveView(ViewConstants.PURCHASE_VIEW_ID);
+				if(ViewManager.Instance.IsActiveView(ViewID.PurchaseView))
+					ViewManager.Instance.RemoveView(ViewID.PurchaseView);
 
                 if ((result.IOS_PurchaseInfo != null &&
 					result.IOS_PurchaseInfo.TransactionErrorCode == SA.IOSNative.StoreKit.TransactionErrorCode.PAYMENT_CANCELLED) ||
@@ -117,7 +117,7 @@ namespace Evrivik.RCTM.IAP
 				confirmDialogData.closeButtonCallbackData = result;
 				confirmDialogData.closeButtonEnabled = true;
 				
-				ViewManager.Instance.AddView (ViewConstants.GAME_DIALOG_VIEW_ID, confirmDialogData);
+				ViewManager.Instance.AddView (ViewID.GameDialogView, confirmDialogData);
 
 				shopView.ViewLostFocus();
 			}

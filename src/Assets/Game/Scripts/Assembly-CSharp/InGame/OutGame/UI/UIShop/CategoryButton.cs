@@ -110,7 +110,7 @@ public class CategoryButton : MonoBehaviour {
 	{
 		if (selectionView != null && buildMenuCategory != null) 
 		{
-			ViewManager.Instance.UpdateView ((int)ViewID.PARK_ENTITY_SELECTION, 
+			ViewManager.Instance.UpdateView ((int)ViewID.ParkEntitySelectionView, 
 				new object[] { ParkEntitySelectionView.SelectionViewUpdateType.SetSubFilter, 
 				buildMenuCategory.subFilter });
 

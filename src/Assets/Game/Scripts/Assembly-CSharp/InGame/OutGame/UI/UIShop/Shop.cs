@@ -326,15 +326,15 @@ public class Shop
     {
         MainHUDView.ClearScreen();
         ViewManager viewManager = ViewManager.Instance;
-        viewManager.UpdateView((int)ViewID.MAIN_HUD, MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIView);
+        viewManager.UpdateView((int)ViewID.MainHUDView, MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIView);
         viewManager.RemoveView((int)ViewID.MAIN_HUD_ICON_GROUP);
-        viewManager.AddView((int)ViewID.SHOP, defaultCategory);
+        viewManager.AddView((int)ViewID.ShopView, defaultCategory);
         EventSystem.Dispatch(GameStateEvent.CleanUIGameState);
     }
     public void CloseShopUi()
     {
         ViewManager viewManager = ViewManager.Instance;
-        viewManager.RemoveView((int)ViewID.SHOP);
+        viewManager.RemoveView((int)ViewID.ShopView);
         viewManager.AddView((int)ViewID.INFO_ARCHITECTURE);
         viewManager.AddView((int)ViewID.MAIN_HUD_ICON_GROUP);
         viewManager.AddView((int)ViewID.MAIN_HUD_BUILD);

@@ -98,7 +98,7 @@ namespace Evrivik.RCTM.Views
 		{
 			if (!isMovingEntity)
 			{
-				ViewManager.Instance.GetStayAliveView<MainHUDView>(StayAliveViewID.PARKVIEW).ViewGainedFocus();
+				ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewID.MainHUDView).ViewGainedFocus();
 			}
 			SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.PopupClose);
 			Dispose();

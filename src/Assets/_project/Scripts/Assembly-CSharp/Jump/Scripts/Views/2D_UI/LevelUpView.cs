@@ -72,13 +72,13 @@ namespace Evrivik.RCTM.Views
 
 		public void CloseButtonUi()
 		{
-			ViewManager.Instance.RemoveView(ViewID.SCREEN_LEVEL_UP);
+			ViewManager.Instance.RemoveView(ViewID.LevelUpView);
 			SoundManager.Instance.StopLoopingSoundFX();
 		}
 
 		public override void TransitionIn(ViewTransitionComplete onInComplete)
 		{
-			ViewManager.Instance.GetStayAliveView<MainHUDView>(StayAliveViewID.PARKVIEW).ViewLostFocus();
+			ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewID.MainHUDView).ViewLostFocus();
 			OnBackButtonPressed = CloseButtonUi;
 			SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.PopupOpen);
 			base.TransitionIn(onInComplete);
@@ -87,7 +87,7 @@ namespace Evrivik.RCTM.Views
 		public override void TransitionOut(ViewTransitionComplete onOutComplete)
 		{
 			MemoryCleaner.CleanMemory();
-			ViewManager.Instance.GetStayAliveView<MainHUDView>(StayAliveViewID.PARKVIEW).ViewGainedFocus();
+			ViewManager.Instance.GetStayAliveView<MainHUDView>(ViewID.MainHUDView).ViewGainedFocus();
 			SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.PopupClose);
 			base.TransitionOut(onOutComplete);
 		}
