@@ -1,6 +1,5 @@
 using Copper.Module.ViewManagerSystem;
 using DG.Tweening;
-using InputSystem;
 using Evrivik.RCTM;
 using Evrivik.RCTM.MemoryManagement;
 using Evrivik.RCTM.Player;

@@ -1,6 +1,5 @@
 using Copper.Module.ViewManagerSystem;
 using DG.Tweening;
-using InputSystem;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.L10N;

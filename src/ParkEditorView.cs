@@ -8,7 +8,6 @@ using Evrivik.RCTM.ParkEditor;
 using Evrivik.RCTM.Sound;
 using UnityEngine;
 using UnityEngine.UI;
-using InputSystem;
 
 namespace Evrivik.RCTM.Views
 {

@@ -7,7 +7,6 @@ using Evrivik.RCTM.DeLorean;
 using Evrivik.RCTM.Sound;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.Player;
-using Evrivik.RCTM.Settings;
 using Copper.Utils;
 using Evrivik.RCTM.Helpers;
 using Copper.Module.ViewManagerSystem;

@@ -2,7 +2,6 @@ using Copper.Module.ViewManagerSystem;
 using Copper.Utils;
 using Evrivik.RCTM;
 using Evrivik.RCTM.Achievements;
-using Evrivik.RCTM.Analytics;
 using Evrivik.RCTM.Cardulum;
 using Evrivik.RCTM.Engine.Inventory;
 using Evrivik.RCTM.Engine.Spawner;

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: Application. The data folder is $PERSISTENT_DATA_PATH, else player-data under the
-// current directory; the platform is LinuxPlayer; OpenURL only logs the address.
+// current directory; the platform is LinuxPlayer; the network counts as reachable (the backend stand-in answers
+// locally); OpenURL only logs the address.
 using System;
 using System.IO;
 using UnityStandIn;
@@ -7,6 +8,8 @@ using UnityStandIn;
 namespace UnityEngine
 {
     public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
+
+    public enum NetworkReachability { NotReachable = 0, ReachableViaCarrierDataNetwork = 1, ReachableViaLocalAreaNetwork = 2 }
 
     public enum SystemLanguage { Dutch = 6, English = 10, French = 14, German = 15, Italian = 21, Portuguese = 28, Russian = 30, Spanish = 34, Unknown = 42 }
 
@@ -24,6 +27,8 @@ namespace UnityEngine
         }
 
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
+
+        public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
 
         public static bool isEditor { get { return false; } }
 

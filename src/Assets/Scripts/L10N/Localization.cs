@@ -138,7 +138,7 @@ namespace Evrivik.RCTM.L10N
                         deviceLanguage = Language.Spanish;
                         break;
                     }
-                    case SystemLanguage.PortugueseBrazil:
+                    case SystemLanguage.Portuguese:
                     {
                         deviceLanguage = Language.PortugueseBR;
                         break;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using Evrivik.RCTM.InputSystem;
 
 namespace Evrivik.RCTM.Views {
     public class CoasterNodeWidgets : MonoBehaviour {

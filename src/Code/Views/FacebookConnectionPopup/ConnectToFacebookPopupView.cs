@@ -7,7 +7,6 @@ using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Social;
 using Evrivik.RCTM.Analytic;
 using Evrivik.RCTM.MemoryManagement;
-using Evrivik.RCTM.InputSystem;
 
 namespace Evrivik.RCTM.Views
 {

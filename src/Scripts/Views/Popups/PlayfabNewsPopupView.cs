@@ -6,7 +6,6 @@ using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.Social;
 using Evrivik.RCTM.Utils;
 using Evrivik.RCTM.MemoryManagement;
-using InputSystem;
 
 namespace Evrivik.RCTM.Views
 {

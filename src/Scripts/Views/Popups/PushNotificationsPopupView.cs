@@ -6,7 +6,6 @@ using Evrivik.RCTM.Analytic;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Views;
 using Evrivik.RCTM.MemoryManagement;
-using InputSystem;
 using Evrivik.RCTM.Events;
 
 public class PushNotificationsPopupView : BaseView

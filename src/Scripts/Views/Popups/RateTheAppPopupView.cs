@@ -9,9 +9,7 @@ using Evrivik.RCTM.Helpers;
 using Evrivik.RCTM.MemoryManagement;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GeneratedEnums;
-using Evrivik.RCTM.Analytics;
 using System;
-using InputSystem;
 
 namespace Evrivik.RCTM.Views
 {

@@ -5,14 +5,12 @@ using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Social;
 using UnityEngine.UI;
 using System;
-using InputSystem;
 using Evrivik.RCTM.Player;
 using System.Collections.Generic;
 using Evrivik.RCTM.Analytic;
 using Evrivik.RCTM.Sound;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.DeLorean;
-using Evrivik.RCTM.Analytics;
 using Evrivik.RCTM.Views;
 
 public class SendaGiftDialogView : BaseView

@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class LocalizationData
+{
+	public string strId;
+	public string strValue;
+}

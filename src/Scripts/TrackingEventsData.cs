@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class TrackingEventsData
+{
+	public string eventName;
+	public bool eventActive;
+}
