@@ -40,7 +40,7 @@ public class NotificationsManager : IEventObserver {
 		if (gameEvent is ApplicationStateEvent) {
 			ApplicationStateEvent command = (ApplicationStateEvent)gameEvent;
 			switch (command) {
-				case ApplicationStateEvent.AppResumed:
+				case ApplicationStateEvent.ApplicationResumed:
 					ResetBadgeCount();
 					break;
 			}

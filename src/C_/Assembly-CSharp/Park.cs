@@ -610,14 +610,14 @@ public class Park : MonoBehaviour, IEventObserver
     {
         if (gameEvent is NatureEvents)
         {
-            if ((NatureEvents)(object)gameEvent == NatureEvents.NightTimeEntered)
+            if ((NatureEvents)(object)gameEvent == NatureEvents.DayNightTimeChanged)
             {
                 CoroutineRunner.RunCoroutine(SetParkEntranceNightLighsState());
             }
         }
         else if (gameEvent is LocalizationEvent)
         {
-            if ((LocalizationEvent)(object)gameEvent == LocalizationEvent.Localize)
+            if ((LocalizationEvent)(object)gameEvent == LocalizationEvent.LanguageChanged)
             {
                 CoroutineRunner.RunCoroutine(LocalizeParkEntitiesNames());
             }
@@ -652,7 +652,7 @@ public class Park : MonoBehaviour, IEventObserver
                     break;
             }
         }
-        else if (gameEvent is TutorialEvent && (TutorialEvent)(object)gameEvent == TutorialEvent.TutorialCompleted)
+        else if (gameEvent is TutorialEvent && (TutorialEvent)(object)gameEvent == TutorialEvent.Tutorial)
         {
             object obj = data;
             string text = obj as string;

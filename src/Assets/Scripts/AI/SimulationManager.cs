@@ -1227,7 +1227,7 @@ namespace Evrivik.RCTM.AI
 
 				switch (gameStateEvent)
 				{
-					case GameStateEvent.ParkLoaded:
+					case GameStateEvent.ParkEntered:
 						if (shouldStartSimulationOnParkLoad)
 						{
 							CoroutineRunner.RunCoroutine(StartSimulationProcess());

@@ -1,4 +1,3 @@
-using Evrivik.RCTM.Cardulum;
 using Evrivik.RCTM.Tutorial;
 
 namespace Evrivik.RCTM.GeneratedEnums {
@@ -22,7 +21,31 @@ namespace Evrivik.RCTM.GeneratedEnums {
 		CloneCard,
 		ItemsPlaced,
 		PrintCard,
-		BreakDown
+		BreakDown,
+		SpendCoins,
+		GatherCoins,
+		PeepBubble,
+		CarHonk,
+		PeepCount,
+		PeepSatisfaction,
+		EveryCoasterType,
+		EveryJuniorRides,
+		EveryFamilyRides,
+		EveryThrillRides,
+		EveryItems,
+		BathroomsCount,
+		InfoBoothCount,
+		MechanicalCount,
+		DecoValue,
+		EveryFoodType,
+		BadPeepSatisfaction,
+		CoasterIntensity,
+		CoasterExcitement,
+		CoasterNausea,
+		PerfectCoaster,
+		CoasterLength,
+		CoasterHeight,
+		CoasterSpeed,
 	}
 	
 	
@@ -46,6 +69,18 @@ namespace Evrivik.RCTM.GeneratedEnums {
 	}
 
 
+	public enum CardFamilyEnum {
+	}
+	
+	public enum CardRarityEnum {
+		None,
+		Common,
+		Rare,
+		Epic,
+		Legendary,
+		Special,
+	}
+	
 	public enum CardTypeEnum 
 	{
 		Ride,
@@ -63,6 +98,18 @@ namespace Evrivik.RCTM.GeneratedEnums {
 		Courtyard,
 		Lot,
 		Ground,
+		BaseSet,
+		Blueprint,
+		BYO,
+		Color,
+		FlatRide,
+		Resto,
+		Shop,
+		SpecialInsert,
+		TrackModifier,
+		Train,
+		Utilities,
+		None,
 	}
 	
 	public enum CariocaAppAnalyticsEventsEnum {
@@ -119,6 +166,25 @@ namespace Evrivik.RCTM.GeneratedEnums {
 		OfflinePlay	
 	}
 	
+	public enum ChoiceWeightTypeEnum {
+		Ipref,
+		Level,
+		PriceRatio,
+		Recent,
+	}
+	
+	public enum CoasterTypeEnum {
+		None,
+		Accelerator,
+		Color,
+		Dive,
+		Hyper,
+		Inverted,
+		Metallic,
+		Winged,
+		Wooden,
+	}
+	
 	public enum CollectableTypes {
 		None,
 		Money,
@@ -131,8 +197,24 @@ namespace Evrivik.RCTM.GeneratedEnums {
 		GemsAndMoney,
 	}
 	
+	public enum CurrencyTypeEnum {
+		None,
+		Coin,
+		Ticket,
+		Dollar,
+	}
+	
+	public enum DifficultyEnum {
+	}
+	
 	public enum EntrancePriceBonusTypeEnum {
 		None,
+		VeryCheap,
+		Cheap,
+		GoodValue,
+		Expensive,
+		VeryExpensive,
+		TooExpensive,
 		GoodPrice,
 		HardEntrance,
 		FreeEntry,
@@ -154,6 +236,16 @@ namespace Evrivik.RCTM.GeneratedEnums {
 		Lose,
 	}
 	
+	public enum FoodTypeEnum {
+		None,
+		Asian,
+		FastFood,
+		Healthy,
+		Italian,
+		Mexican,
+		Sweets,
+	}
+	
 	public enum MarkerDetection {
 		None,
 		Plane,
@@ -164,6 +256,74 @@ namespace Evrivik.RCTM.GeneratedEnums {
 	}
 
 
+	public enum MissionActionEnum {
+		Place,
+		Upgrade,
+		AcquireCard,
+		CollectBuilding,
+		FixRide,
+		ConnectPath,
+		OpenPack,
+		Reach,
+		Expand,
+		Send,
+		Tap,
+	}
+	
+	public enum MissionGoalEnum {
+		Any,
+		Specific,
+		Common,
+		Rare,
+		Epic,
+		Legendary,
+		Blueprint,
+		BYO,
+		FlatRide,
+		Prop,
+		Resto,
+		Shop,
+		SpecialInsert,
+		Station,
+		Train,
+		Utilities,
+		BaseSet,
+		Color,
+		Decoration,
+		Revenue,
+		PeepLoad,
+		Satisfaction,
+		Influence,
+		ParkValue,
+		PeepCount,
+		PlayerLevel,
+		RideCount,
+		PeepSatisfaction,
+		Coins,
+		Friend,
+		ThoughtBubble,
+	}
+	
+	public enum MissionTypeEnum {
+		Tutorial,
+	}
+	
+	public enum PackTypeEnum {
+		Reward,
+		Tutorial,
+		Daily,
+	}
+	
+	public enum PeepAgeProfileTypeEnum {
+		None,
+		KidLow,
+		KidMedium,
+		TeenHigh,
+		TeenVeryHigh,
+		AdultMedium,
+		AdultHigh,
+	}
+	
 	public enum PeepMeterEnum {
 		Meter1_0,
 		Meter2_0,
@@ -189,6 +349,14 @@ namespace Evrivik.RCTM.GeneratedEnums {
 		Rotation90,
 		Rotation180,
 		Rotation270,
+	}
+	
+	public enum ShopCategoryEnum {
+		None,
+		Coins,
+		Tickets,
+		CardsPack,
+		Bundle,
 	}
 	
 	public enum SkinAndWallTypeEnum {
@@ -266,5 +434,12 @@ namespace Evrivik.RCTM.GeneratedEnums {
 		ChallengeTutorial,
 		[LinkedTutorialPopups("StationOverviewExplanation")]
 		StationOverviewExplanation,
+	}
+	
+	public enum UtilityTypeEnum {
+		None,
+		Toilet,
+		Maintenance,
+		Info,
 	}
 }

@@ -368,7 +368,7 @@ public class PathPropManager : IEventObserver
         if (!(gameEvent is NatureEvents)) return;
         switch ((NatureEvents)gameEvent)
         {
-            case NatureEvents.TimeToFireLightsUpdate:
+            case NatureEvents.DayNightTimeChanged:
                 CoroutineRunner.RunCoroutine(SetPropLightsStateAsync());
                 break;
         }

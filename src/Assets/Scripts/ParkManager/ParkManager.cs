@@ -312,7 +312,7 @@ public class ParkManager : IEventObserver
 		{
 			switch ((GameStateEvent)gameEvent)
 			{
-				case GameStateEvent.RequestNewPark:
+				case GameStateEvent.ShouldReloadPark:
 					ReloadPark();
 					break;
             }

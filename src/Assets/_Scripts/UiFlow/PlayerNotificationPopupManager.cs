@@ -127,7 +127,7 @@ public class PlayerNotificationPopupManager : IEventObserver
 			// so we had to add this check first.
 			if (gameEvent.As<GameStateEvent>() != GameStateEvent.NormalResumed)
 			{
-				CelebrationManager.IsInNormalGameState = gameEvent.As<GameStateEvent>() == GameStateEvent.NormalStarted;
+				CelebrationManager.IsInNormalGameState = gameEvent.As<GameStateEvent>() == GameStateEvent.NormalGameState;
 			}
 		}
 

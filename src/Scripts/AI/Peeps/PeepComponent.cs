@@ -376,7 +376,7 @@ namespace Evrivik.RCTM.AI.Peeps
 		
 		public void HandleEvent(System.IComparable gameEvent, object data)
 		{
-			if (gameEvent is GameStateEvent && (GameStateEvent) gameEvent == GameStateEvent.Exit)
+			if (gameEvent is GameStateEvent && (GameStateEvent) gameEvent == GameStateEvent.ParkExited)
 			{
 				Destroy(gameObject);
 			}

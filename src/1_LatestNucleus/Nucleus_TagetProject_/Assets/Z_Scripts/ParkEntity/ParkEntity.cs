@@ -1258,7 +1258,7 @@ public class ParkEntity : IEventObserver
         {
             switch ((NatureEvents)gameEvent)
             {
-                case NatureEvents.ENVIRONMENT_CHANGED:
+                case NatureEvents.DayNightTimeChanged:
                     if (gameObject != null)
                         CoroutineRunner.RunCoroutine(gameObject.GetComponent<ParkEntityComponent>().SetNightLightsState());
 

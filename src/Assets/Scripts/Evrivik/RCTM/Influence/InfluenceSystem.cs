@@ -517,7 +517,7 @@ namespace Evrivik.RCTM.Influence
 
                 switch ((InfluenceSystemEvent)gameEvent)
                 {
-                    case InfluenceSystemEvent.UpdateInfluenceData:
+                    case InfluenceSystemEvent.EntityConnectionToEntranceChangedStatus:
                         this.UpdateInfluenceData(eventCommandData.parkEntity);
                         break;
                     default:

@@ -184,12 +184,12 @@ namespace Evrivik.RCTM.Engine.Spawner
 
         public void HandleEvent(IComparable gameEvent, object data)
         {
-            if (gameEvent is GameStateEvent && (GameStateEvent) gameEvent == GameStateEvent.GAME_STATE_LOADED)
+            if (gameEvent is GameStateEvent && (GameStateEvent) gameEvent == GameStateEvent.ParkEntered)
             {
                 EventSystem.Unregister(this, typeof(GameStateEvent));
                 CoroutineRunner.RunCoroutine(FinishSpawningInitialPeepsInPark());
             }
-            else if (gameEvent is ParkEditorEvent && (ParkEditorEvent) gameEvent == ParkEditorEvent.PARK_CHANGED)
+            else if (gameEvent is ParkEditorEvent && (ParkEditorEvent) gameEvent == ParkEditorEvent.ParkChanged)
             {
                 this.shouldForceSpawnTimeUpdate = true;
             }

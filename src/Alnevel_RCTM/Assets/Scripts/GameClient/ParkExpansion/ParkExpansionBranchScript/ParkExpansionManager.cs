@@ -350,7 +350,7 @@ public class ParkExpansionManager : IEventObserver
 
 			switch(natureEvent)
 			{
-                case NatureEvents.DayCycle:
+                case NatureEvents.DayNightTimeChanged:
                     Copper.Utils.CoroutineRunner.RunCoroutine(SetExpansionNightLightsState());
 					break;
 			}

@@ -167,8 +167,8 @@ namespace Evrivik.RCTM.Social
 
 		public void HandleEvent(IComparable gameEvent, System.Object data)
 		{	
-			if((gameEvent is ParkEditorEvent && ((ParkEditorEvent)gameEvent) == ParkEditorEvent.onParkChanged) ||
-				(gameEvent is GameStateEvent && ((GameStateEvent)gameEvent) == GameStateEvent.parkOpened) ||
+			if((gameEvent is ParkEditorEvent && ((ParkEditorEvent)gameEvent) == ParkEditorEvent.ParkChanged) ||
+				(gameEvent is GameStateEvent && ((GameStateEvent)gameEvent) == GameStateEvent.ParkEntered) ||
 				(gameEvent is UIEvent && ((UIEvent)gameEvent) == UIEvent.onBackFromStore))
 			{
 				UpdateUserLeaderboardStatistics();

@@ -12,6 +12,7 @@ namespace Evrivik.RCTM.UI {
         TapjoyPlacementEntered,
         TapjoyPlacementExited,
         FirstHeartReceived,
-        StartNewChallenge
+        StartNewChallenge,
+        onBackFromStore
     }
 }

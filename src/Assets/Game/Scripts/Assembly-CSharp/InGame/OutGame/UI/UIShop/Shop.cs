@@ -339,6 +339,7 @@ public class Shop
         viewManager.AddView((int)ViewID.MAIN_HUD_ICON_GROUP);
         viewManager.AddView((int)ViewID.MAIN_HUD_BUILD);
         EventSystem.Dispatch(GameStateEvent.NormalGameState);
+        EventSystem.Dispatch(Evrivik.RCTM.UI.UIEvent.onBackFromStore);
 
 
 	}

@@ -1,0 +1,12 @@
+namespace Evrivik.RCTM.Events
+{
+    /// <summary>
+    /// Game events of the achievements.
+    /// </summary>
+    public enum AchievementEvents
+    {
+        AchievementGoal,
+        AchievementCheckMark,
+        ClaimAchievement
+    }
+}

@@ -1,0 +1,10 @@
+namespace Evrivik.RCTM.L10N
+{
+    /// <summary>
+    /// Game events of the localization.
+    /// </summary>
+    public enum LocalizationEvent
+    {
+        LanguageChanged
+    }
+}

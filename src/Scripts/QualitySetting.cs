@@ -1,0 +1,8 @@
+/// <summary>
+/// The graphics quality GraphicsSettings is set to.
+/// </summary>
+public enum QualitySetting
+{
+    Normal,
+    Low
+}
