@@ -33,7 +33,7 @@ namespace Evrivik.RCTM.AI.Peeps
                     actions = actor.PeepNeeds.GetMaxNeedEntityTypes();
                     break;
                 default:
-                    Status = BehaviorTreeStatus.Failure;
+                    Status = BehaviorTreeStatus.FAILED;
                     break;
             }
 
@@ -42,7 +42,7 @@ namespace Evrivik.RCTM.AI.Peeps
                 List<ParkEntity> entities = peepContext.awarenessComponent.GetEntitiesForTypes(ref actions);
                 if (entities != null && entities.Count > 0)
                 {
-                    int index = Evrivik.RCTM.AI.Peeps.RandomNumberGenerator.Instance.Range(0, entities.Count);
+                    int index = RandomNumberGenerator.Instance.Range(0, entities.Count);
                     entity = entities[index];
                 }
             }
@@ -55,7 +55,7 @@ namespace Evrivik.RCTM.AI.Peeps
             }
             else
             {
-                Status = BehaviorTreeStatus.Failure;
+                Status = BehaviorTreeStatus.FAILED;
                 switch (peepContext.State)
                 {
                     case PeepBehaviorContext.BehaviorState.None:

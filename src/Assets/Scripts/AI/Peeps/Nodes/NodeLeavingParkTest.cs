@@ -88,7 +88,7 @@ namespace Evrivik.RCTM.AI.Peeps
 
             else
             {
-                Status = BehaviorTreeStatus.Failure;
+                Status = BehaviorTreeStatus.FAILED;
             }
         }
     }

@@ -15,8 +15,8 @@ namespace Evrivik.RCTM.Core.AI
 			result = false;
 		}
 
-		public event ActionEvent OnActionStarted;
-		public event ActionEvent OnActionFinished;
+		public event System.Action<bool> OnActionStarted;
+		public event System.Action<bool> OnActionFinished;
 
 		public bool Started { get { return started; } }
 

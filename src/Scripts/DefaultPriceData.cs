@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class DefaultPriceData
+{
+	public float rootValue;
+	public int startingPrice;
+}

@@ -1,0 +1,7 @@
+using System;
+
+[Serializable]
+public class FoodPreferenceBonusData
+{
+	public int foodPrefBonus;
+}

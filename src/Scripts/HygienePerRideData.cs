@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class HygienePerRideData
+{
+	public float intensityTresholdMax;
+	public float hygieneNBonus;
+}

@@ -1,0 +1,11 @@
+using System;
+
+[Serializable]
+public class ParkEntranceParametersData
+{
+	public int ParkEntranceStorageAmount;
+	public float ParkEntranceTimeToFill;
+	public int ParkEntranceIconMarkerCollectAmount;
+	[NonSerialized]
+	public float ParkEntranceIconMarkerCollectAmountPercentage;
+}

@@ -1,0 +1,9 @@
+using System;
+
+[Serializable]
+public class PeepActivityOvertimeDecayData
+{
+	public float funPerActivityDecay;
+	public float hygienePerActivityDecay;
+	public float foodPerActivityDecay;
+}

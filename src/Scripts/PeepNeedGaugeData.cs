@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class PeepNeedGaugeData
+{
+	public float satisfactionTresholdMin;
+	public float satisfactionTresholdMax;
+}

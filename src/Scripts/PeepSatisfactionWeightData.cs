@@ -1,0 +1,11 @@
+using System;
+
+[Serializable]
+public class PeepSatisfactionWeightData
+{
+	public int funSatisfactionWeight;
+	public int hygieneSatisfactionWeight;
+	public int satietySatisfactionWeight;
+	[NonSerialized]
+	public int sumSatisfactionWeight;
+}

@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class PeepSimulationData
+{
+	public int basePeepSimulAmount;
+	public float simulExtendValue;
+}

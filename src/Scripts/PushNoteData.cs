@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public class PushNoteData
+{
+	public float pNBrokenTrigger;
+	public float pNFullRideTrigger;
+}
