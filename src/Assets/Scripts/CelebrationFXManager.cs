@@ -37,6 +37,10 @@ public class CelebrationFXManager : MonoBehaviour {
 	private float loopingFXDurationSeconds = 20f;
 	private float missionVFXMainDurationSeconds = 1.2f;
 	
+	void Awake() {
+		CelebrationManager.celebrationFXManager = this;
+	}
+	
 	//### LEVEL UP ###
 	public void PlayLevelUpVFX() {
 		SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.LevelUp);

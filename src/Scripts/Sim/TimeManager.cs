@@ -336,7 +336,7 @@ namespace Evrivik.RCTM.DeLorean {
 			return false;
 		}
 
-		public System.DateTime? GetDateTimeForWaitTime( float waitTimeInMinute, System.DateTime? startTime ) {
+		public System.DateTime? GetDateTimeForWaitTime( float waitTimeInMinute, System.DateTime? startTime = null ) {
 			if( startTime == null && waitTimeInMinute == 0.0f ) {
 				return GetDateTime();
 			}

@@ -33,6 +33,22 @@ public class MissionManager : IEventObserver
 
     const string NOTIFICATION_MISSION_NAME = "Mission_Tuto_11";
 
+    // The tabs of the missions' bubble.
+    public enum MissionPrefab
+    {
+        MISSION,
+        CHALLENGE
+    }
+
+    // The popups the bubble opens: the three mission slots, then the challenge.
+    public enum MissionPopup
+    {
+        MISSION_0,
+        MISSION_1,
+        MISSION_2,
+        CHALLENGE
+    }
+
     MissionItem[] missions;
     public MissionItem[] Missions
     {

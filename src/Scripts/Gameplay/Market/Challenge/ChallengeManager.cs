@@ -14,7 +14,6 @@ using Evrivik.RCTM.Social;
 using Evrivik.RCTM.UI;
 using Evrivik.RCTM.Views;
 using Copper;
-using Copper.IO;
 using Copper.Module.ViewManagerSystem;
 using Copper.Utils;
 using UnityEngine;
