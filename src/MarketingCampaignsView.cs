@@ -72,7 +72,7 @@ namespace Evrivik.RCTM.Views
         public void UI_FreeCampaign()
         {
             MemoryCleaner.CleanMemory();
-            RewardVideosManager.Instance.ShowMarketingVideo();
+            RewardVideosBehaviour.Instance.ShowMarketingVideo();
             CloseView();
         }
 

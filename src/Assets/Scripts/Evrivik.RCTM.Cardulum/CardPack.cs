@@ -909,7 +909,7 @@ namespace Evrivik.RCTM.Cardulum
             );
         }
 
-        public void AddCard(BaseCardData entity, int amount)
+        public void AddCard(BaseCardData entity, int amount = 1)
         {
             if (entity != null)
             {

@@ -149,7 +149,7 @@ public class ParkManager : IEventObserver
 			yield return null;
 			AnnouncementManager.Instance.Initialize();
 			LeaderboardsManager.Instance.Initialize();
-			RewardVideosManager.Instance.Initialize();
+			RewardVideosBehaviour.Instance.Initialize();
 			FenceResourceManager.InitializeInstance();
 			isAlreadyLoading = false;
 			CoroutineRunner.RunCoroutine(RunLoadWorld());

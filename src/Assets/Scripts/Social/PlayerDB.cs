@@ -191,6 +191,7 @@ namespace Evrivik.RCTM.Player
         }
         public void UI_OpenCloseBubble()
         {
+            if (LevelBubble == null) { LevelBubble = Instantiate(LevelBubblePrefab, BubbleGroup); LevelBubble.gameObject.SetActive(false); }
             LevelBubble.OpenCloseBubble();
         }
     }

@@ -581,7 +581,7 @@ public class ShopButton : MonoBehaviour
 
 	public void OpenOfferWallUI()
 	{
-		RewardVideosManager.Instance.ShowOfferWall();
+		RewardVideosBehaviour.Instance.ShowOfferWall();
 		AnalyticsWrapper.SendEvent(AnalyticsConstants.PurchaseLookEventName, new Dictionary<string, object>
 		{
 			{
@@ -648,7 +648,7 @@ public class ShopButton : MonoBehaviour
 			ShopCategoryEnum shopCategoryEnum = (ShopCategoryEnum)data;
 			if (shopCategoryEnum == ShopCategoryEnum.Tickets)
 			{
-				RewardVideosManager.Instance.ShowInAppPurchaseCancelHook();
+				RewardVideosBehaviour.Instance.ShowInAppPurchaseCancelHook();
 			}
 			AnalyticsWrapper.SendEvent(AnalyticsConstants.PurchaseClickEventName, new Dictionary<string, object>
 			{

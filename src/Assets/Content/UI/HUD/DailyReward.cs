@@ -50,7 +50,7 @@ public class DailyReward : MonoBehaviour
 				var timeSpan = GetNextDailyRewardTime();
 				if (timeSpan != null && timeSpan.Value.TotalMinutes > 0)
 				{
-					if (RewardVideosManager.Instance.CanPlayVideos() && !Account.Instance.DailyRewardVideoShown)
+					if (RewardVideosBehaviour.Instance.CanPlayVideos() && !Account.Instance.DailyRewardVideoShown)
 					{
 						var videoTimeSpan = GetNextVideoRewardTime();
 						if (videoTimeSpan != null && videoTimeSpan.Value.TotalSeconds > 0)
@@ -198,11 +198,11 @@ public class DailyReward : MonoBehaviour
 		}
 		else
 		{
-			if (RewardVideosManager.Instance.CanPlayVideos())
+			if (RewardVideosBehaviour.Instance.CanPlayVideos())
 			{
 				MemoryCleaner.CleanMemory();
-				RewardVideosManager.Instance.OnDailyVideoCompletedEvent = OnVideoCompletedEvent;
-				RewardVideosManager.Instance.ShowRewardVideo();
+				RewardVideosBehaviour.Instance.OnDailyVideoCompleted = OnVideoCompletedEvent;
+				RewardVideosBehaviour.Instance.ShowRewardVideo();
 			}
 		}
 	}

@@ -212,7 +212,7 @@ public class MarketingCampaignsManager
             peepTrainBoostData = SimulationParameters.GetPeepTrainBoostValue();
         }
 
-        RewardVideosManager.Instance.OnMarketingVideoCompletedEvent += OnMarketingVideoCompleted;
+        RewardVideosBehaviour.Instance.OnMarketingVideoCompleted += OnMarketingVideoCompleted;
 
         LoadMarketingCampaign();
 
@@ -233,7 +233,7 @@ public class MarketingCampaignsManager
 
     public void Dispose()
     {
-        RewardVideosManager.Instance.OnMarketingVideoCompletedEvent -= OnMarketingVideoCompleted;
+        RewardVideosBehaviour.Instance.OnMarketingVideoCompleted -= OnMarketingVideoCompleted;
         marketingData = null;
 
         instance = null;

@@ -80,7 +80,7 @@ namespace Evrivik.RCTM.SaveManager
         public static bool TryGetContentFromBackup<T, S>(string savePath, S saveData) where S : SaveData<T, S>, new()
         {
             //Check for each type of save data since they have dependencies 
-            if (saveData is ParkSaveData || saveData is WorldSaveData || saveData is ParkExpansionSaveData)
+            if (saveData is ParkSaveData || saveData is WorldSaveData || saveData is ParkExpansionManagerSaveData)
             {
                 ParkSaveData parkSaveData;
                 WorldSaveData worldSaveData;

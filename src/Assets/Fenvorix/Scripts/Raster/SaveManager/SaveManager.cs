@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Evrivik.RCTM.Robustness;
 using Evrivik.RCTM.Analytic;
 using Evrivik.RCTM.SaveManager;
 

@@ -7,7 +7,6 @@ using Evrivik.RCTM.UI;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Social;
 using Evrivik.RCTM.ApplicationState;
-using Evrivik.RCTM.UI.Announcement;
 using Evrivik.RCTM.Analytic;
 using TapjoyUnity;
 
@@ -36,6 +35,39 @@ public class RewardVideosBehaviour : MonoBehaviour, IEventObserver
     private bool isTestMode = false;
     public Action<bool> OnDailyVideoCompleted = delegate(bool a) { };
     public Action OnMarketingVideoCompleted = delegate() { };
+
+    private static RewardVideosBehaviour instance;
+
+    /// <summary>
+    /// The one reward videos behaviour, made on first use when no scene holds it.
+    /// </summary>
+    public static RewardVideosBehaviour Instance
+    {
+        get
+        {
+            if (instance == null)
+            {
+                instance = FindObjectOfType<RewardVideosBehaviour>();
+                if (instance == null)
+                {
+                    instance = new GameObject(typeof(RewardVideosBehaviour).Name).AddComponent<RewardVideosBehaviour>();
+                }
+            }
+            return instance;
+        }
+    }
+
+    /// <summary>
+    /// Kept alive across parks; when Tapjoy is already connected (a park reopened), the placements are requested again.
+    /// </summary>
+    public void Initialize()
+    {
+        DontDestroyOnLoad(gameObject);
+        if (Tapjoy.IsConnected)
+        {
+            HandleConnectSuccess();
+        }
+    }
 
     private string UserId()
     {

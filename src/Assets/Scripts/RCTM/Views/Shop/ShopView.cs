@@ -255,7 +255,7 @@ namespace Evrivik.RCTM.Views
 		public void CloseUi(){		
 			if (!Shop.Instance.HasPurchasedItem)
 			{
-				RewardVideosManager.Instance.ShowStoreExitHook();
+				RewardVideosBehaviour.Instance.ShowStoreExitHook();
 			}
 			Shop.Instance.CloseShopUi ();
 		}
