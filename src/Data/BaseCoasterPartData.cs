@@ -1,7 +1,7 @@
 using Evrivik.RCTM.GeneratedEnums;
 
 [System.Serializable]
-public abstract class BaseCoasterPartData : BaseCardData
+public abstract class BaseCoasterPartData : Evrivik.Common.Modifier.BaseModifierData
 {
     public CoasterTypeEnum coasterType;
 

@@ -431,6 +431,28 @@ public class WorldBlock : GridNode {
 		return neighbouringParkEntities;
 	}
 
+	// Where a peep standing on this block walks to reach the entity: the edge shared with the entity's neighbouring block
+	public bool GetNeighbouringParkEntityPositionForWalking(ParkEntity entity, out Vector3 position)
+	{
+		position = this.Get3DPosition();
+		if (entity == null)
+		{
+			return false;
+		}
+
+		for (int i = 1; i < neighbours.Length; i+= 2)
+		{
+			if (neighbours [i] != null 
+				&& neighbours [i].ParkEntity != null
+				&& neighbours [i].ParkEntity.UniqueId == entity.UniqueId)
+			{
+				position = (this.Get3DPosition() + neighbours [i].Get3DPosition()) * 0.5f;
+				return true;
+			}
+		}
+		return false;
+	}
+
 	public bool HasNeighbouringParkEntity()
 	{
 		for (int i = 1; i < neighbours.Length; i+= 2)

@@ -1101,7 +1101,7 @@ public class ParkEditor : IEventObserver
         if (!TutorialManager.Instance.IsInSequence && gridPosition.y < 0 && gridPosition.y > -6 &&
             gridPosition.x >= worldObject.WorldSize / 2 - 4 && gridPosition.x <= worldObject.WorldSize / 2 + 4)
         {
-            ParkEntranceBrick parkEntrance = ParkManager.currentPark.GetParkEntrance();
+            ParkEntrance parkEntrance = ParkManager.currentPark.GetParkEntrance();
             if (parkEntrance.IsFilledToCollect())
             {
                 parkEntrance.CollectCash();

@@ -121,7 +121,7 @@ public class CollectableBrick : Brick
 
                     if (breakableBrick != null)
                     {
-                        breakableBrick.CheckIfBroken(shouldUsePreSimulationValue: false);
+                        breakableBrick.CheckIfBroken(shouldSendEvent: false);
                     }
                 }
             }
@@ -134,7 +134,7 @@ public class CollectableBrick : Brick
 
                 if (breakableBrick != null)
                 {
-                    breakableBrick.CheckIfBroken(shouldUsePreSimulationValue: false);
+                    breakableBrick.CheckIfBroken(shouldSendEvent: false);
                 }
             }
         }
@@ -392,7 +392,7 @@ public class CollectableBrick : Brick
             {
                 if (lastStorageFullDateTime != null)
                 {
-                    breakableBrick.CheckIfBroken(shouldUsePreSimulationValue: true);
+                    breakableBrick.CheckIfBroken(shouldSendEvent: true);
                 }
 
                 if (breakableBrick.IsBroken)

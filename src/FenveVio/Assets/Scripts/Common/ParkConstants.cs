@@ -36,6 +36,13 @@ public class ParkConstants
     public const int MinutesInOneHour = 60;
     public const int MinPlayerLevelForDayAndNightCycles = 4;
 
+    // A world block's path-finding status (WorldBlock.Status): walkable path or not
+    public static class TileStatus
+    {
+        public const Evrivik.RCTM.Core.AI.Node.NodeStatus Path = Evrivik.RCTM.Core.AI.Node.NodeStatus.Open;
+        public const Evrivik.RCTM.Core.AI.Node.NodeStatus Blocked = Evrivik.RCTM.Core.AI.Node.NodeStatus.Blocked;
+    }
+
     public enum TileTextureType
     {
         Grass = 0,
@@ -44,6 +51,7 @@ public class ParkConstants
 
     public enum TileTypeForPathProp
     {
+        NoPath = -1,
         None = 0,
         StraightEnd = 1,
         Straight = 2,
@@ -63,6 +71,7 @@ public class ParkConstants
         Rotated_270 = 3,
 
         TotalRotations = Rotated_270 + 1,
+        MaxValues = TotalRotations,
     }
 
     // Rotate path or building or assignment using this value. Rotate 90 degree clockwise following the index

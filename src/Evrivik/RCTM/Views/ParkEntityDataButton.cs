@@ -1,0 +1,184 @@
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+using Evrivik.RCTM.Cardulum;
+using Evrivik.RCTM.Events;
+using Evrivik.RCTM.L10N;
+using Evrivik.RCTM.ParkEditor;
+
+namespace Evrivik.RCTM.Views
+{
+    /// <summary>
+    /// A card button: shows one card (name, amount) in the build menu, the coaster part selection, the colour popup and
+    /// the pack opening; a tap builds the park entity, picks the coaster part or calls the callback it was given,
+    /// and a drag from the build menu starts building it under the finger. Also opened alone as a view with
+    /// { ViewCommand.InitializePEButtonData, card data }.
+    /// </summary>
+    public class ParkEntityDataButton : BaseView
+    {
+        public enum ViewCommand
+        {
+            InitializePEButtonData,
+            RefreshCardAmount,
+        }
+
+        public delegate void ParkEntityDataButtonCallbackDirectly();
+
+        [SerializeField] Text nameText = null;
+        [SerializeField] Text amountText = null;
+        [SerializeField] Image iconImage = null;
+        [SerializeField] GameObject greenCheckmark = null;
+
+        [NonSerialized] public BaseCardData entity = null;
+        [NonSerialized] public bool inBuildMenu = false;
+        [NonSerialized] public bool canBeResized = false;
+        [NonSerialized] public bool isDraggable = false;
+        [NonSerialized] public bool allowBuildCoasterPart = false;
+
+        /// <summary>Called with the card's data instead of building it when set.</summary>
+        public Action<BaseCardData> ClickCallback = null;
+
+        private ParkEntityDataButtonCallbackDirectly callbackDirectly = null;
+        private Card card = null;
+        private int cardAmount = 0;
+
+        public int CardAmount
+        {
+            get { return cardAmount; }
+        }
+
+        public bool IsCheckmarkEnabled
+        {
+            get { return greenCheckmark != null && greenCheckmark.activeSelf; }
+        }
+
+        public override void UpdateView(object data)
+        {
+            object[] command = data as object[];
+            if (command != null && command.Length > 0 && command[0] is ViewCommand)
+            {
+                switch ((ViewCommand)command[0])
+                {
+                    case ViewCommand.InitializePEButtonData:
+                        if (command.Length > 1 && command[1] is BaseCardData)
+                        {
+                            InitializePEButtonData((BaseCardData)command[1]);
+                        }
+                        break;
+                    case ViewCommand.RefreshCardAmount:
+                        if (command.Length > 1 && command[1] is int)
+                        {
+                            RefreshCardAmount((int)command[1], false);
+                        }
+                        break;
+                }
+            }
+            base.UpdateView(data);
+        }
+
+        public void InitializePEButtonData(BaseCardData data)
+        {
+            entity = data;
+            if (entity == null)
+            {
+                return;
+            }
+            if (nameText != null)
+            {
+                nameText.text = Localization.Instance.GetLocalizedString(entity.locNameId);
+            }
+            if (iconImage != null)
+            {
+                iconImage.sprite = Resources.Load<Sprite>(entity.identificationName);
+            }
+            if (greenCheckmark != null)
+            {
+                greenCheckmark.SetActive(false);
+            }
+            Card ownedCard = CardInventory.Instance.GetOwnedCardById(entity.identificationName);
+            RefreshCardAmount(ownedCard != null ? ownedCard.amount : 0, false);
+        }
+
+        public void InitializeCardOpeningReward(Card card, ParkEntityDataButtonCallbackDirectly callback)
+        {
+            this.card = card;
+            callbackDirectly = callback;
+            inBuildMenu = false;
+            isDraggable = false;
+            allowBuildCoasterPart = false;
+            InitializePEButtonData(card.entityData);
+            RefreshCardAmount(card.amount, false);
+        }
+
+        public void RefreshCardAmount(int amount, bool animate)
+        {
+            cardAmount = amount;
+            if (amountText != null)
+            {
+                amountText.text = amount.ToString();
+            }
+        }
+
+        public void EnableGreenCheckmark()
+        {
+            if (greenCheckmark != null)
+            {
+                greenCheckmark.SetActive(true);
+            }
+        }
+
+        // EVENTS
+        public void UI_OnClick()
+        {
+            if (callbackDirectly != null)
+            {
+                callbackDirectly();
+                return;
+            }
+            if (entity == null)
+            {
+                return;
+            }
+            if (ClickCallback != null)
+            {
+                ClickCallback(entity);
+                return;
+            }
+            if (allowBuildCoasterPart)
+            {
+                if (entity is CoasterSpecialInsertData)
+                {
+                    EventSystem.Dispatch(CoasterBuildingEvent.AddSpecialInsert, entity);
+                }
+                else if (entity is CoasterTrainModifierData || entity is CoasterTrainData)
+                {
+                    EventSystem.Dispatch(CoasterBuildingEvent.ChangeTrainModifier, entity);
+                }
+                else if (entity is CoasterStationModifierData || entity is CoasterStationData)
+                {
+                    EventSystem.Dispatch(CoasterBuildingEvent.ChangeStationModifier, entity);
+                }
+                return;
+            }
+            if (inBuildMenu)
+            {
+                EventSystem.Dispatch(ParkEditorEvent.BuildingNewParkEntity, entity);
+            }
+        }
+
+        /// <summary>
+        /// Dragging the card out of the build menu starts building it where the finger is.
+        /// </summary>
+        public void UI_OnDrag(Vector2 screenPosition)
+        {
+            if (!isDraggable || !inBuildMenu || entity == null)
+            {
+                return;
+            }
+            DragBuildingNewParkEntityCommandStruct command = new DragBuildingNewParkEntityCommandStruct();
+            command.parkEntityData = entity;
+            command.pos = screenPosition;
+            EventSystem.Dispatch(ParkEditorEvent.DragBuildingNewParkEntity, command);
+        }
+    }
+}
