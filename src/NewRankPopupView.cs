@@ -4,7 +4,6 @@ using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.Social;
-using Social;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -59,7 +58,7 @@ namespace Evrivik.RCTM.Views
 
             rankedText.text = Localization.Instance.GetLocalizedString(rankTitleLocalization[rank]);
 
-            string ranking = Localization.Instance.GetLocalizedString(data.type == LeaderboardType.Friends ? LocalRanking : GlobalRanking);
+            string ranking = Localization.Instance.GetLocalizedString(data.type == LeaderboardType.Local ? LocalRanking : GlobalRanking);
             messageText.text = string.Format(Localization.Instance.GetLocalizedString(rankMessageLocalization[rank]), data.name, ranking);
 
             for (int i = 0, imax = rankImages.Length; i < imax; ++i)

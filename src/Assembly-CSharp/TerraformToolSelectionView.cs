@@ -8,8 +8,6 @@ using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Sound;
 using Copper.Module.ViewManagerSystem;
 using Copper.Utils;
-using CTM.Utils;
-using CarbonCore.Utils.Diagnostics;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -8,9 +8,7 @@ using Evrivik.RCTM.Sound;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.Player;
 using Copper.Utils;
-using Evrivik.RCTM.Helpers;
 using Copper.Module.ViewManagerSystem;
-using Copper.Module.SaveSystem;
 using Evrivik.RCTM.Views;
 
 public class ParkEntrance : MonoBehaviour

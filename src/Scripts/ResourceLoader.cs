@@ -166,7 +166,7 @@ public static class ResourceLoader
         }
     }
 
-    public static void UnloadAssetBundle(string bundleName, bool unloadAllObjects)
+    public static void UnloadAssetBundle(string bundleName, bool unloadAllObjects = false)
     {
 
         bundleName = bundleName.ToLower();

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Evrivik.RCTM.L10N;
-using Evrivik.RCTM.Notifications;
 using Evrivik.RCTM.Core;
 using Evrivik.RCTM.SaveManager;
 using Evrivik.RCTM.UI;

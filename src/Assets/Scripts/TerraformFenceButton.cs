@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Evrivik.RCTM.Database;
 using System;
-using TranslationManagerKeys;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.GameState;
 

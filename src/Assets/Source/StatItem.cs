@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Collections;
 
 using Evrivik.RCTM.L10N;
-using Evrivik.RCTM.Game;
 
 public class StatItem : MonoBehaviour {
 	

@@ -509,7 +509,7 @@ public class InfoPanelCollectableEntities : InfoPanelCollectable
             {
                 entityCollectableBrick.CollectCash();
                 UpdateCurrentCashText(); 
-                ParkEntitiesIconMarkerManager.Instance.UpdateAndShowParkEntityIconMarker(currentParkEntity);
+                currentParkEntity.RefreshMarker();
             }
         }
     }

@@ -7,7 +7,6 @@ using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.Utils;
-using Evrivik.RCTM.Graph;
 
 namespace Evrivik.RCTM.DeLorean {
 	public class TimeManager : MonoBehaviour {

@@ -12,7 +12,6 @@ using Evrivik.RCTM.Events;
 using Evrivik.RCTM.SaveManager;
 using Evrivik.RCTM.DeLorean;
 using Evrivik.RCTM.Views;
-using Evrivik.RCTM.AssetManagement;
 using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.Analytic;
 using Evrivik.RCTM.Data;

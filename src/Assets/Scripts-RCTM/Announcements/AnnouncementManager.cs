@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Copper.DataStorageSystem;
 using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameState;

@@ -10,7 +10,6 @@ using Evrivik.RCTM.AI.Peeps;
 using Evrivik.RCTM.GeneratedEnums;
 using System.Collections;
 using Copper.Utils;
-using Image_Converter;
 using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.Achievements;
 using Evrivik.RCTM.SaveManager;
@@ -18,8 +17,6 @@ using Evrivik.RCTM.DeLorean;
 using System.Threading;
 using System.Linq;
 using Evrivik.RCTM.Social;
-using Evrivik.RCTM.Config;
-using Evrivik.RCTM.KLBehaviour.Brick;
 
 namespace Evrivik.RCTM.AI
 {

@@ -4,18 +4,8 @@ using System.Linq;
 using Evrivik.RCTM;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.Database;
-using Evrivik.RCTM.GlobalData;
-using Evrivik.RCTM.Log;
-using Evrivik.RCTM.Platforms;
-using Evrivik.RCTM.Notifications;
-using Evrivik.RCTM.Timers;
 using Evrivik.RCTM.Data;
-using Evrivik.RCTM.Runtime;
-using Evrivik.Packages;
-using Evrivik.RCTM.Network.Packets.External;
-using Evrivik.RCTM.Profiles;
 using UnityEngine;
-using Evrivik.RCTM.Upgrade;
 #endregion
 
 #region types

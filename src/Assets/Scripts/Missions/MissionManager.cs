@@ -13,7 +13,6 @@ using Copper.Utils;
 using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Social;
 using Evrivik.RCTM.DeLorean;
-using Evrivik.RCTM.Monetization.Campaigns;
 using Evrivik.RCTM.SaveManager;
 using UnityEngine.UI;
 using Evrivik.RCTM.Cardulum;

@@ -6,9 +6,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityStandardAssets.ImageEffects;
 
-using crass;
 
 using Evrivik.RCTM.ApplicationState;
 using Evrivik.RCTM.Events;
@@ -27,7 +25,6 @@ using Evrivik.RCTM.Database;
 using Evrivik.RCTM.Influence;
 using Evrivik.RCTM.MemoryManagement;
 using Evrivik.RCTM.AI;
-using Evrivik.RCTM.Events.Noise;
 using Evrivik.RCTM.Analytic;
 
 public class ParkManager : IEventObserver
@@ -605,7 +602,7 @@ public class ParkManager : IEventObserver
 
 	private IEnumerator Initialize()
 	{
-		FindObjectOfType<ParkCamera>().SetBB2D(worldObject.GetWorldBounds());
+		UnityEngine.Object.FindObjectOfType<ParkCamera>().SetBB2D(worldObject.GetWorldBounds());
 
 		ViewManager.Instance.UpdateView(ViewID.InterstitialLoadingView, LOADING_BAR_UPDATE_SIZE_SMALL);
 

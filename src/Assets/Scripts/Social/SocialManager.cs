@@ -4,13 +4,10 @@ using System.Collections.Generic;
 using System.Text;
 using Copper;
 using Copper.Utils;
-using Evrivik.AndroidSupport;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.Utils;
-using UnityEngine.SocialPlatforms;
 using UnityEngine;
-using Evrivik.Protobuf;
 
 namespace Evrivik.RCTM.Social
 {

@@ -14,7 +14,6 @@ using Evrivik.RCTM.Social;
 using Copper.Module.ViewManagerSystem;
 using Copper.Utils;
 using Evrivik.RCTM.Views;
-using Evrivik.RCTM.Loading;
 
 public class TutorialManager : IEventObserver {
 

@@ -1,4 +1,3 @@
-using Evrivik.Mathematics;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.L10N;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Copper.Utils.CSharpExtensions;
 using Evrivik;
 using Evrivik.RCTM.AI;
 

@@ -7,7 +7,6 @@ using Copper.Module.ViewManagerSystem;
 
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.Sound;
-using Evrivik.RCTM.Terraform;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.UI;
 using Evrivik.RCTM.Views;

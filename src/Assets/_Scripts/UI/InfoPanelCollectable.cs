@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using Copper.Utils.CSharpExtensions;
 
 using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.Events;

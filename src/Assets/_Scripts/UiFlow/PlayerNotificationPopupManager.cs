@@ -8,7 +8,6 @@ using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Social;
 using Evrivik.RCTM.UI;
 using Evrivik.RCTM.Views;
-using Evrivik.Utils;
 using System;
 using System.Collections;
 using UnityEngine;

@@ -3,7 +3,6 @@ using UnityEngine.UI;
 
 using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Data;
-using Evrivik.RCTM.Managers;
 using Evrivik.RCTM.MemoryManagement;
 
 public class DebugPlayerSettingsView : Evrivik.RCTM.Views.BaseView {

@@ -1,7 +1,5 @@
 using UnityEngine;
-using Evrivik.RCTM.DataClasses;
 using Evrivik.RCTM.Player;
-using Evrivik.RCTM.ExtensionMethods;
 using Copper.Module;
 using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Views;

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Evrivik.RCTM.ExtensionMethods;
 using Evrivik.RCTM.GeneratedEnums;
-using Evrivik.RCTM.DataClasses;
 
 public class DecoratedBrick : Brick {
 

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Evrivik.RCTM.ExtensionMethods;
 
 using Evrivik.RCTM.GeneratedEnums;
-using Evrivik.RCTM.DataClasses;
 
 /// <summary>
 /// 	Infulence Brick. It allows that ParkEntity that holds the brick to be show it's influence area on the grid.

@@ -1,6 +1,4 @@
 using UnityEngine;
-using Evrivik.RCTM.ExtensionMethods;
-using Evrivik.RCTM.DataClasses;
 
 public class InfoBoothBrick : Brick {
 

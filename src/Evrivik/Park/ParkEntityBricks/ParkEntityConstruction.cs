@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Evrivik.RCTM.DataClasses;
 
 /// <summary>
 /// 	Park entity construction. Contains the bricks that a park entity can hold.

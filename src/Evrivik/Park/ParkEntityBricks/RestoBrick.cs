@@ -1,4 +1,3 @@
-using Evrivik.RCTM.DataClasses;
 
 public class RestoBrick : Brick {
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Evrivik.RCTM.DataClasses;
 
 public class RideableBrick : Brick {
 

@@ -110,12 +110,12 @@ namespace Evrivik.RCTM.Views
             RefreshCardAmount(card.amount, false);
         }
 
-        public void RefreshCardAmount(int amount, bool animate)
+        public void RefreshCardAmount(float amount, bool animate)
         {
-            cardAmount = amount;
+            cardAmount = Mathf.RoundToInt(amount);
             if (amountText != null)
             {
-                amountText.text = amount.ToString();
+                amountText.text = cardAmount.ToString();
             }
         }
 

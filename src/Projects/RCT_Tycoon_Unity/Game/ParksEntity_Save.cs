@@ -2,7 +2,6 @@ using Dreamteck.Splines;
 using Evrivik.RCTM.Achievements;
 using Evrivik.RCTM.Cardulum;
 using Evrivik.RCTM.Database;
-using Evrivik.RCTM.Managers;
 using Evrivik.RCTM.SaveManager;
 using Evrivik.RCTM.Views;
 using System;

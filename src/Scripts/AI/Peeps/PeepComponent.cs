@@ -8,7 +8,7 @@ using Evrivik.RCTM.Core.AI;
 using DG.Tweening;
 using Assets.Scripts.AI.Peeps.Events;
 using Evrivik.RCTM.Utils;
-using Evrivik.RCTM.Views.PeepView;
+using static Evrivik.RCTM.Views.PeepView;
 
 namespace Evrivik.RCTM.AI.Peeps
 {

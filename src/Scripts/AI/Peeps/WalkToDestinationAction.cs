@@ -1,5 +1,4 @@
 using UnityEngine;
-using Evrivik.RCTM.Psi;
 using Evrivik.RCTM.Core.AI;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.Influence;

@@ -2,7 +2,6 @@ using Copper.Module.ViewManagerSystem;
 using Copper.Utils;
 using DG.Tweening;
 using Evrivik.RCTM.Analytic;
-using Evrivik.RCTM.Audio;
 using Evrivik.RCTM.Cardulum;
 using Evrivik.RCTM.Database;
 using Evrivik.RCTM.Events;

@@ -5,7 +5,6 @@ using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.Views;
 using System.Collections.Generic;
 using Evrivik.RCTM.Analytic;
-using Evrivik.RCTM.Helpers;
 using Evrivik.RCTM.MemoryManagement;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GeneratedEnums;

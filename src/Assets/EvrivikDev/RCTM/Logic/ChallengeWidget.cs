@@ -254,7 +254,7 @@ public class ChallengeWidget : MonoBehaviour
 	}
 
 	public void OnTrigger(object sender, ChallengeManager.CustomEventArgs args) {
-		if (args.command == ChallengeManager.ChallengeViewCommand.Refresh) {
+		if (args.command == ChallengeManager.ChallengeViewCommand.RefreshUI) {
 			Refresh();
 		}
 	}

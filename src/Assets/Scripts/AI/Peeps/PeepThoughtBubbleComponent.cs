@@ -9,7 +9,7 @@ using Evrivik.RCTM.AI.Peeps;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Achievements;
 using Evrivik.RCTM.GeneratedEnums;
-using Evrivik.RCTM.Views.PeepView;
+using static Evrivik.RCTM.Views.PeepView;
 using Evrivik.RCTM.Sound;
 using Evrivik.RCTM.L10N;
 

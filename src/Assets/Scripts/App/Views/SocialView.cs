@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Copper.Module.ViewManagerSystem;
-using Copper.Module.PrefetchManagerSystem;
 using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.Player;
@@ -11,7 +10,6 @@ using UnityEngine.UI;
 using Evrivik.RCTM.Database;
 using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.Sound;
-using Copper.Extensions;
 using Evrivik.RCTM.Social;
 using Evrivik.RCTM.Analytic;
 using Evrivik.RCTM.MemoryManagement;

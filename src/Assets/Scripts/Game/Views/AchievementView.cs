@@ -5,7 +5,6 @@ using Evrivik.RCTM.Achievements;
 using Evrivik.RCTM.Database;
 using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.Events;
-using UI.Controls;
 using UnityEngine;
 using UnityEngine.UI;
 using Evrivik.RCTM.Sound;

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using CarbonCore.Utils.Unity.Runtime.FileSystem;
 using Dreamteck.Splines;
-using RollerCoaster.Game;
 using UnityEngine;
 
 using GeneratedEnums = Evrivik.RCTM.GeneratedEnums;

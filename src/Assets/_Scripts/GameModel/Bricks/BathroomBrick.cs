@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using CarbonCore.Utils.Unity.Diagnostics;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using UnityEngine;
-using CarbonCore.Utils.Unity.Diagnostics;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM;

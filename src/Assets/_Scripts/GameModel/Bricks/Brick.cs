@@ -1,5 +1,4 @@
 using UnityEngine;
-using CarbonCore.Utils.Unity.Diagnostics;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM;

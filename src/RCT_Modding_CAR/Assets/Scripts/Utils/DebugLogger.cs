@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Copper.Utils;
-using Evrivik.RCTM.Logics;
 using Evrivik.RCTM.Views;
 using UnityEngine;
 

@@ -8,7 +8,6 @@ using Evrivik.RCTM.Cardulum;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.Sound;
-using Not.Futura.UI;
 using UnityEngine;
 
 namespace Evrivik.RCTM.Views

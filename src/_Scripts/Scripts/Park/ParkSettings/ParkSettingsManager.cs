@@ -1,4 +1,3 @@
-using Evrivik.RCTM.DataBind;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.Data;
 

@@ -9,7 +9,6 @@ using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.SaveManager;
-using Evrivik.RCTM.Setting;
 using Evrivik.RCTM.Sound;
 using UnityEngine;
 

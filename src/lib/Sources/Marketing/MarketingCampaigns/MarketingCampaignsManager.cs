@@ -1,7 +1,4 @@
-using CarbonCore.Utils;
 using Copper.Utils;
-using DG.Tweening.Plugins.Core.PathCore;
-using DG.Tweening.Plugins.Options;
 using System;
 using System.Collections;
 using Evrivik.RCTM.Analytic;

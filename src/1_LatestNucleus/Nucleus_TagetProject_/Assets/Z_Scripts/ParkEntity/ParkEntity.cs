@@ -1,10 +1,7 @@
 using System;
-using Evrivik.RCTM.Config;
 using Evrivik.RCTM.Core.AI;
-using Evrivik.RCTM.Core.GameState;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GeneratedEnums;
-using Evrivik.RCTM.Graphics;
 using Evrivik.RCTM.Influence;
 using Evrivik.RCTM.L10N;
 using UnityEngine;

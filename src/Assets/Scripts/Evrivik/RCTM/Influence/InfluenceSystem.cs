@@ -5,9 +5,7 @@ namespace Evrivik.RCTM.Influence
     using System;
     using UnityEngine;
     using System.Collections.Generic;
-    using ParkEntityHelpers;
     using Evrivik.RCTM.Achievements;
-    using Evrivik.RCTM.Utils.Extensions;
 
     public class InfluenceSystem : IEventObserver
     {

@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using CarbonCore.Utils.Unity.Runtime.Utils;
-using CarbonCore.Utils.Compat.Entropy;
 using Copper.Utils;
 using Evrivik.RCTM.AI;
 using Evrivik.RCTM.AI.Peeps;

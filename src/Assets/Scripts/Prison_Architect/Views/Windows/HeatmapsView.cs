@@ -9,7 +9,6 @@ using Evrivik.RCTM.Events;
 using Evrivik.RCTM.UI;
 using Copper.Utils;
 using Evrivik.RCTM.Sound;
-using Evrivik.RCTM.LogSystem;
 using Evrivik.RCTM.MemoryManagement;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.AI;

@@ -122,7 +122,7 @@ namespace Evrivik.RCTM.Views
         {
             if (SocialPlatformsManager.Instance.IsInLoadingScreen && this.IsGamingNetworkPopup)
             {
-                SocialPlatformsManager.Instance.TakeLocalSaveGameOnFacebookConnected(isLogging: true);
+                SocialPlatformsManager.Instance.TakeLocalSaveGameOnFacebookConnected(overrideLoadingScreen: true);
                 ViewManager.Instance.RemoveView(ViewID.ChooseSaveGamePopupView, null);
             }
             else

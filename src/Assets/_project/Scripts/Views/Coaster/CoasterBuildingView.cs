@@ -8,12 +8,10 @@ using Evrivik.RCTM.Sound;
 using Evrivik.RCTM.Database;
 using Evrivik.RCTM.L10N;
 using Copper.Module.ViewManagerSystem;
-using Copper.Module.CoreModule;
 using Copper.Utils;
 using Dreamteck.Splines;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.MemoryManagement;
-using Evrivik.RCTM.TutorialSteps;
 using System.Collections;
 
 namespace Evrivik.RCTM.Views

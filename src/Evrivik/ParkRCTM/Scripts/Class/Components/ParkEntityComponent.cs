@@ -11,7 +11,6 @@ using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.Debugging;
 using Evrivik.RCTM.Sound;
 using Evrivik.RCTM.Views;
-using CarbonCore.Unity.Assets;
 using Copper.Utils;
 
 public class ParkEntityComponent : MonoBehaviour
@@ -612,7 +611,7 @@ public class ParkEntityComponent : MonoBehaviour
                         }
                     }
 
-                    BrokenFXManager.Instance.AddBrokenEntity(particles);
+                    Evrivik.RCTM.BrokenFXManager.Instance.AddBrokenEntity(particles);
                 }
                 else if (this.brokenVFXPrefabInstance != null)
                 {

@@ -1,13 +1,10 @@
 using Copper.Module.ViewManagerSystem;
 using Copper.Utils;
-using Evrivik.RCTM.Audio;
 using Evrivik.RCTM.Cardulum;
-using Evrivik.RCTM.Config;
 using Evrivik.RCTM.Database;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.MemoryManagement;
 using Evrivik.RCTM.Sound;
-using Not.Futura.UI;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Assets.Scripts.AI.Peeps.Events;
-using Assets.Scripts.Entities.Goodies;
-using Assets.Scripts.Entities.ParkEntities;
-using Assets.Scripts.Entities.Peeps;
 using UnityEngine;
 
 [Serializable]

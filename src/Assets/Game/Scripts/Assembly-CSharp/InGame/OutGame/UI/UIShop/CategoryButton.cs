@@ -7,7 +7,6 @@ using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.Sound;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.Views;
-using Evrivik.RCTM.Debugger;
 using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.Database;
 

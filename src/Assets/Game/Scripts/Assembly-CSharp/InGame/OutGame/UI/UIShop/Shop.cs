@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using Evrivik.RCTM.Cardulum;
 using Evrivik.RCTM.DeLorean;
-using Evrivik.RCTM.Debugger;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.Player;

@@ -8,7 +8,6 @@ using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Sound;
 using Evrivik.RCTM.UI;
-using Tutorial.Manager;
 using Evrivik.RCTM.Views;
 
 namespace Evrivik.RCTM.Views

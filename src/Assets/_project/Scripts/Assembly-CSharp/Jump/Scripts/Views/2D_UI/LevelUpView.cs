@@ -6,7 +6,6 @@ using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.MemoryManagement;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Sound;
-using Tutorial.Manager;
 using Evrivik.RCTM.Views;
 
 namespace Evrivik.RCTM.Views
