@@ -3,9 +3,9 @@ using System.Globalization;
 using UnityEngine;
 
 
-public class JsonUtilityX  
+public static class JsonUtilityX  
 {
-	public static string DateTime2String( DateTime? dateTime )
+	public static string DateTime2String( this DateTime? dateTime )
 	{
 		if(dateTime != null)
 		{
@@ -19,7 +19,7 @@ public class JsonUtilityX
 		return string.Empty;
 	}
 
-	public static DateTime? String2DateTime( string str )
+	public static DateTime? String2DateTime( this string str )
 	{
 		return (str != null && str != string.Empty) 
 			? (DateTime?)DateTime.ParseExact(str, "dd/MM/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture) 
