@@ -57,7 +57,9 @@ namespace UnityStandIn
         {
             Reset();
             try { Assembly.Load(new AssemblyName("Assembly-CSharp")); } catch (System.IO.FileNotFoundException) { }
+            string engine = typeof(Engine).Assembly.GetName().Name;
             var starts = AppDomain.CurrentDomain.GetAssemblies()
+                .Where(a => a.GetReferencedAssemblies().Any(r => r.Name == engine))
                 .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
                 .SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
                 .Where(m => m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>() != null)
