@@ -4,6 +4,7 @@ using Evrivik.RCTM.Database;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.ParkEditor;
+using Evrivik.RCTM.Player;
 using UnityEngine;
 using UnityStandIn;
 using Xunit;
@@ -29,6 +30,7 @@ namespace Assembly_CSharp.Tests
             CoasterDatabase.InitializeDatabase();
             FenceResourceManager.Dispose(); // the fences of a previous park, as ParkManager.CleanAndGoToScene drops them
             FenceResourceManager.InitializeInstance();
+            ParkExpansionIconMarkerManager.Instance.Dispose(); // likewise the previous park's markers
         }
 
         private static World NewWorld()
@@ -101,17 +103,21 @@ namespace Assembly_CSharp.Tests
         }
 
         [Fact]
-        public void BuyingALandExpansionUnlocksItsTiles()
+        public void BuyingALandExpansionFromItsMarkerUnlocksItsTilesForItsCost()
         {
             World world = NewWorld();
             ParkExpansionManager manager = new ParkExpansionManager(world);
-            Evrivik.RCTM.Player.Account.Instance.AddXP(1000000);
-            Evrivik.RCTM.Player.Wallet.Instance.AddSoftCurrency(1000000);
-            float coinsBefore = Evrivik.RCTM.Player.Wallet.Instance.SoftCurrency;
+            manager.CheckParkExpansionsOwnership(new List<ParkEntity>());
+            Wallet.Instance.Load();
+            Wallet.Instance.AddSoftCurrency(100000);
+            float coinsBefore = Wallet.Instance.SoftCurrency;
+            Assert.False(world[0, 16].IsUserEditable());
 
-            Assert.True(manager.BuyParkExpansion(3));
+            ParkExpansionIconMarkerManager.Instance.OpenIconMarkerBubbles(3);
+            ParkExpansionIconMarkerManager.Instance.CurrentlyOpenedIconMarker.UI_BuyButton();
+
             Assert.True(world[0, 16].IsUserEditable());
-            Assert.Equal(coinsBefore - ParkDatabase.GetParkExpansionDataByID(3).cost, Evrivik.RCTM.Player.Wallet.Instance.SoftCurrency);
+            Assert.Equal(coinsBefore - ParkDatabase.GetParkExpansionDataByID(3).cost, Wallet.Instance.SoftCurrency);
             Assert.False(ParkExpansionIconMarkerManager.Instance.HasIconMarker(3));
         }
 
