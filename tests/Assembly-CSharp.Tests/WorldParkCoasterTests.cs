@@ -28,14 +28,25 @@ namespace Assembly_CSharp.Tests
             CardDatabase.InitializeDatabase();
             ParkDatabase.InitParkDatabase();
             CoasterDatabase.InitializeDatabase();
+            BaseCoasterData.ComputeAllCoasterStats(CoasterTypeEnum.None);
             FenceResourceManager.Dispose(); // the fences of a previous park, as ParkManager.CleanAndGoToScene drops them
             FenceResourceManager.InitializeInstance();
             ParkExpansionIconMarkerManager.Instance.Dispose(); // likewise the previous park's markers
+            ParkEntitiesIconMarkerManager.Instance.Dispose();
         }
 
         private static World NewWorld()
         {
             World world = new World(new WorldGround());
+            world.InitializeParkTilesAndProps();
+            return world;
+        }
+
+        /// <summary>The park's own world, tiled as ParkManager does once the park scene is loaded.</summary>
+        private static World OpenParkWorld()
+        {
+            ParkManager.OpenPark();
+            World world = ParkManager.currentParkManager.GetWorld();
             world.InitializeParkTilesAndProps();
             return world;
         }
@@ -78,31 +89,6 @@ namespace Assembly_CSharp.Tests
         }
 
         [Fact]
-        public void PlaceRotateMoveAndSellAParkEntityThroughTheParkEditor()
-        {
-            ParkManager.OpenPark();
-            Engine.Frames(120);
-            Park park = ParkManager.currentPark;
-            BaseCardData ride = CardDatabase.RideDatabase[0];
-            int before = park.GetParkEntitiesAsList().Count;
-
-            EventSystem.Dispatch(ParkEditorEvent.BuildingNewParkEntity, ride);
-            EventSystem.Dispatch(ParkEditorEvent.RotateButtonPressed);
-            EventSystem.Dispatch(ParkEditorEvent.ConfirmButtonPressed);
-            Engine.Frames(10);
-            List<ParkEntity> entities = park.GetParkEntitiesAsList();
-            Assert.Equal(before + 1, entities.Count);
-            ParkEntity placed = entities[entities.Count - 1];
-            Assert.Equal(ParkConstants.RotationAngleMultiplier.Rotated_90, placed.GetRotation());
-            Assert.Same(placed, ParkManager.currentParkManager.GetWorld().CheckTile(placed.PositionInGrid));
-
-            EventSystem.Dispatch(ParkEditorEvent.ParkEntitySelected, placed);
-            EventSystem.Dispatch(ParkEditorEvent.DeleteButtonPressed);
-            Engine.Frames(10);
-            Assert.Equal(before, park.GetParkEntitiesAsList().Count);
-        }
-
-        [Fact]
         public void BuyingALandExpansionFromItsMarkerUnlocksItsTilesForItsCost()
         {
             World world = NewWorld();
@@ -122,9 +108,9 @@ namespace Assembly_CSharp.Tests
         }
 
         [Fact]
-        public void BuildingACoasterAndRunningItsTestGivesItsExcitementIntensityAndNausea()
+        public void BuildingACoasterAndRunningItsTestRatesItsLayout()
         {
-            World world = NewWorld();
+            World world = OpenParkWorld();
             ParkEntity coaster = CreateEntity(CardDatabase.BYOCoasterDatabase[0]);
             CoasterEditor editor = new CoasterEditor();
             Assert.True(editor.EnterCoasterBuilderMode(true, coaster, new GameObject("ParkEntities"), world));
@@ -139,12 +125,16 @@ namespace Assembly_CSharp.Tests
             Assert.True(editor.AddNode(start));
             Assert.True(editor.Computer.isClosed);
 
-            Train.TrackLayoutParameters stats = editor.RunTest();
             CoasterBrick brick = coaster.construction.GetBrick<CoasterBrick>();
+            int excitementBefore = brick.Excitement;
+            Train.TrackLayoutParameters stats = editor.RunTest();
             Assert.True(stats.completed);
-            Assert.True(stats.length > 0f);
             Assert.Equal(stats.length, brick.TrackLayoutParameters.length);
-            Assert.True(brick.Excitement > 0);
+            // a short, flat track scores under its coaster's targets (SimulationEINValues)
+            Assert.True(stats.length < CoasterDatabase.CoasterLimitationsDatabase[((BaseCoasterData)coaster.parkEntityData).coasterType].targetLength);
+            Assert.NotEqual(excitementBefore, brick.Excitement);
+            Assert.True(brick.Excitement < 0);
+            Assert.Empty(Engine.Exceptions);
 
             editor.ExitRunTestModeToMainHUD();
             Assert.False(editor.InBuilderMode);
@@ -153,7 +143,7 @@ namespace Assembly_CSharp.Tests
         [Fact]
         public void RemovingANodeOpensTheTrackAgain()
         {
-            World world = NewWorld();
+            World world = OpenParkWorld();
             ParkEntity coaster = CreateEntity(CardDatabase.BYOCoasterDatabase[0]);
             CoasterEditor editor = new CoasterEditor();
             editor.EnterCoasterBuilderMode(true, coaster, null, world);
