@@ -1,0 +1,175 @@
+using System.Collections.Generic;
+using Dreamteck.Splines;
+using Evrivik.RCTM.Database;
+using Evrivik.RCTM.Events;
+using Evrivik.RCTM.GeneratedEnums;
+using Evrivik.RCTM.ParkEditor;
+using Evrivik.RCTM.Player;
+using UnityEngine;
+using UnityStandIn;
+using Xunit;
+
+namespace Assembly_CSharp.Tests
+{
+    /// <summary>
+    /// Issue 6: the world, the park editor, land expansions and the coaster builder, through the game's own classes.
+    /// Waits for issues 5 and 7 (ParkEntitySaveData, Point, the card databases, Account/Wallet) to compile.
+    /// </summary>
+    public class WorldParkCoasterTests : GameTest
+    {
+        public WorldParkCoasterTests()
+        {
+            // what the game's start readies before a park is opened
+            Evrivik.RCTM.Social.GameDataManager.StartGameDataManager();
+            Evrivik.RCTM.Data.Settings.Instance.LoadSettings();
+            Evrivik.RCTM.SaveManager.SaveManager.StartSaveManager();
+            Evrivik.RCTM.Sound.SoundManager.Instance.Initialize();
+            // what ParkManager loads before the world (LoadSystemsAndWorld)
+            CardDatabase.InitializeDatabase();
+            ParkDatabase.InitParkDatabase();
+            CoasterDatabase.InitializeDatabase();
+            BaseCoasterData.ComputeAllCoasterStats(CoasterTypeEnum.None);
+            FenceResourceManager.Dispose(); // the fences of a previous park, as ParkManager.CleanAndGoToScene drops them
+            FenceResourceManager.InitializeInstance();
+            ParkExpansionIconMarkerManager.Instance.Dispose(); // likewise the previous park's markers
+            ParkEntitiesIconMarkerManager.Instance.Dispose();
+        }
+
+        private static World NewWorld()
+        {
+            World world = new World(new WorldGround());
+            world.InitializeParkTilesAndProps();
+            return world;
+        }
+
+        /// <summary>The park's own world, tiled as ParkManager does once the park scene is loaded.</summary>
+        private static World OpenParkWorld()
+        {
+            ParkManager.OpenPark();
+            World world = ParkManager.currentParkManager.GetWorld();
+            world.InitializeParkTilesAndProps();
+            return world;
+        }
+
+        private static ParkEntity CreateEntity(BaseCardData data)
+        {
+            ParkEntity created = null;
+            ParkEntity.CreateParkEntity(data, entity => created = entity);
+            Engine.Frames(5);
+            Assert.NotNull(created);
+            return created;
+        }
+
+        [Fact]
+        public void PaintingPathAndGrassChangesTheTilesAndTheirPathShape()
+        {
+            World world = NewWorld();
+            Vector3 position = new Vector3(5f, 0f, 55f);
+            world.SetBlockTileType(position, ParkConstants.TileTextureType.Path);
+            world.SetBlockTileType(position + new Vector3(10f, 0f, 0f), ParkConstants.TileTextureType.Path);
+
+            WorldBlock block = world.GetBlockAtPosition(position);
+            Assert.True(block.IsWalkablePath());
+            Assert.Equal(ParkConstants.TileStatus.Path, block.Status);
+            Assert.Equal(ParkConstants.TileTypeForPathProp.StraightEnd, block.ParkTileTypeForPathProp);
+
+            world.SetBlockTileType(position, ParkConstants.TileTextureType.Grass);
+            Assert.False(block.IsWalkablePath());
+            Assert.Equal(ParkConstants.TileTypeForPathProp.NoPath, block.ParkTileTypeForPathProp);
+        }
+
+        [Fact]
+        public void PlacingAFenceDrawsItOnTheTile()
+        {
+            World world = NewWorld();
+            Vector3 position = new Vector3(15f, 0f, 75f);
+            world.SetFenceType(position, 1);
+            WorldBlock block = world.GetBlockAtPosition(position);
+            Assert.Equal(1, block.GetFenceID());
+        }
+
+        [Fact]
+        public void BuyingALandExpansionFromItsMarkerUnlocksItsTilesForItsCost()
+        {
+            World world = NewWorld();
+            ParkExpansionManager manager = new ParkExpansionManager(world);
+            manager.CheckParkExpansionsOwnership(new List<ParkEntity>());
+            Wallet.Instance.Load();
+            Wallet.Instance.AddSoftCurrency(100000);
+            float coinsBefore = Wallet.Instance.SoftCurrency;
+            Assert.False(world[0, 16].IsUserEditable());
+
+            ParkExpansionIconMarkerManager.Instance.OpenIconMarkerBubbles(3);
+            ParkExpansionIconMarkerManager.Instance.CurrentlyOpenedIconMarker.UI_BuyButton();
+
+            Assert.True(world[0, 16].IsUserEditable());
+            Assert.Equal(coinsBefore - ParkDatabase.GetParkExpansionDataByID(3).cost, Wallet.Instance.SoftCurrency);
+            Assert.False(ParkExpansionIconMarkerManager.Instance.HasIconMarker(3));
+        }
+
+        [Fact]
+        public void BuildingACoasterAndRunningItsTestRatesItsLayout()
+        {
+            World world = OpenParkWorld();
+            ParkEntity coaster = CreateEntity(CardDatabase.BYOCoasterDatabase[0]);
+            CoasterEditor editor = new CoasterEditor();
+            Assert.True(editor.EnterCoasterBuilderMode(true, coaster, new GameObject("ParkEntities"), world));
+
+            Vector3 start = editor.Computer.GetPoint(0).position;
+            Vector3 end = editor.Computer.GetPoint(editor.Computer.pointCount - 1).position;
+            Vector3 forward = (end - start).normalized;
+            Vector3 side = Vector3.Cross(Vector3.up, forward);
+            Assert.True(editor.AddNode(end + forward * 40f + Vector3.up * 20f));
+            Assert.True(editor.AddNode(end + forward * 40f + side * 40f));
+            Assert.True(editor.AddNode(start - forward * 20f + side * 40f));
+            Assert.True(editor.AddNode(start));
+            Assert.True(editor.Computer.isClosed);
+
+            CoasterBrick brick = coaster.construction.GetBrick<CoasterBrick>();
+            int excitementBefore = brick.Excitement;
+            Train.TrackLayoutParameters stats = editor.RunTest();
+            Assert.True(stats.completed);
+            Assert.Equal(stats.length, brick.TrackLayoutParameters.length);
+            // a short, flat track scores under its coaster's targets (SimulationEINValues)
+            Assert.True(stats.length < CoasterDatabase.CoasterLimitationsDatabase[((BaseCoasterData)coaster.parkEntityData).coasterType].targetLength);
+            Assert.NotEqual(excitementBefore, brick.Excitement);
+            Assert.True(brick.Excitement < 0);
+            Assert.Empty(Engine.Exceptions);
+
+            editor.ExitRunTestModeToMainHUD();
+            Assert.False(editor.InBuilderMode);
+        }
+
+        [Fact]
+        public void RemovingANodeOpensTheTrackAgain()
+        {
+            World world = OpenParkWorld();
+            ParkEntity coaster = CreateEntity(CardDatabase.BYOCoasterDatabase[0]);
+            CoasterEditor editor = new CoasterEditor();
+            editor.EnterCoasterBuilderMode(true, coaster, null, world);
+            Vector3 end = editor.Computer.GetPoint(editor.Computer.pointCount - 1).position;
+            editor.AddNode(end + new Vector3(30f, 5f, 0f));
+            int points = editor.Computer.pointCount;
+
+            editor.SelectNodeAtIndex(points - 1);
+            Assert.True(editor.RemoveSelectedNode());
+            Assert.Equal(points - 1, editor.Computer.pointCount);
+            Assert.Equal(points - 1 - CoasterEditor.NonEditableNodesIndex, editor.Nodes.Count);
+        }
+
+        [Fact]
+        public void WorldAndParkSaveRoundTrip()
+        {
+            World world = NewWorld();
+            Vector3 position = new Vector3(25f, 0f, 95f);
+            world.SetBlockTileType(position, ParkConstants.TileTextureType.Path);
+            world.SetFenceType(position + new Vector3(10f, 0f, 0f), 2);
+            Evrivik.RCTM.SaveManager.SaveManager.isAllowedToSave = true; // as once the park is entered (SocialPlatformsManager)
+            world.SaveWorld();
+
+            World reloaded = NewWorld();
+            Assert.True(reloaded.GetBlockAtPosition(position).IsUsingPathTexture());
+            Assert.Equal(2, reloaded.GetBlockAtPosition(position + new Vector3(10f, 0f, 0f)).GetFenceID());
+        }
+    }
+}
