@@ -1,0 +1,155 @@
+using System.Collections.Generic;
+using System.Linq;
+using Copper.Module.ViewManagerSystem;
+using Evrivik.RCTM.Achievements;
+using Evrivik.RCTM.Events;
+using Evrivik.RCTM.GameState;
+using Evrivik.RCTM.Player;
+using Evrivik.RCTM.Social;
+using Evrivik.RCTM.Views;
+using Evrivik.RCTM.Cardulum;
+using Evrivik.RCTM.Data;
+using Evrivik.RCTM.Database;
+using Evrivik.RCTM.DeLorean;
+using Evrivik.RCTM.SaveManager;
+using UnityStandIn;
+using Xunit;
+
+namespace Assembly_CSharp.Tests
+{
+    /// <summary>Issue 8: missions, achievements, challenge, marketing, tutorial, social — through the game's managers.
+    /// Pending: needs Account, Wallet, CardInventory (issue 5) and the park types (issue 6) to compile.</summary>
+    public class ProgressionTests : GameTest, System.IDisposable
+    {
+        /// <summary>What ParkManager.LoadWorld does before the park's world: databases, then the player's saves.</summary>
+        void LoadGame()
+        {
+            LogIn();
+            CardDatabase.InitializeDatabase();
+            CardPack.LoadCardPackDatabase();
+            PlayerLevel.LoadPlayerLevelDatabase();
+            PlayerLevel.LoadPlayerLevelRelatedDatabases();
+            SimulationParameters.Initialize();
+            CardInventory.Instance.Load();
+            Wallet.Instance.Load();
+            Account.Instance.LoadAccount(CardInventory.Instance);
+        }
+
+        /// <summary>What ParkManager.ContinueLoading does: the clock, then the login that loads the player's cloud save.</summary>
+        bool LogIn()
+        {
+            // the backend's title data: the lowest version allowed and the server's database versions (none newer)
+            System.IO.File.WriteAllText(System.IO.Path.Combine(DataFolder, "PlayFabTitleData.json"),
+                "{\"androidMinVersion\": \"1.0.0\", \"VersionInfo\": \"{}\"}");
+            bool? loaded = null;
+            System.Action<bool> onLoaded = success => loaded = success;
+            SocialEventManager.OnPlayerSaveGameLoaded += onLoaded;
+            SaveManager.StartSaveManager();
+            GameDataManager.StartGameDataManager();
+            Settings.Instance.LoadSettings();
+            TimeManager.Instance.Initialize();
+            SocialPlatformsManager.Instance.Initialize();
+            for (int i = 0; i < 6000 && loaded == null; i++) Engine.Frames(1);
+            SocialEventManager.OnPlayerSaveGameLoaded -= onLoaded;
+            Assert.Empty(Engine.Exceptions);
+            return loaded == true;
+        }
+
+        /// <summary>What ParkManager.CleanAndGoToScene disposes when the park is left.</summary>
+        void System.IDisposable.Dispose()
+        {
+            CardInventory.Instance.Dispose();
+            MissionManager.Instance.Dispose();
+            ChallengeManager.Instance.Dispose();
+            Wallet.Instance.Dispose();
+            Account.Instance.Dispose();
+            TutorialManager.Instance.Dispose();
+            MarketingCampaignsManager.Instance.Dispose();
+            base.Dispose();
+        }
+
+        [Fact]
+        public void MissionsFillThreeSlotsProgressFromEventsAndGiveTheirReward()
+        {
+            LoadGame();
+            MissionManager.Instance.Load();
+            for (int pos = 0; pos < 3; pos++)
+                Assert.NotNull(MissionManager.Instance.GetMissionAtPos(pos).MissionTable);
+
+            MissionItem openPack = MissionManager.Instance.Missions.First(m => m.assetName == "Mission_OpenPack_Any");
+            int slot = System.Array.IndexOf(MissionManager.Instance.Missions, openPack);
+            EventSystem.Dispatch(MissionEnum.Mission, openPack.GetActionGoal());
+            Engine.Frames(2);
+            Assert.Equal(MissionState.Resolved, MissionManager.Instance.GetMissionStateAtPos(slot));
+
+            int tickets = Wallet.Instance.HardCurrency;
+            MissionManager.Instance.GiveReward(slot);
+            Assert.True(Wallet.Instance.HardCurrency > tickets);
+            Assert.Contains("Mission_OpenPack_Any", MissionManager.Instance.FinishedMission);
+        }
+
+        [Fact]
+        public void AchievementProgressResolvesAtItsAmount()
+        {
+            LoadGame();
+            AchievementManager.Instance.Load();
+            AchievementManager.Instance.AddProgress("Achievement_PeepCount", 60);
+            Assert.Equal(AchievementState.InProgress, AchievementManager.Instance.GetAchievementProgress("Achievement_PeepCount").State);
+            AchievementManager.Instance.AddProgress("Achievement_PeepCount", 40);
+            Assert.Equal(AchievementState.Resolved, AchievementManager.Instance.GetAchievementProgress("Achievement_PeepCount").State);
+        }
+
+        [Fact]
+        public void MarketingCampaignRunsForItsTime()
+        {
+            LoadGame();
+            Wallet.Instance.AddHardCurrency(20, true);
+            MarketingCampaignsManager.Instance.StartMarketingCampaign(MarketingCampaignState.Paid);
+            Assert.Equal(MarketingCampaignState.Paid, MarketingCampaignsManager.Instance.CurrentMarketingState);
+            Assert.True(MarketingCampaignsManager.Instance.GetCurrentMarketingCampaignPeepBonus() > 0f);
+        }
+
+        [Fact]
+        public void TutorialStartsOnGameStartAndItsStepEndsOnTap()
+        {
+            LoadGame();
+            new UnityEngine.GameObject("CelebrationFX").AddComponent<CelebrationFXManager>();
+            TutorialManager.Instance.Load();
+            EventSystem.Dispatch(GameStateEvent.ParkEntered);
+            EventSystem.Dispatch(TutorialEvent.Tutorial, "GameStart");
+            Engine.Seconds(1.5f);
+            Assert.True(ViewManager.Instance.IsActiveView(ViewID.Tutorial));
+
+            UnityEngine.Object.FindObjectOfType<TutorialView>().UI_Next();
+            Assert.Equal(2, TutorialManager.Instance.currentTuto.step);
+            EventSystem.Dispatch(TutorialEvent.Tutorial, new object[] { "MoveCamera" });
+            Engine.Frames(2);
+            Assert.Equal(3, TutorialManager.Instance.currentTuto.step);
+        }
+
+        [Fact]
+        public void WeeklyChallengeLoadsItsTableAndParameters()
+        {
+            LoadGame();
+            ChallengeManager.LoadDatabase();
+            ChallengeManager.Instance.LoadChallenge();
+            Assert.NotNull(ChallengeManager.Instance.GetCurrentChallenge());
+        }
+
+        [Fact]
+        public void LoginThroughPlayFabLoadsThePlayersSave()
+        {
+            bool ok = LogIn();
+            System.Console.WriteLine("DBG ok=" + ok + " conn=" + SocialPlatformsManager.Instance.IsPlayfabConnected() + " id=" + SocialPlatformsManager.Instance.PlayerBasicInfo.PlayfabId + " views=" + string.Join(",", Engine.Exceptions));
+            Assert.True(ok);
+            Assert.True(SocialPlatformsManager.Instance.IsPlayfabConnected());
+        }
+
+        [Fact]
+        public void GiftingReadsItsCostFromTheDatabase()
+        {
+            LoadGame();
+            Assert.Equal(100, SocialInventoryManager.Instance.giftingData.giftCostValue);
+        }
+    }
+}
