@@ -65,6 +65,7 @@ namespace Assembly_CSharp.Tests
             Account.Instance.Dispose();
             TutorialManager.Instance.Dispose();
             MarketingCampaignsManager.Instance.Dispose();
+            SaveManager.isAllowedToSave = false;
             base.Dispose();
         }
 
@@ -103,6 +104,7 @@ namespace Assembly_CSharp.Tests
         public void MarketingCampaignRunsForItsTime()
         {
             LoadGame();
+            MarketingCampaignsManager.Instance.Load();
             Wallet.Instance.AddHardCurrency(20, true);
             MarketingCampaignsManager.Instance.StartMarketingCampaign(MarketingCampaignState.Paid);
             Assert.Equal(MarketingCampaignState.Paid, MarketingCampaignsManager.Instance.CurrentMarketingState);
@@ -131,17 +133,19 @@ namespace Assembly_CSharp.Tests
         public void WeeklyChallengeLoadsItsTableAndParameters()
         {
             LoadGame();
-            ChallengeManager.LoadDatabase();
-            ChallengeManager.Instance.LoadChallenge();
-            Assert.NotNull(ChallengeManager.Instance.GetCurrentChallenge());
+            SaveManager.isAllowedToSave = true; // what entering the park allows (SocialPlatformsManager, ParkBeingEntered)
+            ChallengeManager.Instance.Initialize();
+            Engine.Frames(2);
+            Assert.Equal("Challenge_Week1", ChallengeManager.Instance.GetCurrentChallenge().assetName);
+            System.TimeSpan left = ChallengeManager.Instance.GetDelta().Value;
+            Assert.True(left.TotalSeconds > 0 && left.TotalDays <= 7);
+            Assert.Empty(Engine.Exceptions);
         }
 
         [Fact]
         public void LoginThroughPlayFabLoadsThePlayersSave()
         {
-            bool ok = LogIn();
-            System.Console.WriteLine("DBG ok=" + ok + " conn=" + SocialPlatformsManager.Instance.IsPlayfabConnected() + " id=" + SocialPlatformsManager.Instance.PlayerBasicInfo.PlayfabId + " views=" + string.Join(",", Engine.Exceptions));
-            Assert.True(ok);
+            Assert.True(LogIn());
             Assert.True(SocialPlatformsManager.Instance.IsPlayfabConnected());
         }
 
