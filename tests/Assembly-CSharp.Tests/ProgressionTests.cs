@@ -12,6 +12,7 @@ using Evrivik.RCTM.Data;
 using Evrivik.RCTM.Database;
 using Evrivik.RCTM.DeLorean;
 using Evrivik.RCTM.SaveManager;
+using PlayFab.ClientModels;
 using UnityStandIn;
 using Xunit;
 
@@ -40,7 +41,8 @@ namespace Assembly_CSharp.Tests
         {
             // the backend's title data: the lowest version allowed and the server's database versions (none newer)
             System.IO.File.WriteAllText(System.IO.Path.Combine(DataFolder, "PlayFabTitleData.json"),
-                "{\"androidMinVersion\": \"1.0.0\", \"VersionInfo\": \"{}\"}");
+                "{\"androidMinVersion\": \"1.0.0\", \"VersionInfo\": \"{}\", " +
+                "\"Catalog\": [{\"ItemId\": \"Gift_Tickets\", \"Container\": {\"VirtualCurrencyContents\": {\"TK\": 5}}}]}");
             bool? loaded = null;
             System.Action<bool> onLoaded = success => loaded = success;
             SocialEventManager.OnPlayerSaveGameLoaded += onLoaded;
@@ -150,10 +152,27 @@ namespace Assembly_CSharp.Tests
         }
 
         [Fact]
-        public void GiftingReadsItsCostFromTheDatabase()
+        public void GiftInTheInventoryOpensIntoItsTickets()
         {
             LoadGame();
-            Assert.Equal(100, SocialInventoryManager.Instance.giftingData.giftCostValue);
+            // a friend's gift waiting in the player's PlayFab inventory
+            string storePath = System.IO.Path.Combine(DataFolder, "PlayFabLocalStore.json");
+            var store = System.Text.Json.Nodes.JsonNode.Parse(System.IO.File.ReadAllText(storePath));
+            store["Inventory"].AsArray().Add(new System.Text.Json.Nodes.JsonObject { ["ItemId"] = "Gift_Tickets", ["ItemInstanceId"] = "Gift1", ["RemainingUses"] = 1 });
+            System.IO.File.WriteAllText(storePath, store.ToJsonString());
+
+            List<ItemInstance> gifts = null;
+            SocialInventoryManager.Instance.GetCatalog(() => SocialInventoryManager.Instance.GetUserInventory(items => gifts = items));
+            Engine.Frames(3);
+            int tickets = Wallet.Instance.HardCurrency;
+            SocialInventoryManager.Instance.RetrieveItemContent(gifts.Single().ItemId);
+            SocialInventoryManager.Instance.OpenGift(gifts[0].ItemInstanceId, 3);
+            Engine.Frames(2);
+            Assert.Equal(tickets + 5, Wallet.Instance.HardCurrency);
+            SocialInventoryManager.Instance.GetUserInventory(items => gifts = items);
+            Engine.Frames(2);
+            Assert.Empty(gifts);
+            Assert.Empty(Engine.Exceptions);
         }
     }
 }
