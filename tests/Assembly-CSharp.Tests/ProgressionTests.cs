@@ -4,6 +4,7 @@ using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Achievements;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameState;
+using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Social;
 using Evrivik.RCTM.Views;
@@ -12,6 +13,7 @@ using Evrivik.RCTM.Data;
 using Evrivik.RCTM.Database;
 using Evrivik.RCTM.DeLorean;
 using Evrivik.RCTM.SaveManager;
+using Evrivik.RCTM.Sound;
 using PlayFab.ClientModels;
 using UnityStandIn;
 using Xunit;
@@ -26,6 +28,7 @@ namespace Assembly_CSharp.Tests
         void LoadGame()
         {
             LogIn();
+            SoundManager.Instance.Initialize();
             CardDatabase.InitializeDatabase();
             CardPack.LoadCardPackDatabase();
             PlayerLevel.LoadPlayerLevelDatabase();
@@ -92,25 +95,49 @@ namespace Assembly_CSharp.Tests
         }
 
         [Fact]
-        public void AchievementProgressResolvesAtItsAmount()
+        public void SkippedMissionCostsItsTicketsThroughTheDialogAndGivesItsReward()
         {
             LoadGame();
-            AchievementManager.Instance.Load();
-            AchievementManager.Instance.AddProgress("Achievement_PeepCount", 60);
-            Assert.Equal(AchievementState.InProgress, AchievementManager.Instance.GetAchievementProgress("Achievement_PeepCount").State);
-            AchievementManager.Instance.AddProgress("Achievement_PeepCount", 40);
-            Assert.Equal(AchievementState.Resolved, AchievementManager.Instance.GetAchievementProgress("Achievement_PeepCount").State);
+            MissionManager.Instance.Load();
+            Wallet.Instance.AddHardCurrency(20);
+            MissionItem mission = MissionManager.Instance.GetMissionAtPos(0);
+            int tickets = Wallet.Instance.HardCurrency;
+            float coins = Wallet.Instance.SoftCurrency;
+            MissionManager.Instance.CompleteMission(0);
+            Engine.Frames(2);
+            UnityEngine.Object.FindObjectOfType<GameDialogView>().AcceptDialog();
+            Engine.Frames(2);
+            Assert.Equal(tickets - mission.MissionTable.skipValue, Wallet.Instance.HardCurrency);
+            Assert.True(Wallet.Instance.SoftCurrency > coins); // slot 0 rewards coins
+            Assert.Contains(mission.assetName, MissionManager.Instance.FinishedMission);
+            Assert.Empty(Engine.Exceptions);
         }
 
         [Fact]
-        public void MarketingCampaignRunsForItsTime()
+        public void AchievementProgressesFromItsGoalEventResolvesAtItsAmountAndIsClaimed()
+        {
+            LoadGame();
+            AchievementManager.Instance.Load();
+            EventSystem.Dispatch(AchievementEvents.AchievementGoal, AchievementGoalEnum.PeepCount, 60);
+            Assert.Equal(AchievementState.InProgress, AchievementManager.Instance.GetAchievementProgress("Achievement_PeepCount").State);
+            EventSystem.Dispatch(AchievementEvents.AchievementGoal, AchievementGoalEnum.PeepCount, 100);
+            Assert.Equal(AchievementState.Resolved, AchievementManager.Instance.GetAchievementProgress("Achievement_PeepCount").State);
+            EventSystem.Dispatch(AchievementEvents.ClaimAchievement, "Achievement_PeepCount");
+            Assert.Equal(AchievementState.Closed, AchievementManager.Instance.GetAchievementProgress("Achievement_PeepCount").State);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void PaidMarketingCampaignBoostsPeepsForItsTime()
         {
             LoadGame();
             MarketingCampaignsManager.Instance.Load();
-            Wallet.Instance.AddHardCurrency(20, true);
-            MarketingCampaignsManager.Instance.StartMarketingCampaign(MarketingCampaignState.Paid);
-            Assert.Equal(MarketingCampaignState.Paid, MarketingCampaignsManager.Instance.CurrentMarketingState);
-            Assert.True(MarketingCampaignsManager.Instance.GetCurrentMarketingCampaignPeepBonus() > 0f);
+            Assert.True(MarketingCampaignsManager.Instance.StartMarketingCampaign(MarketingCampaignState.Paid));
+            Assert.Equal(0.5f, MarketingCampaignsManager.Instance.GetCurrentMarketingCampaignPeepBonus());
+            double minutesLeft = MarketingCampaignsManager.Instance.GetNextMarketingCampaignTime().Value.TotalMinutes;
+            Assert.InRange(minutesLeft, 239, 240); // Marketing's paidTimer
+            Assert.False(MarketingCampaignsManager.Instance.StartMarketingCampaign(MarketingCampaignState.Free));
+            Assert.Empty(Engine.Exceptions);
         }
 
         [Fact]
