@@ -20,8 +20,8 @@ using Xunit;
 
 namespace Assembly_CSharp.Tests
 {
-    /// <summary>Issue 8: missions, achievements, challenge, marketing, tutorial, social — through the game's managers.
-    /// Pending: needs Account, Wallet, CardInventory (issue 5) and the park types (issue 6) to compile.</summary>
+    /// <summary>Issue 8: missions, achievements, challenge, marketing, tutorial, social — through the game's managers,
+    /// after the login and loads the game's start makes.</summary>
     public class ProgressionTests : GameTest, System.IDisposable
     {
         /// <summary>What ParkManager.LoadWorld does before the park's world: databases, then the player's saves.</summary>
@@ -92,6 +92,7 @@ namespace Assembly_CSharp.Tests
             MissionManager.Instance.GiveReward(slot);
             Assert.True(Wallet.Instance.HardCurrency > tickets);
             Assert.Contains("Mission_OpenPack_Any", MissionManager.Instance.FinishedMission);
+            Assert.Empty(Engine.Exceptions);
         }
 
         [Fact]
@@ -144,7 +145,7 @@ namespace Assembly_CSharp.Tests
         public void TutorialStartsOnGameStartAndItsStepEndsOnTap()
         {
             LoadGame();
-            new UnityEngine.GameObject("CelebrationFX").AddComponent<CelebrationFXManager>();
+            new UnityEngine.GameObject("CelebrationFX").AddComponent<CelebrationFXManager>(); // the park scene's
             TutorialManager.Instance.Load();
             EventSystem.Dispatch(GameStateEvent.ParkEntered);
             EventSystem.Dispatch(TutorialEvent.Tutorial, "GameStart");
@@ -156,10 +157,11 @@ namespace Assembly_CSharp.Tests
             EventSystem.Dispatch(TutorialEvent.Tutorial, new object[] { "MoveCamera" });
             Engine.Frames(2);
             Assert.Equal(3, TutorialManager.Instance.currentTuto.step);
+            Assert.Empty(Engine.Exceptions);
         }
 
         [Fact]
-        public void WeeklyChallengeLoadsItsTableAndParameters()
+        public void WeeklyChallengeIsPickedForThePlayersLevelUntilItsStartingDay()
         {
             LoadGame();
             SaveManager.isAllowedToSave = true; // what entering the park allows (SocialPlatformsManager, ParkBeingEntered)
@@ -172,7 +174,7 @@ namespace Assembly_CSharp.Tests
         }
 
         [Fact]
-        public void LoginThroughPlayFabLoadsThePlayersSave()
+        public void LoginThroughPlayFabFinishesLoadingThePlayersData()
         {
             Assert.True(LogIn());
             Assert.True(SocialPlatformsManager.Instance.IsPlayfabConnected());
