@@ -42,15 +42,16 @@ namespace Evrivik.RCTM.Views
         #region CUSTOM METHODS
         private IEnumerator CloseSplashOnTimeout()
         {
-            while (!isInitialLoadingDone || splashStopwatch.ElapsedMilliseconds < SPLASH_TIMEOUT_MILLISECONDS)
+            while (!isInitialLoadingDone || Time.unscaledTime * 1000f < SPLASH_TIMEOUT_MILLISECONDS)
             {
                 yield return null;
             }
 
+            ViewManager.Instance.RemoveView(viewID);
             ViewManager.Instance.AddView((int) ViewID.MainMenu);
 
             // Start the game by opening the park:
-            ParkManager.OpenPark();
+            new GameObject("LoadManager").AddComponent<Evrivik.RCTM.Social.LoadManager>();
         }
         #endregion
 

@@ -1,5 +1,8 @@
 using UnityEngine;
 using Copper.Module.ViewManagerSystem;
+using Evrivik.RCTM.Events;
+using Evrivik.RCTM.GameState;
+using Evrivik.RCTM.Sound;
 
 namespace Evrivik.RCTM.Social
 {
@@ -16,6 +19,21 @@ namespace Evrivik.RCTM.Social
 		{
 		}
 		#endregion
+		/// <summary>
+		/// The game's start, what the first scene ("menu") holds: the save folders and the sound are readied, the
+		/// splash is shown and told the initial loading is done. The splash then opens the park through a LoadManager.
+		/// </summary>
+		[RuntimeInitializeOnLoadMethod]
+		static void StartGame()
+		{
+			GameDataManager.StartGameDataManager();
+			SaveManager.SaveManager.StartSaveManager();
+			SoundManager.Instance.Initialize();
+
+			ViewManager.Instance.AddView(ViewID.SplashView);
+			EventSystem.Dispatch(GameStateEvent.INITIAL_LOADING_COMPLETED);
+		}
+
 		/// <summary>
 		/// Start this instance.
 		/// </summary>
