@@ -20,12 +20,13 @@ namespace Evrivik.RCTM.Social
 		}
 		#endregion
 		/// <summary>
-		/// The game's start, what the first scene ("menu") holds: the save folders and the sound are readied, the
+		/// The game's start, what the first scene ("menu") holds: the settings are loaded, the save folders and the sound readied, the
 		/// splash is shown and told the initial loading is done. The splash then opens the park through a LoadManager.
 		/// </summary>
 		[RuntimeInitializeOnLoadMethod]
 		static void StartGame()
 		{
+			Data.Settings.Instance.LoadSettings();
 			GameDataManager.StartGameDataManager();
 			SaveManager.SaveManager.StartSaveManager();
 			SoundManager.Instance.Initialize();
