@@ -47,7 +47,7 @@ namespace UnityEngine
         {
             get
             {
-                if (destroyed || !active || sceneHandle == Engine.PrefabScene) return false;
+                if (destroyed || !active || Engine.SceneOf(this) == Engine.PrefabScene) return false;
                 Transform parent = ownTransform.parent;
                 return parent == null || parent.gameObject.activeInHierarchy;
             }

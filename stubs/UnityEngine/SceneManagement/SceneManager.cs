@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine: SceneManager. Scenes are not written: loading one destroys the objects not kept with
-// DontDestroyOnLoad (at the end of the frame), makes it the active scene and raises sceneLoaded.
+// Stand-in for the Unity engine: SceneManager. Loading a scene destroys the objects not kept with DontDestroyOnLoad (at
+// the end of the frame), makes it the active scene, makes its objects (the children of the prefab Resources/Scenes/<name>,
+// if there, each a root of the scene) and raises sceneLoaded.
 using UnityEngine.Events;
 using UnityStandIn;
 

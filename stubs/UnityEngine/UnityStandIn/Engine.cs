@@ -192,6 +192,17 @@ namespace UnityStandIn
             int handle = sceneNames.Keys.Max() + 1;
             sceneNames[handle] = name;
             if (mode == LoadSceneMode.Single) ActiveSceneHandle = handle;
+            GameObject content = Resources.Load<GameObject>("Scenes/" + name);
+            if (content != null)
+            {
+                GameObject scene = (GameObject)Object.Instantiate(content);
+                foreach (Transform root in scene.transform.children.ToList())
+                {
+                    root.SetParent(null, true);
+                    root.gameObject.sceneHandle = handle;
+                }
+                DestroyNow(scene);
+            }
             if (operation != null) operation.isDone = true;
             SceneManager.RaiseSceneLoaded(new Scene(handle), mode);
         }

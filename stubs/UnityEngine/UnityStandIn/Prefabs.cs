@@ -2,7 +2,7 @@
 //   <path from the root, . for the root>: <Component> [field[N]] [field=value], <Component> ...
 // A component's serialized fields of a UnityEngine.Object type still null are then filled with blank placeholders: a
 // child object named after the field carrying that component, or a blank asset; arrays and lists stay empty unless
-// the line gives a size (field[3]). The word "inactive" in a line's list makes that object inactive.
+// the line gives a size (field[3]). The word "inactive" in a line's list makes that object inactive; tag=T tags it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -33,6 +33,7 @@ namespace UnityStandIn
                 foreach (string spec in line.Substring(colon + 1).Split(',').Select(s => s.Trim()).Where(s => s.Length > 0))
                 {
                     if (spec == "inactive") inactive.Add(go);
+                    else if (spec.StartsWith("tag=")) go.tag = spec.Substring(4);
                     else entries.Add((go, spec));
                 }
             }
