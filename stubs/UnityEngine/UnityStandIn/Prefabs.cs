@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine: builds a prefab from its text file, one line per object:
 //   <path from the root, . for the root>: <Component> [field[N]] [field=value], <Component> ...
-// A component's serialized fields of a UnityEngine.Object type still null are then filled with blank placeholders: a
+// A component's serialized fields of a UnityEngine.Object type still null (and not given as field=null) are then filled with blank placeholders: a
 // child object named after the field carrying that component, or a blank asset; arrays and lists stay empty unless
 // the line gives a size (field[3]). The word "inactive" in a line's list makes that object inactive; tag=T tags it.
 using System;

@@ -60,6 +60,7 @@ namespace UnityStandIn
         internal static object Parse(string text, Type type)
         {
             if (type == typeof(string)) return text;
+            if (text == "null" && typeof(UnityEngine.Object).IsAssignableFrom(type)) return null;
             if (type.IsEnum) return Enum.Parse(type, text, true);
             return Convert.ChangeType(text, type, System.Globalization.CultureInfo.InvariantCulture);
         }
