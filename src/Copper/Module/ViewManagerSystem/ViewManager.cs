@@ -98,7 +98,7 @@ namespace Copper.Module.ViewManagerSystem
             GameObject prefab = Resources.Load<GameObject>(VIEWS_FOLDER + name);
             if (prefab == null || prefab.GetComponent<IView>() == null)
             {
-                Debug.LogWarning("ViewManager: no view prefab Resources/" + VIEWS_FOLDER + name + System.Environment.StackTrace + (data is GameDialog gdx ? gdx.message : ""));
+                Debug.LogWarning("ViewManager: no view prefab Resources/" + VIEWS_FOLDER + name);
                 return;
             }
             OpenView below = Top;
