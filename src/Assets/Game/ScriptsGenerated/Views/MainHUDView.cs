@@ -149,7 +149,7 @@ namespace Evrivik.RCTM.Views
         private float softCashAmount = -1;
         private float hardCashAmount = -1;
         private float heartCashAmount = -1;
-        private Boolean notInPark = true;
+        private Boolean notInPark = false;
         public enum UpdateViewCommand
         {
             None,
