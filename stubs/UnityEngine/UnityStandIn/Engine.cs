@@ -52,12 +52,14 @@ namespace UnityStandIn
             RenderSettings.Reset();
         }
 
-        /// <summary>Resets the engine and starts the game: every static method marked [RuntimeInitializeOnLoadMethod], once.</summary>
+        /// <summary>Resets the engine and starts the game: every static method of the scripts (the assemblies built on
+        /// UnityEngine) marked [RuntimeInitializeOnLoadMethod], once.</summary>
         public static void Start()
         {
             Reset();
             try { Assembly.Load(new AssemblyName("Assembly-CSharp")); } catch (System.IO.FileNotFoundException) { }
             var starts = AppDomain.CurrentDomain.GetAssemblies()
+                .Where(a => a.GetReferencedAssemblies().Any(r => r.Name == "UnityEngine"))
                 .SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
                 .SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
                 .Where(m => m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>() != null)
