@@ -501,7 +501,7 @@ public class CoasterEditor : IEventObserver
         ViewManager viewManager = ViewManager.Instance;
         viewManager.AddView(ViewID.HORIZONTAL_CARDS_MENU_VIEW_ID, null);
         viewManager.AddView(ViewID.ADVANCED_UI_VIEW_ID, null);
-        viewManager.AddView(ViewID.HeatmapsView, null);
+        viewManager.AddView(ViewID.HEATMAPS_VIEW_ID, null);
 
         EventSystem.Dispatch(GameStateEvent.QuitCoasterBuildingState);
         EventSystem.Dispatch(GameStateEvent.NormalGameState);

@@ -24,6 +24,7 @@ public enum ViewID
     PeepView = 132109381,
     InfoPanelView = -1346411109,
     HeatmapsView = -1296055316,
+    HEATMAPS_VIEW_ID = -1618314947,
     TerraformToolSelectionView = -1389320379,
     ParkEditorView = -1212874404,
     CoasterNodeEditorView = -1684614697,
@@ -102,5 +103,6 @@ public enum ViewID
     PARK_ENTRANCE_CUSTOMIZATION_VIEW = -2034602747,
     PARK_CRUISER = -625567032,
     GAME_HUD_LITE = 26899651,
-    PARK_ENTRANCE_OPENING_CELEBRATION = 1888299887
+    PARK_ENTRANCE_OPENING_CELEBRATION = 1888299887,
+    SplashView = -1172624948
 }

@@ -52,7 +52,8 @@ namespace UnityStandIn
             RenderSettings.Reset();
         }
 
-        /// <summary>Resets the engine and starts the game: every static method marked [RuntimeInitializeOnLoadMethod], once.</summary>
+        /// <summary>Resets the engine and starts the game: every static method of the scripts (the assemblies built on
+        /// UnityEngine) marked [RuntimeInitializeOnLoadMethod], once.</summary>
         public static void Start()
         {
             Reset();

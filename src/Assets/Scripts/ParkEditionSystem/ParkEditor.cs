@@ -211,7 +211,7 @@ public class ParkEditor : IEventObserver
                     viewManager.AddView(ViewID.ADVANCED_UI_VIEW_ID, null);
                     viewManager.AddView(ViewID.HORIZONTAL_CARDS_MENU_VIEW_ID, null);
                     viewManager.AddView(ViewID.NOTIFICATIONS_VIEW_ID, null);
-                    viewManager.AddView(ViewID.HeatmapsView, null);
+                    viewManager.AddView(ViewID.HEATMAPS_VIEW_ID, null);
                     RegisterInputEvents();
                     break;
 
@@ -242,7 +242,7 @@ public class ParkEditor : IEventObserver
                     RegisterInputEvents();
                     parkExpansionManager.RemoveParkExpansionsTint();
                     ParkManager.currentPark.RemoveParkSurroundingsTint();
-                    ViewManager.Instance.AddView(ViewID.HeatmapsView, null);
+                    ViewManager.Instance.AddView(ViewID.HEATMAPS_VIEW_ID, null);
                     break;
 
                 case GameStateEvent.CoasterBuildingState:
@@ -356,7 +356,7 @@ public class ParkEditor : IEventObserver
                                     currentParkEntity.CancelledEditing(worldObject);
                                     viewManager.AddView(ViewID.HORIZONTAL_CARDS_MENU_VIEW_ID, null);
                                     viewManager.AddView(ViewID.ADVANCED_UI_VIEW_ID, null);
-                                    viewManager.AddView(ViewID.HeatmapsView, null);
+                                    viewManager.AddView(ViewID.HEATMAPS_VIEW_ID, null);
                                     EventSystem.Dispatch(GameStateEvent.NormalGameState);
                                     EventSystem.Dispatch(GameStateEvent.CheckParkEntitiesConnections);
                                     currentParkEntity = null;
@@ -388,7 +388,7 @@ public class ParkEditor : IEventObserver
                             currentParkEntity.gameObject.transform.parent = ParkEntitiesParent.transform;
                             viewManager.AddView(ViewID.HORIZONTAL_CARDS_MENU_VIEW_ID, null);
                             viewManager.AddView(ViewID.ADVANCED_UI_VIEW_ID, null);
-                            viewManager.AddView(ViewID.HeatmapsView, null);
+                            viewManager.AddView(ViewID.HEATMAPS_VIEW_ID, null);
                             EventSystem.Dispatch(GameStateEvent.NormalGameState);
                             EventSystem.Dispatch(GameStateEvent.CheckParkEntitiesConnections);
                         }
@@ -456,7 +456,7 @@ public class ParkEditor : IEventObserver
                     movingParkEntity = false;
                     viewManager.AddView(ViewID.HORIZONTAL_CARDS_MENU_VIEW_ID, null);
                     viewManager.AddView(ViewID.ADVANCED_UI_VIEW_ID, null);
-                    viewManager.AddView(ViewID.HeatmapsView, null);
+                    viewManager.AddView(ViewID.HEATMAPS_VIEW_ID, null);
                     EventSystem.Dispatch(GameStateEvent.NormalGameState);
                     EventSystem.Dispatch(GameStateEvent.CheckParkEntitiesConnections);
                     InfluenceSystem.Instance.StoppedEditingParkEntity(currentParkEntity, !editingExistingParkEntity);
@@ -502,7 +502,7 @@ public class ParkEditor : IEventObserver
                     currentParkEntity = null;
                     viewManager.AddView(ViewID.HORIZONTAL_CARDS_MENU_VIEW_ID, null);
                     viewManager.AddView(ViewID.ADVANCED_UI_VIEW_ID, null);
-                    viewManager.AddView(ViewID.HeatmapsView, null);
+                    viewManager.AddView(ViewID.HEATMAPS_VIEW_ID, null);
                     EventSystem.Dispatch(GameStateEvent.NormalGameState);
                     EventSystem.Dispatch(GameStateEvent.CheckParkEntitiesConnections);
                     ParkChangedEventParameter deletedParkChangedEvent = new ParkChangedEventParameter();
@@ -564,7 +564,7 @@ public class ParkEditor : IEventObserver
                     ViewManager viewManager = ViewManager.Instance;
                     viewManager.AddView(ViewID.HORIZONTAL_CARDS_MENU_VIEW_ID, null);
                     viewManager.AddView(ViewID.ADVANCED_UI_VIEW_ID, null);
-                    viewManager.AddView(ViewID.HeatmapsView, null);
+                    viewManager.AddView(ViewID.HEATMAPS_VIEW_ID, null);
                     EventSystem.Dispatch(GameStateEvent.NormalGameState);
                     EventSystem.Dispatch(GameStateEvent.CheckParkEntitiesConnections);
                     worldObject.PlacePathProps();
@@ -645,7 +645,7 @@ public class ParkEditor : IEventObserver
                     AnalyticsWrapper.SendEvent(AnalyticsConstants.CheckHeatmapsEventName, new Dictionary<string, object> { { "checkHeatMapPlayerLevel", Account.Instance.PlayerLevel } });
                     MainHUDView.ClearScreen();
                     ViewManager viewManager = ViewManager.Instance;
-                    viewManager.RemoveView(ViewID.HeatmapsView);
+                    viewManager.RemoveView(ViewID.HEATMAPS_VIEW_ID);
                     viewManager.AddView(ViewID.MainHUDView, MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIView);
                     viewManager.AddView(ViewID.HORIZONTAL_CARDS_MENU_VIEW_ID, null);
                     viewManager.AddView(ViewID.PARK_ENTRANCE_INFO_VIEW_ID, null);

@@ -596,6 +596,7 @@ public class ParkManager : IEventObserver
 	{
 		if (scene.name == "Park")
 		{
+			UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Park/ParkScene"));
 			CoroutineRunner.RunCoroutine(Initialize());
 		}
 	}
