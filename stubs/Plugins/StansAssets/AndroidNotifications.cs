@@ -27,7 +27,6 @@ public class AndroidNotificationManager : Singleton<AndroidNotificationManager>
     readonly List<AndroidNotificationBuilder> scheduled = new List<AndroidNotificationBuilder>();
 
     /// <summary>Stand-in only (not an SDK member): the notifications scheduled and not cancelled.</summary>
-    public IReadOnlyList<AndroidNotificationBuilder> StandInScheduled { get { return scheduled; } }
 
     public void ScheduleLocalNotification(AndroidNotificationBuilder builder)
     {

@@ -43,12 +43,5 @@ namespace UnityEngine
 
         public static Touch GetTouch(int index) { return current[index]; }
 
-        public static Vector3 mousePosition { get { return lastPosition; } }
-
-        public static bool GetMouseButtonDown(int button) { return button == 0 && current.Exists(t => t.phase == TouchPhase.Began); }
-
-        public static bool GetMouseButton(int button) { return button == 0 && current.Exists(t => t.phase != TouchPhase.Ended && t.phase != TouchPhase.Canceled); }
-
-        public static bool GetMouseButtonUp(int button) { return button == 0 && current.Exists(t => t.phase == TouchPhase.Ended); }
     }
 }

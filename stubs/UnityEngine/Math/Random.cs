@@ -37,8 +37,6 @@ namespace UnityEngine
             }
         }
 
-        public static void InitState(int seed) { lock (gate) s = Init(seed); }
-        public static int seed { get => currentSeed; set => InitState(value); }
         public static State state { get { lock (gate) return s; } set { lock (gate) s = value; } }
 
         public static float value => (Next() & 0x7FFFFFu) / 8388607f;

@@ -25,8 +25,6 @@ namespace UnityEngine
 
         public void SetPixel(int x, int y, Color color) { pixels[y * width + x] = color; }
 
-        public Color GetPixel(int x, int y) { return pixels[y * width + x]; }
-
         public void Apply() { }
     }
 
