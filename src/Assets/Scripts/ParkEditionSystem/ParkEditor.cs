@@ -205,13 +205,15 @@ public class ParkEditor : IEventObserver
         {
             switch ((GameStateEvent)gameEvent)
             {
-                case GameStateEvent.ParkEntered:
+                case GameStateEvent.ParkBeingEntered:
                     ViewManager viewManager = ViewManager.Instance;
                     viewManager.AddView(ViewID.MainHUDView, null);
                     viewManager.AddView(ViewID.ADVANCED_UI_VIEW_ID, null);
                     viewManager.AddView(ViewID.HORIZONTAL_CARDS_MENU_VIEW_ID, null);
                     viewManager.AddView(ViewID.NOTIFICATIONS_VIEW_ID, null);
                     viewManager.AddView(ViewID.HEATMAPS_VIEW_ID, null);
+                    break;
+                case GameStateEvent.ParkEntered:
                     RegisterInputEvents();
                     break;
 

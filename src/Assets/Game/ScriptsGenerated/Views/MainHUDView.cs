@@ -149,7 +149,7 @@ namespace Evrivik.RCTM.Views
         private float softCashAmount = -1;
         private float hardCashAmount = -1;
         private float heartCashAmount = -1;
-        private Boolean notInPark = false;
+        private Boolean notInPark = true;
         public enum UpdateViewCommand
         {
             None,
@@ -931,7 +931,6 @@ namespace Evrivik.RCTM.Views
             }
 
             openingAnimator.enabled = false;
-
             // Start tutorial.
             if (ParkManager.currentParkManager.startTutorial)
             {
