@@ -101,7 +101,8 @@ namespace UnityEngine
 
         static object ReadValue(JsonElement json, Type type, object current)
         {
-            if (typeof(Object).IsAssignableFrom(type)) return current;
+            if (typeof(Object).IsAssignableFrom(type))
+                return json.ValueKind == JsonValueKind.String ? Resources.Load(json.GetString(), type) : current; // an asset file's reference: a Resources path
             if (type == typeof(string)) return json.ValueKind == JsonValueKind.String ? json.GetString() : json.ValueKind == JsonValueKind.Null ? current : json.GetRawText();
             if (type == typeof(bool)) return json.ValueKind == JsonValueKind.True || (json.ValueKind == JsonValueKind.Number && json.GetDouble() != 0);
             if (type.IsEnum)

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine: Resources, reading the Resources folder beside the running assembly.
 // <path>.json/.txt/.bytes make a TextAsset, <path>.prefab a prefab (UnityStandIn.Prefabs), <path>.asset a
-// ScriptableObject's fields as JSON; art is a blank placeholder named after the path; a GameObject with no prefab
+// ScriptableObject's fields as JSON (an object reference given as a string is the Resources path of the object); art is a blank placeholder named after the path; a GameObject with no prefab
 // file is a blank placeholder object.
 using System;
 using System.Collections.Generic;
