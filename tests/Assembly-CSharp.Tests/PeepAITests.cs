@@ -1,0 +1,136 @@
+using System.Collections.Generic;
+using Evrivik.RCTM.AI;
+using Evrivik.RCTM.AI.Peeps;
+using Evrivik.RCTM.Database;
+using Evrivik.RCTM.DeLorean;
+using Evrivik.RCTM.Events;
+using Evrivik.RCTM.ParkEditor;
+using Evrivik.RCTM.Player;
+using Evrivik.RCTM.UI;
+using UnityStandIn;
+using Xunit;
+
+namespace Assembly_CSharp.Tests
+{
+    /// <summary>
+    /// Issue 7: the peep AI and the park simulation, through the park the game itself opens (its start, issue 9) and its
+    /// park editor. Pending: the park never opens yet — ParkManager's load waits on SocialEventManager.OnPlayerSaveGameLoaded,
+    /// which the social login never raises (no Resources/Social/SocialManager prefab, and with one the login still stalls:
+    /// issues 8/9). Every database these jobs read loads and answers (checked through GameDataManager).
+    /// </summary>
+    public class PeepAITests : GameTest
+    {
+        private static Park OpenPark()
+        {
+            Engine.Start();
+            for (int i = 0; i < 30 * 120 && !(ParkManager.currentPark != null && ParkManager.currentPark.IsCurrentlyInPark); i++)
+                Engine.Frame();
+            Assert.True(ParkManager.currentPark != null && ParkManager.currentPark.IsCurrentlyInPark);
+            return ParkManager.currentPark;
+        }
+
+        // Builds a card's entity through the park editor, dragged from the build menu onto the tile beside the entrance path
+        // (the path runs along y = 0).
+        private static ParkEntity Build(BaseCardData card, int x)
+        {
+            List<ParkEntity> before = ParkManager.currentPark.GetParkEntitiesAsList();
+            int count = before.Count;
+            UnityEngine.Vector3 tile = ParkManager.currentParkManager.GetWorld()[x, 1].Get3DPosition();
+            EventSystem.Dispatch(ParkEditorEvent.DragBuildingNewParkEntity,
+                new DragBuildingNewParkEntityCommandStruct { parkEntityData = card, pos = UnityEngine.Camera.main.WorldToScreenPoint(tile) });
+            EventSystem.Dispatch(ParkEditorEvent.ConfirmButtonPressed);
+            Engine.Frames(10);
+            List<ParkEntity> after = ParkManager.currentPark.GetParkEntitiesAsList();
+            Assert.Equal(count + 1, after.Count);
+            ParkEntity built = after.Find(e => !before.Contains(e));
+            Assert.True(built.ConnectedToEntrance);
+            return built;
+        }
+
+        [Fact]
+        public void APeepLowOnFunChoosesTheRideWalksToItAndUsesIt()
+        {
+            Park park = OpenPark();
+            ParkEntity ride = Build(CardDatabase.RideDatabase[0], 32);
+            // A peep as the pre-simulation makes one: over its own copy of the park's entities, from the entrance.
+            UnityEngine.Vector3 entrance = ParkManager.currentParkManager.GetWorld().EntranceBlock.Get3DPosition();
+            Actor peep = park.PeepSpawner.GenerateVirtualPeep(park.CopyParkEntities(), entrance);
+            peep.PeepNeeds.SetNeedsToValues(30f, 100f, 100f);
+
+            for (int i = 0; i < 20 && !peep.visitedEntitiesId.Contains(ride.parkEntityData.identificationName); i++) peep.Update();
+            peep.Update();
+
+            Assert.Same(ride.gameObject, peep.DestinationEntity.gameObject);
+            Assert.Equal(1, peep.DestinationEntity.construction.GetBrick<BasicBrick>().NumRequestsPresimulation);
+            Assert.True(peep.PeepNeeds.Fun > 30f);
+            Assert.Contains(ride.parkEntityData.identificationName, peep.visitedEntitiesId);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void ThePreSimulationGivesASmallParkItsValueCapacityAndTheRideItsCashFlow()
+        {
+            OpenPark();
+            SimulationManager simulation = SimulationManager.Instance;
+            ParkEntity ride = Build(CardDatabase.RideDatabase[0], 32);
+            for (int i = 0; i < 30 * 60 && ride.construction.GetBrick<BasicBrick>().CashFlowPresimulation == 0; i++) Engine.Frame();
+
+            int capacity;
+            Assert.True(ride.MaxCapacity(ride.Level, out capacity));
+            Assert.Equal(ride.GetPlacingCost(), simulation.ParkValue); // the one entity placed; no expansions, no upgrades
+            Assert.Equal(capacity, simulation.ParkCapacity);
+            Assert.True(simulation.ParkEntranceDefaultPrice >= 1f);
+            Assert.True(ride.construction.GetBrick<BasicBrick>().CashFlowPresimulation > 0f);
+            Assert.True(simulation.PeepGeneration > 0f);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void ARideWhoseStorageStaysFullBreaksAndIsRepaired()
+        {
+            OpenPark();
+            ParkEntity ride = Build(CardDatabase.RideDatabase[0], 32);
+            CollectableBrick storage = ride.construction.GetBrick<CollectableBrick>();
+            BreakableBrick breakable = ride.construction.GetBrick<BreakableBrick>();
+            for (int i = 0; i < 30 * 60 && ride.construction.GetBrick<BasicBrick>().CashFlowPresimulation == 0; i++) Engine.Frame();
+            int size, durability;
+            Assert.True(ride.Storage(ride.Level, out size));
+            Assert.True(breakable.GetDurabilityWithBonus(out durability));
+
+            // The day goes by: the storage fills, then stays full for the ride's durability (minutes).
+            float hoursToFill = size / ride.construction.GetBrick<BasicBrick>().CashFlowPresimulation;
+            TimeManager.Instance.ForceDateTime(TimeManager.Instance.GetDateTime().Value.AddHours(hoursToFill + 0.1));
+            Engine.Seconds(4f);
+            Assert.Equal((float)size, storage.Cash);
+            Assert.False(breakable.IsBroken);
+            TimeManager.Instance.ForceDateTime(TimeManager.Instance.GetDateTime().Value.AddMinutes(durability + 1));
+            Engine.Seconds(4f);
+            Assert.True(breakable.IsBroken);
+
+            breakable.Repair();
+            Assert.False(breakable.IsBroken);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void AJanitorClearsTheGarbageOnThePathsItCovers()
+        {
+            OpenPark();
+            Account.Instance.AddXP(1000000);
+            EventSystem.Dispatch(UIEvent.AddLevelEvent);
+            ParkEntity janitor = Build(CardDatabase.JanitorBoothDatabase[0], 30);
+            World world = ParkManager.currentParkManager.GetWorld();
+            WorldBlock covered = world.GetPathFindingBlocksAsList().Find(b => b.IsJanitored() && !b.IsParkEntranceTile());
+            Assert.NotNull(covered);
+
+            covered.AddGarbage();
+            Assert.False(covered.IsClean());
+            float slowest = 0f;
+            foreach (JanitorModifierData rates in SimulationParameters.GetJanitorModifierDatas())
+                if (rates.despawnRate > slowest) slowest = rates.despawnRate;
+            Engine.Seconds(slowest * 60f + 1f);
+            Assert.True(covered.IsClean());
+            Assert.Empty(Engine.Exceptions);
+        }
+    }
+}
