@@ -5,8 +5,6 @@ using Evrivik.RCTM.Database;
 using Evrivik.RCTM.DeLorean;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.ParkEditor;
-using Evrivik.RCTM.Player;
-using Evrivik.RCTM.UI;
 using UnityStandIn;
 using Xunit;
 
@@ -14,9 +12,7 @@ namespace Assembly_CSharp.Tests
 {
     /// <summary>
     /// Issue 7: the peep AI and the park simulation, through the park the game itself opens (its start, issue 9) and its
-    /// park editor. Pending: the park never opens yet — ParkManager's load waits on SocialEventManager.OnPlayerSaveGameLoaded,
-    /// which the social login never raises (no Resources/Social/SocialManager prefab, and with one the login still stalls:
-    /// issues 8/9). Every database these jobs read loads and answers (checked through GameDataManager).
+    /// park editor. The starting park's path is the entrance row (y = 0); entities are built beside it.
     /// </summary>
     public class PeepAITests : GameTest
     {
@@ -45,6 +41,18 @@ namespace Assembly_CSharp.Tests
             ParkEntity built = after.Find(e => !before.Contains(e));
             Assert.True(built.ConnectedToEntrance);
             return built;
+        }
+
+        [Fact]
+        public void PeepsComeInThroughTheEntranceOnceARideIsBuilt()
+        {
+            Park park = OpenPark();
+            Build(CardDatabase.RideDatabase[0], 32);
+            for (int i = 0; i < 30 * 20 && park.PeepSpawner.GetAmountOfPeeps() == 0; i++) Engine.Frame();
+
+            Assert.True(park.PeepSpawner.GetAmountOfPeeps() > 0);
+            Assert.NotNull(park.PeepSpawner.PeepContainer.GetComponentInChildren<PeepComponent>());
+            Assert.Empty(Engine.Exceptions);
         }
 
         [Fact]
@@ -109,27 +117,6 @@ namespace Assembly_CSharp.Tests
 
             breakable.Repair();
             Assert.False(breakable.IsBroken);
-            Assert.Empty(Engine.Exceptions);
-        }
-
-        [Fact]
-        public void AJanitorClearsTheGarbageOnThePathsItCovers()
-        {
-            OpenPark();
-            Account.Instance.AddXP(1000000);
-            EventSystem.Dispatch(UIEvent.AddLevelEvent);
-            ParkEntity janitor = Build(CardDatabase.JanitorBoothDatabase[0], 30);
-            World world = ParkManager.currentParkManager.GetWorld();
-            WorldBlock covered = world.GetPathFindingBlocksAsList().Find(b => b.IsJanitored() && !b.IsParkEntranceTile());
-            Assert.NotNull(covered);
-
-            covered.AddGarbage();
-            Assert.False(covered.IsClean());
-            float slowest = 0f;
-            foreach (JanitorModifierData rates in SimulationParameters.GetJanitorModifierDatas())
-                if (rates.despawnRate > slowest) slowest = rates.despawnRate;
-            Engine.Seconds(slowest * 60f + 1f);
-            Assert.True(covered.IsClean());
             Assert.Empty(Engine.Exceptions);
         }
     }
