@@ -2,9 +2,11 @@ using System.Collections.Generic;
 using Dreamteck.Splines;
 using Evrivik.RCTM.Database;
 using Evrivik.RCTM.Events;
+using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.ParkEditor;
 using Evrivik.RCTM.Player;
+using Evrivik.RCTM.Views;
 using UnityEngine;
 using UnityStandIn;
 using Xunit;
@@ -155,6 +157,63 @@ namespace Assembly_CSharp.Tests
             Assert.True(editor.RemoveSelectedNode());
             Assert.Equal(points - 1, editor.Computer.pointCount);
             Assert.Equal(points - 1 - CoasterEditor.NonEditableNodesIndex, editor.Nodes.Count);
+        }
+
+        class ParkEnteredObserver : IEventObserver
+        {
+            public bool entered;
+            public void HandleEvent(System.IComparable gameEvent, object data) { entered |= (GameStateEvent)gameEvent == GameStateEvent.ParkEntered; }
+        }
+
+        /// <summary>The game's start, run until the park is entered.</summary>
+        private static void StartToPark()
+        {
+            Engine.Start();
+            var observer = new ParkEnteredObserver();
+            EventSystem.Register(observer, typeof(GameStateEvent));
+            for (int frame = 0; frame < 30 * 60 && !observer.entered; frame++) Engine.Frame();
+            EventSystem.Unregister(observer, typeof(GameStateEvent));
+            Assert.True(observer.entered);
+        }
+
+        [Fact]
+        public void PlaceMoveRotateAndSellAParkEntityInTheStartedPark()
+        {
+            StartToPark();
+            Park park = ParkManager.currentPark;
+            World world = ParkManager.currentParkManager.GetWorld();
+            BaseCardData ride = CardDatabase.RideDatabase[0];
+            int before = park.GetParkEntitiesAsList().Count;
+            float coins = Wallet.Instance.SoftCurrency;
+
+            // the build menu's card (ParkEntityDataButton) puts the ride at the screen's centre, on the park's north edge
+            EventSystem.Dispatch(ParkEditorEvent.BuildingNewParkEntity, ride);
+            Engine.Frames(5);
+            Engine.Drag(640, 360, 640, 0); // dragged south into the park, a tile a drag
+            Engine.Drag(1092, 360, 1092, 0);
+            Assert.True(Engine.Send("ParkEditorView", "UI_RotateButton", null));
+            Assert.True(Engine.Send("ParkEditorView", "UI_ConfirmButton", null));
+            Engine.Frames(10);
+            List<ParkEntity> entities = park.GetParkEntitiesAsList();
+            Assert.Equal(before + 1, entities.Count);
+            ParkEntity placed = entities[entities.Count - 1];
+            Assert.Equal(ParkConstants.RotationAngleMultiplier.Rotated_90, placed.GetRotation());
+            Assert.Equal(30, placed.PositionInGrid.y);
+            Assert.Same(placed, world.CheckTile(placed.PositionInGrid));
+            Assert.Same(placed, world.CheckTile(placed.PositionInGrid + new Point(1, 1)));
+            Assert.Equal(coins - placed.GetPlacingCost(), Wallet.Instance.SoftCurrency);
+
+            // held (at its northern edge, on screen), it is edited again; sold through the dialog, for half its cost
+            Vector3 screen = Camera.main.WorldToScreenPoint(placed.gameObject.transform.position + new Vector3(0f, 0f, 8f));
+            Engine.Hold(screen.x, screen.y);
+            Assert.True(Engine.Send("ParkEditorView", "UI_DeleteButton", null));
+            Engine.Frames(2);
+            UnityEngine.Object.FindObjectOfType<GameDialogView>().AcceptDialog();
+            Engine.Frames(10);
+            Assert.Equal(before, park.GetParkEntitiesAsList().Count);
+            Assert.Null(world.CheckTile(placed.PositionInGrid));
+            Assert.Equal(coins - placed.GetPlacingCost() + placed.GetRefundAmount(), Wallet.Instance.SoftCurrency);
+            Assert.Empty(Engine.Exceptions);
         }
 
         [Fact]

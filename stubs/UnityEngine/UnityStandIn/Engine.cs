@@ -152,11 +152,15 @@ namespace UnityStandIn
             else pendingDestroys.Add((target, Time.time + delay));
         }
 
+        static readonly HashSet<Object> beingDestroyed = new HashSet<Object>();
+
         internal static void DestroyNow(Object target)
         {
             if ((object)target == null || target.destroyed) return;
             if (target is GameObject go)
             {
+                if (!beingDestroyed.Add(go)) return; // destroyed again from its own OnDestroy: already on its way
+
                 foreach (GameObject g in Hierarchy(go).Reverse().ToList())
                 {
                     foreach (Component c in g.components.ToList()) DestroyComponent(c);
@@ -164,6 +168,7 @@ namespace UnityStandIn
                     objects.Remove(g);
                 }
                 go.transform.SetParent(null, false);
+                beingDestroyed.Remove(go);
             }
             else if (target is Transform t) DestroyNow(t.gameObject);
             else if (target is Component c)

@@ -117,7 +117,7 @@ public class AnnouncementManager : IEventObserver {
 		}
 
 		
-		if(!ViewManager.Instance.IsActiveView((int)ViewID.SocialGiftView)) {
+		if(!ViewManager.Instance.IsActiveView((int)ViewID.SocialGiftView) && HasAnnouncementToShow()) {
 			ReadyToShowAnnouncement();
 		}
 		
