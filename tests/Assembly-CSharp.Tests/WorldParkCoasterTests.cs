@@ -165,10 +165,9 @@ namespace Assembly_CSharp.Tests
             public void HandleEvent(System.IComparable gameEvent, object data) { entered |= (GameStateEvent)gameEvent == GameStateEvent.ParkEntered; }
         }
 
-        /// <summary>The game's start, run until the park is entered.</summary>
-        private static void StartToPark()
+        /// <summary>Frames until the park is entered: from the game's start, or after a reload.</summary>
+        private static void FramesToPark()
         {
-            Engine.Start();
             var observer = new ParkEnteredObserver();
             EventSystem.Register(observer, typeof(GameStateEvent));
             for (int frame = 0; frame < 30 * 60 && !observer.entered; frame++) Engine.Frame();
@@ -176,27 +175,33 @@ namespace Assembly_CSharp.Tests
             Assert.True(observer.entered);
         }
 
-        [Fact]
-        public void PlaceMoveRotateAndSellAParkEntityInTheStartedPark()
+        /// <summary>The build menu's card (ParkEntityDataButton) puts the ride at the screen's centre, on the park's north
+        /// edge; dragged south into the park (a tile a drag), rotated and placed through the editor's view.</summary>
+        private static ParkEntity PlaceRide()
         {
-            StartToPark();
-            Park park = ParkManager.currentPark;
-            World world = ParkManager.currentParkManager.GetWorld();
-            BaseCardData ride = CardDatabase.RideDatabase[0];
-            int before = park.GetParkEntitiesAsList().Count;
-            float coins = Wallet.Instance.SoftCurrency;
-
-            // the build menu's card (ParkEntityDataButton) puts the ride at the screen's centre, on the park's north edge
-            EventSystem.Dispatch(ParkEditorEvent.BuildingNewParkEntity, ride);
+            EventSystem.Dispatch(ParkEditorEvent.BuildingNewParkEntity, CardDatabase.RideDatabase[0]);
             Engine.Frames(5);
-            Engine.Drag(640, 360, 640, 0); // dragged south into the park, a tile a drag
+            Engine.Drag(640, 360, 640, 0);
             Engine.Drag(1092, 360, 1092, 0);
             Assert.True(Engine.Send("ParkEditorView", "UI_RotateButton", null));
             Assert.True(Engine.Send("ParkEditorView", "UI_ConfirmButton", null));
             Engine.Frames(10);
-            List<ParkEntity> entities = park.GetParkEntitiesAsList();
-            Assert.Equal(before + 1, entities.Count);
-            ParkEntity placed = entities[entities.Count - 1];
+            List<ParkEntity> entities = ParkManager.currentPark.GetParkEntitiesAsList();
+            return entities[entities.Count - 1];
+        }
+
+        [Fact]
+        public void PlaceMoveRotateAndSellAParkEntityInTheStartedPark()
+        {
+            Engine.Start();
+            FramesToPark();
+            Park park = ParkManager.currentPark;
+            World world = ParkManager.currentParkManager.GetWorld();
+            int before = park.GetParkEntitiesAsList().Count;
+            float coins = Wallet.Instance.SoftCurrency;
+
+            ParkEntity placed = PlaceRide();
+            Assert.Equal(before + 1, park.GetParkEntitiesAsList().Count);
             Assert.Equal(ParkConstants.RotationAngleMultiplier.Rotated_90, placed.GetRotation());
             Assert.Equal(30, placed.PositionInGrid.y);
             Assert.Same(placed, world.CheckTile(placed.PositionInGrid));
