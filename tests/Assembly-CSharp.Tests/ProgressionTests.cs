@@ -203,5 +203,74 @@ namespace Assembly_CSharp.Tests
             Assert.Empty(gifts);
             Assert.Empty(Engine.Exceptions);
         }
+
+        class ParkEnteredObserver : IEventObserver
+        {
+            public bool entered;
+            public void HandleEvent(System.IComparable gameEvent, object data) { entered |= (GameStateEvent)gameEvent == GameStateEvent.ParkEntered; }
+        }
+
+        /// <summary>The game's start, run until the park is entered.</summary>
+        static void StartToPark()
+        {
+            Engine.Start();
+            var observer = new ParkEnteredObserver();
+            EventSystem.Register(observer, typeof(GameStateEvent));
+            for (int frame = 0; frame < 30 * 60 && !observer.entered; frame++) Engine.Frame();
+            EventSystem.Unregister(observer, typeof(GameStateEvent));
+            Assert.True(observer.entered);
+        }
+
+        /// <summary>What SocialView's UI_ToggleFacebookStatus asks: the Facebook sign-in, then the PlayFab login with it; the
+        /// account already has a cloud save, so the player keeps this device's one.</summary>
+        static void ConnectFacebook()
+        {
+            SocialPlatformsManager.Instance.ToggleFacebookConnectionStatus();
+            for (int i = 0; i < 30 * 30 && !ViewManager.Instance.IsActiveView(ViewID.ChooseSaveGamePopupView); i++) Engine.Frame();
+            Assert.True(SocialPlatformsManager.Instance.IsFacebookConnected());
+            Assert.True(Engine.Send("ChooseSaveGamePopupView", "UI_TakeLocalSave", null));
+            Engine.Seconds(5);
+        }
+
+        [Fact]
+        public void EnteringTheParkUploadsThePlayersSavesToTheCloud()
+        {
+            StartToPark();
+            Engine.Seconds(2);
+            Dictionary<string, string> cloud = null;
+            PlayFab.PlayFabClientAPI.GetUserData(new GetUserDataRequest(), result => cloud = SocialPlatformsUtil.MergeDownloadedPackets(result.Data), error => { });
+            Engine.Frames(2);
+            var local = SaveManager.GetAllLocalSaves();
+            Assert.NotEmpty(local);
+            foreach (var save in local)
+                Assert.Equal(save.Value.ToString(), cloud[save.Key.ToString()]);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void AConnectedPlayersParkValueIsOnTheLeaderboard()
+        {
+            StartToPark();
+            Account.Instance.AddXP(100000); // past the leaderboards' unlock level
+            ConnectFacebook(); // the connection ends by sending the player's statistics
+            LeaderboardsManager.Instance.GetLeaderboard(LeaderboardsManager.ParkValueStatistic);
+            Engine.Seconds(5);
+            LeaderboardPlayerInfo me = Assert.Single(LeaderboardsManager.Instance.GetLeaderboardPlayersInfo());
+            Assert.Equal(SocialPlatformsManager.Instance.PlayerBasicInfo.PlayfabId, me.PlayfabID);
+            Assert.Equal(Account.Instance.PlayerLevel, me.Level);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void TheFriendsListIsRetrievedEmptyOnceFacebookIsConnected()
+        {
+            StartToPark();
+            bool retrieved = false;
+            SocialEventManager.OnFriendsRetrieved += () => retrieved = true;
+            ConnectFacebook();
+            Assert.True(retrieved);
+            Assert.Empty(SocialPlatformsManager.Instance.GetFriendsList());
+            Assert.Empty(Engine.Exceptions);
+        }
     }
 }

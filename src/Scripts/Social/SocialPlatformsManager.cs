@@ -776,7 +776,7 @@ namespace Evrivik.RCTM.Social
 							if (ViewManager.Instance.IsActiveView (ViewID.ConnectionViewID)) {
 								ViewManager.Instance.RemoveView (ViewID.ConnectionViewID);
 							}
-							ViewManager.Instance.AddView (ViewID.PlayerConfirmationViewID, IsFacebookConnectionActive);
+							ViewManager.Instance.AddView (ViewID.ChooseSaveGamePopupView, IsFacebookConnectionActive);
 
 							if (hasEnteredPark) {
 								MainHUDView.ClearScreen ();
