@@ -25,7 +25,7 @@ namespace Assembly_CSharp.Tests
         }
 
         /// <summary>Every static field back to its default, then each type's static initializer run again.</summary>
-        static void ResetStatics(Assembly assembly)
+        protected static void ResetStatics(Assembly assembly)
         {
             foreach (Type type in assembly.GetTypes())
             {
