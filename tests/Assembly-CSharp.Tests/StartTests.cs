@@ -3,7 +3,6 @@ using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Database;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameState;
-using Evrivik.RCTM.ParkEditor;
 using UnityEngine.SceneManagement;
 using UnityStandIn;
 using Xunit;
@@ -51,12 +50,13 @@ namespace Assembly_CSharp.Tests
             Engine.Send("Tutorial", "UI_Skip", null);
             Engine.Seconds(2f);
             Engine.Send("CardOpening(Clone)", "UI_Close", null);
-            // A ride dragged from the build menu onto the tile beside the entrance path (y = 0), then confirmed.
+            // The build menu's first card (a ride), tapped, then confirmed.
             string ride = CardDatabase.RideDatabase[0].identificationName;
-            UnityEngine.Vector3 tile = ParkManager.currentParkManager.GetWorld()[32, 1].Get3DPosition();
-            EventSystem.Dispatch(ParkEditorEvent.DragBuildingNewParkEntity,
-                new DragBuildingNewParkEntityCommandStruct { parkEntityData = CardDatabase.RideDatabase[0], pos = UnityEngine.Camera.main.WorldToScreenPoint(tile) });
-            EventSystem.Dispatch(ParkEditorEvent.ConfirmButtonPressed);
+            Engine.Send("MainHUDView", "UI_BuildButton", null);
+            Engine.Seconds(1f);
+            Assert.True(Engine.Send("peDataListElementPrefab_" + ride, "UI_OnClick", null));
+            Engine.Seconds(1f);
+            Assert.True(Engine.Send("ParkEditorView", "UI_ConfirmButton", null));
             Engine.Seconds(2f);
             Assert.Empty(Engine.Exceptions);
             foreach (string file in new[] { "Park.gd", "Account.gd", "CardInventory.gd" })

@@ -181,6 +181,7 @@ namespace Evrivik.RCTM.Views
             EventSystem.Dispatch<UIEvent>(UIEvent.MainHUDUIButtonPressed);
             EventSystem.Dispatch<UIEvent>(UIEvent.BuildButtonPressed);
             SetMainHUDViewType(UpdateViewCommand.ChangeToOnlyInfoUIView);
+            ViewManager.Instance.AddView(ViewID.ParkEntitySelectionView);
             SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.MenuOpen, 1f);
         }
 
