@@ -5,6 +5,7 @@ using Evrivik.RCTM.Database;
 using Evrivik.RCTM.DeLorean;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.ParkEditor;
+using Evrivik.RCTM.Player;
 using UnityStandIn;
 using Xunit;
 
@@ -117,6 +118,37 @@ namespace Assembly_CSharp.Tests
 
             breakable.Repair();
             Assert.False(breakable.IsBroken);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void GarbageFallsOnAPathAndAJanitorBoothInRangeCleansIt()
+        {
+            OpenPark();
+            Account.Instance.AddXP(1000000); // past the janitor booths' unlock level: the janitor system starts
+            World world = ParkManager.currentParkManager.GetWorld();
+            // The camera starts over the map's centre: the player pans it down to the entrance, then paints a path up from
+            // the entrance row with the terraform tool (every path of the starting park is an entrance tile, kept clean).
+            UnityEngine.Camera camera = UnityEngine.Camera.main;
+            System.Func<int, UnityEngine.Vector3> screen = y => camera.WorldToScreenPoint(world[31, y].Get3DPosition());
+            for (int i = 0; i < 20 && !(screen(1).z > 0 && screen(1).y > 0 && screen(3).y < 720); i++) { Engine.Drag(640, 10, 640, 710); Engine.Frames(15); }
+            Assert.True(Engine.Send("MainHUDView", "UI_TerraformButton", null));
+            Engine.Drag(screen(1).x, screen(1).y, screen(3).x, screen(3).y);
+            EventSystem.Dispatch(TerraformEditorEvent.CancelButtonPressed); // as the terraform tool's cancel button does
+            EventSystem.Dispatch(TerraformEditorEvent.WorldChanged);
+            List<WorldBlock> painted = world.GetPathFindingBlocksAsList().FindAll(b => !b.IsParkEntranceTile());
+            Assert.Equal(3, painted.Count);
+
+            // The game's clock sped up (a frame is seconds of play): within minutes garbage lies on the new path.
+            TimeManager.Instance.SetTimeFactor(24 * 60 * 60);
+            for (int i = 0; i < 200 && painted.TrueForAll(b => b.IsClean()); i++) Engine.Frame();
+            Assert.False(painted.TrueForAll(b => b.IsClean()));
+
+            // A janitor booth beside it: its janitor cleans the path faster than garbage falls on it.
+            Build(CardDatabase.JanitorBoothDatabase[0], 30);
+            Assert.True(painted.TrueForAll(b => b.IsJanitored()));
+            for (int i = 0; i < 600 && !painted.TrueForAll(b => b.IsClean()); i++) Engine.Frame();
+            Assert.True(painted.TrueForAll(b => b.IsClean()));
             Assert.Empty(Engine.Exceptions);
         }
     }

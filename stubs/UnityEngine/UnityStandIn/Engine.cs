@@ -148,8 +148,7 @@ namespace UnityStandIn
 
         internal static void ScheduleDestroy(Object target, float delay)
         {
-            if (delay <= 0f && !inFrame) DestroyNow(target);
-            else pendingDestroys.Add((target, Time.time + delay));
+            pendingDestroys.Add((target, Time.time + delay)); // as Unity: destroyed at the end of the frame, never at once
         }
 
         internal static void DestroyNow(Object target)

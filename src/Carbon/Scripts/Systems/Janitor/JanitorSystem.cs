@@ -53,7 +53,7 @@ public class JanitorSystem : IEventObserver {
     }
 
     public void Initiliaze() {
-        if (systemInitialized) {
+        if (systemEnabled) {
             return;
         }
         systemInitialized = true;
