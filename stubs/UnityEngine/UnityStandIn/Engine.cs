@@ -20,7 +20,6 @@ namespace UnityStandIn
         static readonly List<GameObject> objects = new List<GameObject>();
         static readonly List<(Object target, float at)> pendingDestroys = new List<(Object, float)>();
         static (string name, LoadSceneMode mode, AsyncOperation operation)? pendingLoad;
-        static bool inFrame;
 
         /// <summary>Exceptions the game's code threw inside engine calls; Unity logs them and goes on, and so does this loop.</summary>
         public static readonly List<Exception> Exceptions = new List<Exception>();
@@ -73,7 +72,6 @@ namespace UnityStandIn
         public static void Frame()
         {
             Time.Advance();
-            inFrame = true;
             Input.BeginFrame();
             foreach (MonoBehaviour b in Behaviours().Where(b => !b.started).ToList())
                 if (b.isActiveAndEnabled && !b.started)
@@ -93,7 +91,6 @@ namespace UnityStandIn
                 DestroyNow(pending.target);
             }
             if (pendingLoad.HasValue) LoadPendingScene();
-            inFrame = false;
         }
 
         public static void Frames(int count)
