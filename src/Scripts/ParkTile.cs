@@ -2,12 +2,10 @@ using UnityEngine;
 
 /// <summary>
 /// The ground tile under one world block: grass or path (with the path's shape and orientation, read by the path props),
-/// the fence drawn on it and the garbage lying on it.
+/// the fence drawn on it; the garbage lying on it is the GarbageTile's.
 /// </summary>
-public class ParkTile : MonoBehaviour
+public class ParkTile : GarbageTile
 {
-    public const int MAX_GARBAGE_LEVEL = 3;
-
     // Bits of WorldBlock.CalculatePathPattern: neighbour i is bit (7 - i)
     private const int TOP_LEFT = 1 << 7;
     private const int TOP = 1 << 6;
@@ -21,8 +19,6 @@ public class ParkTile : MonoBehaviour
     private int pathPattern = -1;
     private int fencePattern = Fence.NO_FENCE;
     private int fenceTypeID = Fence.NO_FENCE;
-    private int garbageLevel = 0;
-    private int visibleGarbageLevel = 0;
     private ParkConstants.RotationAngleMultiplier orientation = ParkConstants.RotationAngleMultiplier.Rotated_0;
     private ParkConstants.TileTypeForPathProp tileTypeForPathProp = ParkConstants.TileTypeForPathProp.NoPath;
     private Fence fence;
@@ -183,67 +179,8 @@ public class ParkTile : MonoBehaviour
         fence.ApplyFencePattern(fencePattern, fenceTypeID);
     }
 
-    #region Garbage
-    public bool IsClean()
-    {
-        return garbageLevel == 0;
-    }
-
-    public bool AddGarbage()
-    {
-        if (garbageLevel >= MAX_GARBAGE_LEVEL)
-        {
-            return false;
-        }
-        garbageLevel++;
-        UpdateGarbageVisual();
-        return true;
-    }
-
-    public bool CleanUpGarbage()
-    {
-        if (garbageLevel <= 0)
-        {
-            return false;
-        }
-        garbageLevel--;
-        UpdateGarbageVisual();
-        return true;
-    }
-
     public void CleanUpAllGarbage()
     {
-        garbageLevel = 0;
-        UpdateGarbageVisual();
+        SetGarbageLevel(0);
     }
-
-    public int GetGarbageLevel()
-    {
-        return garbageLevel;
-    }
-
-    public void SetGarbageLevel(int garbageLevel, bool updateVisuals)
-    {
-        this.garbageLevel = Mathf.Clamp(garbageLevel, 0, MAX_GARBAGE_LEVEL);
-        if (updateVisuals)
-        {
-            UpdateGarbageVisual();
-        }
-    }
-
-    public void ForceUpdateGarbageVisual()
-    {
-        UpdateGarbageVisual();
-    }
-
-    public int VisibleGarbageLevel
-    {
-        get { return visibleGarbageLevel; }
-    }
-
-    private void UpdateGarbageVisual()
-    {
-        visibleGarbageLevel = garbageLevel;
-    }
-    #endregion Garbage
 }
