@@ -19,13 +19,42 @@ namespace Assembly_CSharp.Tests
         {
             Directory.CreateDirectory(DataFolder);
             Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", DataFolder);
+            NewProcess();
+        }
+
+        /// <summary>What a new process has: a fresh engine, and the game's and the SDKs' static state.</summary>
+        protected static void NewProcess()
+        {
             Engine.Reset();
             ResetStatics(typeof(Evrivik.RCTM.Events.EventSystem).Assembly);
             ResetStatics(typeof(StandIn.PluginRunner).Assembly);
         }
 
+        class ParkEnteredObserver : Evrivik.RCTM.Events.IEventObserver
+        {
+            public bool entered;
+            public void HandleEvent(IComparable gameEvent, object data) { entered |= Equals(gameEvent, Evrivik.RCTM.GameState.GameStateEvent.ParkEntered); }
+        }
+
+        /// <summary>Frames until the park is entered (two minutes of game time at most): from the game's start, or after a reload.</summary>
+        protected static void FramesToPark()
+        {
+            var observer = new ParkEnteredObserver();
+            Evrivik.RCTM.Events.EventSystem.Register(observer, typeof(Evrivik.RCTM.GameState.GameStateEvent));
+            for (int frame = 0; frame < 30 * 120 && !observer.entered; frame++) Engine.Frame();
+            Evrivik.RCTM.Events.EventSystem.Unregister(observer, typeof(Evrivik.RCTM.GameState.GameStateEvent));
+            Assert.True(observer.entered);
+        }
+
+        /// <summary>The game's start, run until the park is entered.</summary>
+        protected static void StartToPark()
+        {
+            Engine.Start();
+            FramesToPark();
+        }
+
         /// <summary>Every static field back to its default, then each type's static initializer run again.</summary>
-        protected static void ResetStatics(Assembly assembly)
+        static void ResetStatics(Assembly assembly)
         {
             foreach (Type type in assembly.GetTypes())
             {

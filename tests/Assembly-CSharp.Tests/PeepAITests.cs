@@ -19,10 +19,7 @@ namespace Assembly_CSharp.Tests
     {
         private static Park OpenPark()
         {
-            Engine.Start();
-            for (int i = 0; i < 30 * 120 && !(ParkManager.currentPark != null && ParkManager.currentPark.IsCurrentlyInPark); i++)
-                Engine.Frame();
-            Assert.True(ParkManager.currentPark != null && ParkManager.currentPark.IsCurrentlyInPark);
+            StartToPark();
             return ParkManager.currentPark;
         }
 

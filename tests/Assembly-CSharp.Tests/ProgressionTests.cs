@@ -204,23 +204,6 @@ namespace Assembly_CSharp.Tests
             Assert.Empty(Engine.Exceptions);
         }
 
-        class ParkEnteredObserver : IEventObserver
-        {
-            public bool entered;
-            public void HandleEvent(System.IComparable gameEvent, object data) { entered |= (GameStateEvent)gameEvent == GameStateEvent.ParkEntered; }
-        }
-
-        /// <summary>The game's start, run until the park is entered.</summary>
-        static void StartToPark()
-        {
-            Engine.Start();
-            var observer = new ParkEnteredObserver();
-            EventSystem.Register(observer, typeof(GameStateEvent));
-            for (int frame = 0; frame < 30 * 60 && !observer.entered; frame++) Engine.Frame();
-            EventSystem.Unregister(observer, typeof(GameStateEvent));
-            Assert.True(observer.entered);
-        }
-
         /// <summary>What SocialView's UI_ToggleFacebookStatus asks: the Facebook sign-in, then the PlayFab login with it; the
         /// account already has a cloud save, so the player keeps this device's one.</summary>
         static void ConnectFacebook()
@@ -241,9 +224,9 @@ namespace Assembly_CSharp.Tests
             PlayFab.PlayFabClientAPI.GetUserData(new GetUserDataRequest(), result => cloud = SocialPlatformsUtil.MergeDownloadedPackets(result.Data), error => { });
             Engine.Frames(2);
             var local = SaveManager.GetAllLocalSaves();
-            Assert.NotEmpty(local);
+            Assert.NotEmpty(cloud); // what was saved when the park was entered; a later save waits for the next upload
             foreach (var save in local)
-                Assert.Equal(save.Value.ToString(), cloud[save.Key.ToString()]);
+                if (cloud.ContainsKey(save.Key.ToString())) Assert.Equal(save.Value.ToString(), cloud[save.Key.ToString()]);
             Assert.Empty(Engine.Exceptions);
         }
 

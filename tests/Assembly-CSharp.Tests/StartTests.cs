@@ -11,42 +11,19 @@ namespace Assembly_CSharp.Tests
 {
     public class StartTests : GameTest
     {
-        class ParkEnteredObserver : IEventObserver
-        {
-            public bool entered;
-            public void HandleEvent(System.IComparable gameEvent, object data)
-            {
-                if ((GameStateEvent)gameEvent == GameStateEvent.ParkEntered) entered = true;
-            }
-        }
-
         [Fact]
         public void TheStartRunsFromTheSplashToTheParkWithTheMainHUD()
         {
-            Engine.Start();
-            var observer = new ParkEnteredObserver();
-            EventSystem.Register(observer, typeof(GameStateEvent));
-
-            for (int frame = 0; frame < 30 * 60 && !observer.entered; frame++) Engine.Frame();
-
-            Assert.True(observer.entered);
+            StartToPark();
             Assert.Equal("Park", SceneManager.GetActiveScene().name);
             Assert.True(ViewManager.Instance.IsActiveView(ViewID.MainHUDView));
             Assert.Empty(Engine.Exceptions);
         }
 
-        private static void EnterPark()
-        {
-            Engine.Start();
-            for (int i = 0; i < 30 * 120 && !(ParkManager.currentPark != null && ParkManager.currentPark.IsCurrentlyInPark); i++)
-                Engine.Frame();
-            Assert.True(ParkManager.currentPark != null && ParkManager.currentPark.IsCurrentlyInPark);
-        }
-
         [Fact]
         public void AFirstStartSavesTheParkAndASecondStartLoadsItBack()
         {
-            EnterPark();
+            StartToPark();
             Engine.Send("Tutorial", "UI_Skip", null);
             Engine.Seconds(2f);
             Engine.Send("CardOpening(Clone)", "UI_Close", null);
@@ -63,10 +40,8 @@ namespace Assembly_CSharp.Tests
                 Assert.True(File.Exists(Path.Combine(DataFolder, "SaveFolder", file)), file);
 
             // A second start in the same data folder, as a new process.
-            Engine.Reset();
-            ResetStatics(typeof(EventSystem).Assembly);
-            ResetStatics(typeof(StandIn.PluginRunner).Assembly);
-            EnterPark();
+            NewProcess();
+            StartToPark();
 
             Assert.Contains(ParkManager.currentPark.GetParkEntitiesAsList(), e => e.parkEntityData.identificationName == ride);
             Assert.Empty(Engine.Exceptions);

@@ -159,22 +159,6 @@ namespace Assembly_CSharp.Tests
             Assert.Equal(points - 1 - CoasterEditor.NonEditableNodesIndex, editor.Nodes.Count);
         }
 
-        class ParkEnteredObserver : IEventObserver
-        {
-            public bool entered;
-            public void HandleEvent(System.IComparable gameEvent, object data) { entered |= (GameStateEvent)gameEvent == GameStateEvent.ParkEntered; }
-        }
-
-        /// <summary>Frames until the park is entered: from the game's start, or after a reload.</summary>
-        private static void FramesToPark()
-        {
-            var observer = new ParkEnteredObserver();
-            EventSystem.Register(observer, typeof(GameStateEvent));
-            for (int frame = 0; frame < 30 * 60 && !observer.entered; frame++) Engine.Frame();
-            EventSystem.Unregister(observer, typeof(GameStateEvent));
-            Assert.True(observer.entered);
-        }
-
         /// <summary>The build menu's card (ParkEntityDataButton) puts the ride at the screen's centre, on the park's north
         /// edge; dragged south into the park (a tile a drag), rotated and placed through the editor's view.</summary>
         private static ParkEntity PlaceRide()
