@@ -131,8 +131,7 @@ namespace Assembly_CSharp.Tests
             for (int i = 0; i < 20 && !(screen(1).z > 0 && screen(1).y > 0 && screen(3).y < 720); i++) { Engine.Drag(640, 10, 640, 710); Engine.Frames(15); }
             Assert.True(Engine.Send("MainHUDView", "UI_TerraformButton", null));
             Engine.Drag(screen(1).x, screen(1).y, screen(3).x, screen(3).y);
-            EventSystem.Dispatch(TerraformEditorEvent.CancelButtonPressed); // as the terraform tool's cancel button does
-            EventSystem.Dispatch(TerraformEditorEvent.WorldChanged);
+            Assert.True(Engine.Send("TerraformToolSelectionView", "UI_CancelButton", null));
             List<WorldBlock> painted = world.GetPathFindingBlocksAsList().FindAll(b => !b.IsParkEntranceTile());
             Assert.Equal(3, painted.Count);
 
