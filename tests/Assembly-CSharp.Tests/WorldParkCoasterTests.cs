@@ -110,6 +110,30 @@ namespace Assembly_CSharp.Tests
         }
 
         [Fact]
+        public void ALandExpansionBoughtFromItsMarkerInTheStartedParkIsSaved()
+        {
+            StartToPark();
+            World world = ParkManager.currentParkManager.GetWorld();
+            while (Account.Instance.PlayerLevel < 2) Account.Instance.AddXP(10); // the first expansion's level
+            Assert.False(world[0, 0].IsUserEditable());
+
+            Assert.True(Engine.Send("ParkExpansionIconMarker_1", "UI_ExlamationMarkButton", null));
+            Assert.True(Engine.Find("buyLandBubble").activeInHierarchy);
+            Assert.True(Engine.Send("ParkExpansionIconMarker_1", "UI_BuyButton", null)); // too few coins: refused
+            Assert.False(world[0, 0].IsUserEditable());
+            Wallet.Instance.AddSoftCurrency(5000);
+            float coins = Wallet.Instance.SoftCurrency;
+            Assert.True(Engine.Send("ParkExpansionIconMarker_1", "UI_BuyButton", null));
+            Engine.Frames(5);
+
+            Assert.Equal(coins - 5000, Wallet.Instance.SoftCurrency);
+            Assert.True(world[0, 0].IsUserEditable());
+            Assert.Null(Engine.Find("ParkExpansionIconMarker_1"));
+            Assert.False(ParkExpansionManagerSaveData.LoadSaveData().GetParkExpansionSaveDataByID(1).isLocked);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
         public void BuildingACoasterAndRunningItsTestRatesItsLayout()
         {
             World world = OpenParkWorld();
@@ -202,6 +226,83 @@ namespace Assembly_CSharp.Tests
             Assert.Equal(before, park.GetParkEntitiesAsList().Count);
             Assert.Null(world.CheckTile(placed.PositionInGrid));
             Assert.Equal(coins - placed.GetPlacingCost() + placed.GetRefundAmount(), Wallet.Instance.SoftCurrency);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        /// <summary>The build menu's filter and sub-filter buttons show that category's cards; the card tapped there is built.</summary>
+        [Fact]
+        public void ACardPickedThroughTheBuildMenuFiltersIsBuilt()
+        {
+            StartToPark();
+            Assert.True(Engine.Send("MainHUDView", "UI_BuildButton", null));
+            Engine.Frames(30);
+            Assert.True(Engine.Send("peMainFilterButtons2", "UI_ButtonTapped", null)); // Shop
+            Engine.Frames(30);
+            Assert.NotNull(Engine.Find("peDataListElementPrefab_Resto_BurgerStand")); // its first sub-filter, Food
+            Assert.True(Engine.Send("categoryButtonPrefab_Gift", "SelectCategoryUI", null));
+            Engine.Frames(30);
+            Assert.Null(Engine.Find("peDataListElementPrefab_Resto_BurgerStand"));
+
+            Assert.True(Engine.Send("peDataListElementPrefab_Shop_BalloonStand", "UI_OnClick", null));
+            Engine.Frames(5);
+            Assert.True(Engine.Send("ParkEditorView", "UI_ConfirmButton", null));
+            Engine.Frames(10);
+            List<ParkEntity> entities = ParkManager.currentPark.GetParkEntitiesAsList();
+            Assert.Equal("Shop_BalloonStand", entities[entities.Count - 1].parkEntityData.identificationName);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        /// <summary>A ride put where one stands keeps the editor's confirm button on its warning: the tap shows it and
+        /// places nothing.</summary>
+        [Fact]
+        public void ARideOnAnOccupiedTileIsRefused()
+        {
+            StartToPark();
+            PlaceRide();
+            int count = ParkManager.currentPark.GetParkEntitiesAsList().Count;
+            float coins = Wallet.Instance.SoftCurrency;
+
+            EventSystem.Dispatch(ParkEditorEvent.BuildingNewParkEntity, CardDatabase.RideDatabase[0]);
+            Engine.Frames(5);
+            Engine.Drag(640, 360, 640, 0);
+            Engine.Drag(1092, 360, 1092, 0);
+            Assert.True(Engine.Click("confirmButton"));
+            Engine.Frames(5);
+
+            Assert.NotNull(Engine.Find("GameWarningMessageView"));
+            Assert.True(Engine.Find("ParkEditorView").activeInHierarchy);
+            Assert.Equal(count, ParkManager.currentPark.GetParkEntitiesAsList().Count);
+            Assert.Equal(coins, Wallet.Instance.SoftCurrency);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        /// <summary>The terraform tool's fences draw from level 7 only; the type picked in its fence menu is drawn on the
+        /// tiles dragged over, and closing the tool saves them.</summary>
+        [Fact]
+        public void FencesFromTheFenceMenuAreDrawnFromLevelSeven()
+        {
+            NewProcess(); // the fences this class's constructor loaded went with its engine
+            StartToPark();
+            World world = ParkManager.currentParkManager.GetWorld();
+            Camera camera = Camera.main;
+            System.Func<int, Vector3> screen = y => camera.WorldToScreenPoint(world[34, y].Get3DPosition());
+            for (int i = 0; i < 20 && !(screen(1).z > 0 && screen(1).y > 0 && screen(3).y < 720); i++) { Engine.Drag(640, 10, 640, 710); Engine.Frames(15); }
+            Assert.True(Engine.Send("MainHUDView", "UI_TerraformButton", null));
+            Engine.Find("fenceToggle").GetComponent<UnityEngine.UI.Toggle>().isOn = true;
+            Assert.True(Engine.Send("TerraformToolSelectionView", "UI_FenceToggleOn", null));
+            Engine.Drag(screen(1).x, screen(1).y, screen(3).x, screen(3).y);
+            Assert.Equal(Fence.NO_FENCE, world[34, 2].GetFenceID()); // level 1: no fence
+
+            while (Account.Instance.PlayerLevel < 7) Account.Instance.AddXP(10);
+            Assert.True(Engine.Send("TerraformToolSelectionView", "UI_FenceToggleOn", null)); // opens the fence menu
+            Engine.Find("TerraformToolSelectionView").GetComponent<TerraformToolSelectionView>()
+                .UI_FenceTypeSelected(Engine.Find("fenceButton3").GetComponent<TerraformFenceButton>());
+            Engine.Drag(screen(1).x, screen(1).y, screen(3).x, screen(3).y);
+            Assert.Equal(3, world[34, 2].GetFenceID());
+            Assert.True(Engine.Send("TerraformToolSelectionView", "UI_CancelButton", null));
+            Engine.Frames(5);
+            WorldSaveData saved = WorldSaveData.LoadSaveData();
+            Assert.Equal(3, WorldSaveData.ConvertFenceIDCharToFenceIDInt(saved.worldBlockFenceInfo[34 * saved.worldSize + 2]));
             Assert.Empty(Engine.Exceptions);
         }
 

@@ -212,6 +212,7 @@ public class ParkEditor : IEventObserver
                     viewManager.AddView(ViewID.HORIZONTAL_CARDS_MENU_VIEW_ID, null);
                     viewManager.AddView(ViewID.NOTIFICATIONS_VIEW_ID, null);
                     viewManager.AddView(ViewID.HEATMAPS_VIEW_ID, null);
+                    viewManager.AddView(ViewID.ParkEntitiesIconMarkersView, null);
                     break;
                 case GameStateEvent.ParkEntered:
                     RegisterInputEvents();
