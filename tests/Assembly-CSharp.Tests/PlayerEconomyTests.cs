@@ -1,4 +1,5 @@
 using System.Linq;
+using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Achievements;
 using Evrivik.RCTM.Cardulum;
 using Evrivik.RCTM.Data;
@@ -123,38 +124,137 @@ namespace Assembly_CSharp.Tests
             Assert.Equal(cost, CardInventory.Instance.UpgradedCardsTotalValue);
         }
 
-        [Fact]
-        public void BuyingAPackInTheShopWithCoinsSpendsThemAndOpensThePack()
+        /// <summary>From the game's start to the park, the tutorial skipped and its pack closed, as a player begins.</summary>
+        private static void StartToParkPastTheTutorial()
         {
-            StartGame();
-            Shop.Instance.OpenShopUi();
-            Engine.Frames(2);
+            StartToPark();
+            Engine.Send("Tutorial", "UI_Skip", null);
+            Engine.Seconds(2f);
+            Engine.Send("CardOpening(Clone)", "UI_Close", null);
+            Engine.Seconds(2f);
+        }
+
+        /// <summary>The card opening of a pack handed over, skipped to its last card and closed.</summary>
+        private static void SkipAndCloseTheCardOpening()
+        {
+            Engine.Seconds(3f);
+            Assert.True(Engine.Send("CardOpening(Clone)", "UI_Skip", null));
+            Engine.Seconds(1f);
+            Assert.True(Engine.Send("CardOpening(Clone)", "UI_Close", null));
+            Engine.Seconds(1f);
+        }
+
+        private static bool Shown(string name) => Engine.Find(name) != null;
+
+        [Fact]
+        public void TheHUDOpensTheShopOnTheCategoryAskedAndATabSwitchesIt()
+        {
+            StartToParkPastTheTutorial();
+
+            Assert.True(Engine.Send("MainHUDView", "UI_OpenShopTicket", null));
+            Engine.Seconds(1f);
+            Assert.True(ViewManager.Instance.IsActiveView(ViewID.ShopView));
+            Assert.True(Shown("shopButtonPrefab_Tickets_Small"));
+            Assert.False(Shown("shopButtonPrefab_Coins_Small"));
+            Assert.False(Shown("shopButtonPrefab_Pack_Shop_Coins"));
+
+            // The first category tab (card packs), tapped.
+            Assert.True(Engine.Send("categoryButtonPrefab(Clone)", "SelectCategoryUI", null));
+            Engine.Seconds(1f);
+            Assert.True(Shown("shopButtonPrefab_Pack_Shop_Coins"));
+            Assert.False(Shown("shopButtonPrefab_Tickets_Small"));
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void PacksBoughtWithCoinsAndTicketsOpenAndTooFewCoinsAreRefused()
+        {
+            StartToParkPastTheTutorial();
+            Engine.Send("MainHUDView", "UI_OpenShopCardsPack", null);
+            Engine.Seconds(1f);
             float coins = Wallet.Instance.SoftCurrency;
+            int tickets = Wallet.Instance.HardCurrency;
+            int cards = CardsOwned();
 
             Assert.True(Engine.Click("shopButtonPrefab_Pack_Shop_Coins"));
             Engine.Frames(2);
             Assert.True(Engine.Send("ShopDialogView", "AcceptDialog", null));
-            Engine.Seconds(2);
-
-            Assert.Empty(Engine.Exceptions);
+            SkipAndCloseTheCardOpening();
             Assert.Equal(coins - Shop.GetShopPackOfId("Pack_Shop_Coins").price, Wallet.Instance.SoftCurrency);
-            Assert.Contains("Pack_Shop_Coins", Shop.Instance.PurchasedPack);
-            Assert.True(CardsOwned() > 0);
+            Assert.True(CardsOwned() > cards);
+            cards = CardsOwned();
+
+            Assert.True(Engine.Click("shopButtonPrefab_Pack_Shop_Tickets"));
+            Engine.Frames(2);
+            Assert.True(Engine.Send("ShopDialogView", "AcceptDialog", null));
+            SkipAndCloseTheCardOpening();
+            Assert.Equal(tickets - (int)Shop.GetShopPackOfId("Pack_Shop_Tickets").price, Wallet.Instance.HardCurrency);
+            Assert.True(CardsOwned() > cards);
+            cards = CardsOwned();
+
+            // 500 coins left, the pack costs 1000: the purchase is refused.
+            coins = Wallet.Instance.SoftCurrency;
+            Assert.True(Engine.Click("shopButtonPrefab_Pack_Shop_Coins"));
+            Engine.Frames(2);
+            Assert.True(Engine.Send("ShopDialogView", "AcceptDialog", null));
+            Engine.Seconds(2f);
+            Assert.Equal(coins, Wallet.Instance.SoftCurrency);
+            Assert.Equal(cards, CardsOwned());
+            Assert.False(Shown("CardOpening(Clone)"));
+            Assert.Empty(Engine.Exceptions);
+
+            NewProcess();
+            StartToPark();
+            Assert.Equal(coins, Wallet.Instance.SoftCurrency);
+            Assert.Equal(cards, CardsOwned());
         }
 
         [Fact]
-        public void ClaimingTheDailyPackOpensItAndStartsTheWait()
+        public void ARealMoneyPurchaseTheBillingLeavesUnpaidGrantsNothing()
         {
-            StartGame();
-            var now = System.DateTime.UtcNow;
-            var dailyReward = new UnityEngine.GameObject("DailyReward").AddComponent<DailyReward>();
+            StartToParkPastTheTutorial();
+            Engine.Send("MainHUDView", "UI_OpenShopTicket", null);
+            Engine.Seconds(1f);
+            int tickets = Wallet.Instance.HardCurrency;
 
-            dailyReward.GiveReward(now);
+            Assert.True(Engine.Click("shopButtonPrefab_Tickets_Small"));
             Engine.Frames(2);
+            Assert.True(Engine.Send("ShopDialogView", "AcceptDialog", null));
+            Engine.Seconds(2f);
 
+            Assert.Equal(tickets, Wallet.Instance.HardCurrency);
+            Assert.DoesNotContain("Tickets_Small", Shop.Instance.PurchasedPack);
+            Assert.False(ViewManager.Instance.IsActiveView(ViewID.PurchaseView));
+            Assert.True(ViewManager.Instance.IsActiveView(ViewID.ShopView));
             Assert.Empty(Engine.Exceptions);
-            Assert.Equal(now, Account.Instance.LastDailyRewardDateTime);
-            Assert.True(CardsOwned() > 0);
+        }
+
+        [Fact]
+        public void TheHUDsDailyPackOpensWhenDueAndItsVideoBonusAfterTheAd()
+        {
+            StartToParkPastTheTutorial(); // the skipped tutorial's pack counts as the day's
+            int cards = CardsOwned();
+            System.DateTime due = TimeManager.Instance.GetDateTime().Value.AddHours(SimulationParameters.GetDailyRewardTimeIntervalInHours());
+
+            TimeManager.Instance.ForceDateTime(due);
+            Engine.Seconds(2f);
+            Assert.True(Engine.Send("dailyRewardButton", "UI_DailyRewardButton", null));
+            SkipAndCloseTheCardOpening();
+            Assert.True(CardsOwned() > cards);
+            Assert.Equal(due, Account.Instance.LastDailyRewardDateTime.Value, System.TimeSpan.FromSeconds(5));
+            cards = CardsOwned();
+
+            // The video bonus is offered once its wait is over: asked, watched through the ads, then a pack.
+            TimeManager.Instance.ForceDateTime(due.AddMinutes(1));
+            Engine.Seconds(2f);
+            Assert.True(Engine.Send("dailyRewardButton", "UI_DailyRewardButton", null));
+            Engine.Frames(2);
+            Assert.True(Engine.Send("GameDialogView", "AcceptDialog", null));
+            Engine.Seconds(2f);
+            SkipAndCloseTheCardOpening();
+            Assert.True(CardsOwned() > cards);
+            Assert.True(Account.Instance.DailyRewardVideoShown);
+            Assert.Empty(Engine.Exceptions);
         }
     }
 }

@@ -188,10 +188,15 @@ namespace Copper.Module.ViewManagerSystem
             return open != null ? open.gameObject.GetComponent<T>() : null;
         }
 
-        /// <summary>Whether a view other than the stay-alive ones is open over the game.</summary>
+        /// <summary>Views that wait for the player's answer over whatever is open (a pack ceremony or a celebration waits
+        /// for them; the shop, the build menu and the card rewards it may play over are not among them).</summary>
+        [SerializeField] List<ViewID> overlayViews = new List<ViewID> { ViewID.GameDialogView, ViewID.ShopDialogView,
+            ViewID.GameWarningMessageView, ViewID.EmptyOverlayWindow };
+
+        /// <summary>Whether an overlay view is open over the game.</summary>
         public bool IsOverlayOpen()
         {
-            return openViews.Exists(v => !stayAliveViews.Contains((ViewID)v.key));
+            return openViews.Exists(v => overlayViews.Contains((ViewID)v.key));
         }
     }
 }

@@ -83,7 +83,7 @@ public class RewardVideosBehaviour : MonoBehaviour, IEventObserver
             {
                 Tapjoy.Connect(SdkKeyIOS);
             }
-            else if (Application.platform == RuntimePlatform.Android)
+            else
             {
                 Tapjoy.Connect(SdkKeyAndroid);
             }
