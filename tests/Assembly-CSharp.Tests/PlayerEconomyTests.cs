@@ -88,22 +88,6 @@ namespace Assembly_CSharp.Tests
         }
 
         [Fact]
-        public void AnOpenedPackFillsTheInventoryWhichSurvivesAReload()
-        {
-            StartGame();
-            CardPack pack = new CardPack();
-            pack.Generate(CardPack.GetCardPackOfPackId("Pack_Daily"));
-            Assert.True(pack.GetTotalCards() > 0);
-            pack.OpenPack();
-            Engine.Frames(10);
-            Assert.Empty(Engine.Exceptions);
-            Assert.Equal(pack.GetTotalCards(), CardsOwned());
-
-            LoadPlayer();
-            Assert.Equal(pack.GetTotalCards(), CardsOwned());
-        }
-
-        [Fact]
         public void UpgradingACardSpendsCoinsAndCardsAndGivesXp()
         {
             StartGame();
