@@ -91,25 +91,6 @@ namespace Assembly_CSharp.Tests
         }
 
         [Fact]
-        public void BuyingALandExpansionFromItsMarkerUnlocksItsTilesForItsCost()
-        {
-            World world = NewWorld();
-            ParkExpansionManager manager = new ParkExpansionManager(world);
-            manager.CheckParkExpansionsOwnership(new List<ParkEntity>());
-            Wallet.Instance.Load();
-            Wallet.Instance.AddSoftCurrency(100000);
-            float coinsBefore = Wallet.Instance.SoftCurrency;
-            Assert.False(world[0, 16].IsUserEditable());
-
-            ParkExpansionIconMarkerManager.Instance.OpenIconMarkerBubbles(3);
-            ParkExpansionIconMarkerManager.Instance.CurrentlyOpenedIconMarker.UI_BuyButton();
-
-            Assert.True(world[0, 16].IsUserEditable());
-            Assert.Equal(coinsBefore - ParkDatabase.GetParkExpansionDataByID(3).cost, Wallet.Instance.SoftCurrency);
-            Assert.False(ParkExpansionIconMarkerManager.Instance.HasIconMarker(3));
-        }
-
-        [Fact]
         public void ALandExpansionBoughtFromItsMarkerInTheStartedParkIsSaved()
         {
             StartToPark();

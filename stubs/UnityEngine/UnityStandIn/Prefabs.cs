@@ -3,7 +3,7 @@
 // A component's serialized fields of a UnityEngine.Object type still null (and not given as field=null) are then filled:
 // with the component on an object of the prefab named after the field, else with blank placeholders: a child object
 // named after the field carrying that component, or a blank asset; arrays and lists stay empty unless
-// the line gives a size (field[3]). The word "inactive" in a line's list makes that object inactive; tag=T tags it.
+// the line gives a size (field[3]) or the names of the elements' objects (field[A;B]). The word "inactive" in a line's list makes that object inactive; tag=T tags it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -89,12 +89,12 @@ namespace UnityStandIn
                     if ((UnityEngine.Object)f.GetValue(c) == null && depth <= PlaceholderDepth)
                         f.SetValue(c, Placeholder(c.gameObject, f.Name, f.FieldType, depth));
                 }
-                else if (element != null && f.GetValue(c) == null)
+                else if (element != null && (f.GetValue(c) == null || (given != null && given.Contains("["))))
                 {
-                    int size = given != null && given.Contains("[") ? int.Parse(given.Split('[', ']')[1], CultureInfo.InvariantCulture) : 0;
-                    var items = new List<object>();
-                    for (int i = 0; i < size; i++)
-                        items.Add(typeof(UnityEngine.Object).IsAssignableFrom(element) ? Placeholder(c.gameObject, f.Name + i, element, depth) : Serialized.New(element));
+                    string inside = given != null && given.Contains("[") ? given.Split('[', ']')[1] : "0";
+                    string[] names = int.TryParse(inside, NumberStyles.Integer, CultureInfo.InvariantCulture, out int size)
+                        ? Enumerable.Range(0, size).Select(i => f.Name + i).ToArray() : inside.Split(';');
+                    var items = names.Select(n => typeof(UnityEngine.Object).IsAssignableFrom(element) ? Placeholder(c.gameObject, n, element, depth) : Serialized.New(element)).ToList();
                     f.SetValue(c, Serialized.Collection(f.FieldType, element, items));
                 }
                 else if (f.FieldType == typeof(string) && f.GetValue(c) == null) f.SetValue(c, "");
