@@ -31,7 +31,7 @@ namespace UnityStandIn
             Type element = ElementType(t);
             if (element != null) return ElementType(element) == null && IsSerializable(element);
             if (t.IsGenericType || t.IsAbstract || t.IsInterface || t.IsPointer) return false;
-            return t.IsDefined(typeof(SerializableAttribute), false) && (t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null);
+            return t.IsDefined(typeof(SerializableAttribute), false);
         }
 
         internal static Type ElementType(Type t)
@@ -41,7 +41,12 @@ namespace UnityStandIn
             return null;
         }
 
-        internal static object New(Type t) { return Activator.CreateInstance(t, true); }
+        /// <summary>As Unity: by the parameterless constructor, else without any constructor run.</summary>
+        internal static object New(Type t)
+        {
+            if (t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null) return Activator.CreateInstance(t, true);
+            return System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
+        }
 
         internal static object Collection(Type type, Type element, List<object> items)
         {
