@@ -1,7 +1,7 @@
 // The Player: does the host's part of the Unity engine. It starts the game (UnityStandIn.Engine), then reads commands,
 // one a line, from the script file named on the command line or from standard input:
 //   frames N | seconds S | tree | send OBJECT METHOD [ARG] | click OBJECT | type OBJECT TEXT
-//   touch X Y | drag X1 Y1 X2 Y2 | hold X Y | quit
+//   touch X Y | drag X1 Y1 X2 Y2 [X3 Y3 X4 Y4] (a second finger: a pinch or a twist) | hold X Y | quit
 using System;
 using System.Globalization;
 using System.IO;
@@ -54,7 +54,8 @@ namespace Player
                     string[] n = string.Join(" ", words, 1, words.Length - 1).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                     if (words[0] == "touch") Engine.Touch(Number(n[0]), Number(n[1]));
                     else if (words[0] == "hold") Engine.Hold(Number(n[0]), Number(n[1]));
-                    else Engine.Drag(Number(n[0]), Number(n[1]), Number(n[2]), Number(n[3]));
+                    else if (n.Length < 8) Engine.Drag(Number(n[0]), Number(n[1]), Number(n[2]), Number(n[3]));
+                    else Engine.Drag(Number(n[0]), Number(n[1]), Number(n[2]), Number(n[3]), Number(n[4]), Number(n[5]), Number(n[6]), Number(n[7]));
                     return true;
                 case "quit": return true;
                 default: return false;

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: Input, the touches (and the mouse that mirrors the first touch) that the engine loop
-// delivers one frame at a time.
+// delivers one frame at a time: one finger, or two (fingerId 0 and 1).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -17,9 +17,9 @@ namespace UnityEngine
 
     public static class Input
     {
-        static readonly Queue<Touch> queued = new Queue<Touch>();
+        static readonly Queue<Touch[]> queued = new Queue<Touch[]>();
         static readonly List<Touch> current = new List<Touch>();
-        static Vector2 lastPosition;
+        static readonly Vector2[] lastPositions = new Vector2[2];
 
         internal static void Reset()
         {
@@ -27,16 +27,25 @@ namespace UnityEngine
             current.Clear();
         }
 
-        internal static void Queue(TouchPhase phase, Vector2 position) { queued.Enqueue(new Touch { phase = phase, position = position, tapCount = 1 }); }
+        /// <summary>One frame's touches: a finger at each position, all in this phase.</summary>
+        internal static void Queue(TouchPhase phase, params Vector2[] positions)
+        {
+            var touches = new Touch[positions.Length];
+            for (int i = 0; i < positions.Length; i++) touches[i] = new Touch { fingerId = i, phase = phase, position = positions[i], tapCount = 1 };
+            queued.Enqueue(touches);
+        }
 
         internal static void BeginFrame()
         {
             current.Clear();
             if (queued.Count == 0) return;
-            Touch t = queued.Dequeue();
-            t.deltaPosition = t.phase == TouchPhase.Began ? Vector2.zero : t.position - lastPosition;
-            lastPosition = t.position;
-            current.Add(t);
+            foreach (Touch touch in queued.Dequeue())
+            {
+                Touch t = touch;
+                t.deltaPosition = t.phase == TouchPhase.Began ? Vector2.zero : t.position - lastPositions[t.fingerId];
+                lastPositions[t.fingerId] = t.position;
+                current.Add(t);
+            }
         }
 
         public static int touchCount { get { return current.Count; } }

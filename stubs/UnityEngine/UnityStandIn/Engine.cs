@@ -264,6 +264,17 @@ namespace UnityStandIn
             Frames(12);
         }
 
+        /// <summary>Two fingers dragged together over ten frames, the first from (x1, y1) to (x2, y2), the second from
+        /// (x3, y3) to (x4, y4): apart or together is a pinch, around each other a twist.</summary>
+        public static void Drag(float x1, float y1, float x2, float y2, float x3, float y3, float x4, float y4)
+        {
+            Vector2 from1 = new Vector2(x1, y1), to1 = new Vector2(x2, y2), from2 = new Vector2(x3, y3), to2 = new Vector2(x4, y4);
+            Input.Queue(TouchPhase.Began, from1, from2);
+            for (int i = 1; i <= 10; i++) Input.Queue(TouchPhase.Moved, Vector2.Lerp(from1, to1, i / 10f), Vector2.Lerp(from2, to2, i / 10f));
+            Input.Queue(TouchPhase.Ended, to1, to2);
+            Frames(12);
+        }
+
         /// <summary>A finger held still at a screen point for one second.</summary>
         public static void Hold(float x, float y)
         {

@@ -1,0 +1,97 @@
+using Copper.Module.ViewManagerSystem;
+using Evrivik.RCTM.Events;
+using Evrivik.RCTM.GameState;
+using Evrivik.RCTM.Player;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityStandIn;
+using Object = UnityEngine.Object;
+using Xunit;
+
+namespace Assembly_CSharp.Tests
+{
+    /// <summary>Issue 16: saves, settings, camera, day and night, seasons and the debug views, from the game's start.</summary>
+    public class SavesSettingsTests : GameTest
+    {
+        /// <summary>Skips the tutorial and closes its pack, as a player past it does.</summary>
+        static void SkipTutorial()
+        {
+            Engine.Send("Tutorial", "UI_Skip", null);
+            Engine.Seconds(2f);
+            Engine.Send("CardOpening(Clone)", "UI_Skip", null);
+            Engine.Seconds(2f);
+            Engine.Send("CardOpening(Clone)", "UI_Close", null);
+            Engine.Seconds(1f);
+        }
+
+        static bool DayNightCycles() => Engine.Find("dayNightLightsAnimator").GetComponent<Animator>().enabled;
+
+        /// <summary>A reload request (as TimeManager makes after a long absence) reloads the park; from level 4 the
+        /// reloaded park has day and night (its lights' animator runs), and the lamps of a path painted at night light up.</summary>
+        [Fact]
+        public void AReloadRequestReloadsTheParkAndFromLevelFourNightLightsThePathLamps()
+        {
+            StartToPark();
+            SkipTutorial();
+            Assert.False(DayNightCycles());
+            Park park = ParkManager.currentPark;
+            while (Account.Instance.PlayerLevel < 4) Account.Instance.AddXP(10);
+
+            EventSystem.Dispatch(GameStateEvent.ReloadParkRequested);
+            FramesToPark();
+            Assert.NotSame(park, ParkManager.currentPark);
+            Assert.True(DayNightCycles());
+
+            World world = ParkManager.currentParkManager.GetWorld();
+            Camera camera = Camera.main;
+            System.Func<int, Vector3> screen = y => camera.WorldToScreenPoint(world[31, y].Get3DPosition());
+            for (int i = 0; i < 20 && !(screen(1).z > 0 && screen(1).y > 0 && screen(3).y < 720 && screen(1).x > 0); i++) { Engine.Drag(640, 10, 640, 710); Engine.Frames(15); }
+            Assert.True(Engine.Send("dayNightCycleController", "SetNightTime", null)); // as the cycle's animation does at dusk
+            Assert.True(Engine.Send("MainHUDView", "UI_TerraformButton", null));
+            Engine.Seconds(1f);
+            Assert.True(Engine.Send("TerraformToolSelectionView", "UI_PaintPathToggleOn", null));
+            Engine.Drag(screen(1).x, screen(1).y, screen(3).x, screen(3).y);
+            Assert.True(Engine.Send("TerraformToolSelectionView", "UI_CancelButton", null));
+            Engine.Seconds(1f);
+            Assert.True(ParkManager.currentPark.IsNightTime());
+            Assert.True(Engine.Find("lightVFX").activeSelf);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        /// <summary>The camera pans with one finger, zooms with two fingers moving apart and turns with two fingers
+        /// turning; while the terraform tool paints paths it stays still, and moves again once the tool is closed.</summary>
+        [Fact]
+        public void TouchesPanPinchAndTwistTheCameraUnlessAnEditorLocksIt()
+        {
+            StartToPark();
+            SkipTutorial();
+            Transform target = Engine.Find("CameraTarget").transform;
+            ParkCamera camera = Object.FindObjectOfType<ParkCamera>();
+            Vector3 position = target.position;
+            float zoom = camera.CurrentZoomDistance, yaw = target.eulerAngles.y;
+            System.Action gestures = () =>
+            {
+                Engine.Drag(640, 200, 640, 500);
+                Engine.Drag(600, 360, 500, 360, 680, 360, 780, 360);
+                Engine.Drag(640, 260, 740, 360, 640, 460, 540, 360);
+                Engine.Frames(30);
+            };
+
+            Assert.True(Engine.Send("MainHUDView", "UI_TerraformButton", null));
+            Engine.Seconds(1f);
+            Assert.True(Engine.Send("TerraformToolSelectionView", "UI_PaintPathToggleOn", null));
+            gestures();
+            Assert.Equal(position, target.position);
+            Assert.Equal(zoom, camera.CurrentZoomDistance);
+            Assert.Equal(yaw, target.eulerAngles.y);
+
+            Assert.True(Engine.Send("TerraformToolSelectionView", "UI_CancelButton", null));
+            Engine.Seconds(1f);
+            gestures();
+            Assert.True(target.position.z < position.z - 1f, target.position + " " + position);
+            Assert.True(camera.CurrentZoomDistance < zoom, camera.CurrentZoomDistance + " " + zoom);
+            Assert.NotEqual(yaw, target.eulerAngles.y);
+            Assert.Empty(Engine.Exceptions);
+        }
+    }
+}
