@@ -1,4 +1,6 @@
+using System.IO;
 using Copper.Module.ViewManagerSystem;
+using Evrivik.RCTM.Database;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.Player;
@@ -91,6 +93,41 @@ namespace Assembly_CSharp.Tests
             Assert.True(target.position.z < position.z - 1f, target.position + " " + position);
             Assert.True(camera.CurrentZoomDistance < zoom, camera.CurrentZoomDistance + " " + zoom);
             Assert.NotEqual(yaw, target.eulerAngles.y);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        /// <summary>Exiting the park goes to the "menu" scene and its main menu; the park opened again from there (as the
+        /// splash opens it) has the ride built; its loading backs the saves up, and a later start whose Park.gd is
+        /// corrupt takes the park from that backup.</summary>
+        [Fact]
+        public void ExitingToTheMenuOpeningAgainAndABackupRestoringACorruptPark()
+        {
+            StartToPark();
+            SkipTutorial();
+            string ride = CardDatabase.RideDatabase[0].identificationName;
+            Engine.Send("MainHUDView", "UI_BuildButton", null);
+            Engine.Seconds(1f);
+            Assert.True(Engine.Send("peDataListElementPrefab_" + ride, "UI_OnClick", null));
+            Engine.Seconds(1f);
+            Assert.True(Engine.Send("ParkEditorView", "UI_ConfirmButton", null));
+            Engine.Seconds(2f);
+            System.Func<bool> rideInPark = () => ParkManager.currentPark.GetParkEntitiesAsList().Exists(e => e.parkEntityData.identificationName == ride);
+
+            ParkManager.ExitPark();
+            Engine.Frames(5);
+            Assert.Equal("menu", SceneManager.GetActiveScene().name);
+            Assert.True(ViewManager.Instance.IsActiveView(ViewID.MainMenu));
+            Assert.Null(Engine.Find("Park"));
+            new GameObject("LoadManager").AddComponent<Evrivik.RCTM.Social.LoadManager>();
+            FramesToPark();
+            Assert.True(rideInPark());
+
+            string park = Path.Combine(DataFolder, "SaveFolder", "Park.gd");
+            using (FileStream file = File.Create(park))
+                new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(file, "{\"parkEntityNames\":[");
+            NewProcess();
+            StartToPark();
+            Assert.True(rideInPark());
             Assert.Empty(Engine.Exceptions);
         }
     }
