@@ -1,6 +1,8 @@
 using System.IO;
 using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Database;
+using Evrivik.RCTM.L10N;
+using Evrivik.RCTM.Sound;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.Player;
@@ -128,6 +130,27 @@ namespace Assembly_CSharp.Tests
             NewProcess();
             StartToPark();
             Assert.True(rideInPark());
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        /// <summary>Music and sound muted and the language changed are kept across a restart (PlayerPrefs); turning the
+        /// shadows off lowers the quality at once.</summary>
+        [Fact]
+        public void MutedSoundAndTheLanguageAreKeptAcrossARestart()
+        {
+            StartToPark();
+            SoundManager.Instance.IsMusicMuted = true;
+            SoundManager.Instance.IsSfxMuted = true;
+            Copper.Utils.CoroutineRunner.RunCoroutine(Localization.Instance.ChangeLanguage(Localization.Language.French));
+            ParkSettingsManager.Instance.SetShadowSettingOn(false);
+            Engine.Frames(5);
+            Assert.Equal(QualitySetting.Low, GraphicsSettings.currentQualitySetting);
+
+            NewProcess();
+            StartToPark();
+            Assert.True(SoundManager.Instance.IsMusicMuted);
+            Assert.True(SoundManager.Instance.IsSfxMuted);
+            Assert.Equal("Oui", Localization.Instance.GetLocalizedString("generic__yes"));
             Assert.Empty(Engine.Exceptions);
         }
     }
