@@ -28,6 +28,19 @@ namespace Assembly_CSharp.Tests
             Engine.Seconds(1f);
         }
 
+        /// <summary>Builds the build menu's first card (a ride), which saves the park; its name.</summary>
+        static string BuildFirstRide()
+        {
+            string ride = CardDatabase.RideDatabase[0].identificationName;
+            Engine.Send("MainHUDView", "UI_BuildButton", null);
+            Engine.Seconds(1f);
+            Assert.True(Engine.Send("peDataListElementPrefab_" + ride, "UI_OnClick", null));
+            Engine.Seconds(1f);
+            Assert.True(Engine.Send("ParkEditorView", "UI_ConfirmButton", null));
+            Engine.Seconds(2f);
+            return ride;
+        }
+
         static bool DayNightCycles() => Engine.Find("dayNightLightsAnimator").GetComponent<Animator>().enabled;
 
         /// <summary>A reload request (as TimeManager makes after a long absence) reloads the park; from level 4 the
@@ -106,13 +119,7 @@ namespace Assembly_CSharp.Tests
         {
             StartToPark();
             SkipTutorial();
-            string ride = CardDatabase.RideDatabase[0].identificationName;
-            Engine.Send("MainHUDView", "UI_BuildButton", null);
-            Engine.Seconds(1f);
-            Assert.True(Engine.Send("peDataListElementPrefab_" + ride, "UI_OnClick", null));
-            Engine.Seconds(1f);
-            Assert.True(Engine.Send("ParkEditorView", "UI_ConfirmButton", null));
-            Engine.Seconds(2f);
+            string ride = BuildFirstRide();
             System.Func<bool> rideInPark = () => ParkManager.currentPark.GetParkEntitiesAsList().Exists(e => e.parkEntityData.identificationName == ride);
 
             ParkManager.ExitPark();
@@ -151,6 +158,31 @@ namespace Assembly_CSharp.Tests
             Assert.True(SoundManager.Instance.IsMusicMuted);
             Assert.True(SoundManager.Instance.IsSfxMuted);
             Assert.Equal("Oui", Localization.Instance.GetLocalizedString("generic__yes"));
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        /// <summary>In the season the title data names, the park shows its seasonal content (the snow, the decoration,
+        /// the ground's seasonal material) from its second session on, until the player turns seasonal effects off.</summary>
+        [Fact]
+        public void TheSeasonsContentShowsUntilSeasonalEffectsAreTurnedOff()
+        {
+            File.WriteAllText(Path.Combine(DataFolder, "PlayFabTitleData.json"), "{\"androidMinVersion\": \"1.0.0\", \"iosMinVersion\": \"1.0.0\", " +
+                "\"Seasonal\": \"Xmas\", \"VersionInfo\": {\"fileNames\": [], \"versions\": [], \"packets\": []}}");
+            StartToPark();
+            Assert.Null(Engine.Find("snowParticle")); // not in a new park's first session
+            SkipTutorial();
+            BuildFirstRide();
+            NewProcess();
+            StartToPark();
+            MeshRenderer ground = Engine.Find("ground").GetComponent<MeshRenderer>();
+            Assert.True(Engine.Find("snowParticle").activeSelf);
+            Assert.True(Engine.Find("xmasDecoration/target").activeSelf);
+            Assert.Equal("groundXmas", ground.sharedMaterial.name);
+
+            SeasonalManager.Instance.IsSeasonalFXDisabled = true;
+            Assert.Null(Engine.Find("snowParticle"));
+            Assert.Null(Engine.Find("xmasDecoration/target"));
+            Assert.NotEqual("groundXmas", ground.sharedMaterial.name);
             Assert.Empty(Engine.Exceptions);
         }
     }
