@@ -141,11 +141,18 @@ namespace Assembly_CSharp.Tests
         }
 
         /// <summary>Music and sound muted and the language changed are kept across a restart (PlayerPrefs); turning the
-        /// shadows off lowers the quality at once.</summary>
+        /// shadows off lowers the quality at once. The HUD's debug button opens the player's debug settings, whose exit
+        /// button closes them.</summary>
         [Fact]
-        public void MutedSoundAndTheLanguageAreKeptAcrossARestart()
+        public void MutedSoundAndTheLanguageAreKeptAcrossARestartAndTheDebugButtonOpensTheDebugSettings()
         {
             StartToPark();
+            Assert.True(Engine.Send("MainHUDView", "UI_DebugButton", null));
+            Engine.Frames(5);
+            Assert.True(ViewManager.Instance.IsActiveView(ViewID.DebugPlayerSettingsView));
+            Assert.True(Engine.Send("DebugPlayerSettingsView", "UI_ExitButton", null));
+            Engine.Frames(5);
+            Assert.False(ViewManager.Instance.IsActiveView(ViewID.DebugPlayerSettingsView));
             SoundManager.Instance.IsMusicMuted = true;
             SoundManager.Instance.IsSfxMuted = true;
             Copper.Utils.CoroutineRunner.RunCoroutine(Localization.Instance.ChangeLanguage(Localization.Language.French));

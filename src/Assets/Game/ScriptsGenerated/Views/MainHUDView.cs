@@ -195,6 +195,7 @@ namespace Evrivik.RCTM.Views
         public void UI_DebugButton()
         {
             EventSystem.Dispatch<UIEvent>(UIEvent.DebugButtonPressed);
+            ViewManager.Instance.AddView((int)ViewID.DebugPlayerSettingsView);
         }
 
         public void UI_DebugPushNoteButton()
