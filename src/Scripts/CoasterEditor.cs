@@ -964,6 +964,7 @@ public class CoasterEditor : IEventObserver
         piece.GenerateSelectionNode(computer, trackContainer);
 
         coasterBrick.AddSpecialInsert(insertData);
+        coasterBrick.UpdateBonusStats();
         OnTrackChanged();
         SelectSpecialtyPiece(piece);
         return piece;
@@ -1025,6 +1026,7 @@ public class CoasterEditor : IEventObserver
         pieces.ReconnectControlNodes(computer, false);
 
         coasterBrick.RemoveSpecialInsert(insertId);
+        coasterBrick.UpdateBonusStats();
         OnTrackChanged();
         UnselectNode();
         return true;

@@ -1,6 +1,7 @@
 using System.IO;
 using Dreamteck.Splines;
 using Evrivik.RCTM.Cardulum;
+using Evrivik.RCTM.Database;
 using Evrivik.RCTM.Views;
 using UnityEngine;
 using UnityEngine.UI;
@@ -54,6 +55,16 @@ namespace Assembly_CSharp.Tests
             }
         }
 
+        /// <summary>Taps the card of that id in the builder's card selection view.</summary>
+        private static void Pick(string id)
+        {
+            Engine.Frames(2);
+            ParkEntityDataButton card = System.Array.Find(Engine.Find("SpecialInsertSelectionView").GetComponentsInChildren<ParkEntityDataButton>(),
+                b => b.entity != null && b.entity.identificationName == id);
+            card.UI_OnClick();
+            Engine.Frames(5);
+        }
+
         private static bool OnScreen(Vector3 world)
         {
             Vector3 screen = Camera.main.WorldToScreenPoint(world);
@@ -74,34 +85,62 @@ namespace Assembly_CSharp.Tests
         public void ACoasterBuiltFromTheBuildMenuIsTestedSavedAndLoadedBack()
         {
             EnterTheBuilderFromTheBuildMenu();
-            Vector3 free = track.GetPoint(2).position;
+            Vector3 free = track.GetPoint(2).position, corner = free + side * 12f, last = station + side * 12f + forward * 12f;
+            Vector3 extra = station + side * 16f + forward * 8f;
             Tap(free); // selects the free node: taps on the ground now lay nodes after it
-            Tap(free + side * 12f);
-            Tap(station + side * 12f + forward * 12f);
+            Tap(corner);
+            Tap(last);
             Assert.Equal(5, track.pointCount);
 
-            // the last node removed through the view's button, then laid again
+            // a special insert after the middle node, from the selection view, then mirrored
+            Tap(CoasterEditor.CoasterGridBlockPosition(corner));
+            Assert.True(Engine.Send("CoasterBuildingView", "UI_specialInsert", null));
+            Pick("SpecialInsert_Wooden_CamelBack01");
+            Assert.Null(Engine.Find("SpecialInsertSelectionView"));
+            SpecialtyPiece piece = track.GetComponent<SpecialtyPiecesContainer>().Pieces[0];
+            Assert.True(Engine.Find("mirrorSpecialPieceButton").activeInHierarchy);
+            Assert.True(Engine.Send("CoasterBuildingView", "UI_specialMirror", null));
+            Assert.True(piece.GetSpecialtyPieceData().isMirrored);
+            Assert.True(Engine.Send("CoasterBuildingView", "UI_UnselectNode", null));
+
+            // the station's and the train's modifiers, cards the player owns, from the same view
+            CardInventory.Instance.AddCard(new Card(CardDatabase.GetCardByIdentificationName("CoasterWooden01_StationLodge"), 1));
+            CardInventory.Instance.AddCard(new Card(CardDatabase.GetCardByIdentificationName("CoasterWooden01_TrainLong"), 1));
+            Assert.True(Engine.Send("CoasterBuildingView", "UI_StationModifier", null));
+            Pick("CoasterWooden01_StationLodge");
+            Assert.True(Engine.Send("SpecialInsertSelectionView", "UI_CloseView", null));
+            Assert.True(Engine.Send("CoasterBuildingView", "UI_TrainModifier", null));
+            Pick("CoasterWooden01_TrainLong");
+            Assert.True(Engine.Send("SpecialInsertSelectionView", "UI_CloseView", null));
+            Engine.Frames(5);
+
+            Tap(CoasterEditor.CoasterGridBlockPosition(last)); // selected again: one more node, then a tap near the station closes the track
+            Tap(extra);
+            Tap(station + side * 6f + forward * 6f);
+            Assert.True(track.isClosed);
+            Assert.Equal("Coaster closed", Text("coasterTrackCompletionText"));
+
+            // the last node removed through the view's button opens the track again; leaving it open asks first
+            int count = track.pointCount;
+            Tap(CoasterEditor.CoasterGridBlockPosition(extra)); // where the node stands
             Assert.True(Engine.Send("CoasterBuildingView", "UI_removeNode", null));
-            Assert.Equal(4, track.pointCount);
-            Tap(free + side * 12f); // the node before it, selected, lays it again
-            Tap(station + side * 12f + forward * 12f);
-            Assert.Equal(5, track.pointCount);
+            Assert.Equal(count - 1, track.pointCount);
+            Assert.False(track.isClosed);
             Assert.Equal("Coaster opened", Text("coasterTrackCompletionText"));
-
-            // leaving with the track open asks first
             Assert.True(Engine.Send("CoasterBuildingView", "UI_ExitMode", null));
             Assert.NotNull(Engine.Find("GameDialogView"));
             Assert.True(Engine.Send("GameDialogView", "CloseDialog", null));
             Engine.Frames(5);
-
-            Tap(station + side * 6f + forward * 6f); // near the station: the track closes
+            Tap(CoasterEditor.CoasterGridBlockPosition(last));
+            Tap(extra);
+            Tap(station + side * 6f + forward * 6f);
             Assert.True(track.isClosed);
-            Assert.Equal("Coaster closed", Text("coasterTrackCompletionText"));
 
             Assert.True(Engine.Send("CoasterBuildingView", "UI_RunTest", null));
             Engine.Frames(5);
             CoasterBrick brick = Object.FindObjectOfType<CoasterBuildingView>().entity.construction.GetBrick<CoasterBrick>();
             Assert.True(brick.TrackLayoutParameters.completed);
+            Assert.True(brick.ExcitementSpecialInsertBonus > 0);
             Assert.True(Engine.Find("coasterEditEINResultsView").activeInHierarchy);
             Assert.True(Engine.Send("coasterEditEINResultsView", "UI_EINResultsMoreInfoButton", null));
             Assert.Equal(brick.TrackLayoutParameters.drops.ToString(), Text("dropCountText"));
@@ -132,6 +171,10 @@ namespace Assembly_CSharp.Tests
             Assert.Equal(points.Length, loaded.pointCount);
             Assert.Equal(points[4].position, loaded.GetPoint(4).position);
             Assert.NotNull(loaded.GetComponentInChildren<Train>()); // its train runs
+            CoasterBrick loadedBrick = loaded.GetComponentInParent<ParkEntityComponent>().ParkEntity.construction.GetBrick<CoasterBrick>();
+            Assert.Equal("CoasterWooden01_StationLodge", loadedBrick.GetCoasterStationModifierData().identificationName);
+            Assert.Equal("CoasterWooden01_TrainLong", loadedBrick.GetTrainIDToUse());
+            Assert.True(loaded.GetComponent<SpecialtyPiecesContainer>().Pieces[0].GetSpecialtyPieceData().isMirrored);
             Assert.Empty(Engine.Exceptions);
         }
     }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Dreamteck.Splines;
 using Evrivik.RCTM.Database;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameState;
@@ -14,7 +13,7 @@ using Xunit;
 namespace Assembly_CSharp.Tests
 {
     /// <summary>
-    /// Issue 6: the world, the park editor, land expansions and the coaster builder, through the game's own classes.
+    /// Issue 6: the world, the park editor and land expansions, through the game's own classes (the coaster builder: CoasterTests).
     /// Waits for issues 5 and 7 (ParkEntitySaveData, Point, the card databases, Account/Wallet) to compile.
     /// </summary>
     public class WorldParkCoasterTests : GameTest
@@ -42,24 +41,6 @@ namespace Assembly_CSharp.Tests
             World world = new World(new WorldGround());
             world.InitializeParkTilesAndProps();
             return world;
-        }
-
-        /// <summary>The park's own world, tiled as ParkManager does once the park scene is loaded.</summary>
-        private static World OpenParkWorld()
-        {
-            ParkManager.OpenPark();
-            World world = ParkManager.currentParkManager.GetWorld();
-            world.InitializeParkTilesAndProps();
-            return world;
-        }
-
-        private static ParkEntity CreateEntity(BaseCardData data)
-        {
-            ParkEntity created = null;
-            ParkEntity.CreateParkEntity(data, entity => created = entity);
-            Engine.Frames(5);
-            Assert.NotNull(created);
-            return created;
         }
 
         [Fact]
@@ -112,56 +93,6 @@ namespace Assembly_CSharp.Tests
             Assert.Null(Engine.Find("ParkExpansionIconMarker_1"));
             Assert.False(ParkExpansionManagerSaveData.LoadSaveData().GetParkExpansionSaveDataByID(1).isLocked);
             Assert.Empty(Engine.Exceptions);
-        }
-
-        [Fact]
-        public void BuildingACoasterAndRunningItsTestRatesItsLayout()
-        {
-            World world = OpenParkWorld();
-            ParkEntity coaster = CreateEntity(CardDatabase.BYOCoasterDatabase[0]);
-            CoasterEditor editor = new CoasterEditor();
-            Assert.True(editor.EnterCoasterBuilderMode(true, coaster, new GameObject("ParkEntities"), world));
-
-            Vector3 start = editor.Computer.GetPoint(0).position;
-            Vector3 end = editor.Computer.GetPoint(editor.Computer.pointCount - 1).position;
-            Vector3 forward = (end - start).normalized;
-            Vector3 side = Vector3.Cross(Vector3.up, forward);
-            Assert.True(editor.AddNode(end + forward * 40f + Vector3.up * 20f));
-            Assert.True(editor.AddNode(end + forward * 40f + side * 40f));
-            Assert.True(editor.AddNode(start - forward * 20f + side * 40f));
-            Assert.True(editor.AddNode(start));
-            Assert.True(editor.Computer.isClosed);
-
-            CoasterBrick brick = coaster.construction.GetBrick<CoasterBrick>();
-            int excitementBefore = brick.Excitement;
-            Train.TrackLayoutParameters stats = editor.RunTest();
-            Assert.True(stats.completed);
-            Assert.Equal(stats.length, brick.TrackLayoutParameters.length);
-            // a short, flat track scores under its coaster's targets (SimulationEINValues)
-            Assert.True(stats.length < CoasterDatabase.CoasterLimitationsDatabase[((BaseCoasterData)coaster.parkEntityData).coasterType].targetLength);
-            Assert.NotEqual(excitementBefore, brick.Excitement);
-            Assert.True(brick.Excitement < 0);
-            Assert.Empty(Engine.Exceptions);
-
-            editor.ExitRunTestModeToMainHUD();
-            Assert.False(editor.InBuilderMode);
-        }
-
-        [Fact]
-        public void RemovingANodeOpensTheTrackAgain()
-        {
-            World world = OpenParkWorld();
-            ParkEntity coaster = CreateEntity(CardDatabase.BYOCoasterDatabase[0]);
-            CoasterEditor editor = new CoasterEditor();
-            editor.EnterCoasterBuilderMode(true, coaster, null, world);
-            Vector3 end = editor.Computer.GetPoint(editor.Computer.pointCount - 1).position;
-            editor.AddNode(end + new Vector3(30f, 5f, 0f));
-            int points = editor.Computer.pointCount;
-
-            editor.SelectNodeAtIndex(points - 1);
-            Assert.True(editor.RemoveSelectedNode());
-            Assert.Equal(points - 1, editor.Computer.pointCount);
-            Assert.Equal(points - 1 - CoasterEditor.NonEditableNodesIndex, editor.Nodes.Count);
         }
 
         /// <summary>The build menu's card (ParkEntityDataButton) puts the ride at the screen's centre, on the park's north
