@@ -41,6 +41,7 @@ public class CoasterEditor : IEventObserver
     private const string TRACK_OBJECT_NAME = "Track";
     private const string BLOCK_MESHES_NAME = "Block Meshes";
     private const string TRAIN_OBJECT_NAME = "Train";
+    private const string SUPPORTS_OBJECT_NAME = "Supports";
     private const string NODE_WIDGETS_PATH = "Coaster/CoasterNodeWidgets";
     private const string SEASONAL_VALENTINES = "Valentines";
     private const string SEASONAL_CHRISTMAS = "Christmas";
@@ -209,6 +210,11 @@ public class CoasterEditor : IEventObserver
             piecesContainer = splineComputer.gameObject.AddComponent<SpecialtyPiecesContainer>();
         }
         supports = entity.gameObject.GetComponentInChildren<CoasterSupportsManager>();
+        if (supports == null)
+        {
+            supports = new GameObject(SUPPORTS_OBJECT_NAME).AddComponent<CoasterSupportsManager>().AttachToParent(splineComputer.gameObject);
+            supports.SetCoasterType(((BaseCoasterData)entity.parkEntityData).coasterType);
+        }
         return splineComputer;
     }
 
@@ -363,6 +369,7 @@ public class CoasterEditor : IEventObserver
             coasterBrick.ResetLayoutDependantStats();
         }
 
+        Post.PreloadPostsForType(entity, brick.baseCoasterData.coasterType);
         inBuilderMode = true;
         inRunTestMode = false;
         selectedNode = null;
@@ -580,6 +587,15 @@ public class CoasterEditor : IEventObserver
             }
         }
 
+        Post.PreloadPostsForType(entity, brick.baseCoasterData.coasterType);
+        for (int i = NonEditableNodesIndex; i < splineComputer.pointCount; i++)
+        {
+            SplinePoint point = splineComputer.GetPoint(i);
+            if (supports.CanPlacePost(point.position))
+            {
+                supports.AddPost(splineComputer, brick.baseCoasterData.coasterType, point, i);
+            }
+        }
         brick.LoadStationModifier(saveData.coasterStationModifierDataIDName, null);
         brick.LoadTrainModifier(saveData.coasterTrainModifierDataIDName);
 
@@ -594,6 +610,11 @@ public class CoasterEditor : IEventObserver
     /// </summary>
     private static Train SetUpTrain(ParkEntity entity, CoasterBrick brick, SplineComputer splineComputer)
     {
+        Train previous = splineComputer.GetComponentInChildren<Train>();
+        if (previous != null)
+        {
+            UnityEngine.Object.Destroy(previous.gameObject);
+        }
         string trainId = brick.GetTrainIDToUse();
         GameObject trainPrefab = Resources.Load<GameObject>(CoasterResourcesFolder + trainId);
         GameObject trainObject = trainPrefab != null ? (GameObject)UnityEngine.Object.Instantiate(trainPrefab) : new GameObject(TRAIN_OBJECT_NAME);

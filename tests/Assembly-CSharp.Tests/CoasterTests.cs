@@ -156,12 +156,14 @@ namespace Assembly_CSharp.Tests
             Engine.Seconds(1f);
             Assert.Null(Engine.Find("CoasterBuildingView"));
             Assert.Null(Engine.Find("Track Control Nodes"));
+            int posts = track.GetComponentInChildren<CoasterSupportsManager>().PostCount; // the supports under the nodes
+            Assert.True(posts > 0);
             ParkEntity coaster = brick.entity;
             string file = Path.Combine(DataFolder, "SaveFolder", coaster.parkEntityData.identificationName + coaster.instanceNumber + ".gd");
             Assert.True(File.Exists(file), file);
             Assert.Empty(Engine.Exceptions);
 
-            // a second start in the same data folder lays the track back, closed, with its stats
+            // a second start in the same data folder lays the track back, closed, with its insert, modifiers and supports
             SplinePoint[] points = track.GetPoints();
             NewProcess();
             StartToPark();
@@ -171,6 +173,7 @@ namespace Assembly_CSharp.Tests
             Assert.Equal(points.Length, loaded.pointCount);
             Assert.Equal(points[4].position, loaded.GetPoint(4).position);
             Assert.NotNull(loaded.GetComponentInChildren<Train>()); // its train runs
+            Assert.True(loaded.GetComponentInChildren<CoasterSupportsManager>().PostCount >= posts);
             CoasterBrick loadedBrick = loaded.GetComponentInParent<ParkEntityComponent>().ParkEntity.construction.GetBrick<CoasterBrick>();
             Assert.Equal("CoasterWooden01_StationLodge", loadedBrick.GetCoasterStationModifierData().identificationName);
             Assert.Equal("CoasterWooden01_TrainLong", loadedBrick.GetTrainIDToUse());
