@@ -16,7 +16,7 @@ namespace Dreamteck.Splines
         [SerializeField]
         SplinePoint[] points = new SplinePoint[0];
         [SerializeField]
-        Spline.Type type = Spline.Type.Bezier;
+        Spline.Type type = Spline.Type.CatmullRom;
         [SerializeField]
         bool closed;
 
