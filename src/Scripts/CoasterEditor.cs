@@ -41,6 +41,7 @@ public class CoasterEditor : IEventObserver
     private const string TRACK_OBJECT_NAME = "Track";
     private const string BLOCK_MESHES_NAME = "Block Meshes";
     private const string TRAIN_OBJECT_NAME = "Train";
+    private const string SUPPORTS_OBJECT_NAME = "Supports";
     private const string NODE_WIDGETS_PATH = "Coaster/CoasterNodeWidgets";
     private const string SEASONAL_VALENTINES = "Valentines";
     private const string SEASONAL_CHRISTMAS = "Christmas";
@@ -54,7 +55,6 @@ public class CoasterEditor : IEventObserver
     private const float BANK_PER_SCREEN_PIXEL = 0.5f;
     private const float DEFAULT_MAX_HEIGHT = 60f;
     private const float SPECIAL_INSERT_GAP = ParkConstants.PARK_TILE_SIZE;
-    private const int MIN_TRAIN_WAGONS = 1;
 
     public static bool areCoastersLoaded = false;
 
@@ -210,6 +210,11 @@ public class CoasterEditor : IEventObserver
             piecesContainer = splineComputer.gameObject.AddComponent<SpecialtyPiecesContainer>();
         }
         supports = entity.gameObject.GetComponentInChildren<CoasterSupportsManager>();
+        if (supports == null)
+        {
+            supports = new GameObject(SUPPORTS_OBJECT_NAME).AddComponent<CoasterSupportsManager>().AttachToParent(splineComputer.gameObject);
+            supports.SetCoasterType(((BaseCoasterData)entity.parkEntityData).coasterType);
+        }
         return splineComputer;
     }
 
@@ -364,6 +369,7 @@ public class CoasterEditor : IEventObserver
             coasterBrick.ResetLayoutDependantStats();
         }
 
+        Post.PreloadPostsForType(entity, brick.baseCoasterData.coasterType);
         inBuilderMode = true;
         inRunTestMode = false;
         selectedNode = null;
@@ -373,6 +379,10 @@ public class CoasterEditor : IEventObserver
         CreateControlNodes();
         UpdateBlockMeshes();
         AttachNodeWidgets();
+        if (isNewCoaster)
+        {
+            SelectNodeAtIndex(NonEditableNodesIndex);
+        }
 
         EventSystem.Register(this, eventsToListen);
         InputSystem.onTap += OnTapHandler;
@@ -577,6 +587,15 @@ public class CoasterEditor : IEventObserver
             }
         }
 
+        Post.PreloadPostsForType(entity, brick.baseCoasterData.coasterType);
+        for (int i = NonEditableNodesIndex; i < splineComputer.pointCount; i++)
+        {
+            SplinePoint point = splineComputer.GetPoint(i);
+            if (supports.CanPlacePost(point.position))
+            {
+                supports.AddPost(splineComputer, brick.baseCoasterData.coasterType, point, i);
+            }
+        }
         brick.LoadStationModifier(saveData.coasterStationModifierDataIDName, null);
         brick.LoadTrainModifier(saveData.coasterTrainModifierDataIDName);
 
@@ -591,6 +610,11 @@ public class CoasterEditor : IEventObserver
     /// </summary>
     private static Train SetUpTrain(ParkEntity entity, CoasterBrick brick, SplineComputer splineComputer)
     {
+        Train previous = splineComputer.GetComponentInChildren<Train>();
+        if (previous != null)
+        {
+            UnityEngine.Object.Destroy(previous.gameObject);
+        }
         string trainId = brick.GetTrainIDToUse();
         GameObject trainPrefab = Resources.Load<GameObject>(CoasterResourcesFolder + trainId);
         GameObject trainObject = trainPrefab != null ? (GameObject)UnityEngine.Object.Instantiate(trainPrefab) : new GameObject(TRAIN_OBJECT_NAME);
@@ -602,7 +626,7 @@ public class CoasterEditor : IEventObserver
         {
             train = trainObject.AddComponent<Train>();
         }
-        for (int i = 0; i < train.wagons.Length && i < MIN_TRAIN_WAGONS; i++)
+        for (int i = 0; i < train.wagons.Length; i++)
         {
             if (train.wagons[i] == null)
             {
@@ -961,6 +985,7 @@ public class CoasterEditor : IEventObserver
         piece.GenerateSelectionNode(computer, trackContainer);
 
         coasterBrick.AddSpecialInsert(insertData);
+        coasterBrick.UpdateBonusStats();
         OnTrackChanged();
         SelectSpecialtyPiece(piece);
         return piece;
@@ -1022,6 +1047,7 @@ public class CoasterEditor : IEventObserver
         pieces.ReconnectControlNodes(computer, false);
 
         coasterBrick.RemoveSpecialInsert(insertId);
+        coasterBrick.UpdateBonusStats();
         OnTrackChanged();
         UnselectNode();
         return true;
@@ -1091,6 +1117,7 @@ public class CoasterEditor : IEventObserver
         coasterBrick.SetTrainPaused(false);
 
         CoasterBuildingView.UpdateCoasterStatsInRunTestView(parameters);
+        ChallengeManager.Instance.TestCoaster();
         return parameters;
     }
 
