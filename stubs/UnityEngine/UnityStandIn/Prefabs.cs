@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine: builds a prefab from its text file, one line per object:
 //   <path from the root, . for the root>: <Component> [field[N]] [field=value], <Component> ...
 // A component's serialized fields of a UnityEngine.Object type still null (and not given as field=null) are then filled:
-// with the component on an object of the prefab named after the field, else with blank placeholders: a child object
+// with the component on an object of the prefab named after the field (under the component's own object first), else with blank placeholders: a child object
 // named after the field carrying that component, or a blank asset; arrays and lists stay empty unless
 // the line gives a size (field[3]) or the names of the elements' objects (field[A;B]). The word "inactive" in a line's list makes that object inactive; tag=T tags it.
 using System;
@@ -108,7 +108,7 @@ namespace UnityStandIn
             if (typeof(Component).IsAssignableFrom(type))
             {
                 if (type.IsAbstract || type == typeof(Component)) return null;
-                Component named = Engine.Hierarchy(owner.transform.root.gameObject).Where(g => g.name == name).Select(g => g.GetComponent(type)).FirstOrDefault(x => x != null);
+                Component named = Engine.Hierarchy(owner).Concat(Engine.Hierarchy(owner.transform.root.gameObject)).Where(g => g.name == name).Select(g => g.GetComponent(type)).FirstOrDefault(x => x != null);
                 if (named != null) return named;
                 GameObject child = Child(owner.transform, name);
                 Component existing = child.GetComponent(type);

@@ -1,0 +1,121 @@
+using System.Linq;
+using Copper.Module.ViewManagerSystem;
+using Evrivik.RCTM.DeLorean;
+using Evrivik.RCTM.Player;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityStandIn;
+using Xunit;
+
+namespace Assembly_CSharp.Tests
+{
+    /// <summary>Issues 10 and 13: a placed ride's info panel and the park's icon markers, from the game's start.</summary>
+    public class InfoPanelTests : GameTest
+    {
+        /// <summary>The start, the tutorial skipped and its pack closed; the camera panned down to the entrance; the
+        /// merry-go-round tapped in the build menu (it stands at the screen's centre, on the entrance row), dragged one row
+        /// in, confirmed and the menu closed. The ride stands on tiles 32-33, 1-2, beside the entrance path, at (863, 676).</summary>
+        private static ParkEntity StartAndBuildTheMerryGoRound()
+        {
+            StartToPark();
+            Engine.Send("Tutorial", "UI_Skip", null);
+            Engine.Seconds(2f);
+            Engine.Send("CardOpening(Clone)", "UI_Skip", null);
+            Engine.Seconds(1f);
+            Engine.Send("CardOpening(Clone)", "UI_Close", null);
+            Engine.Seconds(1f);
+            for (int i = 0; i < 8; i++) { Engine.Drag(640, 10, 640, 710); Engine.Frames(15); }
+            Engine.Send("MainHUDView", "UI_BuildButton", null);
+            Engine.Seconds(1f);
+            Engine.Send("peDataListElementPrefab_FlatRide_MerryGoRound", "UI_OnClick", null);
+            Engine.Frames(5);
+            Engine.Drag(939, 571, 863, 676);
+            Engine.Send("ParkEditorView", "UI_ConfirmButton", null);
+            Engine.Frames(10);
+            Engine.Send("ParkEntitySelectionView", "UI_CancelButton", null);
+            Engine.Frames(5);
+            ParkEntity ride = ParkManager.currentPark.GetParkEntitiesAsList().Single();
+            Assert.True(ride.ConnectedToEntrance);
+            for (int i = 0; i < 30 * 60 && ride.construction.GetBrick<BasicBrick>().CashFlowPresimulation == 0; i++) Engine.Frame();
+            return ride;
+        }
+
+        private static void TimePasses(double minutes)
+        {
+            TimeManager.Instance.ForceDateTime(TimeManager.Instance.GetDateTime().Value.AddMinutes(minutes));
+            Engine.Seconds(3f);
+        }
+
+        private static string Shown(string name) => Engine.Find(name).GetComponent<Text>().text;
+
+        [Fact]
+        public void ATappedRidesPanelCollectsItsCashAndSavesThePriceSetWithTheSlider()
+        {
+            ParkEntity ride = StartAndBuildTheMerryGoRound();
+            CollectableBrick brick = ride.construction.GetBrick<CollectableBrick>();
+            Engine.Touch(863, 676);
+            Assert.True(Engine.Find("infoPanelLarge").activeInHierarchy);
+            Assert.Equal("1", Shown("levelText"));
+
+            // Some minutes later the money bar shows the ride's cash; a tap on it collects it.
+            TimePasses(10);
+            int cash = Mathf.FloorToInt(brick.Cash);
+            Assert.True(cash > 0);
+            Assert.Equal(cash.ToString(), Shown("moneyBarCurrentCashText"));
+            float coins = Wallet.Instance.SoftCurrency;
+            Assert.True(Engine.Send("infoPanelLarge", "UI_MoneyBarPressed", null));
+            Assert.Equal(coins + cash, Wallet.Instance.SoftCurrency);
+            Assert.True(brick.Cash < 1f);
+
+            // The price panel's slider pushed to its end asks three times the default price; closing the panel sets it.
+            Assert.True(Engine.Send("infoPanelLarge", "UI_PriceTuningButtonPressed", null));
+            Engine.Find("priceSlider").GetComponent<Slider>().normalizedValue = 1f;
+            Assert.True(Engine.Send("infoPanelLarge", "UI_OnPriceSliderValueChanged", null));
+            int price = brick.GetDefaultPrice() * 3;
+            Assert.Equal(price.ToString(), Shown("currentPriceText"));
+            Assert.True(Engine.Send("infoPanelLarge", "UI_PriceTuningButtonPressed", null));
+            Assert.Equal(price, brick.CurrentPrice);
+            Assert.Empty(Engine.Exceptions);
+
+            Engine.Frames(2);
+            NewProcess();
+            StartToPark();
+            Assert.Equal(price, ParkManager.currentPark.GetParkEntitiesAsList().Single().construction.GetBrick<CollectableBrick>().CurrentPrice);
+            Assert.True(Wallet.Instance.SoftCurrency >= coins + cash);
+        }
+
+        [Fact]
+        public void TheEntrancesCashIsCollectedFromItsPanelAndItsMarkerAndABrokenRideIsRepairedFromItsMarker()
+        {
+            ParkEntity ride = StartAndBuildTheMerryGoRound();
+            ParkEntrance entrance = ParkManager.currentPark.GetParkEntrance();
+            BreakableBrick breakable = ride.construction.GetBrick<BreakableBrick>();
+
+            // A tap before the entrance (the screen's lower half): its panel, whose money bar collects the entrance's cash.
+            Engine.Touch(640, 200);
+            Assert.True(Engine.Find("infoPanelParkEntrance").activeInHierarchy);
+            TimePasses(5);
+            int cash = Mathf.FloorToInt(entrance.Cash);
+            Assert.True(cash > 0);
+            float coins = Wallet.Instance.SoftCurrency;
+            Assert.True(Engine.Send("infoPanelParkEntrance", "UI_MoneyBarPressed", null));
+            Assert.Equal(coins + cash, Wallet.Instance.SoftCurrency);
+
+            // A day later the ride's storage is full, and it breaks when it stays full another day; the entrance is full.
+            // Their markers show.
+            TimePasses(24 * 60);
+            TimePasses(24 * 60);
+            Assert.True(breakable.IsBroken);
+            ParkEntityIconMarker[] markers = Object.FindObjectsOfType<ParkEntityIconMarker>();
+            ParkEntityIconMarker broken = markers.Single(m => m.currentMarker == ParkEntityIconMarker.Marker.Broken);
+            ParkEntityIconMarker full = markers.Single(m => m.currentMarker == ParkEntityIconMarker.Marker.CollectFull);
+            cash = Mathf.FloorToInt(entrance.Cash);
+            coins = Wallet.Instance.SoftCurrency;
+            full.UI_IconMarkerButtonPressed();
+            Assert.Equal(coins + cash, Wallet.Instance.SoftCurrency);
+            broken.UI_IconMarkerButtonPressed();
+            Assert.False(breakable.IsBroken);
+            Assert.Empty(Engine.Exceptions);
+        }
+    }
+}
