@@ -1,5 +1,6 @@
 using System.Linq;
 using Copper.Module.ViewManagerSystem;
+using Evrivik.RCTM.Cardulum;
 using Evrivik.RCTM.DeLorean;
 using Evrivik.RCTM.Player;
 using UnityEngine;
@@ -40,6 +41,14 @@ namespace Assembly_CSharp.Tests
             return ride;
         }
 
+        /// <summary>Taps the ride twice: a first tap on a ride whose storage is filled enough collects it instead.</summary>
+        private static void TapTheRide()
+        {
+            Engine.Touch(863, 676);
+            Engine.Touch(863, 676);
+            Engine.Frames(2);
+        }
+
         private static void TimePasses(double minutes)
         {
             TimeManager.Instance.ForceDateTime(TimeManager.Instance.GetDateTime().Value.AddMinutes(minutes));
@@ -53,7 +62,7 @@ namespace Assembly_CSharp.Tests
         {
             ParkEntity ride = StartAndBuildTheMerryGoRound();
             CollectableBrick brick = ride.construction.GetBrick<CollectableBrick>();
-            Engine.Touch(863, 676);
+            TapTheRide();
             Assert.True(Engine.Find("infoPanelLarge").activeInHierarchy);
             Assert.Equal("1", Shown("levelText"));
 
@@ -116,6 +125,50 @@ namespace Assembly_CSharp.Tests
             broken.UI_IconMarkerButtonPressed();
             Assert.False(breakable.IsBroken);
             Assert.Empty(Engine.Exceptions);
+        }
+
+        /// <summary>Issue 13: the info panel's upgrade button opens the card's upgrade view, whose upgrade spends coins and
+        /// duplicates, raises the card's level (saved) and with it the ride's stats.</summary>
+        [Fact]
+        public void TheInfoPanelsUpgradeButtonUpgradesTheRidesCard()
+        {
+            ParkEntity ride = StartAndBuildTheMerryGoRound();
+            BaseCardData data = ride.parkEntityData;
+            int merge = data.GetAmountToMerge(), cost = data.GetCostToMerge();
+            CardPack pack = new CardPack(); // the duplicates an upgrade takes, as a pack gives them
+            pack.AddCard(data, merge);
+            pack.OpenPack();
+            Card card = CardInventory.Instance.GetOwnedCardById(data.identificationName);
+            int amount = card.amount;
+            float coins = Wallet.Instance.SoftCurrency;
+            int storage, capacity;
+            ride.Storage(ride.Level, out storage);
+            TapTheRide();
+            Assert.True(Engine.Find("infoPanelLarge/upgradeButton").activeInHierarchy);
+
+            Assert.True(Engine.Send("infoPanelLarge", "UI_UpgradeButtonPressed", null));
+            Engine.Frames(2);
+            Assert.False(ViewManager.Instance.IsActiveView(ViewID.InfoPanelView));
+            Assert.True(Engine.Send("ParkEntityDataButton", "UI_UpgradeButton", null));
+            Assert.Equal(2, card.Level);
+            Assert.Equal(amount - merge, card.amount);
+            Assert.Equal(coins - cost, Wallet.Instance.SoftCurrency);
+            Assert.Equal((amount - merge).ToString(), Shown("amountText"));
+            Assert.Equal(2, ride.Level);
+            Assert.True(ride.Storage(ride.Level, out int upgraded) && upgraded > storage);
+
+            // Back in the park, the ride's panel shows its new level and capacity.
+            Assert.True(Engine.Send("ParkEntityDataButton", "UI_CloseButton", null));
+            Engine.Frames(2);
+            TapTheRide();
+            Assert.Equal("2", Shown("levelText"));
+            ride.MaxCapacity(2, out capacity);
+            Assert.Equal("0 / " + capacity, Shown("loadValueText"));
+            Assert.Empty(Engine.Exceptions);
+
+            NewProcess();
+            StartToPark();
+            Assert.Equal(2, CardInventory.Instance.GetOwnedCardById(data.identificationName).Level);
         }
     }
 }

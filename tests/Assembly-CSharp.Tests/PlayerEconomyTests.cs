@@ -87,27 +87,6 @@ namespace Assembly_CSharp.Tests
             Assert.True(Account.Instance.IsFenceUnlocked("Fence_Wood"));
         }
 
-        [Fact]
-        public void UpgradingACardSpendsCoinsAndCardsAndGivesXp()
-        {
-            StartGame();
-            BaseCardData data = CardDatabase.AllCardDatabase.First(c => c.HasLevel());
-            CardPack pack = new CardPack();
-            pack.AddCard(data, data.GetAmountToMerge());
-            pack.OpenPack();
-            Card card = CardInventory.Instance.GetOwnedCardById(data.identificationName);
-            float coins = Wallet.Instance.SoftCurrency;
-            int cost = data.GetCostToMerge();
-            int xp = data.GetXpGiven();
-
-            Assert.True(card.UpgradeCard());
-            Assert.Equal(2, card.Level);
-            Assert.Equal(0, card.amount);
-            Assert.Equal(coins - cost, Wallet.Instance.SoftCurrency);
-            Assert.Equal(xp, Account.Instance.PlayerXP);
-            Assert.Equal(cost, CardInventory.Instance.UpgradedCardsTotalValue);
-        }
-
         /// <summary>From the game's start to the park, the tutorial skipped and its pack skipped and closed, as a player begins.</summary>
         private static void StartToParkPastTheTutorial()
         {

@@ -2,7 +2,9 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using Evrivik.RCTM.Cardulum;
+using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Events;
+using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.ParkEditor;
 
@@ -12,7 +14,8 @@ namespace Evrivik.RCTM.Views
     /// A card button: shows one card (name, amount) in the build menu, the coaster part selection, the colour popup and
     /// the pack opening; a tap builds the park entity, picks the coaster part or calls the callback it was given,
     /// and a drag from the build menu starts building it under the finger. Also opened alone as a view with
-    /// { ViewCommand.InitializePEButtonData, card data }.
+    /// { ViewCommand.InitializePEButtonData, card data }: the upgrade view of the info panel's upgrade button, whose
+    /// upgrade button upgrades the owned card.
     /// </summary>
     public class ParkEntityDataButton : BaseView
     {
@@ -164,6 +167,23 @@ namespace Evrivik.RCTM.Views
             {
                 EventSystem.Dispatch(ParkEditorEvent.BuildingNewParkEntity, entity);
             }
+        }
+
+        /// <summary>The upgrade view's upgrade button: the owned card upgraded (coins and duplicates spent, its level raised).</summary>
+        public void UI_UpgradeButton()
+        {
+            Card ownedCard = entity != null ? CardInventory.Instance.GetOwnedCardById(entity.identificationName) : null;
+            if (ownedCard != null && ownedCard.UpgradeCard())
+            {
+                RefreshCardAmount(ownedCard.amount, true);
+            }
+        }
+
+        /// <summary>The upgrade view's close button: back to the park.</summary>
+        public void UI_CloseButton()
+        {
+            ViewManager.Instance.RemoveView(viewID);
+            EventSystem.Dispatch(GameStateEvent.NormalGameState);
         }
 
         /// <summary>
