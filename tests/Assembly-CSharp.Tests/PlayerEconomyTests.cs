@@ -133,6 +133,31 @@ namespace Assembly_CSharp.Tests
             Assert.Empty(Engine.Exceptions);
         }
 
+        /// <summary>At level 2 the shop promotes the level pack and the colour pack: their banners lie under the promotions'
+        /// content, and the next and previous buttons page from one to the other.</summary>
+        [Fact]
+        public void TheShopsPromotionsArePagedWithTheNextAndPreviousButtons()
+        {
+            StartToParkPastTheTutorial();
+            Account.Instance.AddXP(PlayerLevel.GetXpNeeded(1));
+            Engine.Send("MainHUDView", "UI_OpenShopCardsPack", null);
+            Engine.Seconds(1f);
+            Assert.True(Shown("ShopView/shopPromo/promotionContent/CardPack_Levelup"));
+            Assert.True(Shown("ShopView/shopPromo/promotionContent/Pack_Colors"));
+            UnityEngine.UI.Scrollbar scrollbar = Engine.Find("ShopView/shopPromo/promotionScrollRect").GetComponent<UnityEngine.UI.ScrollRect>().horizontalScrollbar;
+            Assert.Equal(0f, scrollbar.value);
+
+            Assert.True(Engine.Send("ShopView/shopPromo", "UI_NextPromotion", null));
+            Engine.Seconds(1f);
+            Assert.Equal(1f, scrollbar.value);
+            Assert.False(Shown("ShopView/shopPromo/nextPromotion"));
+            Assert.True(Engine.Send("ShopView/shopPromo", "UI_PreviousPromotion", null));
+            Engine.Seconds(1f);
+            Assert.Equal(0f, scrollbar.value);
+            Assert.True(Shown("ShopView/shopPromo/nextPromotion"));
+            Assert.Empty(Engine.Exceptions);
+        }
+
         [Fact]
         public void PacksBoughtWithCoinsAndTicketsOpenAndTooFewCoinsAreRefused()
         {

@@ -3,7 +3,7 @@
 // A component's serialized fields of a UnityEngine.Object type still null (and not given as field=null) are then filled:
 // with the component on an object of the prefab named after the field (under the component's own object first), else with blank placeholders: a child object
 // named after the field carrying that component, or a blank asset; arrays and lists stay empty unless
-// the line gives a size (field[3]) or the names of the elements' objects (field[A;B]). The word "inactive" in a line's list makes that object inactive; tag=T tags it.
+// the line gives a size (field[3]) or the names of the elements' objects (field[A;B]; a list of strings holds the names). The word "inactive" in a line's list makes that object inactive; tag=T tags it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -94,7 +94,7 @@ namespace UnityStandIn
                     string inside = given != null && given.Contains("[") ? given.Split('[', ']')[1] : "0";
                     string[] names = int.TryParse(inside, NumberStyles.Integer, CultureInfo.InvariantCulture, out int size)
                         ? Enumerable.Range(0, size).Select(i => f.Name + i).ToArray() : inside.Split(';');
-                    var items = names.Select(n => typeof(UnityEngine.Object).IsAssignableFrom(element) ? Placeholder(c.gameObject, n, element, depth) : Serialized.New(element)).ToList();
+                    var items = names.Select(n => typeof(UnityEngine.Object).IsAssignableFrom(element) ? Placeholder(c.gameObject, n, element, depth) : element == typeof(string) ? n : Serialized.New(element)).ToList();
                     f.SetValue(c, Serialized.Collection(f.FieldType, element, items));
                 }
                 else if (f.FieldType == typeof(string) && f.GetValue(c) == null) f.SetValue(c, "");
