@@ -87,10 +87,11 @@ namespace Assembly_CSharp.Tests
             Assert.Empty(Engine.Exceptions);
 
             Engine.Frames(2);
+            coins = Wallet.Instance.SoftCurrency;
             NewProcess();
             StartToPark();
             Assert.Equal(price, ParkManager.currentPark.GetParkEntitiesAsList().Single().construction.GetBrick<CollectableBrick>().CurrentPrice);
-            Assert.True(Wallet.Instance.SoftCurrency >= coins + cash);
+            Assert.Equal(coins, Wallet.Instance.SoftCurrency);
         }
 
         [Fact]
@@ -118,6 +119,8 @@ namespace Assembly_CSharp.Tests
             ParkEntityIconMarker[] markers = Object.FindObjectsOfType<ParkEntityIconMarker>();
             ParkEntityIconMarker broken = markers.Single(m => m.currentMarker == ParkEntityIconMarker.Marker.Broken);
             ParkEntityIconMarker full = markers.Single(m => m.currentMarker == ParkEntityIconMarker.Marker.CollectFull);
+            Assert.True(broken.transform.Find("iconMarkerButton").gameObject.activeInHierarchy);
+            Assert.True(full.transform.Find("iconMarkerButton").gameObject.activeInHierarchy);
             cash = Mathf.FloorToInt(entrance.Cash);
             coins = Wallet.Instance.SoftCurrency;
             full.UI_IconMarkerButtonPressed();
