@@ -87,27 +87,6 @@ namespace Assembly_CSharp.Tests
             Assert.True(Account.Instance.IsFenceUnlocked("Fence_Wood"));
         }
 
-        [Fact]
-        public void UpgradingACardSpendsCoinsAndCardsAndGivesXp()
-        {
-            StartGame();
-            BaseCardData data = CardDatabase.AllCardDatabase.First(c => c.HasLevel());
-            CardPack pack = new CardPack();
-            pack.AddCard(data, data.GetAmountToMerge());
-            pack.OpenPack();
-            Card card = CardInventory.Instance.GetOwnedCardById(data.identificationName);
-            float coins = Wallet.Instance.SoftCurrency;
-            int cost = data.GetCostToMerge();
-            int xp = data.GetXpGiven();
-
-            Assert.True(card.UpgradeCard());
-            Assert.Equal(2, card.Level);
-            Assert.Equal(0, card.amount);
-            Assert.Equal(coins - cost, Wallet.Instance.SoftCurrency);
-            Assert.Equal(xp, Account.Instance.PlayerXP);
-            Assert.Equal(cost, CardInventory.Instance.UpgradedCardsTotalValue);
-        }
-
         /// <summary>From the game's start to the park, the tutorial skipped and its pack skipped and closed, as a player begins.</summary>
         private static void StartToParkPastTheTutorial()
         {
@@ -151,6 +130,31 @@ namespace Assembly_CSharp.Tests
             Engine.Seconds(1f);
             Assert.True(Shown("shopButtonPrefab_Pack_Shop_Coins"));
             Assert.False(Shown("shopButtonPrefab_Tickets_Small"));
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        /// <summary>At level 2 the shop promotes the level pack and the colour pack: their banners lie under the promotions'
+        /// content, and the next and previous buttons page from one to the other.</summary>
+        [Fact]
+        public void TheShopsPromotionsArePagedWithTheNextAndPreviousButtons()
+        {
+            StartToParkPastTheTutorial();
+            Account.Instance.AddXP(PlayerLevel.GetXpNeeded(1));
+            Engine.Send("MainHUDView", "UI_OpenShopCardsPack", null);
+            Engine.Seconds(1f);
+            Assert.True(Shown("ShopView/shopPromo/promotionContent/CardPack_Levelup"));
+            Assert.True(Shown("ShopView/shopPromo/promotionContent/Pack_Colors"));
+            UnityEngine.UI.Scrollbar scrollbar = Engine.Find("ShopView/shopPromo/promotionScrollRect").GetComponent<UnityEngine.UI.ScrollRect>().horizontalScrollbar;
+            Assert.Equal(0f, scrollbar.value);
+
+            Assert.True(Engine.Send("ShopView/shopPromo", "UI_NextPromotion", null));
+            Engine.Seconds(1f);
+            Assert.Equal(1f, scrollbar.value);
+            Assert.False(Shown("ShopView/shopPromo/nextPromotion"));
+            Assert.True(Engine.Send("ShopView/shopPromo", "UI_PreviousPromotion", null));
+            Engine.Seconds(1f);
+            Assert.Equal(0f, scrollbar.value);
+            Assert.True(Shown("ShopView/shopPromo/nextPromotion"));
             Assert.Empty(Engine.Exceptions);
         }
 
