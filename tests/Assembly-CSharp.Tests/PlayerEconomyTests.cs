@@ -233,7 +233,7 @@ namespace Assembly_CSharp.Tests
             Assert.True(Engine.Send("dailyRewardButton", "UI_DailyRewardButton", null));
             SkipAndCloseTheCardOpening();
             Assert.True(CardsOwned() > cards);
-            Assert.Equal(due, Account.Instance.LastDailyRewardDateTime.Value, System.TimeSpan.FromSeconds(5));
+            Assert.InRange(Account.Instance.LastDailyRewardDateTime.Value, due, TimeManager.Instance.GetDateTime().Value);
             cards = CardsOwned();
 
             // The video bonus is offered once its wait is over: asked, watched through the ads, then a pack.
