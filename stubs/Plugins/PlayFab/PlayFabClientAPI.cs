@@ -164,7 +164,8 @@ namespace PlayFab
 
         public static void GetLeaderboardAroundPlayer(GetLeaderboardAroundPlayerRequest request, Action<GetLeaderboardAroundPlayerResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null)
         {
-            Answer(store => new GetLeaderboardAroundPlayerResult { Leaderboard = Leaderboard(store, request.StatisticName, request.MaxResultsCount) }, resultCallback, errorCallback);
+            // the player is always around themself, at 0 while the statistic was never sent, as PlayFab answers
+            Answer(store => new GetLeaderboardAroundPlayerResult { Leaderboard = new List<PlayerLeaderboardEntry> { new PlayerLeaderboardEntry { PlayFabId = store.PlayFabId, StatValue = store.Statistics.GetValueOrDefault(request.StatisticName ?? "") } } }, resultCallback, errorCallback);
         }
 
         // Inventory and catalog
@@ -217,7 +218,7 @@ namespace PlayFab
 
         public static void GetFriendsList(GetFriendsListRequest request, Action<GetFriendsListResult> resultCallback, Action<PlayFabError> errorCallback, object customData = null)
         {
-            Answer(store => new GetFriendsListResult { Friends = new List<FriendInfo>() }, resultCallback, errorCallback);
+            Answer(store => new GetFriendsListResult { Friends = store.Friends }, resultCallback, errorCallback);
         }
 
         // Cloud script and events

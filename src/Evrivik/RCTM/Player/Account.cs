@@ -34,8 +34,8 @@ namespace Evrivik.RCTM.Player
         private string lastAnnouncementTypeSeen = string.Empty;
         private int lastAnnouncementVersionSeen = 0;
         private List<string> unlockedFences = new List<string>();
-        private int globalRank = 0;
-        private int localRank = 0;
+        private int globalRank = int.MaxValue; // not ranked yet: any first rank is a move up
+        private int localRank = int.MaxValue;
 
         public bool isLoaded = false;
         #endregion

@@ -212,7 +212,7 @@ namespace Evrivik.RCTM.Views
         public void UI_ShowFacebookFriends()
         {
             EventSystem.Dispatch<UIEvent>(UIEvent.MainHUDUIButtonPressed);
-            ViewManager.Instance.AddView((int)ViewID.FACEBOOK_FRIENDS_VIEW);
+            ViewManager.Instance.AddView((int)ViewID.SocialView);
         }
 
         public void UI_ToggleEditMode()

@@ -372,7 +372,7 @@ namespace Evrivik.RCTM.Views
         /// <param name="friendInfo">Friend info.</param>
         private void OnFriendButtonClicked(FriendInfo friendInfo)
         {
-            ViewManager.Instance.AddView((int)ViewID.FriendView, friendInfo);
+            ViewManager.Instance.AddView((int)ViewID.SendaGiftDialogView, friendInfo);
         }
 
         private void OnLeaderboardPlayerButtonClicked(LeaderboardPlayerInfo playerInfo)
