@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Achievements;
@@ -14,13 +13,12 @@ using Evrivik.RCTM.Database;
 using Evrivik.RCTM.DeLorean;
 using Evrivik.RCTM.SaveManager;
 using Evrivik.RCTM.Sound;
-using PlayFab.ClientModels;
 using UnityStandIn;
 using Xunit;
 
 namespace Assembly_CSharp.Tests
 {
-    /// <summary>Issue 8: missions, achievements, challenge, marketing, tutorial, social — through the game's managers,
+    /// <summary>Issue 8: missions, achievements, challenge, marketing, tutorial — through the game's managers,
     /// after the login and loads the game's start makes.</summary>
     public class ProgressionTests : GameTest, System.IDisposable
     {
@@ -44,8 +42,7 @@ namespace Assembly_CSharp.Tests
         {
             // the backend's title data: the lowest version allowed and the server's database versions (none newer)
             System.IO.File.WriteAllText(System.IO.Path.Combine(DataFolder, "PlayFabTitleData.json"),
-                "{\"androidMinVersion\": \"1.0.0\", \"VersionInfo\": \"{}\", " +
-                "\"Catalog\": [{\"ItemId\": \"Gift_Tickets\", \"Container\": {\"VirtualCurrencyContents\": {\"TK\": 5}}}]}");
+                "{\"androidMinVersion\": \"1.0.0\", \"VersionInfo\": \"{}\"}");
             bool? loaded = null;
             System.Action<bool> onLoaded = success => loaded = success;
             SocialEventManager.OnPlayerSaveGameLoaded += onLoaded;
@@ -170,89 +167,6 @@ namespace Assembly_CSharp.Tests
             Assert.Equal("Challenge_Week1", ChallengeManager.Instance.GetCurrentChallenge().assetName);
             System.TimeSpan left = ChallengeManager.Instance.GetDelta().Value;
             Assert.True(left.TotalSeconds > 0 && left.TotalDays <= 7);
-            Assert.Empty(Engine.Exceptions);
-        }
-
-        [Fact]
-        public void LoginThroughPlayFabFinishesLoadingThePlayersData()
-        {
-            Assert.True(LogIn());
-            Assert.True(SocialPlatformsManager.Instance.IsPlayfabConnected());
-        }
-
-        [Fact]
-        public void GiftInTheInventoryOpensIntoItsTickets()
-        {
-            LoadGame();
-            // a friend's gift waiting in the player's PlayFab inventory
-            string storePath = System.IO.Path.Combine(DataFolder, "PlayFabLocalStore.json");
-            var store = System.Text.Json.Nodes.JsonNode.Parse(System.IO.File.ReadAllText(storePath));
-            store["Inventory"].AsArray().Add(new System.Text.Json.Nodes.JsonObject { ["ItemId"] = "Gift_Tickets", ["ItemInstanceId"] = "Gift1", ["RemainingUses"] = 1 });
-            System.IO.File.WriteAllText(storePath, store.ToJsonString());
-
-            List<ItemInstance> gifts = null;
-            SocialInventoryManager.Instance.GetCatalog(() => SocialInventoryManager.Instance.GetUserInventory(items => gifts = items));
-            Engine.Frames(3);
-            int tickets = Wallet.Instance.HardCurrency;
-            SocialInventoryManager.Instance.RetrieveItemContent(gifts.Single().ItemId);
-            SocialInventoryManager.Instance.OpenGift(gifts[0].ItemInstanceId, 3);
-            Engine.Frames(2);
-            Assert.Equal(tickets + 5, Wallet.Instance.HardCurrency);
-            SocialInventoryManager.Instance.GetUserInventory(items => gifts = items);
-            Engine.Frames(2);
-            Assert.Empty(gifts);
-            Assert.Empty(Engine.Exceptions);
-        }
-
-        /// <summary>What SocialView's UI_ToggleFacebookStatus asks: the Facebook sign-in, then the PlayFab login with it; the
-        /// account already has a cloud save, so the player keeps this device's one.</summary>
-        static void ConnectFacebook()
-        {
-            SocialPlatformsManager.Instance.ToggleFacebookConnectionStatus();
-            for (int i = 0; i < 30 * 30 && !ViewManager.Instance.IsActiveView(ViewID.ChooseSaveGamePopupView); i++) Engine.Frame();
-            Assert.True(SocialPlatformsManager.Instance.IsFacebookConnected());
-            Assert.True(Engine.Send("ChooseSaveGamePopupView", "UI_TakeLocalSave", null));
-            Engine.Seconds(5);
-        }
-
-        [Fact]
-        public void EnteringTheParkUploadsThePlayersSavesToTheCloud()
-        {
-            StartToPark();
-            Engine.Seconds(2);
-            Dictionary<string, string> cloud = null;
-            PlayFab.PlayFabClientAPI.GetUserData(new GetUserDataRequest(), result => cloud = SocialPlatformsUtil.MergeDownloadedPackets(result.Data), error => { });
-            Engine.Frames(2);
-            var local = SaveManager.GetAllLocalSaves();
-            Assert.NotEmpty(cloud); // what was saved when the park was entered; a later save waits for the next upload
-            foreach (var save in local)
-                if (cloud.ContainsKey(save.Key.ToString())) Assert.Equal(save.Value.ToString(), cloud[save.Key.ToString()]);
-            Assert.Empty(Engine.Exceptions);
-        }
-
-        [Fact]
-        public void AConnectedPlayersParkValueIsOnTheLeaderboard()
-        {
-            StartToPark();
-            Account.Instance.AddXP(100000); // past the leaderboards' unlock level
-            ConnectFacebook(); // the connection ends by sending the player's statistics
-            LeaderboardsManager.Instance.GetLeaderboard(LeaderboardsManager.ParkValueStatistic);
-            Engine.Seconds(5);
-            LeaderboardPlayerInfo me = Assert.Single(LeaderboardsManager.Instance.GetLeaderboardPlayersInfo());
-            Assert.Equal(SocialPlatformsManager.Instance.PlayerBasicInfo.PlayfabId, me.PlayfabID);
-            Assert.Equal(Account.Instance.PlayerLevel, me.Level);
-            Assert.Empty(Engine.Exceptions);
-        }
-
-        [Fact]
-        public void TheFriendsListIsRetrievedEmptyOnceFacebookIsConnected()
-        {
-            StartToPark();
-            bool retrieved = false;
-            SocialEventManager.OnFriendsRetrieved += () => retrieved = true;
-            ConnectFacebook();
-            Assert.True(retrieved);
-            Assert.Empty(SocialPlatformsManager.Instance.GetFriendsList());
             Assert.Empty(Engine.Exceptions);
         }
     }

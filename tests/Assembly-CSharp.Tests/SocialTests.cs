@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Copper.Module.ViewManagerSystem;
+using Evrivik.RCTM.DeLorean;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.SaveManager;
 using Evrivik.RCTM.Social;
@@ -28,6 +29,12 @@ namespace Assembly_CSharp.Tests
             PlayFab.PlayFabClientAPI.GetUserData(new GetUserDataRequest(), result => cloud = SocialPlatformsUtil.MergeDownloadedPackets(result.Data), error => { });
             Engine.Frames(2);
             return cloud;
+        }
+
+        static string LocalSave(string name)
+        {
+            foreach (var save in SaveManager.GetAllLocalSaves()) if (save.Key.ToString() == name) return save.Value.ToString();
+            return null;
         }
 
         static bool Active(string name) { return Engine.Find(name) != null; }
@@ -71,7 +78,10 @@ namespace Assembly_CSharp.Tests
             Assert.True(SocialPlatformsManager.Instance.IsPlayfabConnected());
             Engine.Seconds(5);
             Assert.DoesNotContain("Account.gd", CloudSave().Keys); // what the park entered uploaded: no account saved yet
-            SkipTutorial(); // saves the account and the cards
+            SkipTutorial(); // the account and the cards saved, and the tutorial's tickets sent to the server
+            Assert.Equal(SaveManager.GetAllLocalSaves().Count, CloudSave().Count);
+            Account.Instance.AddXP(10); // saved on the device only
+            Assert.NotEqual(CloudSave()["Account.gd"], LocalSave("Account.gd"));
             Engine.Pause(true);
             Engine.Seconds(2);
             Dictionary<string, string> cloud = CloudSave();
@@ -144,6 +154,134 @@ namespace Assembly_CSharp.Tests
                 Engine.Seconds(3);
                 Assert.Equal("1", Engine.Find("currentUserLeaderboardData").transform.Find("rankLabel").GetComponent<UnityEngine.UI.Text>().text);
             }
+            Assert.Empty(Engine.Exceptions);
+        }
+    
+        /// <summary>What the backend holds before the game starts: the store's entries (friends, inventory), and title
+        /// data entries beside the title's own versions.</summary>
+        void Backend(string store, string titleData = "", string versionInfo = "{\"fileNames\": [], \"versions\": [], \"packets\": []}")
+        {
+            System.IO.File.WriteAllText(System.IO.Path.Combine(DataFolder, "PlayFabLocalStore.json"), store);
+            System.IO.File.WriteAllText(System.IO.Path.Combine(DataFolder, "PlayFabTitleData.json"),
+                "{\"androidMinVersion\": \"1.0.0\", \"VersionInfo\": " + versionInfo + titleData + "}");
+        }
+
+        [Fact]
+        public void AGiftToAFriendOfTheListCostsItsPriceAndWaitsItsCooldown()
+        {
+            Backend("{\"Friends\": [{\"FriendPlayFabId\": \"FRIEND1\", \"FacebookInfo\": {\"FullName\": \"Alex\"}}]}");
+            StartToPark();
+            SkipTutorial();
+            Assert.True(Engine.Send("MainHUDView", "UI_ShowFacebookFriends", null));
+            Engine.Seconds(2);
+            Assert.True(Engine.Send("SocialView", "UI_ToggleFacebookStatus", null));
+            ChooseSave("UI_TakeLocalSave");
+            var friend = UnityEngine.Object.FindObjectOfType<Evrivik.RCTM.Views.SocialFriendData>();
+            Assert.Equal("Alex", friend.transform.Find("nameLabel").GetComponent<UnityEngine.UI.Text>().text);
+
+            float coins = Wallet.Instance.SoftCurrency;
+            friend.SocialFriendButton.onClick.Invoke();
+            Engine.Seconds(1);
+            Assert.True(Active("sendGiftButtonOn"));
+            Assert.True(Engine.Send("SendaGiftDialogView", "UI_ConfirmSendGift", null));
+            Engine.Seconds(1);
+            Assert.Equal(coins - 100, Wallet.Instance.SoftCurrency); // Gifting's price
+            Assert.Contains("FRIEND1", System.IO.File.ReadAllText(System.IO.Path.Combine(DataFolder, "PlayFabLocalStore.json")));
+            Assert.False(ViewManager.Instance.IsActiveView(ViewID.SendaGiftDialogView));
+
+            friend.SocialFriendButton.onClick.Invoke(); // a day to wait before the next gift to this friend
+            Engine.Seconds(1);
+            Assert.True(Active("sendGiftButtonOff"));
+            Assert.False(Active("sendGiftButtonOn"));
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void AFriendsGiftWaitingInTheInventoryIsClaimedFromTheGiftView()
+        {
+            Backend("{\"Inventory\": [{\"ItemId\": \"Gift_Tickets\", \"ItemInstanceId\": \"Gift1\", \"DisplayName\": \"Tickets\", \"Annotation\": \"FRIEND1\"}]}",
+                ", \"Catalog\": [{\"ItemId\": \"Gift_Tickets\", \"Container\": {\"VirtualCurrencyContents\": {\"TK\": 5}}}]");
+            StartToPark();
+            SkipTutorial();
+            Assert.True(Engine.Send("MainHUDView", "UI_OpenShop", null)); // the game's normal state: the gifts waiting show
+            Engine.Seconds(1);
+            Assert.True(ViewManager.Instance.IsActiveView(ViewID.SocialGiftView));
+            int tickets = Wallet.Instance.HardCurrency;
+            Assert.True(Engine.Click("claimButton"));
+            Engine.Seconds(6); // the tickets' celebration
+            Assert.Equal(tickets + 5, Wallet.Instance.HardCurrency);
+            Assert.DoesNotContain("Gift1", System.IO.File.ReadAllText(System.IO.Path.Combine(DataFolder, "PlayFabLocalStore.json")));
+            Assert.Empty(Engine.Exceptions);
+        }
+    
+        [Fact]
+        public void TheServersTimeAndANewerDatabaseFromTheTitleDataAreUsed()
+        {
+            string gifting = Evrivik.RCTM.Utils.SaveFileUtils.CompressSaveFileString("[{\"giftCostValue\": 50, \"giftCostType\": 1, \"giftTimer\": 1440}]");
+            Backend("{}", ", \"DatabaseVersion\": \"7.0\", \"Gifting0\": \"" + gifting + "\"",
+                "{\"fileNames\": [\"Gifting\"], \"versions\": [2], \"packets\": [1]}");
+            StartToPark();
+            Assert.InRange(TimeManager.Instance.GetDateTime().Value, DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(1));
+            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(DataFolder, "GameData", "Gifting")));
+            Assert.Equal(50, SocialInventoryManager.Instance.giftingData.giftCostValue); // the built-in database says 100
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void TheWeeklyChallengesAnnouncementThenTheTitleNewsShowOnce()
+        {
+            Backend("{}", ", \"News\": [{\"NewsId\": \"N1\", \"Title\": \"Park news\", \"Body\": \"A new coaster\"}]");
+            StartToPark();
+            SkipTutorial();
+            Account.Instance.AddXP(100); // news are for players past level 1
+            Engine.Seconds(1);
+            VisitTheShop();
+            Assert.True(ViewManager.Instance.IsActiveView(ViewID.PlayfabNewsPopupView));
+            Assert.Equal("Park news", Engine.Find("titleText").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.True(Engine.Send("PlayfabNewsPopupView", "UI_CloseView", null));
+            Engine.Seconds(1);
+            Assert.True(Engine.Send("MainHUDView", "UI_OpenShop", null));
+            Engine.Seconds(1);
+            Assert.True(Engine.Send("ShopView", "CloseUi", null));
+            Engine.Seconds(1);
+            Assert.False(ViewManager.Instance.IsActiveView(ViewID.PlayfabNewsPopupView));
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void PushOptInRateTheAppAndTheFAQAreRecordedAndNotificationsScheduled()
+        {
+            var log = new System.IO.StringWriter();
+            System.IO.TextWriter console = Console.Out;
+            Console.SetOut(log);
+            try
+            {
+                StartToPark();
+                SkipTutorial();
+                ViewManager.Instance.AddView(ViewID.PushNotificationsPopupView); // as PlayerNotificationPopupManager opens it on iOS
+                Engine.Seconds(1);
+                Assert.True(Engine.Send("PushNotificationsPopupView", "UI_AcceptButton", null));
+                Assert.True(Account.Instance.HasAskedForPushNotifications);
+                VisitTheShop(); // in the game's normal state the level-up celebrations play, then the rating popup
+                int xp = -Account.Instance.PlayerXP;
+                for (int level = Account.Instance.PlayerLevel; level < 10; level++) xp += PlayerLevel.GetXpNeeded(level);
+                Account.Instance.AddXP(xp);
+                FramesUntil(() => ViewManager.Instance.IsActiveView(ViewID.RateTheAppPopupView));
+                Assert.True(Engine.Send("RateTheAppPopupView", "UI_SelectStar", "2"));
+                Assert.True(Engine.Send("RateTheAppPopupView", "UI_OnRateClicked", null)); // two stars: the FAQ
+                Engine.Seconds(2); // the analytics event goes once the connection is checked
+
+                NewProcess(); // the next start schedules the notifications the player accepted
+                StartToPark();
+                Engine.Seconds(2);
+            }
+            finally { Console.SetOut(console); }
+            string output = log.ToString();
+            Assert.Contains("RecordEvent pushNotePopup", output);
+            Assert.Contains("RecordEvent userAcceptsNotifications", output);
+            Assert.Contains("RecordEvent userRatesApp", output);
+            Assert.Contains("[Helpshift stand-in] showFAQs", output);
+            Assert.Contains("ScheduleLocalNotification " + "pushnotes__d1".GetHashCode(), output);
             Assert.Empty(Engine.Exceptions);
         }
     }

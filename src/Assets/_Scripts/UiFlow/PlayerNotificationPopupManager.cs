@@ -102,6 +102,7 @@ public class PlayerNotificationPopupManager : IEventObserver
 	public void Initialize()
 	{
 		NotificationsManager.Instance.Initialize();
+		RetentionNotificationsScheduler.Schedule();
 
 		SetSettingsFromPrefs();
 
