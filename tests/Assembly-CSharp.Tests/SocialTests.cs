@@ -193,6 +193,7 @@ namespace Assembly_CSharp.Tests
             Engine.Seconds(1);
             Assert.True(Active("sendGiftButtonOff"));
             Assert.False(Active("sendGiftButtonOn"));
+            Assert.StartsWith("Next gift in 23h", Engine.Find("messageSendGift").GetComponent<UnityEngine.UI.Text>().text);
             Assert.Empty(Engine.Exceptions);
         }
 
@@ -217,7 +218,7 @@ namespace Assembly_CSharp.Tests
         [Fact]
         public void TheServersTimeAndANewerDatabaseFromTheTitleDataAreUsed()
         {
-            string gifting = Evrivik.RCTM.Utils.SaveFileUtils.CompressSaveFileString("[{\"giftCostValue\": 50, \"giftCostType\": 1, \"giftTimer\": 1440}]");
+            string gifting = Evrivik.RCTM.Utils.SaveFileUtils.CompressSaveFileString("[{\"giftCostValue\": 50, \"giftCostType\": 1, \"giftTimer\": 24}]");
             Backend("{}", ", \"DatabaseVersion\": \"7.0\", \"Gifting0\": \"" + gifting + "\"",
                 "{\"fileNames\": [\"Gifting\"], \"versions\": [2], \"packets\": [1]}");
             StartToPark();
