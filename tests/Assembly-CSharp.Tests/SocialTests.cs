@@ -212,6 +212,8 @@ namespace Assembly_CSharp.Tests
             Engine.Seconds(6); // the tickets' celebration
             Assert.Equal(tickets + 5, Wallet.Instance.HardCurrency);
             Assert.DoesNotContain("Gift1", System.IO.File.ReadAllText(System.IO.Path.Combine(DataFolder, "PlayFabLocalStore.json")));
+            Assert.False(ViewManager.Instance.IsActiveView(ViewID.SocialGiftView)); // its one gift claimed
+            Assert.True(ViewManager.Instance.IsActiveView(ViewID.AnnouncementView)); // then the weekly challenge's
             Assert.Empty(Engine.Exceptions);
         }
     

@@ -81,16 +81,13 @@ namespace Copper.Module.ViewManagerSystem
             return mainCanvas;
         }
 
-        /// <summary>Opens the view, or hands the data to it when it is open already.</summary>
+        /// <summary>Opens the view; a view open already is left as it is (UpdateView hands data to it), as callers
+        /// such as ParkEditor.OpenParkEntranceInfoPanel expect.</summary>
         public void AddView(IComparable viewId, object data = null)
         {
             OpenView open = Find(viewId);
             if (open != null)
             {
-                if (data != null)
-                {
-                    open.view.UpdateView(data);
-                }
                 return;
             }
             int key = Key(viewId);
