@@ -41,15 +41,166 @@ namespace Assembly_CSharp.Tests
             return built;
         }
 
+        // The camera starts over the map's centre: the player pans it down to the entrance (the entrance row low on the screen).
+        private static void PanToEntrance()
+        {
+            for (int i = 0; i < 8; i++) { Engine.Drag(640, 10, 640, 710); Engine.Frames(15); }
+        }
+
+        private static UnityEngine.Vector3 OnScreen(int x, int y)
+        {
+            UnityEngine.Vector3 screen = UnityEngine.Camera.main.WorldToScreenPoint(ParkManager.currentParkManager.GetWorld()[x, y].Get3DPosition());
+            Assert.InRange(screen.x, 0f, 1280f);
+            Assert.InRange(screen.y, 0f, 720f);
+            return screen;
+        }
+
+        // A card tapped in the build menu (under its filter) stands where the camera looks; the player drags it from there
+        // onto the tile (x, y) and confirms it in the editor's view.
+        private static ParkEntity BuildFromMenu(string filter, string card, int x, int y)
+        {
+            Assert.True(Engine.Send("MainHUDView", "UI_BuildButton", null));
+            Engine.Frames(30);
+            if (filter != null) { Assert.True(Engine.Send(filter, "UI_ButtonTapped", null)); Engine.Frames(30); }
+            Assert.True(Engine.Send("peDataListElementPrefab_" + card, "UI_OnClick", null));
+            Engine.Frames(5);
+            ParkEntity built = Engine.Find(card).GetComponent<ParkEntityComponent>().ParkEntity;
+            UnityEngine.Vector3 from = OnScreen(built.PositionInGrid.x, built.PositionInGrid.y), to = OnScreen(x, y);
+            Engine.Drag(from.x, from.y, to.x, to.y);
+            Assert.True(Engine.Send("ParkEditorView", "UI_ConfirmButton", null));
+            Engine.Frames(10);
+            Assert.Equal((x, y), (built.PositionInGrid.x, built.PositionInGrid.y));
+            Assert.Contains(built, ParkManager.currentPark.GetParkEntitiesAsList());
+            return built;
+        }
+
+        private static void WaitForCashFlow(ParkEntity ride)
+        {
+            for (int i = 0; i < 30 * 60 && ride.construction.GetBrick<BasicBrick>().CashFlowPresimulation == 0; i++) Engine.Frame();
+        }
+
+        /// <summary>A player's small park: a path painted up from the entrance path, a ride, a restaurant and a toilet
+        /// beside it from the build menu. Peeps come in and pay (the entrance and the ride hold their coins), the HUD shows
+        /// the simulation's values, the simulation is saved, and a peep's thought bubble opens the peep view.</summary>
         [Fact]
-        public void PeepsComeInThroughTheEntranceOnceARideIsBuilt()
+        public void ASmallParkFromTheBuildMenuTakesPeepsWhoPayAndThink()
         {
             Park park = OpenPark();
-            Build(CardDatabase.RideDatabase[0], 32);
-            for (int i = 0; i < 30 * 20 && park.PeepSpawner.GetAmountOfPeeps() == 0; i++) Engine.Frame();
+            PanToEntrance();
+            Assert.True(Engine.Send("MainHUDView", "UI_TerraformButton", null));
+            Engine.Drag(OnScreen(31, 1).x, OnScreen(31, 1).y, OnScreen(31, 2).x, OnScreen(31, 2).y);
+            Assert.True(Engine.Send("TerraformToolSelectionView", "UI_CancelButton", null));
+            Assert.True(ParkManager.currentParkManager.GetWorld()[31, 2].IsWalkablePath());
+            float coins = Wallet.Instance.SoftCurrency;
+            ParkEntity ride = BuildFromMenu(null, "FlatRide_MerryGoRound", 32, 1);
+            ParkEntity resto = BuildFromMenu("peMainFilterButtons2", "Resto_BurgerStand", 30, 1);
+            ParkEntity toilet = BuildFromMenu("peMainFilterButtons3", "Utilities_Toilet", 30, 2);
+            Assert.True(ride.ConnectedToEntrance && resto.ConnectedToEntrance && toilet.ConnectedToEntrance);
+            Assert.Equal(coins - ride.GetPlacingCost() - resto.GetPlacingCost() - toilet.GetPlacingCost(), Wallet.Instance.SoftCurrency);
 
+            WaitForCashFlow(ride);
+            Engine.Seconds(5f);
+            SimulationManager simulation = SimulationManager.Instance;
             Assert.True(park.PeepSpawner.GetAmountOfPeeps() > 0);
-            Assert.NotNull(park.PeepSpawner.PeepContainer.GetComponentInChildren<PeepComponent>());
+            Assert.True(park.GetParkEntrance().Cash > 0f);
+            Assert.True(ride.construction.GetBrick<CollectableBrick>().Cash > 0f);
+            Evrivik.RCTM.L10N.Localization text = Evrivik.RCTM.L10N.Localization.Instance;
+            Assert.Equal(text.StringFormatParkValue(simulation.ParkValue, false), Engine.Find("parkValueText").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.Equal(text.StringFormatPercentage(simulation.GetPeepsSatisfaction(true)), Engine.Find("peepSatisfactionText").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.NotEqual("0", Engine.Find("peepsAmountText").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(DataFolder, "SaveFolder", "Simulation.gd")));
+
+            // A peep's thought bubble, tapped, opens the peep view with its needs; its info button shows the peep's profile;
+            // the bubble's text, tapped, closes both.
+            PeepThoughtBubbleComponent bubble = null;
+            for (int i = 0; i < 30 * 60 && bubble == null; i++) { Engine.Frame(); bubble = UnityEngine.Object.FindObjectOfType<PeepThoughtBubbleComponent>(); }
+            Assert.NotNull(bubble);
+            Assert.True(Engine.Send(bubble.name, "OnIconTapped", null));
+            Assert.NotNull(Engine.Find("PeepView"));
+            Assert.DoesNotContain("peep_bubble", Engine.Find("messageTxt").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.NotEqual("", Engine.Find("funValueText").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.Null(Engine.Find("ageValueText"));
+            Assert.True(Engine.Send("PeepView", "UI_InfoButtonPressed", null));
+            Assert.NotEqual("", Engine.Find("ageValueText").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.True(Engine.Send(bubble.name, "OnTextTapped", null));
+            Engine.Frames(2);
+            Assert.Null(Engine.Find("PeepView"));
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        /// <summary>A ride whose storage stays full breaks after its durability; a maintenance booth in range adds its bonus
+        /// to it, so the ride breaks that much later; repaired, it runs again.</summary>
+        [Fact]
+        public void AMaintenanceBoothInRangeDelaysARideBreakingDown()
+        {
+            OpenPark();
+            PanToEntrance();
+            ParkEntity ride = BuildFromMenu(null, "FlatRide_MerryGoRound", 32, 1);
+            BreakableBrick breakable = ride.construction.GetBrick<BreakableBrick>();
+            int durability, delayed, size;
+            Assert.True(breakable.GetDurabilityWithBonus(out durability));
+            while (Account.Instance.PlayerLevel < 2) Account.Instance.AddXP(10); // the maintenance booths' level
+            BuildFromMenu("peMainFilterButtons3", "Utilities_Maintenance", 30, 1);
+            Assert.True(breakable.GetDurabilityWithBonus(out delayed));
+            Assert.True(delayed > durability);
+            WaitForCashFlow(ride);
+
+            // The day goes by: the storage fills, then stays full past the ride's own durability, then past the bonus too.
+            Assert.True(ride.Storage(ride.Level, out size));
+            TimeManager.Instance.ForceDateTime(TimeManager.Instance.GetDateTime().Value.AddHours(size / ride.construction.GetBrick<BasicBrick>().CashFlowPresimulation + 0.1));
+            Engine.Seconds(4f);
+            Assert.Equal((float)size, ride.construction.GetBrick<CollectableBrick>().Cash);
+            TimeManager.Instance.ForceDateTime(TimeManager.Instance.GetDateTime().Value.AddMinutes(durability + 1));
+            Engine.Seconds(4f);
+            Assert.False(breakable.IsBroken);
+            TimeManager.Instance.ForceDateTime(TimeManager.Instance.GetDateTime().Value.AddMinutes(delayed - durability));
+            Engine.Seconds(4f);
+            Assert.True(breakable.IsBroken);
+
+            breakable.Repair();
+            Assert.False(breakable.IsBroken);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        // The labels the park's icon markers show.
+        private static List<string> Labels()
+        {
+            return new List<UnityEngine.UI.Text>(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>())
+                .FindAll(t => t.name == "labelText" && t.gameObject.activeInHierarchy).ConvertAll(t => t.text);
+        }
+
+        /// <summary>A flower bed beside a ride raises its decoration value; from level 8 the HUD's heatmaps button opens the
+        /// heatmaps, which tint the park's entities and label them with the simulation's values; closing them gives the
+        /// HUD back.</summary>
+        [Fact]
+        public void ADecorationRaisesARidesDecorationValueThatTheHeatmapsShow()
+        {
+            OpenPark();
+            PanToEntrance();
+            ParkEntity ride = BuildFromMenu(null, "FlatRide_MerryGoRound", 32, 1);
+            DecoratedBrick decorated = ride.construction.GetBrick<DecoratedBrick>();
+            Assert.Equal(0, decorated.DecoValue);
+            BuildFromMenu("peMainFilterButtons4", "Prop_FlowerBed01", 31, 1);
+            Assert.True(decorated.DecoValue > 0);
+            WaitForCashFlow(ride);
+
+            while (Account.Instance.PlayerLevel < 8) Account.Instance.AddXP(10);
+            Assert.True(Engine.Send("MainHUDView", "UI_FinanceButton", null));
+            Engine.Seconds(2f);
+            Assert.NotNull(Engine.Find("PARK_ENTRANCE_INFO_VIEW_ID"));
+            Assert.Null(Engine.Find("HEATMAPS_VIEW_ID"));
+            Assert.True(Engine.Send("PARK_ENTRANCE_INFO_VIEW_ID", "UI_ParkDecorationHeatmapSelected", "true"));
+            Engine.Seconds(2f);
+            Evrivik.RCTM.L10N.Localization text = Evrivik.RCTM.L10N.Localization.Instance;
+            Assert.Equal(new List<string> { text.StringFormatIntPercentage(decorated.DecoValue) }, Labels());
+            Assert.True(Engine.Send("PARK_ENTRANCE_INFO_VIEW_ID", "UI_RevenueHeatmapSelected", "true"));
+            Engine.Seconds(2f);
+            Assert.Contains(text.StringFormatGameCurrencyWithSign(ride.construction.GetBrick<BasicBrick>().GetCashFlowWithModifiers()), Labels());
+
+            Assert.True(Engine.Send("PARK_ENTRANCE_INFO_VIEW_ID", "UI_CloseButton", null));
+            Engine.Frames(5);
+            Assert.Null(Engine.Find("PARK_ENTRANCE_INFO_VIEW_ID"));
+            Assert.NotNull(Engine.Find("HEATMAPS_VIEW_ID"));
             Assert.Empty(Engine.Exceptions);
         }
 
@@ -88,33 +239,6 @@ namespace Assembly_CSharp.Tests
             Assert.True(simulation.ParkEntranceDefaultPrice >= 1f);
             Assert.True(ride.construction.GetBrick<BasicBrick>().CashFlowPresimulation > 0f);
             Assert.True(simulation.PeepGeneration > 0f);
-            Assert.Empty(Engine.Exceptions);
-        }
-
-        [Fact]
-        public void ARideWhoseStorageStaysFullBreaksAndIsRepaired()
-        {
-            OpenPark();
-            ParkEntity ride = Build(CardDatabase.RideDatabase[0], 32);
-            CollectableBrick storage = ride.construction.GetBrick<CollectableBrick>();
-            BreakableBrick breakable = ride.construction.GetBrick<BreakableBrick>();
-            for (int i = 0; i < 30 * 60 && ride.construction.GetBrick<BasicBrick>().CashFlowPresimulation == 0; i++) Engine.Frame();
-            int size, durability;
-            Assert.True(ride.Storage(ride.Level, out size));
-            Assert.True(breakable.GetDurabilityWithBonus(out durability));
-
-            // The day goes by: the storage fills, then stays full for the ride's durability (minutes).
-            float hoursToFill = size / ride.construction.GetBrick<BasicBrick>().CashFlowPresimulation;
-            TimeManager.Instance.ForceDateTime(TimeManager.Instance.GetDateTime().Value.AddHours(hoursToFill + 0.1));
-            Engine.Seconds(4f);
-            Assert.Equal((float)size, storage.Cash);
-            Assert.False(breakable.IsBroken);
-            TimeManager.Instance.ForceDateTime(TimeManager.Instance.GetDateTime().Value.AddMinutes(durability + 1));
-            Engine.Seconds(4f);
-            Assert.True(breakable.IsBroken);
-
-            breakable.Repair();
-            Assert.False(breakable.IsBroken);
             Assert.Empty(Engine.Exceptions);
         }
 

@@ -213,6 +213,7 @@ public class ParkEditor : IEventObserver
                     viewManager.AddView(ViewID.NOTIFICATIONS_VIEW_ID, null);
                     viewManager.AddView(ViewID.HEATMAPS_VIEW_ID, null);
                     viewManager.AddView(ViewID.ParkEntitiesIconMarkersView, null);
+                    viewManager.AddView(ViewID.ThoughtBubblesView, null);
                     break;
                 case GameStateEvent.ParkEntered:
                     RegisterInputEvents();

@@ -348,7 +348,7 @@ public class HeatmapsView : BaseView, IEventObserver {
     }
 
     public void UI_CloseButton() {
-        ViewManager.Instance.RemoveView((int)ViewID.HeatmapsView);
+        ViewManager.Instance.RemoveView((int)ViewID.PARK_ENTRANCE_INFO_VIEW_ID);
         EventSystem.Dispatch<GameStateEvent>(GameStateEvent.NormalGameState);
         ViewManager.Instance.AddView((int)ViewID.MainMenu, null);
 
