@@ -13,7 +13,8 @@ namespace Assembly_CSharp.Tests
 {
     /// <summary>
     /// Issue 7: the peep AI and the park simulation, through the park the game itself opens (its start, issue 9) and its
-    /// park editor. The starting park's path is the entrance row (y = 0); entities are built beside it.
+    /// park editor. The starting park's path is the entrance row (y = 0); entities are built beside it. Issue 12: the same
+    /// from the player's side: the camera panned to the entrance, the cards tapped in the build menu and dragged into place.
     /// </summary>
     public class PeepAITests : GameTest
     {
@@ -44,7 +45,7 @@ namespace Assembly_CSharp.Tests
         // The camera starts over the map's centre: the player pans it down to the entrance (the entrance row low on the screen).
         private static void PanToEntrance()
         {
-            for (int i = 0; i < 8; i++) { Engine.Drag(640, 10, 640, 710); Engine.Frames(15); }
+            for (int i = 0; i < 8; i++) { Engine.Drag(640, 10, 640, 710); Engine.Frames(8); }
         }
 
         private static UnityEngine.Vector3 OnScreen(int x, int y)
@@ -140,6 +141,7 @@ namespace Assembly_CSharp.Tests
             int durability, delayed, size;
             Assert.True(breakable.GetDurabilityWithBonus(out durability));
             while (Account.Instance.PlayerLevel < 2) Account.Instance.AddXP(10); // the maintenance booths' level
+           
             BuildFromMenu("peMainFilterButtons3", "Utilities_Maintenance", 30, 1);
             Assert.True(breakable.GetDurabilityWithBonus(out delayed));
             Assert.True(delayed > durability);
@@ -205,7 +207,7 @@ namespace Assembly_CSharp.Tests
         }
 
         [Fact]
-        public void APeepLowOnFunChoosesTheRideWalksToItAndUsesIt()
+        public void APeepLowOnFunChoosesTheRideUsesItAndLeaves()
         {
             Park park = OpenPark();
             ParkEntity ride = Build(CardDatabase.RideDatabase[0], 32);
@@ -221,6 +223,12 @@ namespace Assembly_CSharp.Tests
             Assert.Equal(1, peep.DestinationEntity.construction.GetBrick<BasicBrick>().NumRequestsPresimulation);
             Assert.True(peep.PeepNeeds.Fun > 30f);
             Assert.Contains(ride.parkEntityData.identificationName, peep.visitedEntitiesId);
+
+            // Its stay over, it walks back out through the entrance and is done.
+            peep.TimeAliveLeft = 0f;
+            for (int i = 0; i < 20 && !peep.Finalized; i++) peep.Update();
+            Assert.True(peep.Exit);
+            Assert.True(peep.Finalized);
             Assert.Empty(Engine.Exceptions);
         }
 
