@@ -141,22 +141,69 @@ namespace Assembly_CSharp.Tests
             Assert.Empty(Engine.Exceptions);
         }
 
-        [Fact]
-        public void TutorialStartsOnGameStartAndItsStepEndsOnTap()
-        {
-            LoadGame();
-            new UnityEngine.GameObject("CelebrationFX").AddComponent<CelebrationFXManager>(); // the park scene's
-            TutorialManager.Instance.Load();
-            EventSystem.Dispatch(GameStateEvent.ParkEntered);
-            EventSystem.Dispatch(TutorialEvent.Tutorial, "GameStart");
-            Engine.Seconds(1.5f);
-            Assert.True(ViewManager.Instance.IsActiveView(ViewID.Tutorial));
+        static int TutorialStep => TutorialManager.Instance.currentTuto.step;
+        static bool Shown(string name) => Engine.Find(name) != null;
 
-            UnityEngine.Object.FindObjectOfType<TutorialView>().UI_Next();
-            Assert.Equal(2, TutorialManager.Instance.currentTuto.step);
-            EventSystem.Dispatch(TutorialEvent.Tutorial, new object[] { "MoveCamera" });
-            Engine.Frames(2);
-            Assert.Equal(3, TutorialManager.Instance.currentTuto.step);
+        [Fact]
+        public void TheFirstTutorialRunsFromTheGameStartThroughThePlayersActions()
+        {
+            StartToPark();
+            Engine.Seconds(2);
+            Assert.Equal(1, TutorialStep);
+            Assert.True(Engine.Send("Tutorial", "UI_Next", null));
+            Engine.Drag(640, 300, 640, 500); // the camera moved
+            Engine.Seconds(1);
+            Assert.Equal(3, TutorialStep);
+            Engine.Send("Tutorial", "UI_Next", null);
+            Engine.Send("Tutorial", "UI_Next", null);
+            Engine.Seconds(1);
+            Engine.Send("Tutorial", "UI_Next", null); // step 5 waits for the daily pack, not for a tap
+            Assert.Equal(5, TutorialStep);
+            Assert.True(Engine.Send("dailyRewardButton", "UI_DailyRewardButton", null));
+            Engine.Seconds(3);
+            Assert.True(Engine.Send("CardOpening(Clone)", "UI_Skip", null));
+            Engine.Seconds(1);
+            Assert.True(Engine.Send("CardOpening(Clone)", "UI_Close", null));
+            Engine.Seconds(2);
+            Assert.Equal(6, TutorialStep);
+            Assert.True(Engine.Send("MainHUDView", "UI_BuildButton", null));
+            Engine.Seconds(1);
+            Assert.True(Engine.Send("peDataListElementPrefab_FlatRide_MerryGoRound", "UI_OnClick", null));
+            Engine.Seconds(1);
+            Assert.Equal(7, TutorialStep);
+            Assert.True(Engine.Send("ParkEditorView", "UI_ConfirmButton", null));
+            Engine.Seconds(2);
+            Assert.Equal(8, TutorialStep);
+            for (int step = 8; step <= 13; step++)
+            {
+                Assert.Equal(step > 10, Shown("missionGroup"));
+                Assert.Equal(step > 12, Shown("terraformButton"));
+                Assert.True(Engine.Send("Tutorial", "UI_Next", null));
+                Engine.Seconds(1);
+            }
+            Assert.True(TutorialManager.Instance.IsSequenceCompleted(1));
+            Assert.False(ViewManager.Instance.IsActiveView(ViewID.Tutorial));
+            Assert.Empty(Engine.Exceptions);
+
+            NewProcess(); // the finished tutorial is saved: a second start does not run it
+            StartToPark();
+            Engine.Seconds(2);
+            Assert.False(ViewManager.Instance.IsActiveView(ViewID.Tutorial));
+            Assert.True(Shown("missionGroup"));
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
+        public void SkippingTheTutorialGivesItsPackAndIsSaved()
+        {
+            StartToPark();
+            Engine.Seconds(2);
+            Assert.True(Engine.Send("Tutorial", "UI_Skip", null));
+            Engine.Seconds(3);
+            Assert.True(Shown("CardOpening(Clone)"));
+            Assert.NotNull(CardInventory.Instance.GetOwnedCardById("FlatRide_MerryGoRound")); // the tutorial pack's card
+            Assert.True(TutorialManager.Instance.IsSequenceCompleted(1));
+            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(DataFolder, "SaveFolder", "Tutorial.gd")));
             Assert.Empty(Engine.Exceptions);
         }
 

@@ -237,6 +237,11 @@ namespace Evrivik.RCTM.Cardulum
                 pack.OpenPack();
             }
 
+            if (TutorialManager.Instance.IsInSequence)
+            {
+                StartOpenPackCeremony(pack); // the HUD holds packs back while a tutorial runs: the tutorial's pack opens at once
+                return;
+            }
             MainHUDView.triggerOpenPackCeremony = pack;
         }
         #endregion

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Cardulum;
 using Evrivik.RCTM.Events;
+using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.Player;
@@ -73,6 +74,7 @@ namespace Evrivik.RCTM.Views
             { "TapEntity", () => LastTapEntity != null },
             { "HoldEntity", () => LastHoldEntity != null },
             { "PlacementValid", () => IsPlacementValid },
+            { "PlaceMerryGoRound", () => ParkManager.currentPark.GetParkEntitiesById(MERRY_GO_ROUND_CARD_ID).Count > 0 },
         };
 
         void Awake()
@@ -122,6 +124,10 @@ namespace Evrivik.RCTM.Views
             grayedBlockPanel.SetActive(tuto.grayedBlockPanel);
             skipButton.gameObject.SetActive(tuto.canSkip);
             nextButton.gameObject.SetActive(!HasCondition(tuto));
+            if (tuto.triggerId == "PlaceMerryGoRound")
+            {
+                EventSystem.Dispatch(GameStateEvent.OpenParkEditorHUDView); // the drag step left the editor's HUD closed (ParkEditor)
+            }
 
             PlaceMarker(tuto);
         }
@@ -140,9 +146,11 @@ namespace Evrivik.RCTM.Views
             }
         }
 
+        /// <summary>A step ends by its condition, or by the player's action that triggers the next step.</summary>
         private static bool HasCondition(TutorialSequenceData tuto)
         {
-            return tuto.triggerId != null && stepConditions.ContainsKey(tuto.triggerId);
+            TutorialSequenceData next = TutorialManager.GetTutorial(tuto.sequence, tuto.step + 1);
+            return tuto.triggerId != null && stepConditions.ContainsKey(tuto.triggerId) || next != null && !string.IsNullOrEmpty(next.sequenceTrigger);
         }
 
         private void PlaceMarker(TutorialSequenceData tuto)
