@@ -17,6 +17,7 @@ public class MissionBubble : MonoBehaviour
 	[SerializeField] private Text[] missionNames;
 	[SerializeField] private Text[] missionProgress;
 	[SerializeField] private Button[] missionButtons;
+	[SerializeField] private Button[] skipButtons;
 	[SerializeField] private GameObject popup;
 	[SerializeField] private Text popupText;
 	[SerializeField] private Text[] rewardTexts;
@@ -37,6 +38,11 @@ public class MissionBubble : MonoBehaviour
 		{
 			int pos = i;
 			missionButtons[i].onClick.AddListener(() => MissionPrefabPressed(pos));
+		}
+		for (int i = 0; i < skipButtons.Length; i++)
+		{
+			int pos = i;
+			skipButtons[i].onClick.AddListener(() => MissionManager.Instance.CompleteMission(pos)); // for its tickets
 		}
 		popup.SetActive(false);
 	}
@@ -65,6 +71,10 @@ public class MissionBubble : MonoBehaviour
 			if (pos < missionButtons.Length)
 			{
 				missionButtons[pos].interactable = mission.state == MissionState.Resolved;
+			}
+			if (pos < skipButtons.Length)
+			{
+				skipButtons[pos].gameObject.SetActive(mission.MissionTable.isSkipable && mission.state != MissionState.Resolved);
 			}
 		}
 	}

@@ -75,46 +75,6 @@ namespace Assembly_CSharp.Tests
         }
 
         [Fact]
-        public void MissionsFillThreeSlotsProgressFromEventsAndGiveTheirReward()
-        {
-            LoadGame();
-            MissionManager.Instance.Load();
-            for (int pos = 0; pos < 3; pos++)
-                Assert.NotNull(MissionManager.Instance.GetMissionAtPos(pos).MissionTable);
-
-            MissionItem openPack = MissionManager.Instance.Missions.First(m => m.assetName == "Mission_OpenPack_Any");
-            int slot = System.Array.IndexOf(MissionManager.Instance.Missions, openPack);
-            EventSystem.Dispatch(MissionEnum.Mission, openPack.GetActionGoal());
-            Engine.Frames(2);
-            Assert.Equal(MissionState.Resolved, MissionManager.Instance.GetMissionStateAtPos(slot));
-
-            int tickets = Wallet.Instance.HardCurrency;
-            MissionManager.Instance.GiveReward(slot);
-            Assert.True(Wallet.Instance.HardCurrency > tickets);
-            Assert.Contains("Mission_OpenPack_Any", MissionManager.Instance.FinishedMission);
-            Assert.Empty(Engine.Exceptions);
-        }
-
-        [Fact]
-        public void SkippedMissionCostsItsTicketsThroughTheDialogAndGivesItsReward()
-        {
-            LoadGame();
-            MissionManager.Instance.Load();
-            Wallet.Instance.AddHardCurrency(20);
-            MissionItem mission = MissionManager.Instance.GetMissionAtPos(0);
-            int tickets = Wallet.Instance.HardCurrency;
-            float coins = Wallet.Instance.SoftCurrency;
-            MissionManager.Instance.CompleteMission(0);
-            Engine.Frames(2);
-            UnityEngine.Object.FindObjectOfType<GameDialogView>().AcceptDialog();
-            Engine.Frames(2);
-            Assert.Equal(tickets - mission.MissionTable.skipValue, Wallet.Instance.HardCurrency);
-            Assert.True(Wallet.Instance.SoftCurrency > coins); // slot 0 rewards coins
-            Assert.Contains(mission.assetName, MissionManager.Instance.FinishedMission);
-            Assert.Empty(Engine.Exceptions);
-        }
-
-        [Fact]
         public void AchievementProgressesFromItsGoalEventResolvesAtItsAmountAndIsClaimed()
         {
             LoadGame();
@@ -204,6 +164,58 @@ namespace Assembly_CSharp.Tests
             Assert.NotNull(CardInventory.Instance.GetOwnedCardById("FlatRide_MerryGoRound")); // the tutorial pack's card
             Assert.True(TutorialManager.Instance.IsSequenceCompleted(1));
             Assert.True(System.IO.File.Exists(System.IO.Path.Combine(DataFolder, "SaveFolder", "Tutorial.gd")));
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        /// <summary>From the game's start to the park, the tutorial skipped and its pack closed.</summary>
+        static void StartToParkPastTheTutorial()
+        {
+            StartToPark();
+            Engine.Seconds(2);
+            Engine.Send("Tutorial", "UI_Skip", null);
+            Engine.Seconds(3);
+            Engine.Send("CardOpening(Clone)", "UI_Skip", null);
+            Engine.Seconds(1);
+            Engine.Send("CardOpening(Clone)", "UI_Close", null);
+            Engine.Seconds(2);
+        }
+
+        [Fact]
+        public void MissionsShowInTheHUDsBubbleProgressFromPlacingAndAreClaimedOrSkipped()
+        {
+            StartToParkPastTheTutorial();
+            // the tutorial's pack resolved the opening mission: the bubble opens on it, its button claims its tickets
+            Assert.Equal("Open 1 card pack", Engine.Find("missionNames1").GetComponent<UnityEngine.UI.Text>().text);
+            int tickets = Wallet.Instance.HardCurrency;
+            Assert.True(Engine.Click("missionButtons1"));
+            Engine.Seconds(2);
+            Assert.Equal(tickets + 2, Wallet.Instance.HardCurrency);
+
+            Engine.Send("MainHUDView", "UI_BuildButton", null);
+            Engine.Seconds(1);
+            Assert.True(Engine.Send("peDataListElementPrefab_FlatRide_MerryGoRound", "UI_OnClick", null));
+            Engine.Seconds(1);
+            Assert.True(Engine.Send("ParkEditorView", "UI_ConfirmButton", null));
+            Engine.Seconds(2);
+            if (Engine.Find("missionProgress0") == null) Engine.Send("missionGroup", "OpenCloseBubble", null);
+            Engine.Frames(2);
+            Assert.Equal("1 / 3", Engine.Find("missionProgress0").GetComponent<UnityEngine.UI.Text>().text);
+
+            // the placing mission skipped for its tickets: its coins are given
+            tickets = Wallet.Instance.HardCurrency;
+            float coins = Wallet.Instance.SoftCurrency;
+            Assert.True(Engine.Click("skipButtons0"));
+            Engine.Frames(2);
+            Assert.True(Engine.Send("GameDialogView", "AcceptDialog", null));
+            Engine.Seconds(2);
+            Assert.Equal(tickets - 5, Wallet.Instance.HardCurrency);
+            Assert.True(Wallet.Instance.SoftCurrency > coins);
+            Assert.Empty(Engine.Exceptions);
+
+            NewProcess(); // the finished missions were saved (Mission.gd)
+            StartToPark();
+            Assert.Contains("Mission_OpenPack_Any", MissionManager.Instance.FinishedMission);
+            Assert.Contains("Mission_Place_Any", MissionManager.Instance.FinishedMission);
             Assert.Empty(Engine.Exceptions);
         }
 
