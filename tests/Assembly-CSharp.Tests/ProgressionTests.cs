@@ -75,17 +75,42 @@ namespace Assembly_CSharp.Tests
         }
 
         [Fact]
-        public void AchievementProgressesFromItsGoalEventResolvesAtItsAmountAndIsClaimed()
+        public void AchievementsViewListsThemByFilterAndClaimsOneForItsStatueAndTickets()
         {
-            LoadGame();
-            AchievementManager.Instance.Load();
-            EventSystem.Dispatch(AchievementEvents.AchievementGoal, AchievementGoalEnum.PeepCount, 60);
-            Assert.Equal(AchievementState.InProgress, AchievementManager.Instance.GetAchievementProgress("Achievement_PeepCount").State);
-            EventSystem.Dispatch(AchievementEvents.AchievementGoal, AchievementGoalEnum.PeepCount, 100);
-            Assert.Equal(AchievementState.Resolved, AchievementManager.Instance.GetAchievementProgress("Achievement_PeepCount").State);
-            EventSystem.Dispatch(AchievementEvents.ClaimAchievement, "Achievement_PeepCount");
-            Assert.Equal(AchievementState.Closed, AchievementManager.Instance.GetAchievementProgress("Achievement_PeepCount").State);
+            StartToParkPastTheTutorial();
+            Engine.Send("missionGroup", "OpenCloseBubble", null);
+            Engine.Send("MainHUDView", "UI_BuildButton", null);
+            Engine.Seconds(1);
+            Assert.True(Engine.Send("peDataListElementPrefab_FlatRide_MerryGoRound", "UI_OnClick", null));
+            Engine.Seconds(1);
+            Assert.True(Engine.Send("ParkEditorView", "UI_ConfirmButton", null)); // 300 coins spent
+            Engine.Seconds(2);
+            Assert.Equal(AchievementState.Resolved, AchievementManager.Instance.GetAchievementProgress("Achievement_SpendCoins_1").State);
+
+            Assert.True(Engine.Send("MainHUDView", "UI_OpenAchievements", null));
+            Engine.Seconds(1);
+            Assert.True(Shown("containerViewport/AchievementInfoData(Clone)/achievementsMedal1")); // the resolved medal, first
+            Assert.True(Engine.Send("AchievementsView", "OnFilterSelected", "Coaster"));
+            Engine.Frames(2);
+            Assert.Equal("Coaster fan", Engine.Find("title").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.True(Engine.Send("AchievementsView", "OnFilterSelected", "Park"));
+            Engine.Frames(2);
+            int tickets = Wallet.Instance.HardCurrency;
+            Assert.True(Engine.Send("AchievementInfoData(Clone)", "OnClaimAchievement", null));
+            Engine.Seconds(1);
+            Assert.True(Engine.Send("AchievementsView", "UI_CloseView", null));
+            Engine.Seconds(3);
+            Assert.True(Engine.Send("CardOpening(Clone)", "UI_Skip", null));
+            Engine.Seconds(1);
+            Assert.True(Engine.Send("CardOpening(Clone)", "UI_Close", null));
+            Engine.Seconds(2);
+            Assert.Equal(tickets + 5, Wallet.Instance.HardCurrency);
+            Assert.NotNull(CardInventory.Instance.GetOwnedCardById("Prop_StatueLion"));
             Assert.Empty(Engine.Exceptions);
+
+            NewProcess(); // the claim was saved (Achievements.gd)
+            StartToPark();
+            Assert.Equal(AchievementState.Closed, AchievementManager.Instance.GetAchievementProgress("Achievement_SpendCoins_1").State);
         }
 
         [Fact]

@@ -142,8 +142,8 @@ public class AchievementInfoData : MonoBehaviour
             
             var ticketReward = data.ticketReward;
 
-            EventSystem.Dispatch(AchievementEvents.ClaimAchievement, AssetName);
             OpenPack(AssetName, tierNumber);
+            EventSystem.Dispatch(AchievementEvents.ClaimAchievement, AssetName);
 
             if (IsMedalAchievement)
             {
