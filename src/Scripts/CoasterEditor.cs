@@ -54,7 +54,6 @@ public class CoasterEditor : IEventObserver
     private const float BANK_PER_SCREEN_PIXEL = 0.5f;
     private const float DEFAULT_MAX_HEIGHT = 60f;
     private const float SPECIAL_INSERT_GAP = ParkConstants.PARK_TILE_SIZE;
-    private const int MIN_TRAIN_WAGONS = 1;
 
     public static bool areCoastersLoaded = false;
 
@@ -602,7 +601,7 @@ public class CoasterEditor : IEventObserver
         {
             train = trainObject.AddComponent<Train>();
         }
-        for (int i = 0; i < train.wagons.Length && i < MIN_TRAIN_WAGONS; i++)
+        for (int i = 0; i < train.wagons.Length; i++)
         {
             if (train.wagons[i] == null)
             {
@@ -1091,6 +1090,7 @@ public class CoasterEditor : IEventObserver
         coasterBrick.SetTrainPaused(false);
 
         CoasterBuildingView.UpdateCoasterStatsInRunTestView(parameters);
+        ChallengeManager.Instance.TestCoaster();
         return parameters;
     }
 

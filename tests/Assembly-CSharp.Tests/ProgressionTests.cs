@@ -245,16 +245,45 @@ namespace Assembly_CSharp.Tests
         }
 
         [Fact]
-        public void WeeklyChallengeIsPickedForThePlayersLevelUntilItsStartingDay()
+        public void WeeklyChallengeShowsInTheMissionBubbleIsResolvedByATestedCoasterAndClaimed()
         {
-            LoadGame();
-            SaveManager.isAllowedToSave = true; // what entering the park allows (SocialPlatformsManager, ParkBeingEntered)
-            ChallengeManager.Instance.Initialize();
+            StartToParkPastTheTutorial();
+            if (Engine.Find("challengeTabButton") == null) Engine.Send("missionGroup", "OpenCloseBubble", null);
+            Assert.True(Engine.Send("challengeTabButton", "SelectCategoryUI", null));
             Engine.Frames(2);
-            Assert.Equal("Challenge_Week1", ChallengeManager.Instance.GetCurrentChallenge().assetName);
-            System.TimeSpan left = ChallengeManager.Instance.GetDelta().Value;
-            Assert.True(left.TotalSeconds > 0 && left.TotalDays <= 7);
+            Assert.Equal("Wooden week: build a wooden coaster", Engine.Find("challengeWidget/title").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.EndsWith("left", Engine.Find("challengeWidget/remaining").GetComponent<UnityEngine.UI.Text>().text);
+
+            // a wooden coaster built in the park through the coaster editor, closed and tested (as WorldParkCoasterTests)
+            ParkEntity coaster = null;
+            ParkEntity.CreateParkEntity(CardDatabase.BYOCoasterDatabase.First(c => c.coasterType == Evrivik.RCTM.GeneratedEnums.CoasterTypeEnum.Wooden), e => coaster = e);
+            Engine.Frames(5);
+            ParkManager.currentPark.AddEntity(coaster);
+            CoasterEditor editor = new CoasterEditor();
+            Assert.True(editor.EnterCoasterBuilderMode(true, coaster, new UnityEngine.GameObject("ParkEntities"), ParkManager.currentParkManager.GetWorld()));
+            UnityEngine.Vector3 start = editor.Computer.GetPoint(0).position, end = editor.Computer.GetPoint(editor.Computer.pointCount - 1).position;
+            UnityEngine.Vector3 forward = (end - start).normalized, side = UnityEngine.Vector3.Cross(UnityEngine.Vector3.up, forward);
+            Assert.True(editor.AddNode(end + forward * 40f + UnityEngine.Vector3.up * 20f));
+            Assert.True(editor.AddNode(end + forward * 40f + side * 40f));
+            Assert.True(editor.AddNode(start - forward * 20f + side * 40f));
+            Assert.True(editor.AddNode(start));
+            editor.RunTest();
+            Assert.Equal(ChallengeManager.ChallengeState.Resolved, ChallengeManager.Instance.CurrentChallengeState);
+            editor.ExitRunTestModeToMainHUD();
+            Engine.Seconds(1);
+
+            int tickets = Wallet.Instance.HardCurrency;
+            if (Engine.Find("challengeTabButton") == null) Engine.Send("missionGroup", "OpenCloseBubble", null);
+            Engine.Send("challengeTabButton", "SelectCategoryUI", null);
+            Assert.True(Engine.Send("challengeWidget", "UI_ClaimRewards", null));
+            Engine.Seconds(2);
+            Assert.Equal(tickets + 10, Wallet.Instance.HardCurrency);
+            Assert.Equal(ChallengeManager.ChallengeState.Claimed, ChallengeManager.Instance.CurrentChallengeState);
             Assert.Empty(Engine.Exceptions);
+
+            NewProcess(); // the claimed challenge was saved (Challenge.gd)
+            StartToPark();
+            Assert.Contains("Challenge_Week1", ChallengeManager.Instance.FinishedChallenge);
         }
 
         [Fact]
