@@ -207,8 +207,14 @@ public class MissionBubble : MonoBehaviour
 		MissionManager.Instance.GiveReward(pos);
 	}
 
+	/// <summary>Shows the XP of the mission's reward, and the HUD's level ring takes it up.</summary>
 	public static void StartMissionPrefabXpCeremony(int pos)
 	{
+		Evrivik.RCTM.Player.PlayerLevel level = FindObjectOfType<Evrivik.RCTM.Player.PlayerLevel>();
+		if (level != null)
+		{
+			level.StartRefreshLerp();
+		}
 		MissionBubble bubble = Current;
 		MissionItem mission = MissionManager.Instance.GetMissionAtPos(pos);
 		if (bubble != null && mission != null && mission.MissionTable != null && pos < bubble.rewardTexts.Length)

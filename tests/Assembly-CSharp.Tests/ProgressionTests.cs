@@ -286,6 +286,51 @@ namespace Assembly_CSharp.Tests
             Assert.Contains("Challenge_Week1", ChallengeManager.Instance.FinishedChallenge);
         }
 
+        /// <summary>The player opens the shop and closes it: the game is back in its normal state, and the weekly
+        /// challenge's announcement shows; the player closes it (as SocialTests does).</summary>
+        static void VisitTheShop()
+        {
+            Assert.True(Engine.Send("MainHUDView", "UI_OpenShop", null));
+            Engine.Seconds(1);
+            Assert.True(Engine.Send("ShopView", "CloseUi", null));
+            Engine.Seconds(1);
+            Assert.True(Engine.Send("AnnouncementView", "UI_CloseButton", null));
+            Engine.Seconds(1);
+        }
+
+        [Fact]
+        public void MissionRewardsLevelThePlayerUpThroughTheCeremonyAndLevelFiveStartsTheCoasterTutorial()
+        {
+            StartToParkPastTheTutorial();
+            VisitTheShop();
+            if (Engine.Find("missionButtons1") == null) Engine.Send("missionGroup", "OpenCloseBubble", null);
+            Assert.True(Engine.Click("missionButtons1")); // the opening mission's 5 XP
+            Engine.Seconds(2);
+            Assert.False(Shown("marketingButton"));
+            Assert.True(Engine.Click("skipButtons0")); // the placing mission's 5 XP: level 2
+            Engine.Frames(2);
+            Assert.True(Engine.Send("GameDialogView", "AcceptDialog", null));
+            Engine.Seconds(3);
+            Assert.True(ViewManager.Instance.IsActiveView(ViewID.LevelUpView));
+            Assert.Equal("2", Engine.Find("LevelUpView/levelText").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.True(Engine.Send("LevelUpView", "CloseButtonUi", null));
+            Engine.Seconds(2);
+            Assert.False(CelebrationManager.levelUpCeremonyOngoing);
+
+            // XP up to level 5: a ceremony for each level, then the coaster tutorial of level 5; marketing unlocked at 3
+            Account.Instance.AddXP(90); // at once, as a reward gives it
+            for (int level = 3; level <= 5; level++)
+            {
+                Engine.Seconds(2);
+                Assert.Equal(level.ToString(), Engine.Find("LevelUpView/levelText").GetComponent<UnityEngine.UI.Text>().text);
+                Assert.True(Engine.Send("LevelUpView", "CloseButtonUi", null));
+            }
+            Engine.Seconds(3);
+            Assert.Equal(5, TutorialManager.Instance.currentTuto.sequence);
+            Assert.True(Shown("marketingButton"));
+            Assert.Empty(Engine.Exceptions);
+        }
+
         [Fact]
         public void LoginThroughPlayFabFinishesLoadingThePlayersData()
         {
