@@ -74,6 +74,9 @@ namespace Assembly_CSharp.Tests
             base.Dispose();
         }
 
+        static int TutorialStep => TutorialManager.Instance.currentTuto.step;
+        static bool Shown(string name) => Engine.Find(name) != null;
+
         [Fact]
         public void AchievementsViewListsThemByFilterAndClaimsOneForItsStatueAndTickets()
         {
@@ -114,20 +117,43 @@ namespace Assembly_CSharp.Tests
         }
 
         [Fact]
-        public void PaidMarketingCampaignBoostsPeepsForItsTime()
+        public void MarketingCampaignsFromTheHUDButtonAFreeOneThroughTheAdsVideoAndAPaidOneForTickets()
         {
-            LoadGame();
-            MarketingCampaignsManager.Instance.Load();
-            Assert.True(MarketingCampaignsManager.Instance.StartMarketingCampaign(MarketingCampaignState.Paid));
-            Assert.Equal(0.5f, MarketingCampaignsManager.Instance.GetCurrentMarketingCampaignPeepBonus());
-            double minutesLeft = MarketingCampaignsManager.Instance.GetNextMarketingCampaignTime().Value.TotalMinutes;
-            Assert.InRange(minutesLeft, 239, 240); // Marketing's paidTimer
-            Assert.False(MarketingCampaignsManager.Instance.StartMarketingCampaign(MarketingCampaignState.Free));
-            Assert.Empty(Engine.Exceptions);
-        }
+            StartToParkPastTheTutorial();
+            VisitTheShop();
+            Account.Instance.AddXP(30); // past marketing's unlock level (3)
+            for (int i = 0; i < 10 && !Shown("marketingButton"); i++)
+            {
+                Engine.Seconds(1);
+                Engine.Send("LevelUpView", "CloseButtonUi", null);
+            }
+            Assert.True(Engine.Send("marketingButton", "UI_OpenMarketingCampaigns", null));
+            Engine.Seconds(1);
+            Assert.True(Engine.Send("MarketingCampaignsView", "UI_FreeCampaign", null)); // the ads stand-in's video plays through
+            Engine.Seconds(2);
+            Assert.Equal(MarketingCampaignState.Free, MarketingCampaignsManager.Instance.CurrentMarketingState);
+            Assert.Equal(0.2f, MarketingCampaignsManager.Instance.GetCurrentMarketingCampaignPeepBonus());
+            Assert.Equal("+20% guests", Engine.Find("marketingButton/peepBoost").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.False(ViewManager.Instance.IsActiveView(ViewID.MarketingCampaignsView));
 
-        static int TutorialStep => TutorialManager.Instance.currentTuto.step;
-        static bool Shown(string name) => Engine.Find(name) != null;
+            // its hour over, the HUD's button ends it
+            TimeManager.Instance.ForceDateTime(TimeManager.Instance.GetDateTime().Value.AddMinutes(61));
+            Engine.Seconds(2);
+            Assert.Equal(MarketingCampaignState.None, MarketingCampaignsManager.Instance.CurrentMarketingState);
+
+            int tickets = Wallet.Instance.HardCurrency;
+            Assert.True(Engine.Send("marketingButton", "UI_OpenMarketingCampaigns", null));
+            Engine.Seconds(1);
+            Assert.True(Engine.Send("MarketingCampaignsView", "UI_PaidCampaign", null));
+            Engine.Seconds(1);
+            Assert.Equal(tickets - 10, Wallet.Instance.HardCurrency);
+            Assert.Equal(0.5f, MarketingCampaignsManager.Instance.GetCurrentMarketingCampaignPeepBonus());
+            Assert.Empty(Engine.Exceptions);
+
+            NewProcess(); // the running campaign was saved (Marketing.gd)
+            StartToPark();
+            Assert.Equal(MarketingCampaignState.Paid, MarketingCampaignsManager.Instance.CurrentMarketingState);
+        }
 
         [Fact]
         public void TheFirstTutorialRunsFromTheGameStartThroughThePlayersActions()
