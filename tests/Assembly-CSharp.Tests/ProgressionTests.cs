@@ -156,6 +156,35 @@ namespace Assembly_CSharp.Tests
         }
 
         [Fact]
+        public void TheTrainStationsBubbleSendsThePeepTrainFromItsLevel()
+        {
+            StartToParkPastTheTutorial();
+            VisitTheShop();
+            Account.Instance.AddXP(450); // past the train station's level (10)
+            for (int i = 0; i < 30 && CelebrationManager.levelUpCeremonyOngoing; i++)
+            {
+                Engine.Seconds(1);
+                Engine.Send("LevelUpView", "CloseButtonUi", null);
+                Engine.Send("RateTheAppPopupView", "UI_OnCloseClicked", null); // the level 10 popup, if shown
+            }
+            UnityEngine.Vector3 station = UnityEngine.Camera.main.WorldToScreenPoint(Engine.Find("TrainStation").transform.position);
+            Engine.Touch(station.x, station.y);
+            Engine.Seconds(1);
+            Assert.True(ViewManager.Instance.IsActiveView(ViewID.TrainStationIconMarkerView));
+            float boost = MarketingCampaignsManager.Instance.GetOverallTargetPeepsBoost();
+            Assert.True(Engine.Send("TrainStationIconMarkerUI(Clone)", "UI_SendTrain", null));
+            Engine.Seconds(2);
+            Assert.True(MarketingCampaignsManager.Instance.IsTrainStationSent);
+            Assert.True(MarketingCampaignsManager.Instance.GetOverallTargetPeepsBoost() > boost);
+            Assert.False(ViewManager.Instance.IsActiveView(ViewID.TrainStationIconMarkerView));
+            Assert.Empty(Engine.Exceptions);
+
+            NewProcess(); // the train sent was saved (Marketing.gd)
+            StartToPark();
+            Assert.True(MarketingCampaignsManager.Instance.IsTrainStationSent);
+        }
+
+        [Fact]
         public void TheFirstTutorialRunsFromTheGameStartThroughThePlayersActions()
         {
             StartToPark();
