@@ -71,102 +71,315 @@ namespace Assembly_CSharp.Tests
             base.Dispose();
         }
 
-        [Fact]
-        public void MissionsFillThreeSlotsProgressFromEventsAndGiveTheirReward()
-        {
-            LoadGame();
-            MissionManager.Instance.Load();
-            for (int pos = 0; pos < 3; pos++)
-                Assert.NotNull(MissionManager.Instance.GetMissionAtPos(pos).MissionTable);
+        static int TutorialStep => TutorialManager.Instance.currentTuto.step;
+        static bool Shown(string name) => Engine.Find(name) != null;
 
-            MissionItem openPack = MissionManager.Instance.Missions.First(m => m.assetName == "Mission_OpenPack_Any");
-            int slot = System.Array.IndexOf(MissionManager.Instance.Missions, openPack);
-            EventSystem.Dispatch(MissionEnum.Mission, openPack.GetActionGoal());
+        [Fact]
+        public void AchievementsViewListsThemByFilterAndClaimsOneForItsStatueAndTickets()
+        {
+            StartToParkPastTheTutorial();
+            Engine.Send("missionGroup", "OpenCloseBubble", null);
+            Engine.Send("MainHUDView", "UI_BuildButton", null);
+            Engine.Seconds(1);
+            Assert.True(Engine.Send("peDataListElementPrefab_FlatRide_MerryGoRound", "UI_OnClick", null));
+            Engine.Seconds(1);
+            Assert.True(Engine.Send("ParkEditorView", "UI_ConfirmButton", null)); // 300 coins spent
+            Engine.Seconds(2);
+            Assert.Equal(AchievementState.Resolved, AchievementManager.Instance.GetAchievementProgress("Achievement_SpendCoins_1").State);
+
+            Assert.True(Engine.Send("MainHUDView", "UI_OpenAchievements", null));
+            Engine.Seconds(1);
+            Assert.True(Shown("containerViewport/AchievementInfoData(Clone)/achievementsMedal1")); // the resolved medal, first
+            Assert.True(Engine.Send("AchievementsView", "OnFilterSelected", "Coaster"));
             Engine.Frames(2);
-            Assert.Equal(MissionState.Resolved, MissionManager.Instance.GetMissionStateAtPos(slot));
+            Assert.Equal("Coaster fan", Engine.Find("title").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.True(Engine.Send("AchievementsView", "OnFilterSelected", "Park"));
+            Engine.Frames(2);
+            int tickets = Wallet.Instance.HardCurrency;
+            Assert.True(Engine.Send("AchievementInfoData(Clone)", "OnClaimAchievement", null));
+            Engine.Seconds(1);
+            Assert.True(Engine.Send("AchievementsView", "UI_CloseView", null));
+            Engine.Seconds(3);
+            Assert.True(Engine.Send("CardOpening(Clone)", "UI_Skip", null));
+            Engine.Seconds(1);
+            Assert.True(Engine.Send("CardOpening(Clone)", "UI_Close", null));
+            Engine.Seconds(2);
+            Assert.Equal(tickets + 5, Wallet.Instance.HardCurrency);
+            Assert.NotNull(CardInventory.Instance.GetOwnedCardById("Prop_StatueLion"));
+            Assert.Empty(Engine.Exceptions);
+
+            NewProcess(); // the claim was saved (Achievements.gd)
+            StartToPark();
+            Assert.Equal(AchievementState.Closed, AchievementManager.Instance.GetAchievementProgress("Achievement_SpendCoins_1").State);
+        }
+
+        [Fact]
+        public void MarketingCampaignsFromTheHUDButtonAFreeOneThroughTheAdsVideoAndAPaidOneForTickets()
+        {
+            StartToParkPastTheTutorial();
+            VisitTheShop();
+            Account.Instance.AddXP(30); // past marketing's unlock level (3)
+            for (int i = 0; i < 10 && !Shown("marketingButton"); i++)
+            {
+                Engine.Seconds(1);
+                Engine.Send("LevelUpView", "CloseButtonUi", null);
+            }
+            Assert.True(Engine.Send("marketingButton", "UI_OpenMarketingCampaigns", null));
+            Engine.Seconds(1);
+            Assert.True(Engine.Send("MarketingCampaignsView", "UI_FreeCampaign", null)); // the ads stand-in's video plays through
+            Engine.Seconds(2);
+            Assert.Equal(MarketingCampaignState.Free, MarketingCampaignsManager.Instance.CurrentMarketingState);
+            Assert.Equal(0.2f, MarketingCampaignsManager.Instance.GetCurrentMarketingCampaignPeepBonus());
+            Assert.Equal("+20% guests", Engine.Find("marketingButton/peepBoost").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.False(ViewManager.Instance.IsActiveView(ViewID.MarketingCampaignsView));
+
+            // its hour over, the HUD's button ends it
+            TimeManager.Instance.ForceDateTime(TimeManager.Instance.GetDateTime().Value.AddMinutes(61));
+            Engine.Seconds(2);
+            Assert.Equal(MarketingCampaignState.None, MarketingCampaignsManager.Instance.CurrentMarketingState);
 
             int tickets = Wallet.Instance.HardCurrency;
-            MissionManager.Instance.GiveReward(slot);
-            Assert.True(Wallet.Instance.HardCurrency > tickets);
-            Assert.Contains("Mission_OpenPack_Any", MissionManager.Instance.FinishedMission);
-            Assert.Empty(Engine.Exceptions);
-        }
-
-        [Fact]
-        public void SkippedMissionCostsItsTicketsThroughTheDialogAndGivesItsReward()
-        {
-            LoadGame();
-            MissionManager.Instance.Load();
-            Wallet.Instance.AddHardCurrency(20);
-            MissionItem mission = MissionManager.Instance.GetMissionAtPos(0);
-            int tickets = Wallet.Instance.HardCurrency;
-            float coins = Wallet.Instance.SoftCurrency;
-            MissionManager.Instance.CompleteMission(0);
-            Engine.Frames(2);
-            UnityEngine.Object.FindObjectOfType<GameDialogView>().AcceptDialog();
-            Engine.Frames(2);
-            Assert.Equal(tickets - mission.MissionTable.skipValue, Wallet.Instance.HardCurrency);
-            Assert.True(Wallet.Instance.SoftCurrency > coins); // slot 0 rewards coins
-            Assert.Contains(mission.assetName, MissionManager.Instance.FinishedMission);
-            Assert.Empty(Engine.Exceptions);
-        }
-
-        [Fact]
-        public void AchievementProgressesFromItsGoalEventResolvesAtItsAmountAndIsClaimed()
-        {
-            LoadGame();
-            AchievementManager.Instance.Load();
-            EventSystem.Dispatch(AchievementEvents.AchievementGoal, AchievementGoalEnum.PeepCount, 60);
-            Assert.Equal(AchievementState.InProgress, AchievementManager.Instance.GetAchievementProgress("Achievement_PeepCount").State);
-            EventSystem.Dispatch(AchievementEvents.AchievementGoal, AchievementGoalEnum.PeepCount, 100);
-            Assert.Equal(AchievementState.Resolved, AchievementManager.Instance.GetAchievementProgress("Achievement_PeepCount").State);
-            EventSystem.Dispatch(AchievementEvents.ClaimAchievement, "Achievement_PeepCount");
-            Assert.Equal(AchievementState.Closed, AchievementManager.Instance.GetAchievementProgress("Achievement_PeepCount").State);
-            Assert.Empty(Engine.Exceptions);
-        }
-
-        [Fact]
-        public void PaidMarketingCampaignBoostsPeepsForItsTime()
-        {
-            LoadGame();
-            MarketingCampaignsManager.Instance.Load();
-            Assert.True(MarketingCampaignsManager.Instance.StartMarketingCampaign(MarketingCampaignState.Paid));
+            Assert.True(Engine.Send("marketingButton", "UI_OpenMarketingCampaigns", null));
+            Engine.Seconds(1);
+            Assert.True(Engine.Send("MarketingCampaignsView", "UI_PaidCampaign", null));
+            Engine.Seconds(1);
+            Assert.Equal(tickets - 10, Wallet.Instance.HardCurrency);
             Assert.Equal(0.5f, MarketingCampaignsManager.Instance.GetCurrentMarketingCampaignPeepBonus());
-            double minutesLeft = MarketingCampaignsManager.Instance.GetNextMarketingCampaignTime().Value.TotalMinutes;
-            Assert.InRange(minutesLeft, 239, 240); // Marketing's paidTimer
-            Assert.False(MarketingCampaignsManager.Instance.StartMarketingCampaign(MarketingCampaignState.Free));
+            Assert.Empty(Engine.Exceptions);
+
+            NewProcess(); // the running campaign was saved (Marketing.gd)
+            StartToPark();
+            Assert.Equal(MarketingCampaignState.Paid, MarketingCampaignsManager.Instance.CurrentMarketingState);
+        }
+
+        [Fact]
+        public void TheTrainStationsBubbleSendsThePeepTrainFromItsLevel()
+        {
+            StartToParkPastTheTutorial();
+            VisitTheShop();
+            Account.Instance.AddXP(450); // past the train station's level (10)
+            for (int i = 0; i < 30 && CelebrationManager.levelUpCeremonyOngoing; i++)
+            {
+                Engine.Seconds(1);
+                Engine.Send("LevelUpView", "CloseButtonUi", null);
+                Engine.Send("RateTheAppPopupView", "UI_OnCloseClicked", null); // the level 10 popup, if shown
+            }
+            UnityEngine.Vector3 station = UnityEngine.Camera.main.WorldToScreenPoint(Engine.Find("TrainStation").transform.position);
+            Engine.Touch(station.x, station.y);
+            Engine.Seconds(1);
+            Assert.True(ViewManager.Instance.IsActiveView(ViewID.TrainStationIconMarkerView));
+            float boost = MarketingCampaignsManager.Instance.GetOverallTargetPeepsBoost();
+            Assert.True(Engine.Send("TrainStationIconMarkerUI(Clone)", "UI_SendTrain", null));
+            Engine.Seconds(2);
+            Assert.True(MarketingCampaignsManager.Instance.IsTrainStationSent);
+            Assert.True(MarketingCampaignsManager.Instance.GetOverallTargetPeepsBoost() > boost);
+            Assert.False(ViewManager.Instance.IsActiveView(ViewID.TrainStationIconMarkerView));
+            Assert.Empty(Engine.Exceptions);
+
+            NewProcess(); // the train sent was saved (Marketing.gd)
+            StartToPark();
+            Assert.True(MarketingCampaignsManager.Instance.IsTrainStationSent);
+        }
+
+        [Fact]
+        public void TheFirstTutorialRunsFromTheGameStartThroughThePlayersActions()
+        {
+            StartToPark();
+            Engine.Seconds(2);
+            Assert.Equal(1, TutorialStep);
+            Assert.True(Engine.Send("Tutorial", "UI_Next", null));
+            Engine.Drag(640, 300, 640, 500); // the camera moved
+            Engine.Seconds(1);
+            Assert.Equal(3, TutorialStep);
+            Engine.Send("Tutorial", "UI_Next", null);
+            Engine.Send("Tutorial", "UI_Next", null);
+            Engine.Seconds(1);
+            Engine.Send("Tutorial", "UI_Next", null); // step 5 waits for the daily pack, not for a tap
+            Assert.Equal(5, TutorialStep);
+            Assert.True(Engine.Send("dailyRewardButton", "UI_DailyRewardButton", null));
+            Engine.Seconds(3);
+            Assert.True(Engine.Send("CardOpening(Clone)", "UI_Skip", null));
+            Engine.Seconds(1);
+            Assert.True(Engine.Send("CardOpening(Clone)", "UI_Close", null));
+            Engine.Seconds(2);
+            Assert.Equal(6, TutorialStep);
+            Assert.True(Engine.Send("MainHUDView", "UI_BuildButton", null));
+            Engine.Seconds(1);
+            Assert.True(Engine.Send("peDataListElementPrefab_FlatRide_MerryGoRound", "UI_OnClick", null));
+            Engine.Seconds(1);
+            Assert.Equal(7, TutorialStep);
+            Assert.True(Engine.Send("ParkEditorView", "UI_ConfirmButton", null));
+            Engine.Seconds(2);
+            Assert.Equal(8, TutorialStep);
+            for (int step = 8; step <= 13; step++)
+            {
+                Assert.Equal(step > 10, Shown("missionGroup"));
+                Assert.Equal(step > 12, Shown("terraformButton"));
+                Assert.True(Engine.Send("Tutorial", "UI_Next", null));
+                Engine.Seconds(1);
+            }
+            Assert.True(TutorialManager.Instance.IsSequenceCompleted(1));
+            Assert.False(ViewManager.Instance.IsActiveView(ViewID.Tutorial));
+            Assert.Empty(Engine.Exceptions);
+
+            NewProcess(); // the finished tutorial is saved: a second start does not run it
+            StartToPark();
+            Engine.Seconds(2);
+            Assert.False(ViewManager.Instance.IsActiveView(ViewID.Tutorial));
+            Assert.True(Shown("missionGroup"));
             Assert.Empty(Engine.Exceptions);
         }
 
         [Fact]
-        public void TutorialStartsOnGameStartAndItsStepEndsOnTap()
+        public void SkippingTheTutorialGivesItsPackAndIsSaved()
         {
-            LoadGame();
-            new UnityEngine.GameObject("CelebrationFX").AddComponent<CelebrationFXManager>(); // the park scene's
-            TutorialManager.Instance.Load();
-            EventSystem.Dispatch(GameStateEvent.ParkEntered);
-            EventSystem.Dispatch(TutorialEvent.Tutorial, "GameStart");
-            Engine.Seconds(1.5f);
-            Assert.True(ViewManager.Instance.IsActiveView(ViewID.Tutorial));
+            StartToPark();
+            Engine.Seconds(2);
+            Assert.True(Engine.Send("Tutorial", "UI_Skip", null));
+            Engine.Seconds(3);
+            Assert.True(Shown("CardOpening(Clone)"));
+            Assert.NotNull(CardInventory.Instance.GetOwnedCardById("FlatRide_MerryGoRound")); // the tutorial pack's card
+            Assert.True(TutorialManager.Instance.IsSequenceCompleted(1));
+            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(DataFolder, "SaveFolder", "Tutorial.gd")));
+            Assert.Empty(Engine.Exceptions);
+        }
 
-            UnityEngine.Object.FindObjectOfType<TutorialView>().UI_Next();
-            Assert.Equal(2, TutorialManager.Instance.currentTuto.step);
-            EventSystem.Dispatch(TutorialEvent.Tutorial, new object[] { "MoveCamera" });
+        /// <summary>From the game's start to the park, the tutorial skipped and its pack closed.</summary>
+        static void StartToParkPastTheTutorial()
+        {
+            StartToPark();
+            Engine.Seconds(2);
+            Engine.Send("Tutorial", "UI_Skip", null);
+            Engine.Seconds(3);
+            Engine.Send("CardOpening(Clone)", "UI_Skip", null);
+            Engine.Seconds(1);
+            Engine.Send("CardOpening(Clone)", "UI_Close", null);
+            Engine.Seconds(2);
+        }
+
+        [Fact]
+        public void MissionsShowInTheHUDsBubbleProgressFromPlacingAndAreClaimedOrSkipped()
+        {
+            StartToParkPastTheTutorial();
+            // the tutorial's pack resolved the opening mission: the bubble opens on it, its button claims its tickets
+            Assert.Equal("Open 1 card pack", Engine.Find("missionNames1").GetComponent<UnityEngine.UI.Text>().text);
+            int tickets = Wallet.Instance.HardCurrency;
+            Assert.True(Engine.Click("missionButtons1"));
+            Engine.Seconds(2);
+            Assert.Equal(tickets + 2, Wallet.Instance.HardCurrency);
+
+            Engine.Send("MainHUDView", "UI_BuildButton", null);
+            Engine.Seconds(1);
+            Assert.True(Engine.Send("peDataListElementPrefab_FlatRide_MerryGoRound", "UI_OnClick", null));
+            Engine.Seconds(1);
+            Assert.True(Engine.Send("ParkEditorView", "UI_ConfirmButton", null));
+            Engine.Seconds(2);
+            if (Engine.Find("missionProgress0") == null) Engine.Send("missionGroup", "OpenCloseBubble", null);
             Engine.Frames(2);
-            Assert.Equal(3, TutorialManager.Instance.currentTuto.step);
+            Assert.Equal("1 / 3", Engine.Find("missionProgress0").GetComponent<UnityEngine.UI.Text>().text);
+
+            // the placing mission skipped for its tickets: its coins are given
+            tickets = Wallet.Instance.HardCurrency;
+            float coins = Wallet.Instance.SoftCurrency;
+            Assert.True(Engine.Click("skipButtons0"));
+            Engine.Frames(2);
+            Assert.True(Engine.Send("GameDialogView", "AcceptDialog", null));
+            Engine.Seconds(2);
+            Assert.Equal(tickets - 5, Wallet.Instance.HardCurrency);
+            Assert.True(Wallet.Instance.SoftCurrency > coins);
+            Assert.Empty(Engine.Exceptions);
+
+            NewProcess(); // the finished missions were saved (Mission.gd)
+            StartToPark();
+            Assert.Contains("Mission_OpenPack_Any", MissionManager.Instance.FinishedMission);
+            Assert.Contains("Mission_Place_Any", MissionManager.Instance.FinishedMission);
             Assert.Empty(Engine.Exceptions);
         }
 
         [Fact]
-        public void WeeklyChallengeIsPickedForThePlayersLevelUntilItsStartingDay()
+        public void WeeklyChallengeShowsInTheMissionBubbleIsResolvedByATestedCoasterAndClaimed()
         {
-            LoadGame();
-            SaveManager.isAllowedToSave = true; // what entering the park allows (SocialPlatformsManager, ParkBeingEntered)
-            ChallengeManager.Instance.Initialize();
+            StartToParkPastTheTutorial();
+            if (Engine.Find("challengeTabButton") == null) Engine.Send("missionGroup", "OpenCloseBubble", null);
+            Assert.True(Engine.Send("challengeTabButton", "SelectCategoryUI", null));
             Engine.Frames(2);
-            Assert.Equal("Challenge_Week1", ChallengeManager.Instance.GetCurrentChallenge().assetName);
-            System.TimeSpan left = ChallengeManager.Instance.GetDelta().Value;
-            Assert.True(left.TotalSeconds > 0 && left.TotalDays <= 7);
+            Assert.Equal("Wooden week: build a wooden coaster", Engine.Find("challengeWidget/title").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.EndsWith("left", Engine.Find("challengeWidget/remaining").GetComponent<UnityEngine.UI.Text>().text);
+
+            // a wooden coaster built in the park through the coaster editor, closed and tested (as WorldParkCoasterTests)
+            ParkEntity coaster = null;
+            ParkEntity.CreateParkEntity(CardDatabase.BYOCoasterDatabase.First(c => c.coasterType == Evrivik.RCTM.GeneratedEnums.CoasterTypeEnum.Wooden), e => coaster = e);
+            Engine.Frames(5);
+            ParkManager.currentPark.AddEntity(coaster);
+            CoasterEditor editor = new CoasterEditor();
+            Assert.True(editor.EnterCoasterBuilderMode(true, coaster, new UnityEngine.GameObject("ParkEntities"), ParkManager.currentParkManager.GetWorld()));
+            UnityEngine.Vector3 start = editor.Computer.GetPoint(0).position, end = editor.Computer.GetPoint(editor.Computer.pointCount - 1).position;
+            UnityEngine.Vector3 forward = (end - start).normalized, side = UnityEngine.Vector3.Cross(UnityEngine.Vector3.up, forward);
+            Assert.True(editor.AddNode(end + forward * 40f + UnityEngine.Vector3.up * 20f));
+            Assert.True(editor.AddNode(end + forward * 40f + side * 40f));
+            Assert.True(editor.AddNode(start - forward * 20f + side * 40f));
+            Assert.True(editor.AddNode(start));
+            editor.RunTest();
+            Assert.Equal(ChallengeManager.ChallengeState.Resolved, ChallengeManager.Instance.CurrentChallengeState);
+            editor.ExitRunTestModeToMainHUD();
+            Engine.Seconds(1);
+
+            int tickets = Wallet.Instance.HardCurrency;
+            if (Engine.Find("challengeTabButton") == null) Engine.Send("missionGroup", "OpenCloseBubble", null);
+            Engine.Send("challengeTabButton", "SelectCategoryUI", null);
+            Assert.True(Engine.Send("challengeWidget", "UI_ClaimRewards", null));
+            Engine.Seconds(2);
+            Assert.Equal(tickets + 10, Wallet.Instance.HardCurrency);
+            Assert.Equal(ChallengeManager.ChallengeState.Claimed, ChallengeManager.Instance.CurrentChallengeState);
+            Assert.Empty(Engine.Exceptions);
+
+            NewProcess(); // the claimed challenge was saved (Challenge.gd)
+            StartToPark();
+            Assert.Contains("Challenge_Week1", ChallengeManager.Instance.FinishedChallenge);
+        }
+
+        /// <summary>The player opens the shop and closes it: the game is back in its normal state, and the weekly
+        /// challenge's announcement shows; the player closes it (as SocialTests does).</summary>
+        static void VisitTheShop()
+        {
+            Assert.True(Engine.Send("MainHUDView", "UI_OpenShop", null));
+            Engine.Seconds(1);
+            Assert.True(Engine.Send("ShopView", "CloseUi", null));
+            Engine.Seconds(1);
+            Assert.True(Engine.Send("AnnouncementView", "UI_CloseButton", null));
+            Engine.Seconds(1);
+        }
+
+        [Fact]
+        public void MissionRewardsLevelThePlayerUpThroughTheCeremonyAndLevelFiveStartsTheCoasterTutorial()
+        {
+            StartToParkPastTheTutorial();
+            VisitTheShop();
+            if (Engine.Find("missionButtons1") == null) Engine.Send("missionGroup", "OpenCloseBubble", null);
+            Assert.True(Engine.Click("missionButtons1")); // the opening mission's 5 XP
+            Engine.Seconds(2);
+            Assert.False(Shown("marketingButton"));
+            Assert.True(Engine.Click("skipButtons0")); // the placing mission's 5 XP: level 2
+            Engine.Frames(2);
+            Assert.True(Engine.Send("GameDialogView", "AcceptDialog", null));
+            Engine.Seconds(3);
+            Assert.True(ViewManager.Instance.IsActiveView(ViewID.LevelUpView));
+            Assert.Equal("2", Engine.Find("LevelUpView/levelText").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.True(Engine.Send("LevelUpView", "CloseButtonUi", null));
+            Engine.Seconds(2);
+            Assert.False(CelebrationManager.levelUpCeremonyOngoing);
+
+            // XP up to level 5: a ceremony for each level, then the coaster tutorial of level 5; marketing unlocked at 3
+            Account.Instance.AddXP(90); // at once, as a reward gives it
+            for (int level = 3; level <= 5; level++)
+            {
+                Engine.Seconds(2);
+                Assert.Equal(level.ToString(), Engine.Find("LevelUpView/levelText").GetComponent<UnityEngine.UI.Text>().text);
+                Assert.True(Engine.Send("LevelUpView", "CloseButtonUi", null));
+            }
+            Engine.Seconds(3);
+            Assert.Equal(5, TutorialManager.Instance.currentTuto.sequence);
+            Assert.True(Shown("marketingButton"));
             Assert.Empty(Engine.Exceptions);
         }
     }
