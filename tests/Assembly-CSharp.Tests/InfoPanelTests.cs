@@ -131,7 +131,8 @@ namespace Assembly_CSharp.Tests
         }
 
         /// <summary>Issue 13: the info panel's upgrade button opens the card's upgrade view, whose upgrade spends coins and
-        /// duplicates, raises the card's level (saved) and with it the ride's stats.</summary>
+        /// duplicates, raises the card's level (saved) and with it the ride's stats; a second one, with too few duplicates
+        /// left, is refused with its message.</summary>
         [Fact]
         public void TheInfoPanelsUpgradeButtonUpgradesTheRidesCard()
         {
@@ -159,6 +160,10 @@ namespace Assembly_CSharp.Tests
             Assert.Equal((amount - merge).ToString(), Shown("amountText"));
             Assert.Equal(2, ride.Level);
             Assert.True(ride.Storage(ride.Level, out int upgraded) && upgraded > storage);
+            // a second upgrade, too few duplicates left: refused, its message shown a while
+            Assert.True(Engine.Send("ParkEntityDataButton", "UI_UpgradeButton", null));
+            Assert.Equal("Not enough cards to upgrade.", Shown("ERROR/warningText"));
+            Assert.Equal(2, card.Level);
 
             // Back in the park, the ride's panel shows its new level and capacity.
             Assert.True(Engine.Send("ParkEntityDataButton", "UI_CloseButton", null));
@@ -167,6 +172,8 @@ namespace Assembly_CSharp.Tests
             Assert.Equal("2", Shown("levelText"));
             ride.MaxCapacity(2, out capacity);
             Assert.Equal("0 / " + capacity, Shown("loadValueText"));
+            Engine.Seconds(3f);
+            Assert.Null(Engine.Find("ERROR")); // the message gone
             Assert.Empty(Engine.Exceptions);
 
             NewProcess();

@@ -7,6 +7,7 @@ using Evrivik.RCTM.ParkEditor;
 using Evrivik.RCTM.Player;
 using Evrivik.RCTM.Views;
 using UnityEngine;
+using UnityEngine.UI;
 using UnityStandIn;
 using Xunit;
 
@@ -164,8 +165,8 @@ namespace Assembly_CSharp.Tests
             Assert.Empty(Engine.Exceptions);
         }
 
-        /// <summary>A ride put where one stands keeps the editor's confirm button on its warning: the tap shows it and
-        /// places nothing.</summary>
+        /// <summary>A ride put where one stands keeps the editor's confirm button on its warning: the tap shows its
+        /// message and places nothing.</summary>
         [Fact]
         public void ARideOnAnOccupiedTileIsRefused()
         {
@@ -181,7 +182,7 @@ namespace Assembly_CSharp.Tests
             Assert.True(Engine.Click("confirmButton"));
             Engine.Frames(5);
 
-            Assert.NotNull(Engine.Find("GameWarningMessageView"));
+            Assert.Equal("It can't be placed here.", Engine.Find("GameWarningMessageView/warningText").GetComponent<Text>().text);
             Assert.True(Engine.Find("ParkEditorView").activeInHierarchy);
             Assert.Equal(count, ParkManager.currentPark.GetParkEntitiesAsList().Count);
             Assert.Equal(coins, Wallet.Instance.SoftCurrency);

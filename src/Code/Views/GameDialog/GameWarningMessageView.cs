@@ -65,7 +65,7 @@ public class GameWarningMessageView : Evrivik.RCTM.Views.BaseView {
 			}
 		}
 
-        ViewManager.Instance.RemoveView((int)ViewID.GameWarningMessageView);
+        ViewManager.Instance.RemoveView(viewID);
 
         closeMessageCoroutine = null;
         lastWarning = null;
