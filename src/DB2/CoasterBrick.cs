@@ -63,6 +63,7 @@ public class CoasterBrick : Brick
     {
         this.entity = entity;
         this.baseCoasterData = baseCoasterData;
+        SetTotalStats();
     }
 
     public CoasterBrick(CoasterBrick brick) : base(brick.entity.construction)

@@ -15,7 +15,7 @@ namespace Assembly_CSharp.Tests
     public class CoasterTests : GameTest
     {
         private SplineComputer track;
-        private Vector3 station, forward, side;
+        private Vector3 station, forward, side, corner, last, extra;
 
         /// <summary>From the start: the tutorial skipped, the build menu's coaster filter, the wooden station card
         /// confirmed; the builder opens on the station's free node, which the player unselects before panning the camera
@@ -35,6 +35,10 @@ namespace Assembly_CSharp.Tests
             Engine.Seconds(1f);
             Assert.True(Engine.Send("peDataListElementPrefab_CoasterWooden01_BYO", "UI_OnClick", null));
             Engine.Seconds(1f);
+            // the station dragged four tiles toward the entrance, onto the park's own land
+            Vector3 placed = Engine.Find("CoasterWooden01_BYO").transform.position + new Vector3(2f, 0f, 2f);
+            Vector3 from = Camera.main.WorldToScreenPoint(placed), to = Camera.main.WorldToScreenPoint(placed + Vector3.back * 40f);
+            Engine.Drag(from.x, from.y, to.x, to.y);
             Assert.True(Engine.Send("ParkEditorView", "UI_ConfirmButton", null));
             Engine.Seconds(1f);
             Engine.Send("Tutorial", "UI_Skip", null); // the weekly challenge's hint
@@ -46,7 +50,12 @@ namespace Assembly_CSharp.Tests
             Assert.Equal("Track piece selected", Text("headerText"));
             Assert.True(Engine.Send("CoasterBuildingView", "UI_UnselectNode", null));
             // the camera panned until the track's corners are on screen (a drag with no node selected pans it)
-            Vector3 far = track.GetPoint(2).position + side * 12f, near = station + side * 6f + forward * 6f;
+            Pan(track.GetPoint(2).position + side * 12f, station + side * 6f + forward * 6f);
+        }
+
+        /// <summary>Drags the camera until both points are on screen.</summary>
+        private static void Pan(Vector3 far, Vector3 near)
+        {
             for (int i = 0; i < 10 && !(OnScreen(far) && OnScreen(near)); i++)
             {
                 Vector3 middle = Camera.main.WorldToScreenPoint((far + near) / 2f);
@@ -55,11 +64,26 @@ namespace Assembly_CSharp.Tests
             }
         }
 
-        /// <summary>Taps the card of that id in the builder's card selection view.</summary>
-        private static void Pick(string id)
+        /// <summary>Into the builder, then the station's free node tapped and two nodes laid after it, at the corner and
+        /// the last corner: the track closes when the extra node and a node near the station are laid.</summary>
+        private void LayTwoNodes()
+        {
+            EnterTheBuilderFromTheBuildMenu();
+            Vector3 free = track.GetPoint(2).position;
+            corner = free + side * 12f;
+            last = station + side * 12f + forward * 12f;
+            extra = station + side * 16f + forward * 8f;
+            Tap(free); // selects the free node: taps on the ground now lay nodes after it
+            Tap(corner);
+            Tap(last);
+            Assert.Equal(5, track.pointCount);
+        }
+
+        /// <summary>Taps the card of that id in the builder's card selection view (or in that view).</summary>
+        private static void Pick(string id, string view = "SpecialInsertSelectionView")
         {
             Engine.Frames(2);
-            ParkEntityDataButton card = System.Array.Find(Engine.Find("SpecialInsertSelectionView").GetComponentsInChildren<ParkEntityDataButton>(),
+            ParkEntityDataButton card = System.Array.Find(Engine.Find(view).GetComponentsInChildren<ParkEntityDataButton>(),
                 b => b.entity != null && b.entity.identificationName == id);
             card.UI_OnClick();
             Engine.Frames(5);
@@ -82,15 +106,57 @@ namespace Assembly_CSharp.Tests
         }
 
         [Fact]
+        public void ACoasterIsRecolouredFromItsInfoPanelAndItsBuilderEnteredAgain()
+        {
+            LayTwoNodes();
+            Tap(extra);
+            Tap(station + side * 6f + forward * 6f);
+            Assert.True(track.isClosed);
+            Assert.True(Engine.Send("CoasterBuildingView", "UI_ExitMode", null)); // a closed track leaves at once
+            Engine.Seconds(1f);
+            Assert.True(Engine.Send("ParkEntitySelectionView", "UI_CancelButton", null));
+            Engine.Frames(5);
+
+            // the station tapped: its panel's colour button lists the colour cards; each card picked colours the chosen part
+            ParkEntity coaster = track.GetComponentInParent<ParkEntityComponent>().ParkEntity;
+            Vector3 middle = coaster.gameObject.transform.position;
+            Pan(middle, middle);
+            Tap(middle);
+            Engine.Frames(2);
+            Assert.True(Engine.Find("colorSelectionButton").activeInHierarchy);
+            Assert.True(Engine.Send("infoPanelLarge", "UI_ColorSelectionButton", null));
+            Engine.Frames(2);
+            Assert.Equal(CardDatabase.ColorDatabase.Count, Engine.Find("listContent").transform.childCount);
+            CoasterBrick brick = coaster.construction.GetBrick<CoasterBrick>();
+            Color red = ((ColorData)CardDatabase.GetCardByIdentificationName("Color_Red")).GetCardColor();
+            Color blue = ((ColorData)CardDatabase.GetCardByIdentificationName("Color_Blue")).GetCardColor();
+            Pick("Color_Red", "ChangeColorView"); // the spine, chosen when the view opens
+            Assert.True(Engine.Send("ChangeColorView", "SelectTrackRailUi", null));
+            Pick("Color_Blue", "ChangeColorView");
+            Assert.True(Engine.Send("ChangeColorView", "SelectSupportUi", null));
+            Pick("Color_Red", "ChangeColorView");
+            Assert.True(Engine.Send("ChangeColorView", "SelectStationUi", null));
+            Pick("Color_Blue", "ChangeColorView");
+            Assert.Equal(new Color?[] { red, blue, red, blue }, new[] { brick.TrackSpineColor, brick.TrackRailColor, brick.SupportColor, brick.StationColor });
+            Assert.Equal(blue, Engine.Find("TrackRailColor").GetComponent<Image>().color);
+            Assert.True(Engine.Send("ChangeColorView", "CloseUi", null));
+            Engine.Frames(5);
+            Assert.Null(Engine.Find("ChangeColorView"));
+
+            // tapped again, its panel's builder button takes the player back into the builder, on the closed track
+            Tap(middle);
+            Engine.Frames(2);
+            Assert.True(Engine.Send("infoPanelLarge", "UI_CoasterBuilderButton", null));
+            Engine.Frames(5);
+            Assert.Equal("Coaster closed", Text("coasterTrackCompletionText"));
+            Assert.NotNull(Engine.Find("Track Control Nodes"));
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        [Fact]
         public void ACoasterBuiltFromTheBuildMenuIsTestedSavedAndLoadedBack()
         {
-            EnterTheBuilderFromTheBuildMenu();
-            Vector3 free = track.GetPoint(2).position, corner = free + side * 12f, last = station + side * 12f + forward * 12f;
-            Vector3 extra = station + side * 16f + forward * 8f;
-            Tap(free); // selects the free node: taps on the ground now lay nodes after it
-            Tap(corner);
-            Tap(last);
-            Assert.Equal(5, track.pointCount);
+            LayTwoNodes();
 
             // a special insert after the middle node, from the selection view, then mirrored
             Tap(CoasterEditor.CoasterGridBlockPosition(corner));
