@@ -62,6 +62,7 @@ namespace UnityEngine
             if (active == value) return;
             List<GameObject> affected = Engine.Hierarchy(this).Where(g => g.activeInHierarchy).ToList();
             active = value;
+            Engine.Changed();
             if (value) affected = Engine.Hierarchy(this).Where(g => g.activeInHierarchy).ToList();
             foreach (GameObject g in affected)
                 foreach (MonoBehaviour b in g.components.OfType<MonoBehaviour>().ToList())
@@ -78,6 +79,7 @@ namespace UnityEngine
             replacement.CopyFrom(old);
             ownTransform = replacement;
             components[components.IndexOf(old)] = replacement;
+            Engine.Changed();
         }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
@@ -97,6 +99,7 @@ namespace UnityEngine
             Component c = (Component)Activator.CreateInstance(componentType, true);
             c.gameObject = this;
             components.Add(c);
+            Engine.Changed();
             if (c is MonoBehaviour b && activeInHierarchy) Lifecycle.Activate(b);
             return c;
         }

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine: Object, the base of everything the engine holds, with Unity's "destroyed equals null".
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using UnityStandIn;
 
@@ -54,7 +53,9 @@ namespace UnityEngine
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
-            if (go != null) go.transform.root.gameObject.sceneHandle = Engine.DontDestroyOnLoadScene;
+            if (go == null) return;
+            go.transform.root.gameObject.sceneHandle = Engine.DontDestroyOnLoadScene;
+            Engine.Changed();
         }
 
         public static Object Instantiate(Object original) { return Cloner.Clone(original, null, null, null); }
@@ -101,17 +102,6 @@ namespace UnityEngine
 
         public static T[] FindObjectsOfType<T>() where T : Object { return FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }
 
-        public static Object[] FindObjectsOfType(Type type)
-        {
-            var found = new List<Object>();
-            foreach (GameObject go in Engine.SceneObjects())
-            {
-                if (!go.activeInHierarchy) continue;
-                if (type.IsInstanceOfType(go)) found.Add(go);
-                foreach (Component c in go.components)
-                    if (type.IsInstanceOfType(c) && !c.destroyed) found.Add(c);
-            }
-            return found.ToArray();
-        }
+        public static Object[] FindObjectsOfType(Type type) { return Engine.ObjectsOfType(type); }
     }
 }

@@ -22,6 +22,7 @@ namespace UnityEngine
             if (parentTransform != null) parentTransform.children[parentTransform.children.IndexOf(other)] = this;
             children.AddRange(other.children);
             foreach (Transform child in children) child.parentTransform = this;
+            UnityStandIn.Engine.Changed();
         }
 
         public Transform parent { get { return parentTransform; } set { SetParent(value, true); } }
@@ -47,6 +48,7 @@ namespace UnityEngine
                 p.children.Add(this);
                 gameObject.sceneHandle = p.root.gameObject.sceneHandle;
             }
+            UnityStandIn.Engine.Changed();
             if (!worldPositionStays) return;
             position = worldPos;
             rotation = worldRot;

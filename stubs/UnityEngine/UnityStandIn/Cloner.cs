@@ -28,6 +28,7 @@ namespace UnityStandIn
                 CopyFields(pair.Key, pair.Value, map);
             clone.name = sourceObject.name + "(Clone)";
             clone.sceneHandle = Engine.ActiveSceneHandle;
+            Engine.Changed();
             if (parent != null) clone.transform.SetParent(parent, worldSpace);
             if (position.HasValue) clone.transform.position = position.Value;
             if (rotation.HasValue) clone.transform.rotation = rotation.Value;
@@ -57,6 +58,7 @@ namespace UnityStandIn
                 cc.gameObject = copy;
                 if (c is Behaviour b && !b.enabled) ((Behaviour)cc).enabled = false;
                 copy.components.Add(cc);
+                Engine.Changed();
                 map[c] = cc;
             }
             foreach (Transform child in s.children)

@@ -21,6 +21,27 @@ namespace UnityStandIn
         static readonly List<(Object target, float at)> pendingDestroys = new List<(Object, float)>();
         static (string name, LoadSceneMode mode, AsyncOperation operation)? pendingLoad;
 
+        /// <summary>Counts the changes to what is in the scenes (objects, components, parents, scenes, active states,
+        /// destroys); the lists found from them are kept until the next change.</summary>
+        static int changes;
+        static int foundAt = -1;
+        static List<GameObject> sceneObjects;
+        static List<MonoBehaviour> behaviours;
+        static readonly Dictionary<string, List<MonoBehaviour>> receivers = new Dictionary<string, List<MonoBehaviour>>();
+        static readonly Dictionary<Type, Object[]> objectsOfType = new Dictionary<Type, Object[]>();
+
+        internal static void Changed() { changes++; }
+
+        static void Refresh()
+        {
+            if (foundAt == changes) return;
+            foundAt = changes;
+            sceneObjects = objects.Where(g => !g.destroyed && SceneOf(g) != PrefabScene).ToList();
+            behaviours = null;
+            receivers.Clear();
+            objectsOfType.Clear();
+        }
+
         /// <summary>Exceptions the game's code threw inside engine calls; Unity logs them and goes on, and so does this loop.</summary>
         public static readonly List<Exception> Exceptions = new List<Exception>();
 
@@ -35,6 +56,7 @@ namespace UnityStandIn
                 foreach (Component c in go.components) c.destroyed = true;
             }
             objects.Clear();
+            Changed();
             pendingDestroys.Clear();
             pendingLoad = null;
             sceneNames.Clear();
@@ -79,10 +101,10 @@ namespace UnityStandIn
                     b.started = true;
                     Lifecycle.Send(b, "Start");
                 }
-            foreach (MonoBehaviour b in Behaviours().Where(b => b.started).ToList())
+            foreach (MonoBehaviour b in Behaviours("Update").Where(b => b.started).ToList())
                 if (b.isActiveAndEnabled) Lifecycle.Send(b, "Update");
             Coroutines.Tick(false);
-            foreach (MonoBehaviour b in Behaviours().Where(b => b.started).ToList())
+            foreach (MonoBehaviour b in Behaviours("LateUpdate").Where(b => b.started).ToList())
                 if (b.isActiveAndEnabled) Lifecycle.Send(b, "LateUpdate");
             Coroutines.Tick(true);
             foreach (var pending in pendingDestroys.Where(p => p.at <= Time.time).ToList())
@@ -112,7 +134,17 @@ namespace UnityStandIn
 
         internal static IEnumerable<MonoBehaviour> Behaviours()
         {
-            return SceneObjects().SelectMany(g => g.components.OfType<MonoBehaviour>());
+            Refresh();
+            return behaviours ??= sceneObjects.SelectMany(g => g.components.OfType<MonoBehaviour>()).ToList();
+        }
+
+        /// <summary>The behaviours that have the message (the others would receive nothing).</summary>
+        static IEnumerable<MonoBehaviour> Behaviours(string message)
+        {
+            IEnumerable<MonoBehaviour> all = Behaviours();
+            if (!receivers.TryGetValue(message, out List<MonoBehaviour> found))
+                receivers[message] = found = all.Where(b => Lifecycle.Has(b, message)).ToList();
+            return found;
         }
 
         /// <summary>Runs a call into the game's code as the engine does: an exception is logged and recorded, and the loop goes on.</summary>
@@ -127,13 +159,37 @@ namespace UnityStandIn
             }
         }
 
-        internal static void Register(GameObject go) { objects.Add(go); }
+        internal static void Register(GameObject go)
+        {
+            objects.Add(go);
+            Changed();
+        }
 
         internal static int SceneOf(GameObject go) { return go.transform.root.gameObject.sceneHandle; }
 
         internal static IEnumerable<GameObject> SceneObjects()
         {
-            return objects.Where(g => !g.destroyed && SceneOf(g) != PrefabScene).ToList();
+            Refresh();
+            return sceneObjects;
+        }
+
+        /// <summary>Every active scene object of the type and every component of the type on one, in the objects' order.</summary>
+        internal static Object[] ObjectsOfType(Type type)
+        {
+            Refresh();
+            if (!objectsOfType.TryGetValue(type, out Object[] found))
+            {
+                var list = new List<Object>();
+                foreach (GameObject go in sceneObjects)
+                {
+                    if (!go.activeInHierarchy) continue;
+                    if (type.IsInstanceOfType(go)) list.Add(go);
+                    foreach (Component c in go.components)
+                        if (type.IsInstanceOfType(c) && !c.destroyed) list.Add(c);
+                }
+                objectsOfType[type] = found = list.ToArray();
+            }
+            return (Object[])found.Clone();
         }
 
         internal static IEnumerable<GameObject> Hierarchy(GameObject root)
@@ -162,6 +218,7 @@ namespace UnityStandIn
                     foreach (Component c in g.components.ToList()) DestroyComponent(c);
                     g.destroyed = true;
                     objects.Remove(g);
+                    Changed();
                 }
                 go.transform.SetParent(null, false);
                 beingDestroyed.Remove(go);
@@ -171,6 +228,7 @@ namespace UnityStandIn
             {
                 DestroyComponent(c);
                 c.gameObject.components.Remove(c);
+                Changed();
             }
             else target.destroyed = true;
         }
@@ -179,6 +237,7 @@ namespace UnityStandIn
         {
             if (c is MonoBehaviour b) Lifecycle.Destroyed(b);
             c.destroyed = true;
+            Changed();
         }
 
         internal static void RequestSceneLoad(string name, LoadSceneMode mode, AsyncOperation operation)

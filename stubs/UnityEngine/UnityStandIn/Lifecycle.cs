@@ -10,7 +10,7 @@ namespace UnityStandIn
     internal static class Lifecycle
     {
         const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-        static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
+        static readonly Dictionary<Type, Dictionary<string, MethodInfo>> messages = new Dictionary<Type, Dictionary<string, MethodInfo>>();
 
         internal static MethodInfo FindMessage(Type type, string name, object argument)
         {
@@ -26,11 +26,12 @@ namespace UnityStandIn
 
         static MethodInfo Message(Type type, string name)
         {
-            if (!messages.TryGetValue((type, name), out MethodInfo m))
+            if (!messages.TryGetValue(type, out Dictionary<string, MethodInfo> ofType)) messages[type] = ofType = new Dictionary<string, MethodInfo>();
+            if (!ofType.TryGetValue(name, out MethodInfo m))
             {
                 m = FindMessage(type, name, null);
                 if (m != null && m.GetParameters().Length != 0) m = null;
-                messages[(type, name)] = m;
+                ofType[name] = m;
             }
             return m;
         }
