@@ -22,6 +22,13 @@ namespace Assembly_CSharp.Tests
             Assert.True(condition());
         }
 
+        /// <summary>Frames until the condition holds, the player closing each level-up ceremony as it shows (the
+        /// popups wait for the ceremonies' end).</summary>
+        static void FramesClosingLevelUps(Func<bool> condition)
+        {
+            FramesUntil(() => { Engine.Send("LevelUpView", "CloseButtonUi", null); return condition(); });
+        }
+
         /// <summary>The cloud save: the player's user data in PlayFab, its packets merged.</summary>
         static Dictionary<string, string> CloudSave()
         {
@@ -124,6 +131,7 @@ namespace Assembly_CSharp.Tests
             Engine.Seconds(2);
             Assert.True(Engine.Send("SocialView", "UI_ToggleFacebookStatus", null));
             FramesUntil(() => ViewManager.Instance.IsActiveView(ViewID.ChooseSaveGamePopupView));
+            FramesClosingLevelUps(() => !CelebrationManager.levelUpCeremonyOngoing); // shown over the popup
             Assert.True(Engine.Send("ChooseSaveGamePopupView", "UI_TakeOnlineSave", null));
             FramesToPark(); // the local saves deleted, the park reloaded from the cloud's
             Assert.Equal(level, Account.Instance.PlayerLevel);
@@ -138,7 +146,7 @@ namespace Assembly_CSharp.Tests
             SkipTutorial();
             VisitTheShop();
             while (Account.Instance.PlayerLevel < 7) { Account.Instance.AddXP(10); Engine.Frames(1); }
-            FramesUntil(() => ViewManager.Instance.IsActiveView(ViewID.ConnectToFacebookPopupView));
+            FramesClosingLevelUps(() => ViewManager.Instance.IsActiveView(ViewID.ConnectToFacebookPopupView));
             Assert.True(Engine.Send("ConnectToFacebookPopupView", "UI_ConnectToFacebook", null));
             ChooseSave("UI_TakeLocalSave");
             Assert.True(SocialPlatformsManager.Instance.IsFacebookConnected());
@@ -269,7 +277,7 @@ namespace Assembly_CSharp.Tests
                 int xp = -Account.Instance.PlayerXP;
                 for (int level = Account.Instance.PlayerLevel; level < 10; level++) xp += PlayerLevel.GetXpNeeded(level);
                 Account.Instance.AddXP(xp);
-                FramesUntil(() => ViewManager.Instance.IsActiveView(ViewID.RateTheAppPopupView));
+                FramesClosingLevelUps(() => ViewManager.Instance.IsActiveView(ViewID.RateTheAppPopupView));
                 Assert.True(Engine.Send("RateTheAppPopupView", "UI_SelectStar", "2"));
                 Assert.True(Engine.Send("RateTheAppPopupView", "UI_OnRateClicked", null)); // two stars: the FAQ
                 Engine.Seconds(2); // the analytics event goes once the connection is checked
