@@ -2,6 +2,7 @@ using System.IO;
 using Dreamteck.Splines;
 using Evrivik.RCTM.Cardulum;
 using Evrivik.RCTM.Database;
+using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.Views;
 using UnityEngine;
 using UnityEngine.UI;
@@ -217,6 +218,18 @@ namespace Assembly_CSharp.Tests
             // the weekly challenge read the tested coaster
             Assert.Equal(brick.Excitement, ChallengeManager.Instance.currentE);
             Assert.Equal(Mathf.CeilToInt((float)track.CalculateLength()), Mathf.RoundToInt(ChallengeManager.Instance.currentLength));
+            // the builder's challenge widget shows the week's challenge and its goals against the tested coaster; its detail opens and closes
+            string widget = "CoasterBuildingView/challengeWidget/panel/";
+            Assert.Equal(Localization.Instance.GetLocalizedString(ChallengeManager.Instance.GetCurrentChallenge().locId), Text(widget + "title"));
+            GameObject goals = Engine.Find("CoasterBuildingView/challengeWidget/panel").transform.Find("goals").gameObject;
+            Assert.False(goals.activeSelf);
+            Assert.True(Engine.Send("CoasterBuildingView/challengeWidget", "UI_OpenCloseDetail", null));
+            Assert.True(goals.activeInHierarchy);
+            Assert.Equal("Min. length", Text(widget + "goals/lengthGoal/lengthLabel"));
+            Assert.StartsWith("<color=#045B72ff>" + Mathf.RoundToInt(ChallengeManager.Instance.currentLength) + "</color>", Text(widget + "goals/lengthGoal/lengthValue"));
+            Assert.NotNull(Engine.Find(widget + "goals/lengthGoal/lengthValid"));
+            Assert.True(Engine.Send("CoasterBuildingView/challengeWidget", "UI_OpenCloseDetail", null));
+            Assert.False(goals.activeSelf);
 
             Assert.True(Engine.Send("CoasterBuildingView", "UI_EINResultsValidateButton", null));
             Engine.Seconds(1f);

@@ -1,7 +1,8 @@
 // Stand-in for the Unity engine: builds a prefab from its text file, one line per object:
 //   <path from the root, . for the root>: <Component> [field[N]] [field=value], <Component> ...
-// A component's serialized fields of a UnityEngine.Object type still null (and not given as field=null) are then filled:
-// with the component on an object of the prefab named after the field (under the component's own object first), else with blank placeholders: a child object
+// A component's serialized fields of a UnityEngine.Object type given as field=path take the object at that path from the root (. the root);
+// those still null (and not given as field=null) are then filled:
+// with the object, or the component on an object, of the prefab named after the field (under the component's own object first), else with blank placeholders: a child object
 // named after the field carrying that component, or a blank asset; arrays and lists stay empty unless
 // the line gives a size (field[3]) or the names of the elements' objects (field[A;B]; for strings, the strings). The word "inactive" in a line's list makes that object inactive; tag=T tags it.
 using System;
@@ -82,7 +83,9 @@ namespace UnityStandIn
             {
                 values.TryGetValue(f.Name, out string given);
                 Type element = Serialized.ElementType(f.FieldType);
-                if (given != null && given.Contains("="))
+                if (given != null && given.Contains("=") && typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType) && !given.EndsWith("=null"))
+                    f.SetValue(c, Reference(c, given.Substring(given.IndexOf('=') + 1), f.FieldType));
+                else if (given != null && given.Contains("="))
                     f.SetValue(c, Serialized.Parse(given.Substring(given.IndexOf('=') + 1), f.FieldType));
                 else if (typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType))
                 {
@@ -102,13 +105,21 @@ namespace UnityStandIn
             }
         }
 
+        // field=path: the object at that path from the prefab's root (. the root), or its component of the field's type
+        static object Reference(Component c, string path, Type type)
+        {
+            Transform target = path == "." ? c.transform.root : c.transform.root.Find(path);
+            return type == typeof(GameObject) ? target.gameObject : (object)target.GetComponent(type);
+        }
+
         static object Placeholder(GameObject owner, string name, Type type, int depth)
         {
-            if (type == typeof(GameObject)) return Child(owner.transform, name);
+            var namedObjects = Engine.Hierarchy(owner).Concat(Engine.Hierarchy(owner.transform.root.gameObject)).Where(g => g.name == name);
+            if (type == typeof(GameObject)) return namedObjects.FirstOrDefault() ?? Child(owner.transform, name);
             if (typeof(Component).IsAssignableFrom(type))
             {
                 if (type.IsAbstract || type == typeof(Component)) return null;
-                Component named = Engine.Hierarchy(owner).Concat(Engine.Hierarchy(owner.transform.root.gameObject)).Where(g => g.name == name).Select(g => g.GetComponent(type)).FirstOrDefault(x => x != null);
+                Component named = namedObjects.Select(g => g.GetComponent(type)).FirstOrDefault(x => x != null);
                 if (named != null) return named;
                 GameObject child = Child(owner.transform, name);
                 Component existing = child.GetComponent(type);
