@@ -2,7 +2,8 @@
 //   <path from the root, . for the root>: <Component> [field[N]] [field=value], <Component> ...
 // A component's serialized fields of a UnityEngine.Object type given as field=path take the object at that path from the root (. the root);
 // those still null (and not given as field=null) are then filled:
-// with the object, or the component on an object, of the prefab named after the field (under the component's own object first), else with blank placeholders: a child object
+// a GameObject field with the object named after it under the component's own object; others with the component on an object of the prefab named
+// after the field (under the component's own object first), else with blank placeholders: a child object
 // named after the field carrying that component, or a blank asset; arrays and lists stay empty unless
 // the line gives a size (field[3]) or the names of the elements' objects (field[A;B]; for strings, the strings). The word "inactive" in a line's list makes that object inactive; tag=T tags it.
 using System;
@@ -114,12 +115,11 @@ namespace UnityStandIn
 
         static object Placeholder(GameObject owner, string name, Type type, int depth)
         {
-            var namedObjects = Engine.Hierarchy(owner).Concat(Engine.Hierarchy(owner.transform.root.gameObject)).Where(g => g.name == name);
-            if (type == typeof(GameObject)) return namedObjects.FirstOrDefault() ?? Child(owner.transform, name);
+            if (type == typeof(GameObject)) return Engine.Hierarchy(owner).Skip(1).FirstOrDefault(g => g.name == name) ?? Child(owner.transform, name);
             if (typeof(Component).IsAssignableFrom(type))
             {
                 if (type.IsAbstract || type == typeof(Component)) return null;
-                Component named = namedObjects.Select(g => g.GetComponent(type)).FirstOrDefault(x => x != null);
+                Component named = Engine.Hierarchy(owner).Concat(Engine.Hierarchy(owner.transform.root.gameObject)).Where(g => g.name == name).Select(g => g.GetComponent(type)).FirstOrDefault(x => x != null);
                 if (named != null) return named;
                 GameObject child = Child(owner.transform, name);
                 Component existing = child.GetComponent(type);
