@@ -23,13 +23,7 @@ namespace Assembly_CSharp.Tests
         /// north over where the track goes.</summary>
         private void EnterTheBuilderFromTheBuildMenu()
         {
-            StartToPark();
-            Engine.Send("Tutorial", "UI_Skip", null);
-            Engine.Seconds(2f);
-            Engine.Send("CardOpening(Clone)", "UI_Skip", null);
-            Engine.Seconds(2f);
-            Engine.Send("CardOpening(Clone)", "UI_Close", null);
-            Engine.Seconds(2f);
+            StartToParkPastTheTutorial();
             Assert.True(Engine.Send("MainHUDView", "UI_BuildButton", null));
             Engine.Seconds(1f);
             Assert.True(Engine.Send("peMainFilterButtons1", "UI_ButtonTapped", null)); // Coaster

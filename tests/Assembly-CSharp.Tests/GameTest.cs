@@ -53,6 +53,75 @@ namespace Assembly_CSharp.Tests
             FramesToPark();
         }
 
+        /// <summary>The player skips the tutorial and closes its card pack, as stubs/Player/example.txt does.</summary>
+        protected static void SkipTutorial()
+        {
+            Engine.Send("Tutorial", "UI_Skip", null);
+            Engine.Seconds(2f);
+            Engine.Send("CardOpening(Clone)", "UI_Skip", null);
+            Engine.Seconds(2f);
+            Engine.Send("CardOpening(Clone)", "UI_Close", null);
+            Engine.Seconds(2f);
+        }
+
+        /// <summary>From the game's start to the park, the tutorial skipped and its pack closed, as a player begins.</summary>
+        protected static void StartToParkPastTheTutorial()
+        {
+            StartToPark();
+            SkipTutorial();
+        }
+
+        /// <summary>The card opening of a pack handed over: a tap reveals a card, the rest skipped, then closed.</summary>
+        protected static void SkipAndCloseTheCardOpening()
+        {
+            Engine.Seconds(3f);
+            Engine.Touch(640, 360);
+            Engine.Seconds(2f);
+            Assert.True(Engine.Send("CardOpening(Clone)", "UI_Skip", null));
+            Engine.Seconds(1f);
+            Assert.True(Engine.Send("CardOpening(Clone)", "UI_Close", null));
+            Engine.Seconds(1f);
+        }
+
+        /// <summary>The camera, which starts over the map's centre, panned down to the entrance (the entrance row low on the
+        /// screen), as stubs/Player/example.txt does.</summary>
+        protected static void PanToEntrance()
+        {
+            for (int i = 0; i < 8; i++) { Engine.Drag(640, 10, 640, 710); Engine.Frames(15); }
+        }
+
+        /// <summary>Builds the build menu's first card (a ride) where the card puts it, which saves the park; its name.</summary>
+        protected static string BuildFirstRide()
+        {
+            string ride = Evrivik.RCTM.Database.CardDatabase.RideDatabase[0].identificationName;
+            Engine.Send("MainHUDView", "UI_BuildButton", null);
+            Engine.Seconds(1f);
+            Assert.True(Engine.Send("peDataListElementPrefab_" + ride, "UI_OnClick", null));
+            Engine.Seconds(1f);
+            Assert.True(Engine.Send("ParkEditorView", "UI_ConfirmButton", null));
+            Engine.Seconds(2f);
+            return ride;
+        }
+
+        /// <summary>The player opens the shop and closes it: the game is back in its normal state, and the weekly
+        /// challenge's announcement shows; the player closes it.</summary>
+        protected static void VisitTheShop()
+        {
+            Assert.True(Engine.Send("MainHUDView", "UI_OpenShop", null));
+            Engine.Seconds(1);
+            Assert.True(Engine.Send("ShopView", "CloseUi", null));
+            Engine.Seconds(1);
+            Assert.True(Engine.Send("AnnouncementView", "UI_CloseButton", null));
+            Engine.Seconds(1);
+        }
+
+        /// <summary>Frames until the condition holds (thirty seconds of game time at most).</summary>
+        protected static void FramesUntil(Func<bool> condition)
+        {
+            for (int i = 0; i < 30 * 30 && !condition(); i++) Engine.Frame();
+            Assert.True(condition());
+        }
+
         /// <summary>Every static field back to its default, then each type's static initializer run again.</summary>
         static void ResetStatics(Assembly assembly)
         {

@@ -18,14 +18,8 @@ namespace Assembly_CSharp.Tests
         /// in, confirmed and the menu closed. The ride stands on tiles 32-33, 1-2, beside the entrance path, at (863, 676).</summary>
         private static ParkEntity StartAndBuildTheMerryGoRound()
         {
-            StartToPark();
-            Engine.Send("Tutorial", "UI_Skip", null);
-            Engine.Seconds(2f);
-            Engine.Send("CardOpening(Clone)", "UI_Skip", null);
-            Engine.Seconds(1f);
-            Engine.Send("CardOpening(Clone)", "UI_Close", null);
-            Engine.Seconds(1f);
-            for (int i = 0; i < 8; i++) { Engine.Drag(640, 10, 640, 710); Engine.Frames(15); }
+            StartToParkPastTheTutorial();
+            PanToEntrance();
             Engine.Send("MainHUDView", "UI_BuildButton", null);
             Engine.Seconds(1f);
             Engine.Send("peDataListElementPrefab_FlatRide_MerryGoRound", "UI_OnClick", null);

@@ -42,12 +42,6 @@ namespace Assembly_CSharp.Tests
             return built;
         }
 
-        // The camera starts over the map's centre: the player pans it down to the entrance (the entrance row low on the screen).
-        private static void PanToEntrance()
-        {
-            for (int i = 0; i < 8; i++) { Engine.Drag(640, 10, 640, 710); Engine.Frames(8); }
-        }
-
         private static UnityEngine.Vector3 OnScreen(int x, int y)
         {
             UnityEngine.Vector3 screen = UnityEngine.Camera.main.WorldToScreenPoint(ParkManager.currentParkManager.GetWorld()[x, y].Get3DPosition());

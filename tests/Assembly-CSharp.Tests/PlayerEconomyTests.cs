@@ -87,30 +87,6 @@ namespace Assembly_CSharp.Tests
             Assert.True(Account.Instance.IsFenceUnlocked("Fence_Wood"));
         }
 
-        /// <summary>From the game's start to the park, the tutorial skipped and its pack skipped and closed, as a player begins.</summary>
-        private static void StartToParkPastTheTutorial()
-        {
-            StartToPark();
-            Engine.Send("Tutorial", "UI_Skip", null);
-            Engine.Seconds(2f);
-            Engine.Send("CardOpening(Clone)", "UI_Skip", null);
-            Engine.Seconds(1f);
-            Engine.Send("CardOpening(Clone)", "UI_Close", null);
-            Engine.Seconds(1f);
-        }
-
-        /// <summary>The card opening of a pack handed over: a tap reveals a card, the rest skipped, then closed.</summary>
-        private static void SkipAndCloseTheCardOpening()
-        {
-            Engine.Seconds(3f);
-            Engine.Touch(640, 360);
-            Engine.Seconds(2f);
-            Assert.True(Engine.Send("CardOpening(Clone)", "UI_Skip", null));
-            Engine.Seconds(1f);
-            Assert.True(Engine.Send("CardOpening(Clone)", "UI_Close", null));
-            Engine.Seconds(1f);
-        }
-
         private static bool Shown(string name) => Engine.Find(name) != null;
 
         [Fact]

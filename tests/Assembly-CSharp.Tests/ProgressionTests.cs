@@ -99,11 +99,7 @@ namespace Assembly_CSharp.Tests
             Assert.True(Engine.Send("AchievementInfoData(Clone)", "OnClaimAchievement", null));
             Engine.Seconds(1);
             Assert.True(Engine.Send("AchievementsView", "UI_CloseView", null));
-            Engine.Seconds(3);
-            Assert.True(Engine.Send("CardOpening(Clone)", "UI_Skip", null));
-            Engine.Seconds(1);
-            Assert.True(Engine.Send("CardOpening(Clone)", "UI_Close", null));
-            Engine.Seconds(2);
+            SkipAndCloseTheCardOpening();
             Assert.Equal(tickets + 5, Wallet.Instance.HardCurrency);
             Assert.NotNull(CardInventory.Instance.GetOwnedCardById("Prop_StatueLion"));
             Assert.Empty(Engine.Exceptions);
@@ -197,11 +193,7 @@ namespace Assembly_CSharp.Tests
             Engine.Send("Tutorial", "UI_Next", null); // step 5 waits for the daily pack, not for a tap
             Assert.Equal(5, TutorialStep);
             Assert.True(Engine.Send("dailyRewardButton", "UI_DailyRewardButton", null));
-            Engine.Seconds(3);
-            Assert.True(Engine.Send("CardOpening(Clone)", "UI_Skip", null));
-            Engine.Seconds(1);
-            Assert.True(Engine.Send("CardOpening(Clone)", "UI_Close", null));
-            Engine.Seconds(2);
+            SkipAndCloseTheCardOpening();
             Assert.Equal(6, TutorialStep);
             Assert.True(Engine.Send("MainHUDView", "UI_BuildButton", null));
             Engine.Seconds(1);
@@ -242,19 +234,6 @@ namespace Assembly_CSharp.Tests
             Assert.True(TutorialManager.Instance.IsSequenceCompleted(1));
             Assert.True(System.IO.File.Exists(System.IO.Path.Combine(DataFolder, "SaveFolder", "Tutorial.gd")));
             Assert.Empty(Engine.Exceptions);
-        }
-
-        /// <summary>From the game's start to the park, the tutorial skipped and its pack closed.</summary>
-        static void StartToParkPastTheTutorial()
-        {
-            StartToPark();
-            Engine.Seconds(2);
-            Engine.Send("Tutorial", "UI_Skip", null);
-            Engine.Seconds(3);
-            Engine.Send("CardOpening(Clone)", "UI_Skip", null);
-            Engine.Seconds(1);
-            Engine.Send("CardOpening(Clone)", "UI_Close", null);
-            Engine.Seconds(2);
         }
 
         [Fact]
@@ -336,18 +315,6 @@ namespace Assembly_CSharp.Tests
             NewProcess(); // the claimed challenge was saved (Challenge.gd)
             StartToPark();
             Assert.Contains("Challenge_Week1", ChallengeManager.Instance.FinishedChallenge);
-        }
-
-        /// <summary>The player opens the shop and closes it: the game is back in its normal state, and the weekly
-        /// challenge's announcement shows; the player closes it (as SocialTests does).</summary>
-        static void VisitTheShop()
-        {
-            Assert.True(Engine.Send("MainHUDView", "UI_OpenShop", null));
-            Engine.Seconds(1);
-            Assert.True(Engine.Send("ShopView", "CloseUi", null));
-            Engine.Seconds(1);
-            Assert.True(Engine.Send("AnnouncementView", "UI_CloseButton", null));
-            Engine.Seconds(1);
         }
 
         [Fact]

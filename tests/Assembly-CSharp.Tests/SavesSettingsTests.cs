@@ -17,30 +17,6 @@ namespace Assembly_CSharp.Tests
     /// <summary>Issue 16: saves, settings, camera, day and night, seasons and the debug views, from the game's start.</summary>
     public class SavesSettingsTests : GameTest
     {
-        /// <summary>Skips the tutorial and closes its pack, as a player past it does.</summary>
-        static void SkipTutorial()
-        {
-            Engine.Send("Tutorial", "UI_Skip", null);
-            Engine.Seconds(2f);
-            Engine.Send("CardOpening(Clone)", "UI_Skip", null);
-            Engine.Seconds(2f);
-            Engine.Send("CardOpening(Clone)", "UI_Close", null);
-            Engine.Seconds(1f);
-        }
-
-        /// <summary>Builds the build menu's first card (a ride), which saves the park; its name.</summary>
-        static string BuildFirstRide()
-        {
-            string ride = CardDatabase.RideDatabase[0].identificationName;
-            Engine.Send("MainHUDView", "UI_BuildButton", null);
-            Engine.Seconds(1f);
-            Assert.True(Engine.Send("peDataListElementPrefab_" + ride, "UI_OnClick", null));
-            Engine.Seconds(1f);
-            Assert.True(Engine.Send("ParkEditorView", "UI_ConfirmButton", null));
-            Engine.Seconds(2f);
-            return ride;
-        }
-
         static bool DayNightCycles() => Engine.Find("dayNightLightsAnimator").GetComponent<Animator>().enabled;
 
         /// <summary>A reload request (as TimeManager makes after a long absence) reloads the park; from level 4 the
@@ -48,8 +24,7 @@ namespace Assembly_CSharp.Tests
         [Fact]
         public void AReloadRequestReloadsTheParkAndFromLevelFourNightLightsThePathLamps()
         {
-            StartToPark();
-            SkipTutorial();
+            StartToParkPastTheTutorial();
             Assert.False(DayNightCycles());
             Park park = ParkManager.currentPark;
             while (Account.Instance.PlayerLevel < 4) Account.Instance.AddXP(10);
@@ -80,8 +55,7 @@ namespace Assembly_CSharp.Tests
         [Fact]
         public void TouchesPanPinchAndTwistTheCameraUnlessAnEditorLocksIt()
         {
-            StartToPark();
-            SkipTutorial();
+            StartToParkPastTheTutorial();
             Transform target = Engine.Find("CameraTarget").transform;
             ParkCamera camera = Object.FindObjectOfType<ParkCamera>();
             Vector3 position = target.position;
@@ -117,8 +91,7 @@ namespace Assembly_CSharp.Tests
         [Fact]
         public void ExitingToTheMenuOpeningAgainAndABackupRestoringACorruptPark()
         {
-            StartToPark();
-            SkipTutorial();
+            StartToParkPastTheTutorial();
             string ride = BuildFirstRide();
             System.Func<bool> rideInPark = () => ParkManager.currentPark.GetParkEntitiesAsList().Exists(e => e.parkEntityData.identificationName == ride);
 

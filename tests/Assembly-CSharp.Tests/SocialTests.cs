@@ -15,13 +15,6 @@ namespace Assembly_CSharp.Tests
     /// Helpshift stand-ins.</summary>
     public class SocialTests : GameTest
     {
-        /// <summary>Frames until the condition holds (thirty seconds of game time at most).</summary>
-        static void FramesUntil(Func<bool> condition)
-        {
-            for (int i = 0; i < 30 * 30 && !condition(); i++) Engine.Frame();
-            Assert.True(condition());
-        }
-
         /// <summary>Frames until the condition holds, the player closing each level-up ceremony as it shows (the
         /// popups wait for the ceremonies' end).</summary>
         static void FramesClosingLevelUps(Func<bool> condition)
@@ -45,29 +38,6 @@ namespace Assembly_CSharp.Tests
         }
 
         static bool Active(string name) { return Engine.Find(name) != null; }
-
-        /// <summary>The player skips the tutorial and closes its card pack, as stubs/Player/example.txt does.</summary>
-        static void SkipTutorial()
-        {
-            Assert.True(Engine.Send("Tutorial", "UI_Skip", null));
-            Engine.Seconds(2);
-            Engine.Send("CardOpening(Clone)", "UI_Skip", null);
-            Engine.Seconds(2);
-            Engine.Send("CardOpening(Clone)", "UI_Close", null);
-            Engine.Seconds(2);
-        }
-
-        /// <summary>The player opens the shop and closes it: the game is back in its normal state, and the weekly
-        /// challenge's announcement shows; the player closes it.</summary>
-        static void VisitTheShop()
-        {
-            Assert.True(Engine.Send("MainHUDView", "UI_OpenShop", null));
-            Engine.Seconds(1);
-            Assert.True(Engine.Send("ShopView", "CloseUi", null));
-            Engine.Seconds(1);
-            Assert.True(Engine.Send("AnnouncementView", "UI_CloseButton", null));
-            Engine.Seconds(1);
-        }
 
         /// <summary>The Facebook sign-in asked by the social view or the connect popup ends on the choose-save popup: the
         /// account already has this device's cloud save.</summary>
@@ -100,8 +70,7 @@ namespace Assembly_CSharp.Tests
         [Fact]
         public void FacebookConnectsAndDisconnectsFromTheSocialView()
         {
-            StartToPark();
-            SkipTutorial();
+            StartToParkPastTheTutorial();
             Assert.True(Engine.Send("MainHUDView", "UI_ShowFacebookFriends", null));
             Engine.Seconds(2);
             Assert.True(Active("DisconnectedMessage"));
@@ -123,8 +92,7 @@ namespace Assembly_CSharp.Tests
         [Fact]
         public void ChoosingTheOnlineSaveReloadsTheParkFromTheCloud()
         {
-            StartToPark();
-            SkipTutorial();
+            StartToParkPastTheTutorial();
             Account.Instance.AddXP(100000);
             int level = Account.Instance.PlayerLevel;
             Assert.True(Engine.Send("MainHUDView", "UI_ShowFacebookFriends", null));
@@ -142,8 +110,7 @@ namespace Assembly_CSharp.Tests
         [Fact]
         public void AtLevelSevenThePopupConnectsFacebookAndTheLeaderboardsRankThePlayer()
         {
-            StartToPark();
-            SkipTutorial();
+            StartToParkPastTheTutorial();
             VisitTheShop();
             while (Account.Instance.PlayerLevel < 7) { Account.Instance.AddXP(10); Engine.Frames(1); }
             FramesClosingLevelUps(() => ViewManager.Instance.IsActiveView(ViewID.ConnectToFacebookPopupView));
@@ -178,8 +145,7 @@ namespace Assembly_CSharp.Tests
         public void AGiftToAFriendOfTheListCostsItsPriceAndWaitsItsCooldown()
         {
             Backend("{\"Friends\": [{\"FriendPlayFabId\": \"FRIEND1\", \"FacebookInfo\": {\"FullName\": \"Alex\"}}]}");
-            StartToPark();
-            SkipTutorial();
+            StartToParkPastTheTutorial();
             Assert.True(Engine.Send("MainHUDView", "UI_ShowFacebookFriends", null));
             Engine.Seconds(2);
             Assert.True(Engine.Send("SocialView", "UI_ToggleFacebookStatus", null));
@@ -210,8 +176,7 @@ namespace Assembly_CSharp.Tests
         {
             Backend("{\"Inventory\": [{\"ItemId\": \"Gift_Tickets\", \"ItemInstanceId\": \"Gift1\", \"DisplayName\": \"Tickets\", \"Annotation\": \"FRIEND1\"}]}",
                 ", \"Catalog\": [{\"ItemId\": \"Gift_Tickets\", \"Container\": {\"VirtualCurrencyContents\": {\"TK\": 5}}}]");
-            StartToPark();
-            SkipTutorial();
+            StartToParkPastTheTutorial();
             Assert.True(Engine.Send("MainHUDView", "UI_OpenShop", null)); // the game's normal state: the gifts waiting show
             Engine.Seconds(1);
             Assert.True(ViewManager.Instance.IsActiveView(ViewID.SocialGiftView));
@@ -242,8 +207,7 @@ namespace Assembly_CSharp.Tests
         public void TheWeeklyChallengesAnnouncementThenTheTitleNewsShowOnce()
         {
             Backend("{}", ", \"News\": [{\"NewsId\": \"N1\", \"Title\": \"Park news\", \"Body\": \"A new coaster\"}]");
-            StartToPark();
-            SkipTutorial();
+            StartToParkPastTheTutorial();
             Account.Instance.AddXP(100); // news are for players past level 1
             Engine.Seconds(1);
             VisitTheShop();
@@ -267,8 +231,7 @@ namespace Assembly_CSharp.Tests
             Console.SetOut(log);
             try
             {
-                StartToPark();
-                SkipTutorial();
+                StartToParkPastTheTutorial();
                 ViewManager.Instance.AddView(ViewID.PushNotificationsPopupView); // as PlayerNotificationPopupManager opens it on iOS
                 Engine.Seconds(1);
                 Assert.True(Engine.Send("PushNotificationsPopupView", "UI_AcceptButton", null));

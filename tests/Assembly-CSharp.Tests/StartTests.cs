@@ -27,18 +27,8 @@ namespace Assembly_CSharp.Tests
         [Fact]
         public void AFirstStartSavesTheParkAndASecondStartLoadsItBack()
         {
-            StartToPark();
-            Engine.Send("Tutorial", "UI_Skip", null);
-            Engine.Seconds(2f);
-            Engine.Send("CardOpening(Clone)", "UI_Close", null);
-            // The build menu's first card (a ride), tapped, then confirmed.
-            string ride = CardDatabase.RideDatabase[0].identificationName;
-            Engine.Send("MainHUDView", "UI_BuildButton", null);
-            Engine.Seconds(1f);
-            Assert.True(Engine.Send("peDataListElementPrefab_" + ride, "UI_OnClick", null));
-            Engine.Seconds(1f);
-            Assert.True(Engine.Send("ParkEditorView", "UI_ConfirmButton", null));
-            Engine.Seconds(2f);
+            StartToParkPastTheTutorial();
+            string ride = BuildFirstRide();
             Assert.Empty(Engine.Exceptions);
             foreach (string file in new[] { "Park.gd", "Account.gd", "CardInventory.gd" })
                 Assert.True(File.Exists(Path.Combine(DataFolder, "SaveFolder", file)), file);
