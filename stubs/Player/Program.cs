@@ -1,6 +1,7 @@
 // The Player: does the host's part of the Unity engine. It starts the game (UnityStandIn.Engine), then reads commands,
 // one a line, from the script file named on the command line or from standard input:
 //   frames N | seconds S | tree | send OBJECT METHOD [ARG] | click OBJECT | type OBJECT TEXT
+// (OBJECT: a name, a path of names A/B/C from an ancestor, NAME#N for the Nth of several, as tree shows them)
 //   touch X Y | drag X1 Y1 X2 Y2 [X3 Y3 X4 Y4] (a second finger: a pinch or a twist) | hold X Y | quit
 using System;
 using System.Globalization;
@@ -25,9 +26,9 @@ namespace Player
                 {
                     if (!Run(words)) Console.WriteLine("player: cannot do '" + line + "'");
                 }
-                catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException)
+                catch (Exception e)
                 {
-                    Console.WriteLine("player: bad command '" + line + "': " + e.Message);
+                    Console.WriteLine("player: '" + line + "' failed: " + e.GetType().Name + ": " + e.Message);
                 }
                 if (words[0] == "quit") break;
             }

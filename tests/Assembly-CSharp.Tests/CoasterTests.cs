@@ -34,7 +34,7 @@ namespace Assembly_CSharp.Tests
             Vector3 placed = Engine.Find("CoasterWooden01_BYO").transform.position + new Vector3(2f, 0f, 2f);
             Vector3 from = Camera.main.WorldToScreenPoint(placed), to = Camera.main.WorldToScreenPoint(placed + Vector3.back * 40f);
             Engine.Drag(from.x, from.y, to.x, to.y);
-            Assert.True(Engine.Send("ParkEditorView", "UI_ConfirmButton", null));
+            Assert.True(Engine.Click("confirmButton"));
             Engine.Seconds(1f);
             Engine.Send("Tutorial", "UI_Skip", null); // the weekly challenge's hint
 

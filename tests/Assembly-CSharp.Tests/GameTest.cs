@@ -90,16 +90,26 @@ namespace Assembly_CSharp.Tests
             for (int i = 0; i < 8; i++) { Engine.Drag(640, 10, 640, 710); Engine.Frames(15); }
         }
 
-        /// <summary>Builds the build menu's first card (a ride) where the card puts it, which saves the park; its name.</summary>
+        /// <summary>The camera panned to the entrance; the build menu's card tapped (it stands at the screen's centre, on the
+        /// entrance row), dragged one row in beside the entrance path and its confirm button tapped, as
+        /// stubs/Player/example.txt does.</summary>
+        protected static void BuildBesideTheEntrance(string card)
+        {
+            PanToEntrance();
+            Engine.Send("MainHUDView", "UI_BuildButton", null);
+            Engine.Seconds(1f);
+            Assert.True(Engine.Send("peDataListElementPrefab_" + card, "UI_OnClick", null));
+            Engine.Frames(5);
+            Engine.Drag(939, 571, 863, 676);
+            Assert.True(Engine.Click("confirmButton"));
+            Engine.Seconds(2f);
+        }
+
+        /// <summary>Builds the build menu's first card (a ride) beside the entrance, which saves the park; its name.</summary>
         protected static string BuildFirstRide()
         {
             string ride = Evrivik.RCTM.Database.CardDatabase.RideDatabase[0].identificationName;
-            Engine.Send("MainHUDView", "UI_BuildButton", null);
-            Engine.Seconds(1f);
-            Assert.True(Engine.Send("peDataListElementPrefab_" + ride, "UI_OnClick", null));
-            Engine.Seconds(1f);
-            Assert.True(Engine.Send("ParkEditorView", "UI_ConfirmButton", null));
-            Engine.Seconds(2f);
+            BuildBesideTheEntrance(ride);
             return ride;
         }
 

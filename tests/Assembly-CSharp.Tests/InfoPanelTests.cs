@@ -19,14 +19,7 @@ namespace Assembly_CSharp.Tests
         private static ParkEntity StartAndBuildTheMerryGoRound()
         {
             StartToParkPastTheTutorial();
-            PanToEntrance();
-            Engine.Send("MainHUDView", "UI_BuildButton", null);
-            Engine.Seconds(1f);
-            Engine.Send("peDataListElementPrefab_FlatRide_MerryGoRound", "UI_OnClick", null);
-            Engine.Frames(5);
-            Engine.Drag(939, 571, 863, 676);
-            Engine.Send("ParkEditorView", "UI_ConfirmButton", null);
-            Engine.Frames(10);
+            BuildBesideTheEntrance("FlatRide_MerryGoRound");
             Engine.Send("ParkEntitySelectionView", "UI_CancelButton", null);
             Engine.Frames(5);
             ParkEntity ride = ParkManager.currentPark.GetParkEntitiesAsList().Single();

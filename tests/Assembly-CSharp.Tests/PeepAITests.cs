@@ -62,7 +62,7 @@ namespace Assembly_CSharp.Tests
             ParkEntity built = Engine.Find(card).GetComponent<ParkEntityComponent>().ParkEntity;
             UnityEngine.Vector3 from = OnScreen(built.PositionInGrid.x, built.PositionInGrid.y), to = OnScreen(x, y);
             Engine.Drag(from.x, from.y, to.x, to.y);
-            Assert.True(Engine.Send("ParkEditorView", "UI_ConfirmButton", null));
+            Assert.True(Engine.Click("confirmButton"));
             Engine.Frames(10);
             Assert.Equal((x, y), (built.PositionInGrid.x, built.PositionInGrid.y));
             Assert.Contains(built, ParkManager.currentPark.GetParkEntitiesAsList());

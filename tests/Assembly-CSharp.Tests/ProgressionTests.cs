@@ -79,12 +79,7 @@ namespace Assembly_CSharp.Tests
         {
             StartToParkPastTheTutorial();
             Engine.Send("missionGroup", "OpenCloseBubble", null);
-            Engine.Send("MainHUDView", "UI_BuildButton", null);
-            Engine.Seconds(1);
-            Assert.True(Engine.Send("peDataListElementPrefab_FlatRide_MerryGoRound", "UI_OnClick", null));
-            Engine.Seconds(1);
-            Assert.True(Engine.Send("ParkEditorView", "UI_ConfirmButton", null)); // 300 coins spent
-            Engine.Seconds(2);
+            BuildBesideTheEntrance("FlatRide_MerryGoRound"); // 300 coins spent
             Assert.Equal(AchievementState.Resolved, AchievementManager.Instance.GetAchievementProgress("Achievement_SpendCoins_1").State);
 
             Assert.True(Engine.Send("MainHUDView", "UI_OpenAchievements", null));
@@ -195,12 +190,14 @@ namespace Assembly_CSharp.Tests
             Assert.True(Engine.Send("dailyRewardButton", "UI_DailyRewardButton", null));
             SkipAndCloseTheCardOpening();
             Assert.Equal(6, TutorialStep);
+            PanToEntrance();
             Assert.True(Engine.Send("MainHUDView", "UI_BuildButton", null));
             Engine.Seconds(1);
             Assert.True(Engine.Send("peDataListElementPrefab_FlatRide_MerryGoRound", "UI_OnClick", null));
             Engine.Seconds(1);
             Assert.Equal(7, TutorialStep);
-            Assert.True(Engine.Send("ParkEditorView", "UI_ConfirmButton", null));
+            Engine.Drag(939, 571, 863, 676);
+            Assert.True(Engine.Click("confirmButton"));
             Engine.Seconds(2);
             Assert.Equal(8, TutorialStep);
             for (int step = 8; step <= 13; step++)
@@ -247,12 +244,7 @@ namespace Assembly_CSharp.Tests
             Engine.Seconds(2);
             Assert.Equal(tickets + 2, Wallet.Instance.HardCurrency);
 
-            Engine.Send("MainHUDView", "UI_BuildButton", null);
-            Engine.Seconds(1);
-            Assert.True(Engine.Send("peDataListElementPrefab_FlatRide_MerryGoRound", "UI_OnClick", null));
-            Engine.Seconds(1);
-            Assert.True(Engine.Send("ParkEditorView", "UI_ConfirmButton", null));
-            Engine.Seconds(2);
+            BuildBesideTheEntrance("FlatRide_MerryGoRound");
             if (Engine.Find("missionProgress0") == null) Engine.Send("missionGroup", "OpenCloseBubble", null);
             Engine.Frames(2);
             Assert.Equal("1 / 3", Engine.Find("missionProgress0").GetComponent<UnityEngine.UI.Text>().text);

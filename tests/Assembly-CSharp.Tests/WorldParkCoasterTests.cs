@@ -104,8 +104,8 @@ namespace Assembly_CSharp.Tests
             Engine.Frames(5);
             Engine.Drag(640, 360, 640, 0);
             Engine.Drag(1092, 360, 1092, 0);
-            Assert.True(Engine.Send("ParkEditorView", "UI_RotateButton", null));
-            Assert.True(Engine.Send("ParkEditorView", "UI_ConfirmButton", null));
+            Assert.True(Engine.Click("rotateButton"));
+            Assert.True(Engine.Click("confirmButton"));
             Engine.Frames(10);
             List<ParkEntity> entities = ParkManager.currentPark.GetParkEntitiesAsList();
             return entities[entities.Count - 1];
@@ -132,7 +132,7 @@ namespace Assembly_CSharp.Tests
             // held (at its northern edge, on screen), it is edited again; sold through the dialog, for half its cost
             Vector3 screen = Camera.main.WorldToScreenPoint(placed.gameObject.transform.position + new Vector3(0f, 0f, 8f));
             Engine.Hold(screen.x, screen.y);
-            Assert.True(Engine.Send("ParkEditorView", "UI_DeleteButton", null));
+            Assert.True(Engine.Click("deleteButton"));
             Engine.Frames(2);
             UnityEngine.Object.FindObjectOfType<GameDialogView>().AcceptDialog();
             Engine.Frames(10);
@@ -147,6 +147,7 @@ namespace Assembly_CSharp.Tests
         public void ACardPickedThroughTheBuildMenuFiltersIsBuilt()
         {
             StartToPark();
+            PanToEntrance();
             Assert.True(Engine.Send("MainHUDView", "UI_BuildButton", null));
             Engine.Frames(30);
             Assert.True(Engine.Send("peMainFilterButtons2", "UI_ButtonTapped", null)); // Shop
@@ -158,7 +159,8 @@ namespace Assembly_CSharp.Tests
 
             Assert.True(Engine.Send("peDataListElementPrefab_Shop_BalloonStand", "UI_OnClick", null));
             Engine.Frames(5);
-            Assert.True(Engine.Send("ParkEditorView", "UI_ConfirmButton", null));
+            Engine.Drag(939, 571, 863, 676);
+            Assert.True(Engine.Click("confirmButton"));
             Engine.Frames(10);
             List<ParkEntity> entities = ParkManager.currentPark.GetParkEntitiesAsList();
             Assert.Equal("Shop_BalloonStand", entities[entities.Count - 1].parkEntityData.identificationName);

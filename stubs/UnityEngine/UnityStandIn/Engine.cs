@@ -259,12 +259,28 @@ namespace UnityStandIn
             SceneManager.RaiseSceneLoaded(new Scene(handle), mode);
         }
 
-        /// <summary>The active object named NAME, or at the path A/B/C from a root.</summary>
+        /// <summary>The active objects in the order the scene print shows them.</summary>
+        static IEnumerable<GameObject> Shown()
+        {
+            return SceneObjects().Where(g => g.transform.parent == null && g.activeInHierarchy).SelectMany(Shown);
+        }
+
+        static IEnumerable<GameObject> Shown(GameObject go)
+        {
+            yield return go;
+            foreach (Transform child in go.transform.children.ToList())
+                if (child.gameObject.activeSelf)
+                    foreach (GameObject g in Shown(child.gameObject)) yield return g;
+        }
+
+        /// <summary>The active object named NAME, or at the path A/B/C from an ancestor; NAME#N (A/B/C#N) is the Nth of
+        /// them in the scene print's order, as the print shows it.</summary>
         public static GameObject Find(string name)
         {
-            GameObject go = GameObject.Find(name);
-            if (go != null) return go;
-            return SceneObjects().FirstOrDefault(g => g.activeInHierarchy && Path(g).EndsWith("/" + name));
+            int hash = name.LastIndexOf('#'), nth = 1;
+            if (hash > 0 && int.TryParse(name.Substring(hash + 1), out nth)) name = name.Substring(0, hash);
+            else nth = 1;
+            return Shown().Where(g => g.name == name || (name.Contains("/") && Path(g).EndsWith("/" + name))).ElementAtOrDefault(nth - 1);
         }
 
         static string Path(GameObject g) { return (g.transform.parent == null ? "" : Path(g.transform.parent.gameObject)) + "/" + g.name; }
@@ -286,12 +302,15 @@ namespace UnityStandIn
             return false;
         }
 
-        /// <summary>Invokes the named object's Button, as a tap on it does.</summary>
+        /// <summary>A tap on the named object's Button (its onClick) or Toggle (switched), as a player's: only when it is
+        /// active, enabled and interactable.</summary>
         public static bool Click(string objectName)
         {
-            UnityEngine.UI.Button button = Find(objectName)?.GetComponent<UnityEngine.UI.Button>();
-            if (button == null || !button.interactable) return false;
-            Call(() => button.onClick.Invoke());
+            GameObject go = Find(objectName);
+            UnityEngine.UI.Selectable tapped = go?.GetComponents<UnityEngine.UI.Selectable>().FirstOrDefault(s => s is UnityEngine.UI.Button || s is UnityEngine.UI.Toggle);
+            if (tapped == null || !tapped.isActiveAndEnabled || !tapped.interactable) return false;
+            if (tapped is UnityEngine.UI.Toggle toggle) Call(() => toggle.isOn = !toggle.isOn);
+            else Call(() => ((UnityEngine.UI.Button)tapped).onClick.Invoke());
             return true;
         }
 
@@ -349,14 +368,22 @@ namespace UnityStandIn
         {
             var text = new StringBuilder();
             text.AppendLine("scene " + SceneManager.GetActiveScene().name);
-            foreach (GameObject root in SceneObjects().Where(g => g.transform.parent == null && g.activeInHierarchy))
-                Print(root, 0, text);
+            var seen = new Dictionary<string, int>();
+            var named = Shown().GroupBy(g => g.name).Where(n => n.Count() > 1).Select(n => n.Key).ToHashSet();
+            foreach (GameObject go in Shown())
+            {
+                int depth = 0;
+                for (Transform t = go.transform.parent; t != null; t = t.parent) depth++;
+                seen[go.name] = seen.TryGetValue(go.name, out int n) ? n + 1 : 1;
+                Print(go, depth, named.Contains(go.name) ? "#" + seen[go.name] : "", text);
+            }
             return text.ToString();
         }
 
-        static void Print(GameObject go, int depth, StringBuilder text)
+        /// <summary>One object's line; the Nth of several active objects of one name shows NAME#N, what to type for it.</summary>
+        static void Print(GameObject go, int depth, string nth, StringBuilder text)
         {
-            text.Append(' ', depth * 2).Append(go.name).Append(" [");
+            text.Append(' ', depth * 2).Append(go.name).Append(nth).Append(" [");
             text.Append(string.Join(", ", go.components.Where(c => !(c is Transform) || c is RectTransform).Select(c => c.GetType().Name)));
             text.Append(']');
             foreach (Component c in go.components)
@@ -365,8 +392,6 @@ namespace UnityStandIn
                 if (shown != null) text.Append(' ').Append(shown);
             }
             text.AppendLine();
-            foreach (Transform child in go.transform.children)
-                if (child.gameObject.activeSelf) Print(child.gameObject, depth + 1, text);
         }
     }
 }

@@ -6,6 +6,7 @@
 // after the field (under the component's own object first), else with blank placeholders: a child object
 // named after the field carrying that component, or a blank asset; arrays and lists stay empty unless
 // the line gives a size (field[3]) or the names of the elements' objects (field[A;B]; for strings, the strings). The word "inactive" in a line's list makes that object inactive; tag=T tags it.
+// A UI event (onClick, onValueChanged, onEndEdit) given as onClick=PATH:Component.Method(ARG);... holds those persistent calls.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -13,6 +14,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.Events;
 
 namespace UnityStandIn
 {
@@ -84,7 +86,12 @@ namespace UnityStandIn
             {
                 values.TryGetValue(f.Name, out string given);
                 Type element = Serialized.ElementType(f.FieldType);
-                if (given != null && given.Contains("=") && typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType) && !given.EndsWith("=null"))
+                if (typeof(UnityEventBase).IsAssignableFrom(f.FieldType))
+                {
+                    if (values.TryGetValue(char.ToLowerInvariant(f.Name[2]) + f.Name.Substring(3), out given))
+                        ((UnityEventBase)f.GetValue(c)).m_PersistentCalls.AddRange(given.Substring(given.IndexOf('=') + 1).Split(';').Select(call => Call(c, call)));
+                }
+                else if (given != null && given.Contains("=") && typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType) && !given.EndsWith("=null"))
                     f.SetValue(c, Reference(c, given.Substring(given.IndexOf('=') + 1), f.FieldType));
                 else if (given != null && given.Contains("="))
                     f.SetValue(c, Serialized.Parse(given.Substring(given.IndexOf('=') + 1), f.FieldType));
@@ -111,6 +118,27 @@ namespace UnityStandIn
         {
             Transform target = path == "." ? c.transform.root : c.transform.root.Find(path);
             return type == typeof(GameObject) ? target.gameObject : (object)target.GetComponent(type);
+        }
+
+        // onClick=PATH:Component.Method or PATH:Component.Method(ARG): the component (its type's name) on the object at
+        // PATH from the root (. the root), the method, and its argument (text parsed to the parameter's type, or the path
+        // of an object of the prefab where the parameter is an object)
+        static PersistentCall Call(Component c, string text)
+        {
+            int colon = text.IndexOf(':'), open = text.IndexOf('(', colon), dot = text.LastIndexOf('.', open < 0 ? text.Length - 1 : open);
+            string component = text.Substring(colon + 1, dot - colon - 1), method = text.Substring(dot + 1, (open < 0 ? text.Length : open) - dot - 1);
+            Transform at = text.Substring(0, colon) == "." ? c.transform.root : c.transform.root.Find(text.Substring(0, colon));
+            Component target = at?.gameObject.components.FirstOrDefault(x => x.GetType().Name == component || x.GetType().FullName == component)
+                ?? throw new ArgumentException("Prefab " + c.transform.root.name + ": no " + component + " at " + text.Substring(0, colon));
+            var call = new PersistentCall { m_Target = target, m_MethodName = method, m_HasArgument = open >= 0 };
+            if (open < 0 && PersistentCall.Method(target.GetType(), method, 0) == null && PersistentCall.Method(target.GetType(), method, 1) == null)
+                throw new MissingMethodException(component, method);
+            if (open < 0) return call;
+            call.m_StringArgument = text.Substring(open + 1, text.LastIndexOf(')') - open - 1);
+            Type parameter = (PersistentCall.Method(target.GetType(), method, 1)
+                ?? throw new MissingMethodException(component, method)).GetParameters()[0].ParameterType;
+            if (typeof(UnityEngine.Object).IsAssignableFrom(parameter)) call.m_ObjectArgument = (UnityEngine.Object)Reference(c, call.m_StringArgument, parameter);
+            return call;
         }
 
         static object Placeholder(GameObject owner, string name, Type type, int depth)
