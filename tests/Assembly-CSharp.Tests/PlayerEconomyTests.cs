@@ -109,6 +109,23 @@ namespace Assembly_CSharp.Tests
             Assert.Empty(Engine.Exceptions);
         }
 
+        [Fact]
+        public void TheOfferWallButtonOfTheShopsBundlesTabShowsTapjoysOfferWall()
+        {
+            StartToParkPastTheTutorial();
+            string shown = null;
+            System.Action<TapjoyUnity.TJPlacement> show = placement => shown = placement.GetName();
+            TapjoyUnity.TJPlacement.OnContentShow += show;
+            Assert.True(Engine.Click("shopButton"));
+            Engine.Seconds(1f);
+            Assert.True(Engine.Click("categoryButtonPrefab(Clone)#4")); // the fourth tab, the bundles
+            Assert.True(Engine.Click("shopButtonPrefab_Offer_Wall"));
+            Engine.Seconds(1f);
+            TapjoyUnity.TJPlacement.OnContentShow -= show;
+            Assert.Equal("OfferWall", shown);
+            Assert.Empty(Engine.Exceptions);
+        }
+
         /// <summary>At level 2 the shop promotes the level pack and the colour pack: their banners lie under the promotions'
         /// content, and the next and previous buttons page from one to the other.</summary>
         [Fact]
@@ -206,18 +223,19 @@ namespace Assembly_CSharp.Tests
 
             TimeManager.Instance.ForceDateTime(due);
             Engine.Seconds(2f);
-            Assert.True(Engine.Send("dailyRewardButton", "UI_DailyRewardButton", null));
+            Assert.True(Engine.Click("dailyRewardButton/button"));
             SkipAndCloseTheCardOpening();
             Assert.True(CardsOwned() > cards);
             Assert.InRange(Account.Instance.LastDailyRewardDateTime.Value, due, TimeManager.Instance.GetDateTime().Value);
+            Assert.False(Engine.Click("dailyRewardButton/button")); // counting down to the video bonus: no tap
             cards = CardsOwned();
 
             // The video bonus is offered once its wait is over: asked, watched through the ads, then a pack.
             TimeManager.Instance.ForceDateTime(due.AddMinutes(1));
             Engine.Seconds(2f);
-            Assert.True(Engine.Send("dailyRewardButton", "UI_DailyRewardButton", null));
+            Assert.True(Engine.Click("dailyRewardButton/button"));
             Engine.Frames(2);
-            Assert.True(Engine.Send("GameDialogView", "AcceptDialog", null));
+            Assert.True(Engine.Click("GameDialogView/AcceptButton"));
             Engine.Seconds(2f);
             SkipAndCloseTheCardOpening();
             Assert.True(CardsOwned() > cards);

@@ -187,7 +187,7 @@ namespace Assembly_CSharp.Tests
             Engine.Seconds(1);
             Engine.Send("Tutorial", "UI_Next", null); // step 5 waits for the daily pack, not for a tap
             Assert.Equal(5, TutorialStep);
-            Assert.True(Engine.Send("dailyRewardButton", "UI_DailyRewardButton", null));
+            Assert.True(Engine.Click("dailyRewardButton/button"));
             SkipAndCloseTheCardOpening();
             Assert.Equal(6, TutorialStep);
             PanToEntrance();

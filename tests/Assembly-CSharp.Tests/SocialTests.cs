@@ -146,9 +146,9 @@ namespace Assembly_CSharp.Tests
         {
             Backend("{\"Friends\": [{\"FriendPlayFabId\": \"FRIEND1\", \"FacebookInfo\": {\"FullName\": \"Alex\"}}]}");
             StartToParkPastTheTutorial();
-            Assert.True(Engine.Send("MainHUDView", "UI_ShowFacebookFriends", null));
+            Assert.True(Engine.Click("socialButton"));
             Engine.Seconds(2);
-            Assert.True(Engine.Send("SocialView", "UI_ToggleFacebookStatus", null));
+            Assert.True(Engine.Click("FacebookButton"));
             ChooseSave("UI_TakeLocalSave");
             var friend = UnityEngine.Object.FindObjectOfType<Evrivik.RCTM.Views.SocialFriendData>();
             Assert.Equal("Alex", friend.transform.Find("nameLabel").GetComponent<UnityEngine.UI.Text>().text);
@@ -157,7 +157,7 @@ namespace Assembly_CSharp.Tests
             friend.SocialFriendButton.onClick.Invoke();
             Engine.Seconds(1);
             Assert.True(Active("sendGiftButtonOn"));
-            Assert.True(Engine.Send("SendaGiftDialogView", "UI_ConfirmSendGift", null));
+            Assert.True(Engine.Click("sendGiftButtonOn"));
             Engine.Seconds(1);
             Assert.Equal(coins - 100, Wallet.Instance.SoftCurrency); // Gifting's price
             Assert.Contains("FRIEND1", System.IO.File.ReadAllText(System.IO.Path.Combine(DataFolder, "PlayFabLocalStore.json")));
