@@ -24,6 +24,8 @@ namespace Assembly_CSharp.Tests
         private void EnterTheBuilderFromTheBuildMenu()
         {
             StartToParkPastTheTutorial();
+            while (Evrivik.RCTM.Player.Account.Instance.PlayerLevel < 5) Evrivik.RCTM.Player.Account.Instance.AddXP(10); // the wooden coaster's level
+            Evrivik.RCTM.Player.Wallet.Instance.AddSoftCurrency(1000); // and its 2,500 coins
             Assert.True(Engine.Send("MainHUDView", "UI_BuildButton", null));
             Engine.Seconds(1f);
             Assert.True(Engine.Send("peMainFilterButtons1", "UI_ButtonTapped", null)); // Coaster
@@ -98,6 +100,17 @@ namespace Assembly_CSharp.Tests
             Assert.InRange(screen.x, 0f, 1280f);
             Assert.InRange(screen.y, 0f, 720f);
             Engine.Touch(screen.x, screen.y);
+        }
+
+        /// <summary>A station modifier the player does not own is not picked: the station keeps none.</summary>
+        [Fact]
+        public void AStationModifierNotOwnedIsNotPicked()
+        {
+            EnterTheBuilderFromTheBuildMenu();
+            Assert.True(Engine.Send("CoasterBuildingView", "UI_StationModifier", null));
+            Pick("CoasterWooden01_StationLodge");
+            Assert.Null(Object.FindObjectOfType<CoasterBuildingView>().entity.construction.GetBrick<CoasterBrick>().GetCoasterStationModifierData());
+            Assert.Empty(Engine.Exceptions);
         }
 
         [Fact]

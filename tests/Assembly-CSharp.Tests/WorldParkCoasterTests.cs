@@ -189,6 +189,58 @@ namespace Assembly_CSharp.Tests
             Assert.Empty(Engine.Exceptions);
         }
 
+        /// <summary>A locked card (the Ferris wheel, level 2) tapped in the build menu at level 1 builds nothing.</summary>
+        [Fact]
+        public void ALockedCardIsNotBuiltFromTheBuildMenu()
+        {
+            StartToPark();
+            Assert.True(Engine.Send("MainHUDView", "UI_BuildButton", null));
+            Engine.Frames(30);
+            Assert.True(Engine.Send("categoryButtonPrefab_Family", "SelectCategoryUI", null));
+            Engine.Frames(30);
+            Assert.True(Engine.Send("peDataListElementPrefab_FlatRide_FerrisWheel", "UI_OnClick", null));
+            Engine.Frames(5);
+            Assert.Null(Engine.Find("ParkEditorView"));
+            Assert.Null(Engine.Find("FlatRide_FerrisWheel"));
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        /// <summary>A card whose cost the wallet can't pay is not built: the shop opens on the coins, nothing is charged.</summary>
+        [Fact]
+        public void ACardTheWalletCantPayIsNotBuiltFromTheBuildMenu()
+        {
+            StartToPark();
+            Wallet.Instance.ConsumeSoftCurrency(Wallet.Instance.SoftCurrency - 100);
+            Assert.True(Engine.Send("MainHUDView", "UI_BuildButton", null));
+            Engine.Frames(30);
+            Assert.True(Engine.Send("peDataListElementPrefab_FlatRide_MerryGoRound", "UI_OnClick", null)); // 300 coins
+            Engine.Frames(5);
+            Assert.Null(Engine.Find("ParkEditorView"));
+            Assert.NotNull(Engine.Find("ShopView"));
+            Assert.Equal(100, Wallet.Instance.SoftCurrency);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        /// <summary>Coins gone once the card was tapped: the editor's confirm places nothing, charges nothing and opens the shop.</summary>
+        [Fact]
+        public void TheConfirmOfARideTheWalletCantPayPlacesNothing()
+        {
+            StartToPark();
+            int count = ParkManager.currentPark.GetParkEntitiesAsList().Count;
+            Assert.True(Engine.Send("MainHUDView", "UI_BuildButton", null));
+            Engine.Frames(30);
+            Assert.True(Engine.Send("peDataListElementPrefab_FlatRide_MerryGoRound", "UI_OnClick", null));
+            Engine.Frames(5);
+            Wallet.Instance.ConsumeSoftCurrency(Wallet.Instance.SoftCurrency - 100);
+            Assert.True(Engine.Send("ParkEditorView", "UI_ConfirmButton", null));
+            Engine.Frames(10);
+            Assert.Equal(count, ParkManager.currentPark.GetParkEntitiesAsList().Count);
+            Assert.Null(Engine.Find("FlatRide_MerryGoRound"));
+            Assert.NotNull(Engine.Find("ShopView"));
+            Assert.Equal(100, Wallet.Instance.SoftCurrency);
+            Assert.Empty(Engine.Exceptions);
+        }
+
         /// <summary>The terraform tool's fences draw from level 7 only; the type picked in its fence menu is drawn on the
         /// tiles dragged over, and closing the tool saves them.</summary>
         [Fact]

@@ -339,7 +339,11 @@ public class ParkEditor : IEventObserver
                     break;
 
                 case ParkEditorEvent.ConfirmButtonPressed:
-                    if (ConfirmPlacement())
+                    if (!editingExistingParkEntity && !Wallet.Instance.HasEnoughSoftCurrency(currentParkEntity.GetPlacingCost(), true))
+                    {
+                        HandleEvent(ParkEditorEvent.CancelButtonPressed, null);
+                    }
+                    else if (ConfirmPlacement())
                     {
                         if (!editingExistingParkEntity)
                         {

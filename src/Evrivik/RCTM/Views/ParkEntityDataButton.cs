@@ -7,6 +7,7 @@ using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameState;
 using Evrivik.RCTM.L10N;
 using Evrivik.RCTM.ParkEditor;
+using Evrivik.RCTM.Player;
 
 namespace Evrivik.RCTM.Views
 {
@@ -149,6 +150,10 @@ namespace Evrivik.RCTM.Views
             }
             if (allowBuildCoasterPart)
             {
+                if ((entity is CoasterTrainModifierData || entity is CoasterStationModifierData) && entity.GetCard() == null)
+                {
+                    return; // a modifier the player does not own
+                }
                 if (entity is CoasterSpecialInsertData)
                 {
                     EventSystem.Dispatch(CoasterBuildingEvent.AddSpecialInsert, entity);
@@ -165,6 +170,11 @@ namespace Evrivik.RCTM.Views
             }
             if (inBuildMenu)
             {
+                int placingCost = entity is BaseCoasterData ? ((BaseCoasterData)entity).placingCost : entity is BaseParkEntityData ? ((BaseParkEntityData)entity).placingCost : 0;
+                if (entity.levelUnlock > Account.Instance.PlayerLevel || !Wallet.Instance.HasEnoughSoftCurrency(placingCost, true))
+                {
+                    return; // a locked card, or one the wallet can't pay
+                }
                 EventSystem.Dispatch(ParkEditorEvent.BuildingNewParkEntity, entity);
             }
         }
