@@ -228,13 +228,15 @@ namespace Assembly_CSharp.Tests
         public void TheConfirmOfARideTheWalletCantPayPlacesNothing()
         {
             StartToPark();
+            PanToEntrance();
             int count = ParkManager.currentPark.GetParkEntitiesAsList().Count;
             Assert.True(Engine.Send("MainHUDView", "UI_BuildButton", null));
             Engine.Frames(30);
             Assert.True(Engine.Send("peDataListElementPrefab_FlatRide_MerryGoRound", "UI_OnClick", null));
             Engine.Frames(5);
+            Engine.Drag(939, 571, 863, 676);
             Wallet.Instance.ConsumeSoftCurrency(Wallet.Instance.SoftCurrency - 100);
-            Assert.True(Engine.Send("ParkEditorView", "UI_ConfirmButton", null));
+            Assert.True(Engine.Click("confirmButton"));
             Engine.Frames(10);
             Assert.Equal(count, ParkManager.currentPark.GetParkEntitiesAsList().Count);
             Assert.Null(Engine.Find("FlatRide_MerryGoRound"));
