@@ -110,9 +110,9 @@ namespace Assembly_CSharp.Tests
             Assert.True(full.transform.Find("iconMarkerButton").gameObject.activeInHierarchy);
             cash = Mathf.FloorToInt(entrance.Cash);
             coins = Wallet.Instance.SoftCurrency;
-            full.UI_IconMarkerButtonPressed();
+            Assert.True(Engine.Click("iconMarkerButton#1")); // the entrance's, the first
             Assert.Equal(coins + cash, Wallet.Instance.SoftCurrency);
-            broken.UI_IconMarkerButtonPressed();
+            Assert.True(Engine.Click("iconMarkerButton")); // the ride's, the one left
             Assert.False(breakable.IsBroken);
             Assert.Empty(Engine.Exceptions);
         }

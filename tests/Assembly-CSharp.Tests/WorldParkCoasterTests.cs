@@ -203,18 +203,16 @@ namespace Assembly_CSharp.Tests
             System.Func<int, Vector3> screen = y => camera.WorldToScreenPoint(world[34, y].Get3DPosition());
             for (int i = 0; i < 20 && !(screen(1).z > 0 && screen(1).y > 0 && screen(3).y < 720); i++) { Engine.Drag(640, 10, 640, 710); Engine.Frames(15); }
             Assert.True(Engine.Send("MainHUDView", "UI_TerraformButton", null));
-            Engine.Find("fenceToggle").GetComponent<UnityEngine.UI.Toggle>().isOn = true;
-            Assert.True(Engine.Send("TerraformToolSelectionView", "UI_FenceToggleOn", null));
+            Assert.True(Engine.Click("fenceToggle"));
             Engine.Drag(screen(1).x, screen(1).y, screen(3).x, screen(3).y);
             Assert.Equal(Fence.NO_FENCE, world[34, 2].GetFenceID()); // level 1: no fence
 
             while (Account.Instance.PlayerLevel < 7) Account.Instance.AddXP(10);
-            Assert.True(Engine.Send("TerraformToolSelectionView", "UI_FenceToggleOn", null)); // opens the fence menu
-            Engine.Find("TerraformToolSelectionView").GetComponent<TerraformToolSelectionView>()
-                .UI_FenceTypeSelected(Engine.Find("fenceButton3").GetComponent<TerraformFenceButton>());
+            Assert.True(Engine.Click("fenceMenuArrowButton")); // opens the fence menu
+            Assert.True(Engine.Click("fenceButton3"));
             Engine.Drag(screen(1).x, screen(1).y, screen(3).x, screen(3).y);
             Assert.Equal(3, world[34, 2].GetFenceID());
-            Assert.True(Engine.Send("TerraformToolSelectionView", "UI_CancelButton", null));
+            Assert.True(Engine.Click("cancelButton"));
             Engine.Frames(5);
             WorldSaveData saved = WorldSaveData.LoadSaveData();
             Assert.Equal(3, WorldSaveData.ConvertFenceIDCharToFenceIDInt(saved.worldBlockFenceInfo[34 * saved.worldSize + 2]));
