@@ -30,9 +30,14 @@ namespace UnityEngine.UI
 
         [SerializeField] bool m_IsOn;
         [SerializeField] ToggleEvent m_OnValueChanged = new ToggleEvent();
+        [SerializeField] ToggleGroup m_Group;
 
         public ToggleEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 
+        public ToggleGroup group { get { return m_Group; } set { m_Group = value; } }
+
+        /// <summary>As Unity's: in a group, a toggle switched on switches the others off, and the last one on that the group
+        /// does not allow off stays on (its event raised with true).</summary>
         public bool isOn
         {
             get { return m_IsOn; }
@@ -40,9 +45,24 @@ namespace UnityEngine.UI
             {
                 if (m_IsOn == value) return;
                 m_IsOn = value;
-                onValueChanged.Invoke(value);
+                if (m_Group != null && isActiveAndEnabled && (m_IsOn || (!m_Group.AnyTogglesOn() && !m_Group.allowSwitchOff)))
+                {
+                    m_IsOn = true;
+                    foreach (Toggle other in m_Group.Toggles()) if (other != this) other.isOn = false;
+                }
+                onValueChanged.Invoke(m_IsOn);
             }
         }
+    }
+
+    public class ToggleGroup : UIBehaviour
+    {
+        public bool allowSwitchOff;
+
+        /// <summary>The active toggles of this group, in the objects under its own.</summary>
+        internal Toggle[] Toggles() { return Array.FindAll(GetComponentsInChildren<Toggle>(), t => t.group == this); }
+
+        public bool AnyTogglesOn() { return Array.Exists(Toggles(), t => t.isOn); }
     }
 
     public class Slider : Selectable
