@@ -196,11 +196,11 @@ namespace Assembly_CSharp.Tests
         public void ALockedCardIsNotBuiltFromTheBuildMenu()
         {
             StartToPark();
-            Assert.True(Engine.Send("MainHUDView", "UI_BuildButton", null));
+            Assert.True(Engine.Click("buildMenuButton"));
             Engine.Frames(30);
-            Assert.True(Engine.Send("categoryButtonPrefab_Family", "SelectCategoryUI", null));
+            Assert.True(Engine.Click("categoryButtonPrefab_Family"));
             Engine.Frames(30);
-            Assert.True(Engine.Send("peDataListElementPrefab_FlatRide_FerrisWheel", "UI_OnClick", null));
+            Assert.True(Engine.Click("peDataListElementPrefab_FlatRide_FerrisWheel"));
             Engine.Frames(5);
             Assert.Null(Engine.Find("ParkEditorView"));
             Assert.Null(Engine.Find("FlatRide_FerrisWheel"));
@@ -213,9 +213,9 @@ namespace Assembly_CSharp.Tests
         {
             StartToPark();
             Wallet.Instance.ConsumeSoftCurrency(Wallet.Instance.SoftCurrency - 100);
-            Assert.True(Engine.Send("MainHUDView", "UI_BuildButton", null));
+            Assert.True(Engine.Click("buildMenuButton"));
             Engine.Frames(30);
-            Assert.True(Engine.Send("peDataListElementPrefab_FlatRide_MerryGoRound", "UI_OnClick", null)); // 300 coins
+            Assert.True(Engine.Click("peDataListElementPrefab_FlatRide_MerryGoRound")); // 300 coins
             Engine.Frames(5);
             Assert.Null(Engine.Find("ParkEditorView"));
             Assert.NotNull(Engine.Find("ShopView"));
@@ -230,9 +230,9 @@ namespace Assembly_CSharp.Tests
             StartToPark();
             PanToEntrance();
             int count = ParkManager.currentPark.GetParkEntitiesAsList().Count;
-            Assert.True(Engine.Send("MainHUDView", "UI_BuildButton", null));
+            Assert.True(Engine.Click("buildMenuButton"));
             Engine.Frames(30);
-            Assert.True(Engine.Send("peDataListElementPrefab_FlatRide_MerryGoRound", "UI_OnClick", null));
+            Assert.True(Engine.Click("peDataListElementPrefab_FlatRide_MerryGoRound"));
             Engine.Frames(5);
             Engine.Drag(939, 571, 863, 676);
             Wallet.Instance.ConsumeSoftCurrency(Wallet.Instance.SoftCurrency - 100);

@@ -277,8 +277,8 @@ namespace UnityStandIn
         /// them in the scene print's order, as the print shows it.</summary>
         public static GameObject Find(string name)
         {
-            int hash = name.LastIndexOf('#'), nth = 1;
-            if (hash > 0 && int.TryParse(name.Substring(hash + 1), out nth)) name = name.Substring(0, hash);
+            int hash = name.LastIndexOf('#');
+            if (hash > 0 && int.TryParse(name.Substring(hash + 1), out int nth)) name = name.Substring(0, hash);
             else nth = 1;
             return Shown().Where(g => g.name == name || (name.Contains("/") && Path(g).EndsWith("/" + name))).ElementAtOrDefault(nth - 1);
         }
