@@ -19,6 +19,10 @@ namespace Assembly_CSharp.Tests
     {
         static bool DayNightCycles() => Engine.Find("dayNightLightsAnimator").GetComponent<Animator>().enabled;
 
+        /// <summary>Title data naming Christmas as the season.</summary>
+        void WriteXmasTitleData() => File.WriteAllText(Path.Combine(DataFolder, "PlayFabTitleData.json"), "{\"androidMinVersion\": \"1.0.0\", \"iosMinVersion\": \"1.0.0\", " +
+            "\"Seasonal\": \"Xmas\", \"VersionInfo\": {\"fileNames\": [], \"versions\": [], \"packets\": []}}");
+
         /// <summary>A reload request (as TimeManager makes after a long absence) reloads the park; from level 4 the
         /// reloaded park has day and night (its lights' animator runs), and the lamps of a path painted at night light up.</summary>
         [Fact]
@@ -146,8 +150,7 @@ namespace Assembly_CSharp.Tests
         [Fact]
         public void TheSeasonsContentShowsUntilSeasonalEffectsAreTurnedOff()
         {
-            File.WriteAllText(Path.Combine(DataFolder, "PlayFabTitleData.json"), "{\"androidMinVersion\": \"1.0.0\", \"iosMinVersion\": \"1.0.0\", " +
-                "\"Seasonal\": \"Xmas\", \"VersionInfo\": {\"fileNames\": [], \"versions\": [], \"packets\": []}}");
+            WriteXmasTitleData();
             StartToPark();
             Assert.Null(Engine.Find("snowParticle")); // not in a new park's first session
             SkipTutorial();
@@ -163,6 +166,50 @@ namespace Assembly_CSharp.Tests
             Assert.Null(Engine.Find("snowParticle"));
             Assert.Null(Engine.Find("xmasDecoration/target"));
             Assert.NotEqual("groundXmas", ground.sharedMaterial.name);
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        /// <summary>The HUD's settings button opens the settings: music and sound turned off and French chosen there show
+        /// the HUD in French, shadows turned off lower the quality, and after a restart the settings show them still so;
+        /// from the park's second session, in its season, the seasonal toggle takes the season's decorations away for the
+        /// session; close returns to the park.</summary>
+        [Fact]
+        public void TheSettingsMenuTurnsSoundOffChoosesFrenchAndHidesTheSeasonsDecorations()
+        {
+            System.Func<string, bool> isOn = name => Engine.Find(name).GetComponent<UnityEngine.UI.Toggle>().isOn;
+            WriteXmasTitleData();
+            StartToParkPastTheTutorial();
+            BuildFirstRide();
+            Assert.True(Engine.Click("ParkEntitySelectionView/cancelButton"));
+            Engine.Seconds(1f);
+            Assert.True(Engine.Click("settingsButton"));
+            Engine.Frames(5);
+            Assert.True(isOn("musicToggle") && isOn("soundToggle") && isOn("englishToggle") && isOn("shadowsToggle"));
+            Assert.True(Engine.Click("musicToggle"));
+            Assert.True(Engine.Click("soundToggle"));
+            Assert.True(Engine.Click("frenchToggle"));
+            Assert.True(Engine.Click("shadowsToggle"));
+            Engine.Frames(5);
+            Assert.Equal(QualitySetting.Low, GraphicsSettings.currentQualitySetting);
+            Assert.True(Engine.Click("SETTINGS_MENU/closeButton"));
+            Engine.Frames(5);
+            Assert.False(ViewManager.Instance.IsActiveView(ViewID.SETTINGS_MENU));
+            Assert.Equal("Pack montagnes russes", Engine.Find("promoCoasterTitle").GetComponent<UnityEngine.UI.Text>().text);
+
+            NewProcess();
+            StartToPark();
+            Assert.True(Engine.Click("settingsButton"));
+            Engine.Frames(5);
+            Assert.Equal("Paramètres", Engine.Find("SETTINGS_MENU/titleText").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.False(isOn("musicToggle") || isOn("soundToggle") || isOn("englishToggle"));
+            Assert.True(isOn("frenchToggle") && isOn("seasonalToggle"));
+            Assert.True(Engine.Find("snowParticle").activeSelf);
+            Assert.True(Engine.Click("seasonalToggle"));
+            Assert.Null(Engine.Find("snowParticle"));
+            Assert.Null(Engine.Find("xmasDecoration/target"));
+            Assert.True(Engine.Click("SETTINGS_MENU/closeButton"));
+            Engine.Frames(5);
+            Assert.False(ViewManager.Instance.IsActiveView(ViewID.SETTINGS_MENU));
             Assert.Empty(Engine.Exceptions);
         }
     }
