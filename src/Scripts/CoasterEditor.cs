@@ -1188,6 +1188,8 @@ public class CoasterEditor : IEventObserver
         {
             dragStarted = true;
             dragMode = DragMode.Move;
+            // The camera holds still while the player drags the track
+            EventSystem.Dispatch(ParkEditorEvent.BuildingCoasterStart);
             if (nodeWidgets != null)
             {
                 if (nodeWidgets.IsHeightButtonPressed(previousPosition))
@@ -1224,6 +1226,7 @@ public class CoasterEditor : IEventObserver
             return;
         }
         dragStarted = false;
+        EventSystem.Dispatch(ParkEditorEvent.BuildingCoasterEnded);
         if (selectedNode != null && dragMode == DragMode.Move)
         {
             // Drop the node on the coaster grid

@@ -18,22 +18,25 @@ namespace Assembly_CSharp.Tests
         private SplineComputer track;
         private Vector3 station, forward, side, corner, last, extra;
 
-        /// <summary>From the start: the tutorial skipped, the build menu's coaster filter, the wooden station card
-        /// confirmed; the builder opens on the station's free node, which the player unselects before panning the camera
-        /// north over where the track goes.</summary>
-        private void EnterTheBuilderFromTheBuildMenu()
+        /// <summary>From the start: the tutorial skipped, the build menu's coaster filter, the type's category (Wooden,
+        /// Metallic), its station card confirmed; the builder opens on the station's free node, which the player unselects
+        /// before panning the camera north over where the track goes.</summary>
+        private void EnterTheBuilderFromTheBuildMenu(string type = "Wooden")
         {
             StartToParkPastTheTutorial();
-            while (Evrivik.RCTM.Player.Account.Instance.PlayerLevel < 5) Evrivik.RCTM.Player.Account.Instance.AddXP(10); // the wooden coaster's level
-            Evrivik.RCTM.Player.Wallet.Instance.AddSoftCurrency(1000); // and its 2,500 coins
+            BaseCoasterData card = (BaseCoasterData)CardDatabase.GetCardByIdentificationName("Coaster" + type + "01_BYO");
+            while (Evrivik.RCTM.Player.Account.Instance.PlayerLevel < card.levelUnlock) Evrivik.RCTM.Player.Account.Instance.AddXP(10); // the coaster's level
+            Evrivik.RCTM.Player.Wallet.Instance.AddSoftCurrency(card.placingCost); // and its coins
             Assert.True(Engine.Send("MainHUDView", "UI_BuildButton", null));
             Engine.Seconds(1f);
             Assert.True(Engine.Send("peMainFilterButtons1", "UI_ButtonTapped", null)); // Coaster
             Engine.Seconds(1f);
-            Assert.True(Engine.Send("peDataListElementPrefab_CoasterWooden01_BYO", "UI_OnClick", null));
+            Assert.True(Engine.Click("categoryButtonPrefab_" + type));
+            Engine.Seconds(1f);
+            Assert.True(Engine.Send("peDataListElementPrefab_" + card.identificationName, "UI_OnClick", null));
             Engine.Seconds(1f);
             // the station dragged four tiles toward the entrance, onto the park's own land
-            Vector3 placed = Engine.Find("CoasterWooden01_BYO").transform.position + new Vector3(2f, 0f, 2f);
+            Vector3 placed = Engine.Find(card.identificationName).transform.position + new Vector3(2f, 0f, 2f);
             Vector3 from = Camera.main.WorldToScreenPoint(placed), to = Camera.main.WorldToScreenPoint(placed + Vector3.back * 40f);
             Engine.Drag(from.x, from.y, to.x, to.y);
             Assert.True(Engine.Click("confirmButton"));
@@ -63,9 +66,9 @@ namespace Assembly_CSharp.Tests
 
         /// <summary>Into the builder, then the station's free node tapped and two nodes laid after it, at the corner and
         /// the last corner: the track closes when the extra node and a node near the station are laid.</summary>
-        private void LayTwoNodes()
+        private void LayTwoNodes(string type = "Wooden")
         {
-            EnterTheBuilderFromTheBuildMenu();
+            EnterTheBuilderFromTheBuildMenu(type);
             Vector3 free = track.GetPoint(2).position;
             corner = free + side * 12f;
             last = station + side * 12f + forward * 12f;
@@ -110,6 +113,48 @@ namespace Assembly_CSharp.Tests
             Assert.True(Engine.Send("CoasterBuildingView", "UI_StationModifier", null));
             Pick("CoasterWooden01_StationLodge");
             Assert.Null(Object.FindObjectOfType<CoasterBuildingView>().entity.construction.GetBrick<CoasterBrick>().GetCoasterStationModifierData());
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        /// <summary>The closed track tested, then its last corner's node banked and raised by drags from its widgets'
+        /// twist and height handles: the next test run's E/I/N are not the flat track's.</summary>
+        [Fact]
+        public void ANodeBankedAndRaisedByItsHandlesChangesTheCoastersStats()
+        {
+            LayTwoNodes();
+            Tap(extra);
+            Tap(station + side * 6f + forward * 6f);
+            Assert.True(Engine.Click("runTestButton"));
+            CoasterBrick brick = Object.FindObjectOfType<CoasterBuildingView>().entity.construction.GetBrick<CoasterBrick>();
+            int[] flat = { brick.Excitement, brick.Intensity, brick.Nausea };
+
+            Assert.True(Engine.Click("editButton"));
+            Tap(CoasterEditor.CoasterGridBlockPosition(last));
+            Vector3 handle = Engine.Find("twistWidget").transform.position;
+            Engine.Drag(handle.x, handle.y, handle.x + 100f, handle.y);
+            Assert.True(Vector3.Angle(Vector3.up, track.GetPoint(4).normal) > 20f);
+            handle = Engine.Find("heightWidget").transform.position;
+            Engine.Drag(handle.x, handle.y, handle.x, handle.y + 400f);
+            Assert.True(track.GetPoint(4).position.y > 20f);
+            Assert.True(Engine.Click("unselectNodeButton"));
+            Assert.True(Engine.Click("runTestButton"));
+            Assert.NotEqual(flat, new[] { brick.Excitement, brick.Intensity, brick.Nausea });
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        /// <summary>The Steel Coaster's card (level 7) from the build menu's Steel category: its track laid with its
+        /// steel supports, closed and tested.</summary>
+        [Fact]
+        public void ASteelCoasterIsBuiltAndClosed()
+        {
+            LayTwoNodes("Metallic");
+            Tap(extra);
+            Tap(station + side * 6f + forward * 6f);
+            Assert.True(track.isClosed);
+            Assert.Equal("Steel Coaster", Text("headerText"));
+            Assert.True(track.GetComponentInChildren<CoasterSupportsManager>().PostCount > 0);
+            Assert.True(Engine.Click("runTestButton"));
+            Assert.True(Object.FindObjectOfType<CoasterBuildingView>().entity.construction.GetBrick<CoasterBrick>().TrackLayoutParameters.completed);
             Assert.Empty(Engine.Exceptions);
         }
 

@@ -7,6 +7,7 @@
 // named after the field carrying that component, or a blank asset; arrays and lists stay empty unless
 // the line gives a size (field[3]) or the names of the elements' objects (field[A;B]; for strings, the strings). The word "inactive" in a line's list makes that object inactive; tag=T tags it.
 // A UI event (onClick, onValueChanged, onEndEdit) given as onClick=PATH:Component.Method(ARG);... holds those persistent calls.
+// A Transform's layout given as localPosition=X;Y;Z (a RectTransform's also anchoredPosition=X;Y, sizeDelta=W;H) places it, as Unity's prefab does.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -82,6 +83,13 @@ namespace UnityStandIn
 
         static void Fill(Component c, Dictionary<string, string> values, int depth)
         {
+            if (c is Transform)
+                foreach (string given in values.Values.Where(w => w.Contains("=")))
+                {
+                    PropertyInfo p = c.GetType().GetProperty(given.Substring(0, given.IndexOf('=')));
+                    float[] v = given.Substring(given.IndexOf('=') + 1).Split(';').Select(x => float.Parse(x, CultureInfo.InvariantCulture)).ToArray();
+                    p.SetValue(c, p.PropertyType == typeof(Vector2) ? (object)new Vector2(v[0], v[1]) : new Vector3(v[0], v[1], v[2]));
+                }
             foreach (FieldInfo f in Serialized.Fields(c.GetType()))
             {
                 values.TryGetValue(f.Name, out string given);
