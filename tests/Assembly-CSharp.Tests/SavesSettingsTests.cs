@@ -20,7 +20,8 @@ namespace Assembly_CSharp.Tests
         static bool DayNightCycles() => Engine.Find("dayNightLightsAnimator").GetComponent<Animator>().enabled;
 
         /// <summary>A reload request (as TimeManager makes after a long absence) reloads the park; from level 4 the
-        /// reloaded park has day and night (its lights' animator runs), and the lamps of a path painted at night light up.</summary>
+        /// reloaded park has day and night (its lights' animator plays the day, whose events bring the night and the
+        /// day), the lamps of a path painted at night light up, and the day puts them out.</summary>
         [Fact]
         public void AReloadRequestReloadsTheParkAndFromLevelFourNightLightsThePathLamps()
         {
@@ -38,7 +39,7 @@ namespace Assembly_CSharp.Tests
             Camera camera = Camera.main;
             System.Func<int, Vector3> screen = y => camera.WorldToScreenPoint(world[31, y].Get3DPosition());
             for (int i = 0; i < 20 && !(screen(1).z > 0 && screen(1).y > 0 && screen(3).y < 720 && screen(1).x > 0); i++) { Engine.Drag(640, 10, 640, 710); Engine.Frames(15); }
-            Assert.True(Engine.Send("dayNightCycleController", "SetNightTime", null)); // as the cycle's animation does at dusk
+            for (int i = 0; i < 300 && !ParkManager.currentPark.IsNightTime(); i++) Engine.Seconds(1f);
             Assert.True(Engine.Send("MainHUDView", "UI_TerraformButton", null));
             Engine.Seconds(1f);
             Assert.True(Engine.Send("TerraformToolSelectionView", "UI_PaintPathToggleOn", null));
@@ -47,6 +48,10 @@ namespace Assembly_CSharp.Tests
             Engine.Seconds(1f);
             Assert.True(ParkManager.currentPark.IsNightTime());
             Assert.True(Engine.Find("lightVFX").activeSelf);
+            for (int i = 0; i < 300 && ParkManager.currentPark.IsNightTime(); i++) Engine.Seconds(1f);
+            Engine.Seconds(10f); // the lamps' lights follow, tile after tile
+            Assert.False(ParkManager.currentPark.IsNightTime());
+            Assert.Null(Engine.Find("lightVFX"));
             Assert.Empty(Engine.Exceptions);
         }
 

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine: Resources, reading the Resources folder beside the running assembly.
 // <path>.json/.txt/.bytes make a TextAsset, <path>.prefab a prefab (UnityStandIn.Prefabs), <path>.asset a
-// ScriptableObject's fields as JSON (an object reference given as a string is the Resources path of the object); art is a blank placeholder named after the path; a GameObject with no prefab
+// ScriptableObject's or an animator controller's fields as JSON (an object reference given as a string is the Resources path of the object); art is a blank placeholder named after the path; a GameObject with no prefab
 // file is a blank placeholder object.
 using System;
 using System.Collections.Generic;
@@ -53,11 +53,11 @@ namespace UnityEngine
                     string file = File(path, extension);
                     if (file != null) return new TextAsset(System.IO.File.ReadAllBytes(file)) { name = name };
                 }
-            if (typeof(ScriptableObject).IsAssignableFrom(type))
+            if (typeof(ScriptableObject).IsAssignableFrom(type) || typeof(RuntimeAnimatorController).IsAssignableFrom(type))
             {
                 string file = File(path, ".asset");
                 if (file == null) return null;
-                ScriptableObject asset = ScriptableObject.CreateInstance(type);
+                Object asset = (Object)Activator.CreateInstance(type, true);
                 asset.name = name;
                 JsonUtility.FromJsonOverwrite(System.IO.File.ReadAllText(file), asset);
                 return asset;

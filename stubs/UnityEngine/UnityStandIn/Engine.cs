@@ -71,6 +71,7 @@ namespace UnityStandIn
             Resources.Reset();
             PlayerPrefs.Reset();
             RenderSettings.Reset();
+            Animator.Reset();
         }
 
         /// <summary>Resets the engine and starts the game: every static method of the scripts (the assemblies built on
@@ -90,7 +91,7 @@ namespace UnityStandIn
             foreach (MethodInfo m in starts) Call(() => m.Invoke(null, null));
         }
 
-        /// <summary>Runs one frame: Start, Update, coroutines, LateUpdate, end of frame, destroys, scene loads; then time advances.</summary>
+        /// <summary>Runs one frame: Start, Update, coroutines, animators, LateUpdate, end of frame, destroys, scene loads; then time advances.</summary>
         public static void Frame()
         {
             Time.Advance();
@@ -104,6 +105,7 @@ namespace UnityStandIn
             foreach (MonoBehaviour b in Behaviours("Update").Where(b => b.started).ToList())
                 if (b.isActiveAndEnabled) Lifecycle.Send(b, "Update");
             Coroutines.Tick(false);
+            Animator.Tick();
             foreach (MonoBehaviour b in Behaviours("LateUpdate").Where(b => b.started).ToList())
                 if (b.isActiveAndEnabled) Lifecycle.Send(b, "LateUpdate");
             Coroutines.Tick(true);

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: builds a prefab from its text file, one line per object:
 //   <path from the root, . for the root>: <Component> [field[N]] [field=value], <Component> ...
-// A component's serialized fields of a UnityEngine.Object type given as field=path take the object at that path from the root (. the root);
+// A component's serialized fields of a UnityEngine.Object type given as field=path take the object at that path from the root (. the root),
+// an asset's field (an animator's m_Controller) the asset at that Resources path;
 // those still null (and not given as field=null) are then filled:
 // a GameObject field with the object named after it under the component's own object; others with the component on an object of the prefab named
 // after the field (under the component's own object first), else with blank placeholders: a child object
@@ -113,9 +114,11 @@ namespace UnityStandIn
             }
         }
 
-        // field=path: the object at that path from the prefab's root (. the root), or its component of the field's type
+        // field=path: the object at that path from the prefab's root (. the root), or its component of the field's type;
+        // for an asset's field (neither an object nor a component), the asset at that Resources path
         static object Reference(Component c, string path, Type type)
         {
+            if (type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type)) return Resources.Load(path, type);
             Transform target = path == "." ? c.transform.root : c.transform.root.Find(path);
             return type == typeof(GameObject) ? target.gameObject : (object)target.GetComponent(type);
         }
