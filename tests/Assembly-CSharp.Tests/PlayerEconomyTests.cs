@@ -151,6 +151,21 @@ namespace Assembly_CSharp.Tests
             Assert.Empty(Engine.Exceptions);
         }
 
+        /// <summary>A promotion tapped inside the shop asks to buy its pack, as the shop's own button for that pack does.</summary>
+        [Fact]
+        public void AShopPromotionTappedInTheShopOpensItsPacksPurchaseDialog()
+        {
+            StartToParkPastTheTutorial();
+            Account.Instance.AddXP(PlayerLevel.GetXpNeeded(1));
+            Engine.Send("MainHUDView", "UI_OpenShopCardsPack", null);
+            Engine.Seconds(1f);
+            Assert.True(Engine.Click("ShopView/shopPromo/promotionButton")); // the first banner: the colour pack
+            Engine.Seconds(1f);
+            Assert.True(ViewManager.Instance.IsActiveView(ViewID.ShopDialogView));
+            Assert.Equal("Unlocks every color variation.", Engine.Find("ShopDialogView/Message").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.Empty(Engine.Exceptions);
+        }
+
         [Fact]
         public void PacksBoughtWithCoinsAndTicketsOpenAndTooFewCoinsAreRefused()
         {

@@ -85,9 +85,10 @@ namespace Assembly_CSharp.Tests
             Assert.True(Engine.Send("MainHUDView", "UI_OpenAchievements", null));
             Engine.Seconds(1);
             Assert.True(Shown("containerViewport/AchievementInfoData(Clone)/achievementsMedal1")); // the resolved medal, first
+            Assert.Equal("Big spender", Engine.Find("AchievementInfoData(Clone)/achievementsMedal1/title").GetComponent<UnityEngine.UI.Text>().text);
             Assert.True(Engine.Send("AchievementsView", "OnFilterSelected", "Coaster"));
             Engine.Frames(2);
-            Assert.Equal("Coaster fan", Engine.Find("title").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.Equal("Coaster fan", Engine.Find("AchievementInfoData(Clone)/achievementsTrophy0/title").GetComponent<UnityEngine.UI.Text>().text);
             Assert.True(Engine.Send("AchievementsView", "OnFilterSelected", "Park"));
             Engine.Frames(2);
             int tickets = Wallet.Instance.HardCurrency;
@@ -267,6 +268,29 @@ namespace Assembly_CSharp.Tests
             Assert.Empty(Engine.Exceptions);
         }
 
+        /// <summary>The weekly challenge's announcement shows the week's challenge; once closed, the challenge is no longer
+        /// new and the announcement is not shown again, nor at the next start.</summary>
+        [Fact]
+        public void TheWeeklyChallengesAnnouncementShowsItAndOnceClosedIsNotShownAgain()
+        {
+            StartToParkPastTheTutorial();
+            Assert.True(Engine.Send("MainHUDView", "UI_OpenShop", null));
+            Engine.Seconds(1);
+            Assert.Equal("Wooden week: build a wooden coaster", Engine.Find("WeeklyChallengeAnnouncement(Clone)/challengeWidget/title").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.True(Engine.Send("ShopView", "CloseUi", null));
+            Engine.Seconds(1);
+            Assert.True(Engine.Click("WeeklyChallengeAnnouncement(Clone)/closeButton"));
+            Engine.Seconds(2);
+            Assert.False(ViewManager.Instance.IsActiveView(ViewID.AnnouncementView));
+
+            NewProcess();
+            StartToPark();
+            Assert.True(Engine.Send("MainHUDView", "UI_OpenShop", null)); // which showed it at the first start
+            Engine.Seconds(1);
+            Assert.False(ViewManager.Instance.IsActiveView(ViewID.AnnouncementView));
+            Assert.Empty(Engine.Exceptions);
+        }
+
         [Fact]
         public void WeeklyChallengeShowsInTheMissionBubbleIsResolvedByATestedCoasterAndClaimed()
         {
@@ -276,6 +300,9 @@ namespace Assembly_CSharp.Tests
             Engine.Frames(2);
             Assert.Equal("Wooden week: build a wooden coaster", Engine.Find("challengeWidget/title").GetComponent<UnityEngine.UI.Text>().text);
             Assert.EndsWith("left", Engine.Find("challengeWidget/remaining").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.True(Engine.Click("missionTabButton")); // back to the missions
+            Assert.True(Shown("MissionBubblePrefab(Clone)/tabs0"));
+            Assert.False(Shown("MissionBubblePrefab(Clone)/tabs1"));
 
             // a wooden coaster built in the park through the coaster editor, closed and tested (as WorldParkCoasterTests)
             ParkEntity coaster = null;

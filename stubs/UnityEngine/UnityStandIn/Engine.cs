@@ -107,12 +107,19 @@ namespace UnityStandIn
             foreach (MonoBehaviour b in Behaviours("LateUpdate").Where(b => b.started).ToList())
                 if (b.isActiveAndEnabled) Lifecycle.Send(b, "LateUpdate");
             Coroutines.Tick(true);
+            DestroyDue();
+            if (pendingLoad.HasValue) LoadPendingScene();
+        }
+
+        /// <summary>The destroys due by the end of this frame. Input given between frames (Send, Click, Type) is handled
+        /// as in the frame just run: what it destroys is gone before the next frame's Update, as in Unity.</summary>
+        static void DestroyDue()
+        {
             foreach (var pending in pendingDestroys.Where(p => p.at <= Time.time).ToList())
             {
                 pendingDestroys.Remove(pending);
                 DestroyNow(pending.target);
             }
-            if (pendingLoad.HasValue) LoadPendingScene();
         }
 
         public static void Frames(int count)
@@ -297,6 +304,7 @@ namespace UnityStandIn
                 if (m == null) continue;
                 object[] args = argument == null ? null : new[] { Serialized.Parse(argument, m.GetParameters()[0].ParameterType) };
                 Call(() => m.Invoke(c, args));
+                DestroyDue();
                 return true;
             }
             return false;
@@ -311,6 +319,7 @@ namespace UnityStandIn
             if (tapped == null || !tapped.isActiveAndEnabled || !tapped.interactable) return false;
             if (tapped is UnityEngine.UI.Toggle toggle) Call(() => toggle.isOn = !toggle.isOn);
             else Call(() => ((UnityEngine.UI.Button)tapped).onClick.Invoke());
+            DestroyDue();
             return true;
         }
 
@@ -321,6 +330,7 @@ namespace UnityStandIn
             if (field == null) return false;
             Call(() => field.text = text);
             Call(() => field.onEndEdit.Invoke(text));
+            DestroyDue();
             return true;
         }
 
