@@ -199,7 +199,9 @@ namespace Assembly_CSharp.Tests
             Assert.True(Engine.Click("SETTINGS_MENU/closeButton"));
             Engine.Frames(5);
             Assert.False(ViewManager.Instance.IsActiveView(ViewID.SETTINGS_MENU));
-            Assert.Equal("Pack montagnes russes", Engine.Find("promoCoasterTitle").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.True(Engine.Click("hudButton"));
+            Engine.Frames(5);
+            Assert.Equal("Placez 3 objets dans votre parc", Engine.Find("missionNames0").GetComponent<UnityEngine.UI.Text>().text);
 
             NewProcess();
             StartToPark();
