@@ -224,7 +224,8 @@ public class CoasterEditor : IEventObserver
     private static SplinePoint[] CreateStationPoints(ParkEntity entity)
     {
         Transform entityTransform = entity.gameObject.transform;
-        Vector3 forward = entityTransform.forward;
+        // The player's rotation turns the entity's visual components, not its object (ParkEditor.RotateCurrentParkEntity)
+        Vector3 forward = (entity.visualComponentsParent != null ? entity.visualComponentsParent.transform : entityTransform).forward;
         forward.y = 0f;
         if (forward.sqrMagnitude < 0.0001f)
         {
@@ -498,6 +499,9 @@ public class CoasterEditor : IEventObserver
         bool closed = computer.isClosed;
         LeaveBuilderMode();
 
+        // A closed track opens the coaster to guests; an open one closes it
+        entity.IsOpen = closed;
+        entity.LogOpeningMetric();
         if (closed)
         {
             SetUpTrain(coasterEntity, coasterBrick, computer);
@@ -585,6 +589,7 @@ public class CoasterEditor : IEventObserver
                     brick.AddSpecialInsert(insertData);
                 }
             }
+            brick.UpdateBonusStats(); // counted as when the builder adds them
         }
 
         Post.PreloadPostsForType(entity, brick.baseCoasterData.coasterType);
@@ -599,6 +604,7 @@ public class CoasterEditor : IEventObserver
         brick.LoadStationModifier(saveData.coasterStationModifierDataIDName, null);
         brick.LoadTrainModifier(saveData.coasterTrainModifierDataIDName);
 
+        entity.IsOpen = splineComputer.isClosed;
         if (splineComputer.isClosed)
         {
             SetUpTrain(entity, brick, splineComputer);
@@ -948,7 +954,8 @@ public class CoasterEditor : IEventObserver
         }
         direction.Normalize();
 
-        Vector3 offset = CoasterGridBlockPosition(anchor.position + direction * SPECIAL_INSERT_GAP);
+        // The piece's points lie around its offset along +x (SpecialtyPiece.GetPieceOffset, MirrorPiece): its first point goes the gap ahead
+        Vector3 offset = CoasterGridBlockPosition(anchor.position + direction * SPECIAL_INSERT_GAP - Quaternion.FromToRotation(Vector3.right, direction) * piece.GetSplinePoints(false)[0].position);
         offset.y = anchor.position.y;
         SplinePoint[] piecePoints = piece.GetSplinePointsOffsettedToPositionAndOrientation(offset, direction, false, 0f, GetMaxHeight());
         if (piecePoints == null || piecePoints.Length == 0)

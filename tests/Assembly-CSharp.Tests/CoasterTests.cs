@@ -19,11 +19,13 @@ namespace Assembly_CSharp.Tests
         private Vector3 station, forward, side, corner, last, extra;
 
         /// <summary>From the start: the tutorial skipped, the build menu's coaster filter, the wooden station card
-        /// confirmed; the builder opens on the station's free node, which the player unselects before panning the camera
+        /// confirmed (beside the entrance: the camera panned there first, the station three rows up from the entrance
+        /// row); the builder opens on the station's free node, which the player unselects before panning the camera
         /// north over where the track goes.</summary>
-        private void EnterTheBuilderFromTheBuildMenu()
+        private void EnterTheBuilderFromTheBuildMenu(bool besideTheEntrance = false)
         {
             StartToParkPastTheTutorial();
+            if (besideTheEntrance) PanToEntrance();
             while (Evrivik.RCTM.Player.Account.Instance.PlayerLevel < 5) Evrivik.RCTM.Player.Account.Instance.AddXP(10); // the wooden coaster's level
             Evrivik.RCTM.Player.Wallet.Instance.AddSoftCurrency(1000); // and its 2,500 coins
             Assert.True(Engine.Send("MainHUDView", "UI_BuildButton", null));
@@ -34,7 +36,7 @@ namespace Assembly_CSharp.Tests
             Engine.Seconds(1f);
             // the station dragged four tiles toward the entrance, onto the park's own land
             Vector3 placed = Engine.Find("CoasterWooden01_BYO").transform.position + new Vector3(2f, 0f, 2f);
-            Vector3 from = Camera.main.WorldToScreenPoint(placed), to = Camera.main.WorldToScreenPoint(placed + Vector3.back * 40f);
+            Vector3 from = Camera.main.WorldToScreenPoint(placed), to = Camera.main.WorldToScreenPoint(placed + (besideTheEntrance ? Vector3.forward * 30f : Vector3.back * 40f));
             Engine.Drag(from.x, from.y, to.x, to.y);
             Assert.True(Engine.Click("confirmButton"));
             Engine.Seconds(1f);
@@ -63,9 +65,9 @@ namespace Assembly_CSharp.Tests
 
         /// <summary>Into the builder, then the station's free node tapped and two nodes laid after it, at the corner and
         /// the last corner: the track closes when the extra node and a node near the station are laid.</summary>
-        private void LayTwoNodes()
+        private void LayTwoNodes(bool besideTheEntrance = false)
         {
-            EnterTheBuilderFromTheBuildMenu();
+            EnterTheBuilderFromTheBuildMenu(besideTheEntrance);
             Vector3 free = track.GetPoint(2).position;
             corner = free + side * 12f;
             last = station + side * 12f + forward * 12f;
@@ -110,6 +112,38 @@ namespace Assembly_CSharp.Tests
             Assert.True(Engine.Send("CoasterBuildingView", "UI_StationModifier", null));
             Pick("CoasterWooden01_StationLodge");
             Assert.Null(Object.FindObjectOfType<CoasterBuildingView>().entity.construction.GetBrick<CoasterBrick>().GetCoasterStationModifierData());
+            Assert.Empty(Engine.Exceptions);
+        }
+
+        /// <summary>Issue 22: a coaster closed and left opens; joined by a path to the entrance's, guests ride it and pay
+        /// (its cash grows) and its panel no longer calls it unfinished.</summary>
+        [Fact]
+        public void AFinishedCoasterIsRiddenByGuests()
+        {
+            LayTwoNodes(true);
+            Tap(extra);
+            Tap(station + side * 6f + forward * 6f);
+            Assert.True(Engine.Send("CoasterBuildingView", "UI_ExitMode", null)); // a closed track leaves at once
+            Engine.Seconds(1f);
+            Assert.True(Engine.Send("ParkEntitySelectionView", "UI_CancelButton", null));
+            ParkEntity coaster = track.GetComponentInParent<ParkEntityComponent>().ParkEntity;
+            World world = ParkManager.currentParkManager.GetWorld();
+            Engine.Drag(640, 10, 640, 710); // the camera, close over the station as the builder left it, drawn back south
+            Engine.Frames(15);
+            Pan(world[32, 1].Get3DPosition(), coaster.gameObject.transform.position);
+            Vector3 from = Camera.main.WorldToScreenPoint(world[32, 1].Get3DPosition()), to = Camera.main.WorldToScreenPoint(world[32, 2].Get3DPosition());
+            Assert.True(Engine.Send("MainHUDView", "UI_TerraformButton", null));
+            Engine.Drag(from.x, from.y, to.x, to.y); // a path from the entrance's up to the station
+            Assert.True(Engine.Send("TerraformToolSelectionView", "UI_CancelButton", null));
+
+            Assert.True(coaster.ConnectedToEntrance);
+            BasicBrick ride = coaster.construction.GetBrick<BasicBrick>();
+            for (int i = 0; i < 30 * 120 && ride.PeepsInEntity == 0; i++) Engine.Frame(); // guests come in and ride
+            Assert.True(ride.PeepsInEntity > 0);
+            Assert.True(coaster.construction.GetBrick<CollectableBrick>().Cash > 0f);
+            Tap(coaster.gameObject.transform.position);
+            Engine.Frames(2);
+            Assert.NotNull(Engine.Find("infoPanelLarge/moneyBarGroup")); // its cash, where an unfinished coaster's message stands
             Assert.Empty(Engine.Exceptions);
         }
 
@@ -264,6 +298,7 @@ namespace Assembly_CSharp.Tests
             Assert.Equal("CoasterWooden01_StationLodge", loadedBrick.GetCoasterStationModifierData().identificationName);
             Assert.Equal("CoasterWooden01_TrainLong", loadedBrick.GetTrainIDToUse());
             Assert.True(loaded.GetComponent<SpecialtyPiecesContainer>().Pieces[0].GetSpecialtyPieceData().isMirrored);
+            Assert.Equal(brick.ExcitementSpecialInsertBonus, loadedBrick.ExcitementSpecialInsertBonus); // issue 22: its bonus counted as when added
             Assert.Empty(Engine.Exceptions);
         }
     }
