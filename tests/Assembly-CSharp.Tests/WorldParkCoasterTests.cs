@@ -167,6 +167,26 @@ namespace Assembly_CSharp.Tests
             Assert.Empty(Engine.Exceptions);
         }
 
+        /// <summary>Each build menu filter lists its own cards and tabs: the Deco filter after the Utilities one shows none of
+        /// the utility cards nor the Ride filter's third tab, which the view moves out of its lists.</summary>
+        [Fact]
+        public void EachBuildMenuFilterListsItsOwnCardsAndTabs()
+        {
+            StartToPark();
+            Assert.True(Engine.Click("buildMenuButton"));
+            Engine.Frames(30);
+            Assert.True(Engine.Click("peMainFilterButtons3")); // Utilities: eight cards
+            Engine.Frames(30);
+            Assert.NotNull(Engine.Find("peDataListElementPrefab_Utilities_JanitorDepot"));
+            Assert.True(Engine.Click("peMainFilterButtons4")); // Deco: Plant (two cards) and Statue
+            Engine.Frames(30);
+            Assert.NotNull(Engine.Find("peDataListElementPrefab_Prop_FlowerBed01"));
+            Assert.Null(Engine.Find("peDataListElementPrefab_Utilities_JanitorDepot"));
+            Assert.NotNull(Engine.Find("categoryButtonPrefab_Statue"));
+            Assert.Null(Engine.Find("categoryButtonPrefab_Thrill"));
+            Assert.Empty(Engine.Exceptions);
+        }
+
         /// <summary>A ride put where one stands keeps the editor's confirm button on its warning: the tap shows its
         /// message and places nothing.</summary>
         [Fact]

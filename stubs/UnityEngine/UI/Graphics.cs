@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine: the UI graphics (Canvas, Graphic, Image, RawImage, Text, Outline). They hold their
-// state and draw nothing.
+// Stand-in for the Unity engine: the UI graphics (Canvas, Graphic, Image, RawImage, Text, Outline) and RectMask2D. They
+// hold their state and draw nothing.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine
@@ -48,6 +48,10 @@ namespace UnityEngine.UI
             }
         }
     }
+
+    /// <summary>Clips its children to its rect: a child lying wholly outside it is not drawn and takes no tap (the
+    /// engine loop's scene print, find and click skip it).</summary>
+    public class RectMask2D : UIBehaviour { }
 
     public class Shadow : UIBehaviour { }
 

@@ -269,8 +269,18 @@ namespace UnityStandIn
         {
             yield return go;
             foreach (Transform child in go.transform.children.ToList())
-                if (child.gameObject.activeSelf)
+                if (child.gameObject.activeSelf && !Clipped(child))
                     foreach (GameObject g in Shown(child.gameObject)) yield return g;
+        }
+
+        /// <summary>Whether a RectMask2D on the child's parent clips it away: its rect lies wholly outside the mask's.</summary>
+        static bool Clipped(Transform child)
+        {
+            RectTransform r = child as RectTransform, mask = child.parent as RectTransform;
+            if (r == null || mask == null || mask.GetComponent<UnityEngine.UI.RectMask2D>() == null) return false;
+            Rect m = mask.rect, c = r.rect;
+            c.position += new Vector2(r.localPosition.x, r.localPosition.y);
+            return c.xMax < m.xMin || c.xMin > m.xMax || c.yMax < m.yMin || c.yMin > m.yMax;
         }
 
         /// <summary>The active object named NAME, or at the path A/B/C from an ancestor; NAME#N (A/B/C#N) is the Nth of

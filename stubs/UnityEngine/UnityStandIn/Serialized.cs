@@ -61,12 +61,17 @@ namespace UnityStandIn
             return list;
         }
 
-        /// <summary>A value written as text (a prefab line's field=value, a Player command's argument).</summary>
+        /// <summary>A value written as text (a prefab line's field=value, a Vector2 as X;Y; a Player command's argument).</summary>
         internal static object Parse(string text, Type type)
         {
             if (type == typeof(string)) return text;
             if (text == "null" && typeof(UnityEngine.Object).IsAssignableFrom(type)) return null;
             if (type.IsEnum) return Enum.Parse(type, text, true);
+            if (type == typeof(Vector2))
+            {
+                string[] xy = text.Split(';');
+                return new Vector2((float)Parse(xy[0], typeof(float)), (float)Parse(xy[1], typeof(float)));
+            }
             return Convert.ChangeType(text, type, System.Globalization.CultureInfo.InvariantCulture);
         }
     }
