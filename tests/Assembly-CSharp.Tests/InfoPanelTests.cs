@@ -81,6 +81,22 @@ namespace Assembly_CSharp.Tests
             Assert.Equal(coins, Wallet.Instance.SoftCurrency);
         }
 
+        /// <summary>The ride's colour view, once closed, leaves the park taps working: a tap on the ground closes the panel.</summary>
+        [Fact]
+        public void ParkTapsWorkOnceTheColourViewIsClosed()
+        {
+            StartAndBuildTheMerryGoRound();
+            TapTheRide();
+            Assert.True(Engine.Click("colorSelectionButton"));
+            Engine.Frames(2);
+            Assert.True(Engine.Click("ChangeColorView/closeButton"));
+            Engine.Frames(2);
+            Engine.Touch(300, 300);
+            Engine.Frames(2);
+            Assert.Null(Engine.Find("infoPanelLarge"));
+            Assert.Empty(Engine.Exceptions);
+        }
+
         [Fact]
         public void TheEntrancesCashIsCollectedFromItsPanelAndItsMarkerAndABrokenRideIsRepairedFromItsMarker()
         {

@@ -4,6 +4,8 @@ using Evrivik.RCTM.GeneratedEnums;
 using Evrivik.RCTM.L10N;
 using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Sound;
+using Evrivik.RCTM.Events;
+using Evrivik.RCTM.GameState;
 using System;
 using UnityEngine;
 using UnityEngine.UI;
@@ -207,6 +209,7 @@ namespace Evrivik.RCTM.Views
         public override void TransitionOut(ViewTransitionComplete onOutComplete)
         {
             SoundManager.Instance.PlaySoundFX(SoundManager.Instance.SoundBank.PopupClose);
+            EventSystem.Dispatch(GameStateEvent.QuitColorVariationState);
             base.TransitionOut(onOutComplete);
         }
 
