@@ -67,6 +67,23 @@ namespace Assembly_CSharp.Tests
             Assert.Empty(Engine.Exceptions);
         }
 
+        /// <summary>Below level 5 the leaderboard tab shows its refusal; the shop opened clears the social view away.</summary>
+        [Fact]
+        public void TheLeaderboardTabRefusesBelowLevelFiveAndTheShopClosesTheSocialView()
+        {
+            StartToParkPastTheTutorial();
+            Assert.True(Engine.Click("socialButton"));
+            Engine.Seconds(1);
+            Assert.True(Engine.Click("GlobalLeaderboard"));
+            Engine.Frames(2);
+            Assert.Equal("Leaderboards unlock at level 5.", Engine.Find("MessageView/warningText").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.True(Engine.Click("shopButton"));
+            Engine.Seconds(1);
+            Assert.True(Active("ShopView"));
+            Assert.False(Active("SocialView"));
+            Assert.Empty(Engine.Exceptions);
+        }
+
         [Fact]
         public void FacebookConnectsAndDisconnectsFromTheSocialView()
         {
@@ -75,8 +92,10 @@ namespace Assembly_CSharp.Tests
             Engine.Seconds(2);
             Assert.True(Active("DisconnectedMessage"));
             Assert.True(Engine.Send("SocialView", "UI_ToggleFacebookStatus", null));
-            ChooseSave("UI_TakeLocalSave");
+            ChooseSave("UI_TakeLocalSave"); // the choose-save popup clears the screen: the player opens the social view again
             Assert.True(SocialPlatformsManager.Instance.IsFacebookConnected());
+            Assert.True(Engine.Click("socialButton"));
+            Engine.Seconds(2);
             Assert.True(Active("ConnectedMessage"));
             Assert.False(Active("DisconnectedMessage"));
 
@@ -149,7 +168,9 @@ namespace Assembly_CSharp.Tests
             Assert.True(Engine.Click("socialButton"));
             Engine.Seconds(2);
             Assert.True(Engine.Click("FacebookButton"));
-            ChooseSave("UI_TakeLocalSave");
+            ChooseSave("UI_TakeLocalSave"); // the choose-save popup clears the screen: the player opens the social view again
+            Assert.True(Engine.Click("socialButton"));
+            Engine.Seconds(2);
             var friend = UnityEngine.Object.FindObjectOfType<Evrivik.RCTM.Views.SocialFriendData>();
             Assert.Equal("Alex", friend.transform.Find("nameLabel").GetComponent<UnityEngine.UI.Text>().text);
 

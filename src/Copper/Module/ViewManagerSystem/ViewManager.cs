@@ -17,6 +17,7 @@ namespace Copper.Module.ViewManagerSystem
             public int key;
             public IView view;
             public GameObject gameObject;
+            public bool opening;
         }
 
         static ViewManager instance;
@@ -112,15 +113,17 @@ namespace Copper.Module.ViewManagerSystem
             {
                 open.view.UpdateView(data);
             }
+            open.opening = true;
             open.view.TransitionIn(() => { });
+            open.opening = false;
         }
 
         /// <summary>Closes the view; when it was on top and giveFocus is set, the view below gains the focus and is
-        /// handed the data.</summary>
+        /// handed the data. A view does not close while it opens (the social view clears the screen as it opens).</summary>
         public void RemoveView(IComparable viewId, object data = null, bool giveFocus = true)
         {
             OpenView open = Find(viewId);
-            if (open == null)
+            if (open == null || open.opening)
             {
                 return;
             }

@@ -566,9 +566,9 @@ namespace Evrivik.RCTM.Views
             }
 
             // Close facebook list view
-            if (ViewManager.Instance.IsActiveView((int)ViewID.FACEBOOK_FRIENDS_VIEW))
+            if (ViewManager.Instance.IsActiveView((int)ViewID.SocialView))
             {
-                ViewManager.Instance.RemoveView((int)ViewID.FACEBOOK_FRIENDS_VIEW);
+                ViewManager.Instance.RemoveView((int)ViewID.SocialView);
             }
 
             // Close mission bubble
