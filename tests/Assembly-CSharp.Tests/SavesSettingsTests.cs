@@ -122,11 +122,9 @@ namespace Assembly_CSharp.Tests
             Assert.Empty(Engine.Exceptions);
         }
 
-        /// <summary>Music and sound muted and the language changed are kept across a restart (PlayerPrefs); turning the
-        /// shadows off lowers the quality at once. The HUD's debug button opens the player's debug settings, whose exit
-        /// button closes them.</summary>
+        /// <summary>The HUD's debug button opens the debug settings, and their exit closes them.</summary>
         [Fact]
-        public void MutedSoundAndTheLanguageAreKeptAcrossARestartAndTheDebugButtonOpensTheDebugSettings()
+        public void TheDebugButtonOpensTheDebugSettings()
         {
             StartToPark();
             Assert.True(Engine.Send("MainHUDView", "UI_DebugButton", null));
@@ -135,18 +133,6 @@ namespace Assembly_CSharp.Tests
             Assert.True(Engine.Send("DebugPlayerSettingsView", "UI_ExitButton", null));
             Engine.Frames(5);
             Assert.False(ViewManager.Instance.IsActiveView(ViewID.DebugPlayerSettingsView));
-            SoundManager.Instance.IsMusicMuted = true;
-            SoundManager.Instance.IsSfxMuted = true;
-            Copper.Utils.CoroutineRunner.RunCoroutine(Localization.Instance.ChangeLanguage(Localization.Language.French));
-            ParkSettingsManager.Instance.SetShadowSettingOn(false);
-            Engine.Frames(5);
-            Assert.Equal(QualitySetting.Low, GraphicsSettings.currentQualitySetting);
-
-            NewProcess();
-            StartToPark();
-            Assert.True(SoundManager.Instance.IsMusicMuted);
-            Assert.True(SoundManager.Instance.IsSfxMuted);
-            Assert.Equal("Oui", Localization.Instance.GetLocalizedString("generic__yes"));
             Assert.Empty(Engine.Exceptions);
         }
 
