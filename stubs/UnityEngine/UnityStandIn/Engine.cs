@@ -271,15 +271,22 @@ namespace UnityStandIn
         /// <summary>The active objects in the order the scene print shows them.</summary>
         static IEnumerable<GameObject> Shown()
         {
-            return SceneObjects().Where(g => g.transform.parent == null && g.activeInHierarchy).SelectMany(Shown);
+            return SceneObjects().Where(g => g.transform.parent == null && g.activeInHierarchy).SelectMany(g => Shown(g, false));
         }
 
-        static IEnumerable<GameObject> Shown(GameObject go)
+        static IEnumerable<GameObject> Shown(GameObject go, bool underCanvas)
         {
+            underCanvas |= go.GetComponent<Canvas>() != null;
             yield return go;
             foreach (Transform child in go.transform.children.ToList())
-                if (child.gameObject.activeSelf && !Clipped(child))
-                    foreach (GameObject g in Shown(child.gameObject)) yield return g;
+                if (child.gameObject.activeSelf && !Clipped(child) && Drawn(child, underCanvas))
+                    foreach (GameObject g in Shown(child.gameObject, underCanvas)) yield return g;
+        }
+
+        /// <summary>Whether the child can be drawn: a UI object (a RectTransform) is drawn only under a Canvas, as in Unity.</summary>
+        static bool Drawn(Transform child, bool underCanvas)
+        {
+            return underCanvas || !(child is RectTransform) || child.GetComponent<Canvas>() != null;
         }
 
         /// <summary>Whether a RectMask2D on the child's parent clips it away: its rect lies wholly outside the mask's.</summary>
