@@ -243,6 +243,9 @@ namespace Assembly_CSharp.Tests
             Assert.True(Engine.Click("missionButtons1"));
             Engine.Seconds(2);
             Assert.Equal(tickets + 2, Wallet.Instance.HardCurrency);
+            // the slot goes on with a next mission of its own (MissionTable's other rows for it)
+            Assert.NotEqual("Open 1 card pack", Engine.Find("missionNames1").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.NotEqual(MissionState.Closed, MissionManager.Instance.GetMissionStateAtPos(1));
 
             BuildBesideTheEntrance("FlatRide_MerryGoRound");
             if (Engine.Find("missionProgress0") == null) Engine.Send("missionGroup", "OpenCloseBubble", null);
@@ -258,6 +261,8 @@ namespace Assembly_CSharp.Tests
             Engine.Seconds(2);
             Assert.Equal(tickets - 5, Wallet.Instance.HardCurrency);
             Assert.True(Wallet.Instance.SoftCurrency > coins);
+            Assert.NotEqual("Place 3 items in your park", Engine.Find("missionNames0").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.NotEqual(MissionState.Closed, MissionManager.Instance.GetMissionStateAtPos(0)); // its skip button is the new one's
             Assert.Empty(Engine.Exceptions);
 
             NewProcess(); // the finished missions were saved (Mission.gd)
