@@ -81,6 +81,13 @@ namespace Assembly_CSharp.Tests
             Assert.Equal(5, track.pointCount);
         }
 
+        /// <summary>Taps the extra node, then near the station: the track closes.</summary>
+        private void CloseTheTrack()
+        {
+            Tap(extra);
+            Tap(station + side * 6f + forward * 6f);
+        }
+
         /// <summary>Taps the card of that id in the builder's card selection view (or in that view).</summary>
         private static void Pick(string id, string view = "SpecialInsertSelectionView")
         {
@@ -124,8 +131,7 @@ namespace Assembly_CSharp.Tests
         public void ANodeBankedAndRaisedByItsHandlesChangesTheCoastersStats()
         {
             LayTwoNodes();
-            Tap(extra);
-            Tap(station + side * 6f + forward * 6f);
+            CloseTheTrack();
             Assert.True(Engine.Click("runTestButton"));
             CoasterBrick brick = Object.FindObjectOfType<CoasterBuildingView>().entity.construction.GetBrick<CoasterBrick>();
             int[] flat = { brick.Excitement, brick.Intensity, brick.Nausea };
@@ -150,8 +156,7 @@ namespace Assembly_CSharp.Tests
         public void ASteelCoasterIsBuiltAndClosed()
         {
             LayTwoNodes("Metallic");
-            Tap(extra);
-            Tap(station + side * 6f + forward * 6f);
+            CloseTheTrack();
             Assert.True(track.isClosed);
             Assert.Equal("Steel Coaster", Text("headerText"));
             Assert.True(track.GetComponentInChildren<CoasterSupportsManager>().PostCount > 0);
@@ -166,8 +171,7 @@ namespace Assembly_CSharp.Tests
         public void AFinishedCoasterIsRiddenByGuests()
         {
             LayTwoNodes(besideTheEntrance: true);
-            Tap(extra);
-            Tap(station + side * 6f + forward * 6f);
+            CloseTheTrack();
             Assert.True(Engine.Send("CoasterBuildingView", "UI_ExitMode", null)); // a closed track leaves at once
             Engine.Seconds(1f);
             Assert.True(Engine.Send("ParkEntitySelectionView", "UI_CancelButton", null));
@@ -196,8 +200,7 @@ namespace Assembly_CSharp.Tests
         public void ACoasterIsRecolouredFromItsInfoPanelAndItsBuilderEnteredAgain()
         {
             LayTwoNodes();
-            Tap(extra);
-            Tap(station + side * 6f + forward * 6f);
+            CloseTheTrack();
             Assert.True(track.isClosed);
             Assert.True(Engine.Send("CoasterBuildingView", "UI_ExitMode", null)); // a closed track leaves at once
             Engine.Seconds(1f);
@@ -268,8 +271,7 @@ namespace Assembly_CSharp.Tests
             Engine.Frames(5);
 
             Tap(CoasterEditor.CoasterGridBlockPosition(last)); // selected again: one more node, then a tap near the station closes the track
-            Tap(extra);
-            Tap(station + side * 6f + forward * 6f);
+            CloseTheTrack();
             Assert.True(track.isClosed);
             Assert.Equal("Coaster closed", Text("coasterTrackCompletionText"));
 
@@ -285,8 +287,7 @@ namespace Assembly_CSharp.Tests
             Assert.True(Engine.Send("GameDialogView", "CloseDialog", null));
             Engine.Frames(5);
             Tap(CoasterEditor.CoasterGridBlockPosition(last));
-            Tap(extra);
-            Tap(station + side * 6f + forward * 6f);
+            CloseTheTrack();
             Assert.True(track.isClosed);
 
             Assert.True(Engine.Send("CoasterBuildingView", "UI_RunTest", null));

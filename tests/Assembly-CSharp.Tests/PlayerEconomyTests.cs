@@ -126,15 +126,21 @@ namespace Assembly_CSharp.Tests
             Assert.Empty(Engine.Exceptions);
         }
 
-        /// <summary>At level 2 the shop promotes the level pack and the colour pack: their banners lie under the promotions'
-        /// content, and the next and previous buttons page from one to the other.</summary>
-        [Fact]
-        public void TheShopsPromotionsArePagedWithTheNextAndPreviousButtons()
+        /// <summary>From the start, past the tutorial, at level 2: the shop opened on its card packs.</summary>
+        private static void OpenTheShopAtLevelTwo()
         {
             StartToParkPastTheTutorial();
             Account.Instance.AddXP(PlayerLevel.GetXpNeeded(1));
             Engine.Send("MainHUDView", "UI_OpenShopCardsPack", null);
             Engine.Seconds(1f);
+        }
+
+        /// <summary>At level 2 the shop promotes the level pack and the colour pack: their banners lie under the promotions'
+        /// content, and the next and previous buttons page from one to the other.</summary>
+        [Fact]
+        public void TheShopsPromotionsArePagedWithTheNextAndPreviousButtons()
+        {
+            OpenTheShopAtLevelTwo();
             Assert.True(Shown("ShopView/shopPromo/promotionContent/CardPack_Levelup"));
             Assert.True(Shown("ShopView/shopPromo/promotionContent/Pack_Colors"));
             UnityEngine.UI.Scrollbar scrollbar = Engine.Find("ShopView/shopPromo/promotionScrollRect").GetComponent<UnityEngine.UI.ScrollRect>().horizontalScrollbar;
@@ -155,10 +161,7 @@ namespace Assembly_CSharp.Tests
         [Fact]
         public void AShopPromotionTappedInTheShopOpensItsPacksPurchaseDialog()
         {
-            StartToParkPastTheTutorial();
-            Account.Instance.AddXP(PlayerLevel.GetXpNeeded(1));
-            Engine.Send("MainHUDView", "UI_OpenShopCardsPack", null);
-            Engine.Seconds(1f);
+            OpenTheShopAtLevelTwo();
             Assert.True(Engine.Click("ShopView/shopPromo/promotionButton")); // the first banner: the colour pack
             Engine.Seconds(1f);
             Assert.True(ViewManager.Instance.IsActiveView(ViewID.ShopDialogView));

@@ -89,8 +89,7 @@ namespace UnityStandIn
                 {
                     PropertyInfo p = c.GetType().GetProperty(given.Substring(0, given.IndexOf('=')));
                     if (p == null) continue; // a serialized field (m_SizeDelta), filled below
-                    float[] v = given.Substring(given.IndexOf('=') + 1).Split(';').Select(x => float.Parse(x, CultureInfo.InvariantCulture)).ToArray();
-                    p.SetValue(c, p.PropertyType == typeof(Vector2) ? (object)new Vector2(v[0], v[1]) : new Vector3(v[0], v[1], v[2]));
+                    p.SetValue(c, Serialized.Parse(given.Substring(given.IndexOf('=') + 1), p.PropertyType));
                 }
             foreach (FieldInfo f in Serialized.Fields(c.GetType()))
             {

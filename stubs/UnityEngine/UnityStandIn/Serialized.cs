@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: which fields Unity serializes (public or [SerializeField], not static, const, readonly or [NonSerialized]).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 
@@ -61,16 +62,17 @@ namespace UnityStandIn
             return list;
         }
 
-        /// <summary>A value written as text (a prefab line's field=value, a Vector2 as X;Y; a Player command's argument).</summary>
+        /// <summary>A value written as text (a prefab line's field=value, a Vector2 as X;Y, a Vector3 as X;Y;Z; a Player
+        /// command's argument).</summary>
         internal static object Parse(string text, Type type)
         {
             if (type == typeof(string)) return text;
             if (text == "null" && typeof(UnityEngine.Object).IsAssignableFrom(type)) return null;
             if (type.IsEnum) return Enum.Parse(type, text, true);
-            if (type == typeof(Vector2))
+            if (type == typeof(Vector2) || type == typeof(Vector3))
             {
-                string[] xy = text.Split(';');
-                return new Vector2((float)Parse(xy[0], typeof(float)), (float)Parse(xy[1], typeof(float)));
+                float[] v = text.Split(';').Select(x => (float)Parse(x, typeof(float))).ToArray();
+                return type == typeof(Vector2) ? (object)new Vector2(v[0], v[1]) : new Vector3(v[0], v[1], v[2]);
             }
             return Convert.ChangeType(text, type, System.Globalization.CultureInfo.InvariantCulture);
         }
