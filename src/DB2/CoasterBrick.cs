@@ -141,20 +141,9 @@ public class CoasterBrick : Brick
         CoasterSaveData saveData = new CoasterSaveData(peSaveData);
         saveData.Load();
 
-        if (saveData.excitement > 0)
-            totalExcitement = saveData.excitement;
-        else
-            totalExcitement = baseCoasterData.Excitement;
-
-        if (saveData.intensity > 0)
-            totalIntensity = saveData.intensity;
-        else
-            totalIntensity = baseCoasterData.Intensity;
-
-        if (saveData.nausea > 0)
-            totalNausea = saveData.nausea;
-        else
-            totalNausea = baseCoasterData.Nausea;
+        totalExcitement = saveData.excitement;
+        totalIntensity = saveData.intensity;
+        totalNausea = saveData.nausea;
 
         if (saveData.maxCapacity > 0)
             totalMaxCapacity = saveData.maxCapacity;

@@ -589,7 +589,6 @@ public class CoasterEditor : IEventObserver
                     brick.AddSpecialInsert(insertData);
                 }
             }
-            brick.UpdateBonusStats(); // counted as when the builder adds them
         }
 
         Post.PreloadPostsForType(entity, brick.baseCoasterData.coasterType);
@@ -601,8 +600,12 @@ public class CoasterEditor : IEventObserver
                 supports.AddPost(splineComputer, brick.baseCoasterData.coasterType, point, i);
             }
         }
+        CoasterBrick saved = new CoasterBrick(brick);
+        saved.CopyForPresim(brick); // the totals it was saved with
         brick.LoadStationModifier(saveData.coasterStationModifierDataIDName, null);
         brick.LoadTrainModifier(saveData.coasterTrainModifierDataIDName);
+        brick.UpdateBonusStats(); // the inserts' and modifiers' bonuses counted as when the builder adds them, for the next test
+        brick.CopyForPresim(saved);
 
         entity.IsOpen = splineComputer.isClosed;
         if (splineComputer.isClosed)

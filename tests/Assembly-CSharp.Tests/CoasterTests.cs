@@ -246,7 +246,7 @@ namespace Assembly_CSharp.Tests
         [Fact]
         public void ACoasterBuiltFromTheBuildMenuIsTestedSavedAndLoadedBack()
         {
-            LayTwoNodes();
+            LayTwoNodes(besideTheEntrance: true);
 
             // a special insert after the middle node, from the selection view, then mirrored
             Tap(CoasterEditor.CoasterGridBlockPosition(corner));
@@ -345,6 +345,24 @@ namespace Assembly_CSharp.Tests
             Assert.Equal("CoasterWooden01_TrainLong", loadedBrick.GetTrainIDToUse());
             Assert.True(loaded.GetComponent<SpecialtyPiecesContainer>().Pieces[0].GetSpecialtyPieceData().isMirrored);
             Assert.Equal(brick.ExcitementSpecialInsertBonus, loadedBrick.ExcitementSpecialInsertBonus); // issue 22: its bonus counted as when added
+            // issue 31: before a new test its panel shows the totals it was saved with, the station modifier's storage in; a test
+            // of the unchanged track from the panel's builder button gives them again (the insert's bonus counted)
+            string saved = string.Join(" ", brick.Excitement, brick.Intensity, brick.Nausea, brick.Storage);
+            Assert.True(brick.Storage > brick.baseCoasterData.Storage);
+            PanToEntrance();
+            Vector3 middle = loadedBrick.entity.gameObject.transform.position;
+            Pan(middle, middle);
+            Tap(middle);
+            Engine.Frames(2);
+            Assert.Equal(saved, string.Join(" ", Text("infoPanelLarge/excitementValueText"), Text("infoPanelLarge/intensityValueText"), Text("infoPanelLarge/nauseaValueText"), loadedBrick.Storage));
+            Assert.True(Engine.Click("coasterEditButton"));
+            Engine.Frames(5);
+            Assert.True(Engine.Click("runTestButton"));
+            Assert.Equal(saved, string.Join(" ", loadedBrick.Excitement, loadedBrick.Intensity, loadedBrick.Nausea, loadedBrick.Storage));
+            Assert.True(Engine.Click("editButton"));
+            Assert.True(Engine.Click("stationModiferButton"));
+            Pick("CoasterWooden01_Station"); // the Lodge Station taken off takes its bonus with it
+            Assert.Equal(brick.baseCoasterData.Storage, loadedBrick.Storage);
             Assert.Empty(Engine.Exceptions);
         }
     }
