@@ -210,6 +210,23 @@ namespace Assembly_CSharp.Tests
             Assert.True(ViewManager.Instance.IsActiveView(ViewID.AnnouncementView)); // then the weekly challenge's
             Assert.Empty(Engine.Exceptions);
         }
+
+        /// <summary>A friend's gift shown before Facebook is connected names its sender once the connection brings the
+        /// friends list, in that session.</summary>
+        [Fact]
+        public void AGiftsRowNamesItsSenderInTheSessionFacebookIsConnected()
+        {
+            Backend("{\"Friends\": [{\"FriendPlayFabId\": \"FRIEND1\", \"FacebookInfo\": {\"FullName\": \"Alex\"}}], " +
+                "\"Inventory\": [{\"ItemId\": \"Gift_Coins\", \"ItemInstanceId\": \"Gift1\", \"DisplayName\": \"100 Coins\", \"Annotation\": \"FRIEND1\"}]}");
+            StartToParkPastTheTutorial();
+            Assert.True(Engine.Click("socialButton")); // the game's normal state: the gift waiting shows
+            Engine.Seconds(2);
+            Assert.True(ViewManager.Instance.IsActiveView(ViewID.SocialGiftView));
+            Assert.True(Engine.Click("FacebookButton"));
+            ChooseSave("UI_TakeLocalSave");
+            FramesUntil(() => Engine.Find("playerNameText").GetComponent<UnityEngine.UI.Text>().text == "Alex");
+            Assert.Empty(Engine.Exceptions);
+        }
     
         [Fact]
         public void TheServersTimeAndANewerDatabaseFromTheTitleDataAreUsed()

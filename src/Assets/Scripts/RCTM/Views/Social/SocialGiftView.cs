@@ -69,11 +69,13 @@ public class SocialGiftView : BaseView
         ViewManager.Instance.UpdateView(Copper.Utils.StringHasher.AdHocHash(nameof(MainHUDView)), MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIWithoutShopButtonsView);
 
         SoundManager.Instance.PlaySoundFX (SoundManager.Instance.SoundBank.MenuOpen);
+        SocialEventManager.OnFriendsRetrieved += OnFriendsRetrieved;
     }
     
     public override void TransitionOut(ViewTransitionComplete onOutComplete)
     {
         SoundManager.Instance.PlaySoundFX (SoundManager.Instance.SoundBank.MenuClose);
+        SocialEventManager.OnFriendsRetrieved -= OnFriendsRetrieved;
         AnnouncementManager.Instance.ReadyToShowAnnouncement();
         base.TransitionOut(onOutComplete);
         MemoryCleaner.CleanMemory();
@@ -221,6 +223,17 @@ public class SocialGiftView : BaseView
                         Sprite.Create(photo, spriteRect, new Vector2(0.5f, 0.5f)));
                 }
             }
+        }
+    }
+
+    /// <summary>
+    /// The friends list came after the gifts were shown (Facebook connected meanwhile): sets their senders
+    /// </summary>
+    private void OnFriendsRetrieved()
+    {
+        for (int i = 0, count = displayedGifts.Count; i < count; ++i)
+        {
+            SetFriendInformation(displayedGifts[i], displayedGifts[i].ItemInstance);
         }
     }
     #endregion
