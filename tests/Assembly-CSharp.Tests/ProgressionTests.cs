@@ -281,7 +281,10 @@ namespace Assembly_CSharp.Tests
             StartToParkPastTheTutorial();
             Assert.True(Engine.Send("MainHUDView", "UI_OpenShop", null));
             Engine.Seconds(1);
-            Assert.Equal("Wooden week: build a wooden coaster", Engine.Find("WeeklyChallengeAnnouncement(Clone)/challengeWidget/title").GetComponent<UnityEngine.UI.Text>().text);
+            var texts = Engine.Find("WeeklyChallengeAnnouncement(Clone)/challengeWidget").GetComponentsInChildren<UnityEngine.UI.Text>().Where(t => t.gameObject.activeInHierarchy).ToList();
+            Assert.Equal("Wooden week: build a wooden coaster", texts.Single(t => t.name == "title").text);
+            Assert.Equal(new[] { "Coaster type", "Min. length" }, texts.Where(t => t.name.EndsWith("Label")).Select(t => t.text)); // its own goals only
+            Assert.DoesNotContain(texts, t => t.text == "" || t.name == "lvlRequired"); // no empty label, no level line: it is open
             Assert.True(Engine.Send("ShopView", "CloseUi", null));
             Engine.Seconds(1);
             Assert.True(Engine.Click("WeeklyChallengeAnnouncement(Clone)/closeButton"));
@@ -304,7 +307,7 @@ namespace Assembly_CSharp.Tests
             Assert.True(Engine.Send("challengeTabButton", "SelectCategoryUI", null));
             Engine.Frames(2);
             Assert.Equal("Wooden week: build a wooden coaster", Engine.Find("challengeWidget/title").GetComponent<UnityEngine.UI.Text>().text);
-            Assert.EndsWith("left", Engine.Find("challengeWidget/remaining").GetComponent<UnityEngine.UI.Text>().text);
+            Assert.Matches(@"^\d+(d \d+h|h \d+m)$", Engine.Find("challengeWidget/remaining").GetComponent<UnityEngine.UI.Text>().text);
             Assert.True(Engine.Click("missionTabButton")); // back to the missions
             Assert.True(Shown("MissionBubblePrefab(Clone)/tabs0"));
             Assert.False(Shown("MissionBubblePrefab(Clone)/tabs1"));
