@@ -69,7 +69,6 @@ public class WorldGround
                 }
                 block.UpdateParkTile(false);
                 block.UpdateFence(false);
-                block.ForceUpdateGarbageVisual();
             }
         }
         IsCombinedGroundMeshUpToDate = false;

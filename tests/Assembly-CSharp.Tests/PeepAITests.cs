@@ -266,6 +266,18 @@ namespace Assembly_CSharp.Tests
             for (int i = 0; i < 200 && painted.TrueForAll(b => b.IsClean()); i++) Engine.Frame();
             Assert.False(painted.TrueForAll(b => b.IsClean()));
 
+            // The terraform tool opened and closed saves the world with its garbage: the next start loads the park and
+            // each tile keeps its garbage level.
+            System.Func<int, int> garbage = y => ParkManager.currentParkManager.GetWorld()[31, y].GetGarbageLevel();
+            int[] saved = { garbage(1), garbage(2), garbage(3) };
+            Assert.True(Engine.Send("MainHUDView", "UI_TerraformButton", null));
+            Assert.True(Engine.Send("TerraformToolSelectionView", "UI_CancelButton", null));
+            NewProcess();
+            OpenPark();
+            Assert.Equal(saved, new[] { garbage(1), garbage(2), garbage(3) });
+            painted = ParkManager.currentParkManager.GetWorld().GetPathFindingBlocksAsList().FindAll(b => !b.IsParkEntranceTile());
+            TimeManager.Instance.SetTimeFactor(24 * 60 * 60);
+
             // A janitor booth beside it: its janitor cleans the path faster than garbage falls on it.
             Build(CardDatabase.JanitorBoothDatabase[0], 30);
             Assert.True(painted.TrueForAll(b => b.IsJanitored()));
