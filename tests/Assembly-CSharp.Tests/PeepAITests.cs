@@ -266,8 +266,8 @@ namespace Assembly_CSharp.Tests
             for (int i = 0; i < 200 && painted.TrueForAll(b => b.IsClean()); i++) Engine.Frame();
             Assert.False(painted.TrueForAll(b => b.IsClean()));
 
-            // The terraform tool opened and closed saves the world with its garbage: the next start loads the park and
-            // each tile keeps its garbage level.
+            // The terraform tool opened and closed saves the world with its garbage: the next start loads the park, each
+            // tile keeps its garbage level and the janitor system's garbage pool shows one mesh on each dirty tile.
             System.Func<int, int> garbage = y => ParkManager.currentParkManager.GetWorld()[31, y].GetGarbageLevel();
             int[] saved = { garbage(1), garbage(2), garbage(3) };
             Assert.True(Engine.Send("MainHUDView", "UI_TerraformButton", null));
@@ -275,6 +275,10 @@ namespace Assembly_CSharp.Tests
             NewProcess();
             OpenPark();
             Assert.Equal(saved, new[] { garbage(1), garbage(2), garbage(3) });
+            UnityEngine.Transform pool = Engine.Find("GarbagePool(Clone)").transform;
+            int shown = 0;
+            for (int i = 0; i < pool.childCount; i++) if (pool.GetChild(i).gameObject.activeSelf && pool.GetChild(i).name.EndsWith("(Clone)")) shown++;
+            Assert.Equal(System.Array.FindAll(saved, level => level > 0).Length, shown);
             painted = ParkManager.currentParkManager.GetWorld().GetPathFindingBlocksAsList().FindAll(b => !b.IsParkEntranceTile());
             TimeManager.Instance.SetTimeFactor(24 * 60 * 60);
 
