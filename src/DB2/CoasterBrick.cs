@@ -6,6 +6,8 @@ using Evrivik.RCTM.UI;
 using DG.Tweening;
 using Evrivik.RCTM.Database;
 using Evrivik.Common.Modifier;
+using Evrivik.RCTM.Views;
+using Dreamteck.Splines;
 
 public class CoasterBrick : Brick
 {
@@ -165,6 +167,34 @@ public class CoasterBrick : Brick
             totalStorage = saveData.storage;
         else
             totalStorage = baseCoasterData.Storage;
+
+        TrackSpineColor = SavedColor(saveData.trackSpineColor);
+        TrackRailColor = SavedColor(saveData.trackRailColor);
+        SupportColor = SavedColor(saveData.supportColor);
+        StationColor = SavedColor(saveData.stationColor);
+    }
+
+    /// <summary>
+    /// A part's colour as the coaster's save holds it: none (clear) where no colour was picked for it.
+    /// </summary>
+    private static Color? SavedColor(Color saved)
+    {
+        return saved.a > 0f ? saved : (Color?)null;
+    }
+
+    /// <summary>
+    /// Gives the coaster's parts the colours picked for them, through its ParkEntityComponent's colour setter: the
+    /// track's spine, rail and supports are the three colour zones of the track's material (the supports share it, see
+    /// TrackMeshCombiner), the station the main zone of its own.
+    /// </summary>
+    public void ApplyColors()
+    {
+        ParkEntityComponent component = entity.gameObject.GetComponent<ParkEntityComponent>();
+        GameObject track = entity.gameObject.GetComponentInChildren<SplineComputer>().gameObject;
+        if (TrackSpineColor.HasValue) component.SetCustomColorToPart(track, EntityColorParts.Main, TrackSpineColor.Value);
+        if (TrackRailColor.HasValue) component.SetCustomColorToPart(track, EntityColorParts.Secondary, TrackRailColor.Value);
+        if (SupportColor.HasValue) component.SetCustomColorToPart(track, EntityColorParts.Detail, SupportColor.Value);
+        if (StationColor.HasValue) component.SetCustomColorToPart(StationVisuals.gameObject, EntityColorParts.Main, StationColor.Value);
     }
 
     public void SetCoasterTrain(Train coasterTrain)

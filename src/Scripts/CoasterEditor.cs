@@ -507,6 +507,7 @@ public class CoasterEditor : IEventObserver
             SetUpTrain(coasterEntity, coasterBrick, computer);
             coasterBrick.SetTrainPaused(false);
         }
+        coasterBrick.ApplyColors(); // the supports and station made while building
         if (parkEntitiesParent != null)
         {
             entity.gameObject.transform.parent = parkEntitiesParent.transform;
@@ -609,6 +610,7 @@ public class CoasterEditor : IEventObserver
         {
             SetUpTrain(entity, brick, splineComputer);
         }
+        brick.ApplyColors();
     }
 
     /// <summary>

@@ -88,16 +88,6 @@ namespace Assembly_CSharp.Tests
             Tap(station + side * 6f + forward * 6f);
         }
 
-        /// <summary>Taps the card of that id in the builder's card selection view (or in that view).</summary>
-        private static void Pick(string id, string view = "SpecialInsertSelectionView")
-        {
-            Engine.Frames(2);
-            ParkEntityDataButton card = System.Array.Find(Engine.Find(view).GetComponentsInChildren<ParkEntityDataButton>(),
-                b => b.entity != null && b.entity.identificationName == id);
-            card.UI_OnClick();
-            Engine.Frames(5);
-        }
-
         private static bool OnScreen(Vector3 world)
         {
             Vector3 screen = Camera.main.WorldToScreenPoint(world);
@@ -216,7 +206,7 @@ namespace Assembly_CSharp.Tests
             Assert.True(Engine.Find("colorSelectionButton").activeInHierarchy);
             Assert.True(Engine.Send("infoPanelLarge", "UI_ColorSelectionButton", null));
             Engine.Frames(2);
-            Assert.Equal(CardDatabase.ColorDatabase.Count, Engine.Find("listContent").transform.childCount);
+            Assert.Equal(CardDatabase.ColorDatabase.Count, Engine.Find("ChangeColorView").GetComponentsInChildren<ParkEntityDataButton>().Length); // no blank card
             CoasterBrick brick = coaster.construction.GetBrick<CoasterBrick>();
             Color red = ((ColorData)CardDatabase.GetCardByIdentificationName("Color_Red")).GetCardColor();
             Color blue = ((ColorData)CardDatabase.GetCardByIdentificationName("Color_Blue")).GetCardColor();
@@ -229,6 +219,8 @@ namespace Assembly_CSharp.Tests
             Pick("Color_Blue", "ChangeColorView");
             Assert.Equal(new Color?[] { red, blue, red, blue }, new[] { brick.TrackSpineColor, brick.TrackRailColor, brick.SupportColor, brick.StationColor });
             Assert.Equal(blue, Engine.Find("TrackRailColor").GetComponent<Image>().color);
+            Material support = track.GetComponentInChildren<CoasterSupportsManager>().GetComponentInChildren<MeshRenderer>().material;
+            Assert.Equal(new[] { red, blue, red }, new[] { support.GetColor("_ChannelR"), support.GetColor("_ChannelG"), support.GetColor("_ChannelB") }); // the track's zones: spine, rail, supports
             Assert.True(Engine.Send("ChangeColorView", "CloseUi", null));
             Engine.Frames(5);
             Assert.Null(Engine.Find("ChangeColorView"));
@@ -240,6 +232,17 @@ namespace Assembly_CSharp.Tests
             Engine.Frames(5);
             Assert.Equal("Coaster closed", Text("coasterTrackCompletionText"));
             Assert.NotNull(Engine.Find("Track Control Nodes"));
+            Assert.Empty(Engine.Exceptions);
+
+            // issue 30: the colours are kept with the coaster's saved data; a second start colours its parts again
+            NewProcess();
+            StartToPark();
+            Engine.Seconds(2f);
+            SplineComputer loaded = Engine.Find("Track").GetComponent<SplineComputer>();
+            brick = loaded.GetComponentInParent<ParkEntityComponent>().ParkEntity.construction.GetBrick<CoasterBrick>();
+            Assert.Equal(new Color?[] { red, blue, red, blue }, new[] { brick.TrackSpineColor, brick.TrackRailColor, brick.SupportColor, brick.StationColor });
+            support = loaded.GetComponentInChildren<CoasterSupportsManager>().GetComponentInChildren<MeshRenderer>().material;
+            Assert.Equal(new[] { red, blue, red }, new[] { support.GetColor("_ChannelR"), support.GetColor("_ChannelG"), support.GetColor("_ChannelB") });
             Assert.Empty(Engine.Exceptions);
         }
 
@@ -264,6 +267,7 @@ namespace Assembly_CSharp.Tests
             CardInventory.Instance.AddCard(new Card(CardDatabase.GetCardByIdentificationName("CoasterWooden01_TrainLong"), 1));
             Assert.True(Engine.Send("CoasterBuildingView", "UI_StationModifier", null));
             Pick("CoasterWooden01_StationLodge");
+            Assert.All(Engine.Find("SpecialInsertSelectionView").GetComponentsInChildren<ParkEntityDataButton>(), b => Assert.NotNull(b.entity)); // no blank card
             Assert.True(Engine.Send("SpecialInsertSelectionView", "UI_CloseView", null));
             Assert.True(Engine.Send("CoasterBuildingView", "UI_TrainModifier", null));
             Pick("CoasterWooden01_TrainLong");

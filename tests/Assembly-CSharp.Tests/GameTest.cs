@@ -125,6 +125,16 @@ namespace Assembly_CSharp.Tests
             Engine.Seconds(1);
         }
 
+        /// <summary>Taps the card of that id in a card list: the coaster builder's card selection view, or the view named.</summary>
+        protected static void Pick(string id, string view = "SpecialInsertSelectionView")
+        {
+            Engine.Frames(2);
+            Evrivik.RCTM.Views.ParkEntityDataButton card = Array.Find(Engine.Find(view).GetComponentsInChildren<Evrivik.RCTM.Views.ParkEntityDataButton>(),
+                b => b.entity != null && b.entity.identificationName == id);
+            card.UI_OnClick();
+            Engine.Frames(5);
+        }
+
         /// <summary>Frames until the condition holds (thirty seconds of game time at most).</summary>
         protected static void FramesUntil(Func<bool> condition)
         {

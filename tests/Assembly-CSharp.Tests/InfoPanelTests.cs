@@ -1,8 +1,10 @@
 using System.Linq;
 using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Cardulum;
+using Evrivik.RCTM.Database;
 using Evrivik.RCTM.DeLorean;
 using Evrivik.RCTM.Player;
+using Evrivik.RCTM.Views;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityStandIn;
@@ -81,19 +83,28 @@ namespace Assembly_CSharp.Tests
             Assert.Equal(coins, Wallet.Instance.SoftCurrency);
         }
 
-        /// <summary>The ride's colour view, once closed, leaves the park taps working: a tap on the ground closes the panel.</summary>
+        /// <summary>Issue 30: the colour card picked in the ride's colour view (Red) colours the ride's main part and is
+        /// saved with the park, so a second start gives it back. The view, once closed, leaves the park taps working: a tap
+        /// on the ground closes the panel.</summary>
         [Fact]
-        public void ParkTapsWorkOnceTheColourViewIsClosed()
+        public void AColourPickedInTheColourViewIsKeptAndParkTapsWorkOnceTheViewIsClosed()
         {
             StartAndBuildTheMerryGoRound();
             TapTheRide();
             Assert.True(Engine.Click("colorSelectionButton"));
-            Engine.Frames(2);
+            Pick("Color_Red", "ChangeColorView");
             Assert.True(Engine.Click("ChangeColorView/closeButton"));
             Engine.Frames(2);
             Engine.Touch(300, 300);
             Engine.Frames(2);
             Assert.Null(Engine.Find("infoPanelLarge"));
+            Assert.Empty(Engine.Exceptions);
+
+            NewProcess();
+            StartToPark();
+            ParkEntityComponent ride = ParkManager.currentPark.GetParkEntitiesAsList().Single().gameObject.GetComponent<ParkEntityComponent>();
+            Assert.Equal("Color_Red", ride.GetCustomColorId(EntityColorParts.Main)); // what the park's next save writes
+            Assert.Equal(((ColorData)CardDatabase.GetCardByIdentificationName("Color_Red")).GetCardColor(), ride.GetCustomColor(EntityColorParts.Main));
             Assert.Empty(Engine.Exceptions);
         }
 

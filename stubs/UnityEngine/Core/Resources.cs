@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine: Resources, reading the Resources folder beside the running assembly.
 // <path>.json/.txt/.bytes make a TextAsset, <path>.prefab a prefab (UnityStandIn.Prefabs), <path>.asset a
-// ScriptableObject's or an animator controller's fields as JSON (an object reference given as a string is the Resources path of the object); art is a blank placeholder named after the path; a GameObject with no prefab
-// file is a blank placeholder object.
+// ScriptableObject's or an animator controller's fields as JSON (an object reference given as a string is the Resources path of the object); art is a blank placeholder named after the path, given the fields
+// its <path>.asset holds, if any (a material's shader); a GameObject with no prefab file is a blank placeholder object.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -66,6 +66,8 @@ namespace UnityEngine
             if (type == typeof(TextAsset) || type.IsAbstract) return null;
             Object art = (Object)Activator.CreateInstance(type, true);
             art.name = name;
+            string fields = File(path, ".asset");
+            if (fields != null) JsonUtility.FromJsonOverwrite(System.IO.File.ReadAllText(fields), art);
             return art;
         }
 

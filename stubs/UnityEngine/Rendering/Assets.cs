@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: art assets. Loaded from Resources they are blank placeholders named after the path;
-// they hold what the scripts set on them and draw nothing.
+// they hold what the scripts set on them and draw nothing. A material has a shader, as in Unity: a blank one, or the
+// one its asset file names (Resources.Load reads an art asset's <path>.asset fields, such as "m_Shader").
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -46,6 +47,7 @@ namespace UnityEngine
         readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
         readonly Dictionary<string, float> floats = new Dictionary<string, float>();
         readonly Dictionary<string, Vector2> textureScales = new Dictionary<string, Vector2>();
+        [SerializeField] Shader m_Shader = new Shader();
 
         public Material(Shader shader) { this.shader = shader; }
 
@@ -60,7 +62,7 @@ namespace UnityEngine
 
         internal Material() { }
 
-        public Shader shader { get; set; }
+        public Shader shader { get { return m_Shader; } set { m_Shader = value; } }
 
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 

@@ -29,6 +29,11 @@ public class CoasterSaveData : SaveData<ParkEntity, CoasterSaveData>
 	public int maxCapacity;
 	public int storage;
 
+	public Color trackSpineColor;
+	public Color trackRailColor;
+	public Color supportColor;
+	public Color stationColor;
+
 	public override bool SaveToPlayfab => true;
 	public override bool IsPrivate => false;
 
@@ -109,6 +114,12 @@ public class CoasterSaveData : SaveData<ParkEntity, CoasterSaveData>
 
 			this.maxCapacity = coasterBrick.MaxCapacity;
 			this.storage = coasterBrick.Storage;
+
+			//Colors (clear where none was picked)
+			this.trackSpineColor = coasterBrick.TrackSpineColor.GetValueOrDefault();
+			this.trackRailColor = coasterBrick.TrackRailColor.GetValueOrDefault();
+			this.supportColor = coasterBrick.SupportColor.GetValueOrDefault();
+			this.stationColor = coasterBrick.StationColor.GetValueOrDefault();
 		}
 
 		return this;

@@ -6,6 +6,7 @@ using Copper.Module.ViewManagerSystem;
 using Evrivik.RCTM.Sound;
 using Evrivik.RCTM.Events;
 using Evrivik.RCTM.GameState;
+using Evrivik.RCTM.ParkEditor;
 using System;
 using UnityEngine;
 using UnityEngine.UI;
@@ -121,6 +122,7 @@ namespace Evrivik.RCTM.Views
                 SelectedImage.color = color;
 
                 CoasterBrick coaster = parentEntity.construction.GetBrick<CoasterBrick>();
+                ParkChangedEventParameter parkChangedEvent = new ParkChangedEventParameter();
                 if (coaster != null)
                 {
                     if (this.SelectedImage == TrackSpineColor)
@@ -139,7 +141,17 @@ namespace Evrivik.RCTM.Views
                     {
                         coaster.StationColor = this.SelectedImage.color;
                     }
+                    coaster.ApplyColors();
+                    parkChangedEvent.parkEntiyChanged = parentEntity; // its colours are kept with its own saved data
                 }
+                else
+                {
+                    ParkEntityComponent component = parentEntity.gameObject.GetComponent<ParkEntityComponent>();
+                    component.SetCustomColor(EntityColorParts.Main, color);
+                    component.SetCustomColorId(EntityColorParts.Main, newEntity.identificationName);
+                    component.SetIsDefaultColor(EntityColorParts.Main, false);
+                }
+                EventSystem.Dispatch(ParkEditorEvent.ParkChanged, parkChangedEvent);
             }
         }
 
