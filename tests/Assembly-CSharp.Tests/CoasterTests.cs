@@ -221,6 +221,7 @@ namespace Assembly_CSharp.Tests
             Assert.Equal(blue, Engine.Find("TrackRailColor").GetComponent<Image>().color);
             Material support = track.GetComponentInChildren<CoasterSupportsManager>().GetComponentInChildren<MeshRenderer>().material;
             Assert.Equal(new[] { red, blue, red }, new[] { support.GetColor("_ChannelR"), support.GetColor("_ChannelG"), support.GetColor("_ChannelB") }); // the track's zones: spine, rail, supports
+            Assert.Equal(blue, coaster.gameObject.GetComponentInChildren<CoasterStationVisuals>().GetComponentInChildren<MeshRenderer>().material.GetColor("_ChannelR")); // the station's model
             Assert.True(Engine.Send("ChangeColorView", "CloseUi", null));
             Engine.Frames(5);
             Assert.Null(Engine.Find("ChangeColorView"));
@@ -243,6 +244,7 @@ namespace Assembly_CSharp.Tests
             Assert.Equal(new Color?[] { red, blue, red, blue }, new[] { brick.TrackSpineColor, brick.TrackRailColor, brick.SupportColor, brick.StationColor });
             support = loaded.GetComponentInChildren<CoasterSupportsManager>().GetComponentInChildren<MeshRenderer>().material;
             Assert.Equal(new[] { red, blue, red }, new[] { support.GetColor("_ChannelR"), support.GetColor("_ChannelG"), support.GetColor("_ChannelB") });
+            Assert.Equal(blue, loaded.GetComponentInParent<ParkEntityComponent>().GetComponentInChildren<CoasterStationVisuals>().GetComponentInChildren<MeshRenderer>().material.GetColor("_ChannelR"));
             Assert.Empty(Engine.Exceptions);
         }
 
@@ -312,6 +314,7 @@ namespace Assembly_CSharp.Tests
             // the builder's challenge widget shows the week's challenge and its goals against the tested coaster; its detail opens and closes
             string widget = "CoasterBuildingView/challengeWidget/panel/";
             Assert.Equal(Localization.Instance.GetLocalizedString(ChallengeManager.Instance.GetCurrentChallenge().locId), Text(widget + "title"));
+            Assert.Equal(Localization.Instance.GetLocalizedString("view__coaster_challenge__description"), Text(widget + "description"));
             GameObject goals = Engine.Find("CoasterBuildingView/challengeWidget/panel").transform.Find("goals").gameObject;
             Assert.False(goals.activeSelf);
             Assert.True(Engine.Send("CoasterBuildingView/challengeWidget", "UI_OpenCloseDetail", null));

@@ -306,8 +306,11 @@ namespace Assembly_CSharp.Tests
             if (Engine.Find("challengeTabButton") == null) Engine.Send("missionGroup", "OpenCloseBubble", null);
             Assert.True(Engine.Send("challengeTabButton", "SelectCategoryUI", null));
             Engine.Frames(2);
-            Assert.Equal("Wooden week: build a wooden coaster", Engine.Find("challengeWidget/title").GetComponent<UnityEngine.UI.Text>().text);
-            Assert.Matches(@"^\d+(d \d+h|h \d+m)$", Engine.Find("challengeWidget/remaining").GetComponent<UnityEngine.UI.Text>().text);
+            var texts = Engine.Find("MissionBubblePrefab(Clone)/tabs1/challengeWidget").GetComponentsInChildren<UnityEngine.UI.Text>().Where(t => t.gameObject.activeInHierarchy).ToList();
+            Assert.Equal("Wooden week: build a wooden coaster", texts.Single(t => t.name == "title").text);
+            Assert.Equal(new[] { "Coaster type", "Min. length" }, texts.Where(t => t.name.EndsWith("Label")).Select(t => t.text)); // as in the announcement
+            Assert.DoesNotContain(texts, t => t.text == "" || t.name == "lvlRequired");
+            Assert.Matches(@"^\d+(d \d+h|h \d+m)$", texts.Single(t => t.name == "remaining").text);
             Assert.True(Engine.Click("missionTabButton")); // back to the missions
             Assert.True(Shown("MissionBubblePrefab(Clone)/tabs0"));
             Assert.False(Shown("MissionBubblePrefab(Clone)/tabs1"));
