@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Dreamteck.Splines;
 using Evrivik.RCTM.Cardulum;
 using Evrivik.RCTM.Database;
@@ -302,12 +303,17 @@ namespace Assembly_CSharp.Tests
             Assert.True(brick.TrackLayoutParameters.completed);
             Assert.True(brick.ExcitementSpecialInsertBonus > 0);
             Assert.True(Engine.Find("coasterEditEINResultsView").activeInHierarchy);
+            // issue 39: the banner counts up by itself, step by step, to the coaster's totals and their ratings
+            var titles = new System.Collections.Generic.List<string> { Text("testResultsTitle") };
+            for (int i = 0; i < 30 * 10; i++, Engine.Frame())
+                if (titles[titles.Count - 1] != Text("testResultsTitle")) titles.Add(Text("testResultsTitle"));
+            Assert.Equal(new[] { "base_set", "special_insert", "design", "total_score" }.Select(k => Localization.Instance.GetLocalizedString("view__coaster_result__" + k)), titles);
+            Assert.Equal(string.Join(" ", brick.Excitement, brick.Intensity, brick.Nausea), string.Join(" ", Text("excitementValueText"), Text("intensityValueText"), Text("nauseaValueText")));
+            Assert.NotNull(Engine.Find("nauseaRatingText"));
             Assert.True(Engine.Send("coasterEditEINResultsView", "UI_EINResultsMoreInfoButton", null));
             Assert.Equal(brick.TrackLayoutParameters.drops.ToString(), Text("dropCountText"));
             Assert.True(Engine.Send("coasterEditEINResultsView", "UI_CloseEINResultsMoreInfoButton", null));
             Assert.Equal(brick.Excitement.ToString(), Text("excitementValueText"));
-            Assert.Equal(brick.Intensity.ToString(), Text("intensityValueText"));
-            Assert.Equal(brick.Nausea.ToString(), Text("nauseaValueText"));
             // the weekly challenge read the tested coaster
             Assert.Equal(brick.Excitement, ChallengeManager.Instance.currentE);
             Assert.Equal(Mathf.CeilToInt((float)track.CalculateLength()), Mathf.RoundToInt(ChallengeManager.Instance.currentLength));

@@ -64,6 +64,9 @@ namespace Assembly_CSharp.Tests
             Assert.True(Engine.Send("infoPanelLarge", "UI_MoneyBarPressed", null));
             Assert.Equal(coins + cash, Wallet.Instance.SoftCurrency);
             Assert.True(brick.Cash < 1f);
+            Assert.Equal(cash.ToString(), Shown("CoinsCollectedUIFeedback(Clone)/amountText")); // issue 39: its feedback shows, then goes
+            Engine.Seconds(2f);
+            Assert.Null(Engine.Find("CoinsCollectedUIFeedback(Clone)"));
 
             // The price panel's slider pushed to its end asks three times the default price; closing the panel sets it.
             Assert.True(Engine.Send("infoPanelLarge", "UI_PriceTuningButtonPressed", null));

@@ -311,7 +311,10 @@ namespace Assembly_CSharp.Tests
             Assert.Equal(new[] { "Coaster type", "Min. length" }, texts.Where(t => t.name.EndsWith("Label")).Select(t => t.text)); // as in the announcement
             Assert.DoesNotContain(texts, t => t.text == "" || t.name == "lvlRequired");
             Assert.Matches(@"^\d+(d \d+h|h \d+m)$", texts.Single(t => t.name == "remaining").text);
+            var shown = Engine.Find("MissionBubblePrefab(Clone)").GetComponentsInChildren<UnityEngine.UI.Text>().Where(t => t.gameObject.activeInHierarchy);
+            Assert.DoesNotContain(shown, t => t.name.StartsWith("mission") || t.name.StartsWith("rewardTexts")); // issue 39: no mission row beside the challenge
             Assert.True(Engine.Click("missionTabButton")); // back to the missions
+            Assert.NotNull(Engine.Find("missionNames0"));
             Assert.True(Shown("MissionBubblePrefab(Clone)/tabs0"));
             Assert.False(Shown("MissionBubblePrefab(Clone)/tabs1"));
 
