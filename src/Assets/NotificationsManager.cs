@@ -91,6 +91,7 @@ public class NotificationsManager : IEventObserver {
 
 	private void EnableAndroidLocalNotifications() {
 		Account.Instance.HasAskedForPushNotifications = true;
+		hasAskedForNotifications = true;
 		hasNotificationsLocal = true;
 
 		PlayerPrefsX.SetBool(NotificationLocal, true);
