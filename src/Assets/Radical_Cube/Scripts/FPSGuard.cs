@@ -45,6 +45,9 @@ public class FPSGuard : MonoBehaviour
         scanAverageFPS = true;
         currentNumberOfChecksDone = 0;
         frameAccumulator = 0;
+        frameBuffer.Clear();
+        lastAverageUpdate = Time.time;
+        lastUpdate = Time.time;
     }
 
     public static void InstantiateAndCreate()
