@@ -257,7 +257,7 @@ namespace Evrivik.RCTM.AI.Peeps
 
         public int GetTotalParkEntitiesAmount()
         {
-            return actor.EntitiesList.Count;
+            return actor.EntitiesList.Values.Sum(entitiesOfType => entitiesOfType.Count);
         }
 
 
