@@ -235,7 +235,7 @@ namespace Evrivik.RCTM.AI.Peeps
 				else
 				{
 					OffsetToWalkingLine(linePath, i, originalPath[i + 1] - originalPath[i]);
-					if (i != 0)
+					if (i != 0 && ((originalPath[i + 1] - originalPath[i]).x == 0f) != ((originalPath[i] - originalPath[i - 1]).x == 0f))
 					{
 						OffsetToWalkingLine(linePath, i, originalPath[i] - originalPath[i - 1]);
 					}
