@@ -143,6 +143,7 @@ public class AnnouncementManager : IEventObserver {
 	}
 
 	public void Dispose() {
+		EventSystem.Unregister(this, eventsToListen);
 		instance = null;
 	}
 

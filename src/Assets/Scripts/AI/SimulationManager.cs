@@ -197,6 +197,7 @@ namespace Evrivik.RCTM.AI
 
 		public void Dispose()
 		{
+			EventSystem.Unregister(this, typeof(ParkEditorEvent), typeof(GameStateEvent));
 			instance = null;
 		}
 
@@ -1165,7 +1166,6 @@ namespace Evrivik.RCTM.AI
 					peepFunSatisfaction = presimulationResults.presimulationFunSatisfactionInitialValue = tempSimulationData.peepFunSatisfactionInitialValue;
 					peepHygieneSatisfaction = presimulationResults.presimulationHygieneSatisfactionInitialValue = tempSimulationData.peepHygieneSatisfactionInitialValue;
 					peepSatietySatisfaction = presimulationResults.presimulationSatietySatisfactionInitialValue = tempSimulationData.peepSatietySatisfactionInitialValue;
-					peepSatisfaction = GetPeepsSatisfaction();
 					
 					presimulationResults.peepGeneration = tempSimulationData.peepGeneration;
 
@@ -1200,6 +1200,8 @@ namespace Evrivik.RCTM.AI
 				{
 					timeForLastSimulation = JsonUtilityX.String2DateTime(tempSimulationData.time);
 				}
+
+				peepSatisfaction = GetPeepsSatisfaction();
 
 				EventSystem.Dispatch<AchievementEvents>(AchievementEvents.AchievementGoal, AchievementGoalEnum.ParkValue, parkValue != 1 ? (int)parkValue : 0);
 			}

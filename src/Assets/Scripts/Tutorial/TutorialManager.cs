@@ -45,7 +45,7 @@ public class TutorialManager : IEventObserver {
 	}
 
 	public void Dispose() {
-		EventSystem.Unregister(this, new System.Type[] { typeof(TutorialEvent) });
+		EventSystem.Unregister(this, new System.Type[] { typeof(TutorialEvent), typeof(GameStateEvent) });
 		instance = null;
 	}
 
