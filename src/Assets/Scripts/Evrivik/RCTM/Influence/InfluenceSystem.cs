@@ -484,6 +484,8 @@ namespace Evrivik.RCTM.Influence
                 {
                     worldBlocksInRange[i].RemoveInfluentialSource(parkEntityToDelete);
                 }
+
+                this.janitorSystem.HandleChangeInJanitoredTiles();
             }
         }
 
