@@ -367,13 +367,17 @@ namespace Evrivik.RCTM.Social
 					}, 
 					error => 
 					{ 
-						return;
+						leaderboardPlayersInfo.Clear();
+						ViewManager.Instance.RemoveView(ViewID.InterstitialLoadingView);
+						SocialEventManager.DispatchOnLeaderboardRetrieved();
 					}
 				);
 			}
 			catch(Exception e)
 			{
-				return;
+				leaderboardPlayersInfo.Clear();
+				ViewManager.Instance.RemoveView(ViewID.InterstitialLoadingView);
+				SocialEventManager.DispatchOnLeaderboardRetrieved();
 			}
 		}			 
 
@@ -386,9 +390,10 @@ namespace Evrivik.RCTM.Social
 			int indexRank = 0;
 			int currentPlayerIndexRank = 0;
 			int i = 0;
-			while(i < playerEntries.Count)
+			List<PlayerLeaderboardEntry> entries = new List<PlayerLeaderboardEntry>(playerEntries);
+			while(i < entries.Count)
 			{
-				PlayerLeaderboardEntry playerEntry = playerEntries[i];
+				PlayerLeaderboardEntry playerEntry = entries[i];
 				var request = new GetUserDataRequest()
 				{
 					PlayFabId = playerEntry.PlayFabId,
