@@ -357,12 +357,17 @@ namespace Evrivik.RCTM.L10N
             }
             else
             {
-                float parentValue = currencyValue/1000000000.0f;
-                float childValue = currencyValue - Mathf.RoundToInt(parentValue)*1000000000;
+                float parentValue = Mathf.Floor(currencyValue/1000000000.0f);
+                float childValue = currencyValue - parentValue*1000000000.0f;
 
                 builder.Append(StringFormatGameCurrency(parentValue));
                 builder.Append(this.currentThousandSeparatorChar);
-                builder.Append(StringFormatGameCurrency(childValue));
+                int childInt = Mathf.RoundToInt(childValue);
+                builder.Append((childInt / 1000000).ToString(Localization.FORMAT_3NUMBERS_CHAR));
+                builder.Append(this.currentThousandSeparatorChar);
+                builder.Append((childInt / 1000 % 1000).ToString(Localization.FORMAT_3NUMBERS_CHAR));
+                builder.Append(this.currentThousandSeparatorChar);
+                builder.Append((childInt % 1000).ToString(Localization.FORMAT_3NUMBERS_CHAR));
             }
 
             return builder.ToString();
