@@ -174,6 +174,8 @@ public class ParkEntityIconMarker : MonoBehaviour
                 break;
         }
 
+        shouldShow = ParkEntitiesIconMarkerManager.Instance.ShouldShowIconMarkerType(currentMarker);
+
         if (!inHeatmapMode)
         {
             ShowMarker();
