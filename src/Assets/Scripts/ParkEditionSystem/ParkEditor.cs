@@ -358,10 +358,11 @@ public class ParkEditor : IEventObserver
                                 {
                                     if (currentParkEntity != null)
                                     {
+                                        worldObject.RemoveParkEntity(currentGridPosition, currentParkEntity.GetRotation(), currentParkEntity);
+                                        currentParkEntity.CancelledEditing(worldObject);
                                         currentParkEntity.Dispose();
                                     }
                                     inConstructionMode = false;
-                                    currentParkEntity.CancelledEditing(worldObject);
                                     viewManager.AddView(ViewID.HORIZONTAL_CARDS_MENU_VIEW_ID, null);
                                     viewManager.AddView(ViewID.ADVANCED_UI_VIEW_ID, null);
                                     viewManager.AddView(ViewID.HEATMAPS_VIEW_ID, null);
