@@ -595,7 +595,7 @@ public class HeatmapsView : BaseView, IEventObserver {
         float entrancePercent = -1;
         switch (heatmapType) {
             case HeatmapType.Revenue:
-                entrancePercent = ((float)entrance.GetCurrentLoad() / (float)entrance.GetMaxCapacity());
+                entrancePercent = Mathf.Min(floatPercent / maxValuePercent, maxValueHeatmap);
                 iconMarkerManager.SetParkEntranceIconMarkerToHeatmapMode(localization.StringFormatGameCurrencyWithSign(floatPercent));
                 break;
             case HeatmapType.Load:
