@@ -92,7 +92,7 @@ public class Post : IDisposable
 
     public static void PreloadPostsForType(ParkEntity coasterEntity, CoasterTypeEnum coasterType)
     {
-        if (currentCoasterType == coasterType || coasterEntity == currentCoasterEntity)
+        if (currentCoasterType == coasterType && coasterEntity == currentCoasterEntity)
         {
             return;
         }
@@ -104,6 +104,7 @@ public class Post : IDisposable
         isLoadingPost = true;
         isLoadingPostBase = true;
         isLoadingPostCorner = true;
+        isLoadingPostHorizontal = currentCoasterType == CoasterTypeEnum.Inverted;
 
         GameObject postGo = Resources.Load<GameObject>(CoasterEditor.CoasterResourcesFolder + postPrefabName);
         if (postGo == null)
@@ -287,13 +288,13 @@ public class Post : IDisposable
             case PostType.Left:
                 localCorner.SetActive(active);
                 forward.y = 0;
-                float angleL = Vector3.Angle(localCorner.transform.right, forward);
+                float angleL = Vector3.SignedAngle(localCorner.transform.right, forward, Vector3.up);
                 localCorner.transform.Rotate(Vector3.up, angleL);
                 break;
             case PostType.Right:
                 localCorner.SetActive(active);
                 forward.y = 0;
-                float angleR = Vector3.Angle(localCorner.transform.right, forward);
+                float angleR = Vector3.SignedAngle(localCorner.transform.right, forward, Vector3.up);
                 localCorner.transform.Rotate(Vector3.up, angleR + 180);
                 break;
         }
@@ -331,7 +332,10 @@ public class Post : IDisposable
         localCorner.transform.forward = forward;
         localPost.transform.forward = forward;
         localBase.transform.forward = forward;
-        localHorizontal.transform.forward = forward;
+        if (localHorizontal != null)
+        {
+            localHorizontal.transform.forward = forward;
+        }
 
         UpdateHeight(height, CoasterTypeEnum.Inverted);
         UpdatePosition(position, CoasterTypeEnum.Inverted, point, forward);
