@@ -64,7 +64,6 @@ public class BreakableBrick : Brick
 		{
 			if (!collectableBrick.LastStorageFullDateTime.HasValue) // never tried to store anything, it's ok
 			{
-				BreakRide(shouldSendEvent);
 				return;
 			}
 			
