@@ -141,11 +141,11 @@ public class JanitorSystem : IEventObserver {
     }
 
     public void HandleChangeInPaths(List<WorldBlock> addedPaths, List<WorldBlock> removedPaths) {
-        if (!systemEnabled || !systemInitialized|| removedPaths == null || removedPaths.Count == 0) {
+        if (!systemEnabled || !systemInitialized || ((removedPaths == null || removedPaths.Count == 0) && (addedPaths == null || addedPaths.Count == 0))) {
             return;
         }
 
-        for (int i = 0, i_Count = removedPaths.Count; i < i_Count; i++) {
+        for (int i = 0, i_Count = removedPaths == null ? 0 : removedPaths.Count; i < i_Count; i++) {
             WorldBlock worldBlock = removedPaths[i];
             worldBlock.CompletelyCleanUpGarbage();
 
@@ -154,7 +154,7 @@ public class JanitorSystem : IEventObserver {
             listOfPathTilesNotJanitoredAndNotAtMaxLevelGarbage.Remove(worldBlock);
         }
 
-        for (int i = 0, i_Count = addedPaths.Count; i < i_Count; i++) {
+        for (int i = 0, i_Count = addedPaths == null ? 0 : addedPaths.Count; i < i_Count; i++) {
             if(!addedPaths[i].IsJanitored() && addedPaths[i].GetGarbageLevel() < MAX_GARBAGE_LEVEL) {
                 listOfCleanPathTiles.Add(addedPaths[i]);
                 listOfPathTilesNotJanitoredAndNotAtMaxLevelGarbage.Add(addedPaths[i]);
@@ -391,7 +391,11 @@ public class JanitorSystem : IEventObserver {
                 }
             }
         } else {
-            totalNumberOfValidTiles = listOfPathTilesJanitoredAndDirty.Count;
+            foreach (var pathTileKey in pathTileDictionary.Keys) {
+                if (pathTileDictionary[pathTileKey].IsJanitored()) {
+                    totalNumberOfValidTiles += 1;
+                }
+            }
         }
 
         // From the total amount of tiles in the world obtain the percentage coverage.
