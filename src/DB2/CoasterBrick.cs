@@ -557,7 +557,12 @@ public class CoasterBrick : Brick
 
         // Circuit not completed [not a circuit track].
         if (!param.completed)
+        {
+            SetTotalExcitement();
+            SetTotalIntensity();
+            SetTotalNausea();
             return;
+        }
 
         int inversionCount = GetNumberOfInversions();
 
