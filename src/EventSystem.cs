@@ -242,6 +242,8 @@ namespace Evrivik.RCTM.Events
         private void DispatchNextEvent()
         {
             processingEvents = true;
+            try
+            {
             while (gameEvents.Count > 0)
             {
                 // Get next event to dispatch
@@ -263,7 +265,11 @@ namespace Evrivik.RCTM.Events
                     }
                 }
             }
-            processingEvents = false;
+            }
+            finally
+            {
+                processingEvents = false;
+            }
         }
         #endregion ------------------------------------------------------------------------------------
     }
