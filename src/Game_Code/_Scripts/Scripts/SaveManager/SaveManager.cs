@@ -76,14 +76,16 @@ namespace Evrivik.RCTM.SaveManager
         {
             S tempSave = new S();
 
-            string jsonString = GetJsonFileAsString(tempSave.SAVE_PATH, true);
-
-            //if the file is empty
-            if (jsonString.Length == 0)
-                return null;
+            string jsonString;
 
             try
             {
+                jsonString = GetJsonFileAsString(tempSave.SAVE_PATH, true);
+
+                //if the file is empty
+                if (jsonString.Length == 0)
+                    return null;
+
                 UnityEngine.JsonUtility.FromJsonOverwrite(jsonString, tempSave);
             }
             //in case there was an exception, try to recover from backup file
