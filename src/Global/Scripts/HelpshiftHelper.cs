@@ -35,7 +35,7 @@ public class HelpshiftHelper : MonoBehaviour
     {
         get
         {
-            if (instance == null)
+            if (ReferenceEquals(instance, null))
             {
                 instance = new HelpshiftHelper();
             }
