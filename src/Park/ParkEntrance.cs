@@ -195,6 +195,7 @@ public class ParkEntrance : MonoBehaviour
 
         // Reset the last collect datetime of this entrance as well as its cash stored
         LastCashCollectDateTime = TimeManager.Instance.GetDateTime();
+        lastCashAddDateTime = LastCashCollectDateTime;
         cash = 0f;
 
         ParkManager.currentPark.SavePark();

@@ -142,6 +142,8 @@ namespace Assembly_CSharp.Tests
             coins = Wallet.Instance.SoftCurrency;
             Assert.True(Engine.Click("iconMarkerButton#1")); // the entrance's, the first
             Assert.Equal(coins + cash, Wallet.Instance.SoftCurrency);
+            Engine.Seconds(4); // past its next cash update
+            Assert.True(entrance.Cash < 1f); // it fills again from the collect, not from when it was last filled
             Assert.True(Engine.Click("iconMarkerButton")); // the ride's, the one left
             Assert.False(breakable.IsBroken);
             Assert.Empty(Engine.Exceptions);
