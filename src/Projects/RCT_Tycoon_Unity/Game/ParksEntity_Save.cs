@@ -182,6 +182,10 @@ public class ParkSaveData : SaveData<Park, ParkSaveData>
 				if (data.parkEntityInstanceNumber == ParkEntityNamingManager.PARK_ENTITY_INSTANCE_NUMBER_NOT_ASSIGNED)
 				{
 					data.parkEntityInstanceNumber = ParkEntityNamingManager.Instance.GetParkEntityInstanceNextNumber(data.identificationName);
+					while (this.parkEntityInstanceNumbers.Count <= i)
+					{
+						this.parkEntityInstanceNumbers.Add(ParkEntityNamingManager.PARK_ENTITY_INSTANCE_NUMBER_NOT_ASSIGNED);
+					}
 					this.parkEntityInstanceNumbers[i] = data.parkEntityInstanceNumber;
 				}
 
