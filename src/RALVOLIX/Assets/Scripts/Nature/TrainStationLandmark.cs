@@ -106,6 +106,10 @@ public class TrainStationLandmark : MonoBehaviour, IEventObserver
 					shouldSendTrains = MarketingCampaignsManager.Instance.IsTrainStationSent;
 					if (shouldSendTrains == true)
 					{
+						if (trainAnimation != null)
+						{
+							CoroutineRunner.StopCoroutine(trainAnimation);
+						}
 						trainAnimation = AnimateTrainsOnCampaignStarted();
 						CoroutineRunner.RunCoroutine(trainAnimation);
 						if (trainASound != null) {
