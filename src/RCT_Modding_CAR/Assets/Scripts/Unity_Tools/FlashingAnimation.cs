@@ -89,6 +89,15 @@ public class FlashingAnimation : MonoBehaviour
 		}
 	}
 
+	void OnDestroy()
+	{
+		if(highlightAnimationCoroutine != null)
+		{
+			CoroutineRunner.StopCoroutine( highlightAnimationCoroutine );
+			highlightAnimationCoroutine = null;
+		}
+	}
+
 	public void RemoveTint()
 	{
 		this.SetTintColor( this.originalColor );
