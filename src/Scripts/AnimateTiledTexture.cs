@@ -73,5 +73,9 @@ public class AnimateTiledTexture : MonoBehaviour
             elapsed -= frameDuration;
             frameIndex = (frameIndex + 1) % Mathf.Max(1, columns * rows);
         }
+        if (tiledRenderer != null && tiledRenderer.material != null)
+        {
+            tiledRenderer.material.SetTextureOffset(MAIN_TEXTURE, CurrentOffset);
+        }
     }
 }

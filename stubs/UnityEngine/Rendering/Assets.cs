@@ -47,6 +47,7 @@ namespace UnityEngine
         readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
         readonly Dictionary<string, float> floats = new Dictionary<string, float>();
         readonly Dictionary<string, Vector2> textureScales = new Dictionary<string, Vector2>();
+        readonly Dictionary<string, Vector2> textureOffsets = new Dictionary<string, Vector2>();
         [SerializeField] Shader m_Shader = new Shader();
 
         public Material(Shader shader) { this.shader = shader; }
@@ -58,6 +59,7 @@ namespace UnityEngine
             foreach (var pair in source.colors) colors[pair.Key] = pair.Value;
             foreach (var pair in source.floats) floats[pair.Key] = pair.Value;
             foreach (var pair in source.textureScales) textureScales[pair.Key] = pair.Value;
+            foreach (var pair in source.textureOffsets) textureOffsets[pair.Key] = pair.Value;
         }
 
         internal Material() { }
@@ -77,5 +79,7 @@ namespace UnityEngine
         public void SetFloat(string propertyName, float value) { floats[propertyName] = value; }
 
         public void SetTextureScale(string propertyName, Vector2 scale) { textureScales[propertyName] = scale; }
+
+        public void SetTextureOffset(string propertyName, Vector2 offset) { textureOffsets[propertyName] = offset; }
     }
 }
