@@ -470,7 +470,7 @@ public class InfoPanelCollectableEntities : InfoPanelCollectable
 
 		var entity = currentParkEntity; // Reference before ChangeGameState
 		EventSystem.Dispatch(GameStateEvent.ColorVariationState);
-		viewManager.AddView(ViewID.ChangeColorView, currentParkEntity);
+		viewManager.AddView(ViewID.ChangeColorView, entity);
 		viewManager.RemoveView(ViewID.ClockView);
 		viewManager.RemoveView(ViewID.DecorationValueView);
 		viewManager.RemoveView(ViewID.GameModeSelectorView);
