@@ -309,7 +309,9 @@ public class CoasterEditor : IEventObserver
             Vector3 cell = CoasterGridBlockPosition(new Vector3(points[i].position.x, 0f, points[i].position.z));
             if (cells.Add(cell))
             {
-                GameObject block = new GameObject(BLOCK_MESHES_NAME + "_" + i);
+                GameObject block = GameObject.CreatePrimitive(PrimitiveType.Cube);
+                block.name = BLOCK_MESHES_NAME + "_" + i;
+                UnityEngine.Object.Destroy(block.GetComponent<Collider>());
                 block.transform.SetParent(blockMeshes.transform, false);
                 block.transform.position = cell;
                 block.transform.localScale = new Vector3(CoasterTileSize, 0.1f, CoasterTileSize);

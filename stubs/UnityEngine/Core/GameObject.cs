@@ -7,6 +7,8 @@ using UnityStandIn;
 
 namespace UnityEngine
 {
+    public enum PrimitiveType { Cube = 3 }
+
     public sealed class GameObject : Object
     {
         internal readonly List<Component> components = new List<Component>();
@@ -31,6 +33,12 @@ namespace UnityEngine
             ownTransform.gameObject = this;
             components.Add(ownTransform);
             Engine.Register(this);
+        }
+
+        /// <summary>A unit cube: its (blank) mesh, a renderer and a box collider.</summary>
+        public static GameObject CreatePrimitive(PrimitiveType type)
+        {
+            return new GameObject(type.ToString(), typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider));
         }
 
         public Transform transform { get { return ownTransform; } }
