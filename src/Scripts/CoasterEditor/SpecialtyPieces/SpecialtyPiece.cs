@@ -203,6 +203,7 @@ public class SpecialtyPiece : IDisposable
         {
             offset.y = minHeightAllowed - points[minIndex].position.y;
         }
+        data.offset = offset;
 
         for (int p = 0; p < points.Length; p++)
         {
@@ -276,6 +277,7 @@ public class SpecialtyPiece : IDisposable
 		//Is this piece out of bounds?
 		if (localPoints == null || this.StartIndex < CoasterEditor.NonEditableNodesIndex || this.StartIndex >= points.Length || this.EndIndex < CoasterEditor.NonEditableNodesIndex || this.EndIndex >= points.Length)
 		{
+			localPoints = this.points.GetSplinePoints(inverted);
 			for (int p = 0; p < pointCount; p++)
 			{
 				data.center += localPoints [p].position;
