@@ -311,6 +311,8 @@ namespace Assembly_CSharp.Tests
             Assert.Equal(new[] { "Coaster type", "Min. length" }, texts.Where(t => t.name.EndsWith("Label")).Select(t => t.text)); // as in the announcement
             Assert.DoesNotContain(texts, t => t.text == "" || t.name == "lvlRequired");
             Assert.Matches(@"^\d+(d \d+h|h \d+m)$", texts.Single(t => t.name == "remaining").text);
+            System.DateTime ends = TimeManager.Instance.GetDateTime().Value.Add(ChallengeManager.Instance.GetDelta().Value).AddMinutes(1);
+            Assert.Equal((System.DayOfWeek.Monday, 10), (ends.DayOfWeek, ends.Hour)); // ChallengeParameters.json: startingDay 1, startingHour 10
             var shown = Engine.Find("MissionBubblePrefab(Clone)").GetComponentsInChildren<UnityEngine.UI.Text>().Where(t => t.gameObject.activeInHierarchy);
             Assert.DoesNotContain(shown, t => t.name.StartsWith("mission") || t.name.StartsWith("rewardTexts")); // issue 39: no mission row beside the challenge
             Assert.True(Engine.Click("missionTabButton")); // back to the missions

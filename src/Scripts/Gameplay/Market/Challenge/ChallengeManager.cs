@@ -1490,7 +1490,7 @@ public class ChallengeManager
             DateTime nextDay = new DateTime(dateTime.Year, dateTime.Month, dateTime.Day, dateTime.Hour, 0, 0);
             nextDay = nextDay.AddHours(1);
             nextDay = nextDay.AddHours((hour - nextDay.Hour + 24) % 24);
-            nextDay = nextDay.Date.AddDays(((int)day - (int)nextDay.DayOfWeek + 7) % 7);
+            nextDay = nextDay.AddDays(((int)day - (int)nextDay.DayOfWeek + 7) % 7);
             return nextDay;
         }
         return null;
