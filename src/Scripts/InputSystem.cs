@@ -110,6 +110,10 @@ public static class InputSystem
 
     private static void ReadInput()
     {
+        if (Input.GetKeyDown(KeyCode.Escape) && backButtonPressed != null)
+        {
+            backButtonPressed();
+        }
         int count = Input.touchCount;
         if (count >= 2)
         {

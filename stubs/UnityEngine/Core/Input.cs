@@ -15,6 +15,8 @@ namespace UnityEngine
         public int tapCount { get; set; }
     }
 
+    public enum KeyCode { Escape = 27 }
+
     public static class Input
     {
         static readonly Queue<Touch[]> queued = new Queue<Touch[]>();
@@ -51,6 +53,9 @@ namespace UnityEngine
         public static int touchCount { get { return current.Count; } }
 
         public static Touch GetTouch(int index) { return current[index]; }
+
+        /// <summary>The screen has no keys (nor a back button): none is ever pressed.</summary>
+        public static bool GetKeyDown(KeyCode key) { return false; }
 
     }
 }
