@@ -313,7 +313,10 @@ public static class ResourceLoader
 		name = name.ToLower();
 		name = name.Trim();
 		var filePath = (ResourcePaths.TypeToTargetFolderMap[type] + Path.DirectorySeparatorChar + name + ASSET_BUNDLE_FILE_EXTENSION);
-		filePath = "jar:file://" + mainPath + "!/" + filePath;
+		if (GooglePlayDownloader.RunningOnAndroid())
+		{
+			filePath = "jar:file://" + mainPath + "!/" + filePath;
+		}
 
         var reference = new AssetBundleReference(filePath);
         if (!loadedBundles.ContainsKey(name))
