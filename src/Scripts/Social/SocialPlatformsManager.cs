@@ -339,7 +339,10 @@ namespace Evrivik.RCTM.Social
 					}
 
 				}, (error) => {
-
+					if (shouldSwitchPlayerId) {
+						SocialEventManager.DispatchFacebookStatusChangeInitiated(false);
+						ParkManager.currentParkManager.CloseGame(Localization.Instance.GetLocalizedString("error_title_data_problem"), "SocialPlatformsManager:LoginToPlayfab");
+					}
 				});
 			} catch(Exception ex) { 
 			}
@@ -594,6 +597,7 @@ namespace Evrivik.RCTM.Social
 
 		private void UploadDataWithRetries (Dictionary<string, string> playfabPackage, bool IsPrivate, int retries) {
 			if (retries > 0) {
+				playfabPackage = new Dictionary<string, string>(playfabPackage);
 				Action UploadAgain = delegate {
 					UploadDataWithRetries(playfabPackage, IsPrivate, retries - 1);
 					CoroutineRunner.RunCoroutine(ShowWifiWarning());
@@ -782,7 +786,11 @@ namespace Evrivik.RCTM.Social
 								MainHUDView.ClearScreen ();
 							}
 						}
-					},(failureResult) => { });
+					},(failureResult) => {
+						SwitchPlayfabIDs = false;
+						SocialEventManager.DispatchFacebookStatusChangeInitiated(false);
+						ParkManager.currentParkManager.CloseGame(Localization.Instance.GetLocalizedString("error_title_data_problem"), "SocialPlatformsManager:GetPlayfabBasicUserInformaton");
+					});
 			}
 			catch(Exception ex) { 
 			}
