@@ -50,6 +50,7 @@ namespace Evrivik.RCTM.Sound
 		{
 			if(clip != null)
 			{
+				sfxPlayer.clip = clip;
 				sfxPlayer.PlayOneShot(clip, volumeScale);
 			}
 		}
