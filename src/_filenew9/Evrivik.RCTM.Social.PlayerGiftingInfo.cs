@@ -46,7 +46,7 @@ namespace Evrivik.RCTM.Social
                 if(dateTimeString != string.Empty)
                 {
                     var delta = this.GetDelta(dateTimeString.String2DateTime());
-                    if(delta.Value.TotalSeconds <= 0)
+                    if(delta != null && delta.Value.TotalSeconds <= 0)
                     {
                         dateTimeString = string.Empty;
                         needToSave = true;
@@ -121,7 +121,7 @@ namespace Evrivik.RCTM.Social
 
             foreach(var pair in mappingPlayerIDToDateTime)
             {
-                if(pair.Value != string.Empty && this.GetDelta(pair.Value.String2DateTime()).Value.TotalSeconds > 0)
+                if(pair.Value != string.Empty && this.GetDelta(pair.Value.String2DateTime())?.TotalSeconds > 0)
                 {
                     i++;
                 }
@@ -168,7 +168,12 @@ namespace Evrivik.RCTM.Social
             {
                 if(pair.Value != string.Empty)
                 {
-                    deltaToCompare.Add(this.GetDelta(mappingPlayerIDToDateTime[pair.Key].String2DateTime()).Value);
+                    var delta = this.GetDelta(mappingPlayerIDToDateTime[pair.Key].String2DateTime());
+                    if(delta == null)
+                    {
+                        return null;
+                    }
+                    deltaToCompare.Add(delta.Value);
                 }
             }
 
