@@ -90,7 +90,13 @@ namespace Evrivik.RCTM.Social
                     {
                         if (error.Error == PlayFabErrorCode.LinkedAccountAlreadyClaimed)
                         {
-                            UnlinkFacebookFromPreviousPlayfabAccount(SPFacebook.Instance.AccessToken);
+                            UnlinkFacebookFromPreviousPlayfabAccount(SPFacebook.Instance.AccessToken, () =>
+                            {
+                                LinkFacebookAccountToPlayfab();
+                            }, () =>
+                            {
+                                facebookLinkCompleted = true;
+                            });
                         }
                         else if(error.Error == PlayFabErrorCode.AccountAlreadyLinked)
                         {
@@ -345,6 +351,7 @@ namespace Evrivik.RCTM.Social
                         }
                     }, (error) =>
                     {
+                        facebookLinkCompleted = true;
                         SocialEventManager.DispatchFacebookStatusChangeInitiated(false);
                     });
                 }
@@ -369,6 +376,7 @@ namespace Evrivik.RCTM.Social
                         }
                     }, (error) =>
                     {
+                        gamingNetworkLinkCompleted = true;
                     });
                 }
                 catch (Exception e)
@@ -392,7 +400,7 @@ namespace Evrivik.RCTM.Social
                         }
                     }, (error) =>
                     {
-
+                        googlePlayNetworkLinkCompleted = true;
                     });
                 }
                 catch (Exception e)
