@@ -555,8 +555,8 @@ namespace Evrivik.RCTM.Achievements
 				}
 				else if (ParkEntityIdentityHelper.IsParkEntityCoaster(entity.parkEntityData))
 				{
-					if (!coastersPlaced.Contains(entity.parkEntityData.identificationName))
-						coastersPlaced.Add(entity.parkEntityData.identificationName);
+					if (!coastersPlaced.Contains((entity.parkEntityData as BaseCoasterData).coasterType.ToString()))
+						coastersPlaced.Add((entity.parkEntityData as BaseCoasterData).coasterType.ToString());
 				}
 				else if (ParkEntityIdentityHelper.IsParkEntityResto(entity.parkEntityData))
 				{
@@ -639,7 +639,7 @@ namespace Evrivik.RCTM.Achievements
 			else if (ParkEntityIdentityHelper.IsParkEntityCoaster(entity.parkEntityData))
 			{
 				BaseCoasterData coasterParkEntityData = entity.parkEntityData as BaseCoasterData;
-                FillAchievementList(coasterParkEntityData.coasterType.ToString(), coastersPlaced, isAdding, AchievementGoalEnum.EveryCoasterType);
+                FillAchievementList(coasterParkEntityData.identificationName, coastersPlaced, isAdding, AchievementGoalEnum.EveryCoasterType);
 			}
 			else if (ParkEntityIdentityHelper.IsParkEntityResto(entity.parkEntityData))  
 			{
@@ -677,7 +677,7 @@ namespace Evrivik.RCTM.Achievements
 
 					int matches = ParkManager.currentPark.GetRidesCountWithAverageDecoration(achievement.value);
 
-					EventSystem.Dispatch(AchievementEvents.AchievementGoal, AchievementGoalEnum.DecoValue, matches);
+					ChangeProgress(achievement.assetName, matches);
 				}
 			}
 		}
@@ -799,7 +799,7 @@ namespace Evrivik.RCTM.Achievements
 				{
 					if (value >= achievementsList[i].value)
 					{
-						EventSystem.Dispatch(AchievementEvents.AchievementGoal, goal, achievementsList[i].amount);
+						CompleteTriggerAchievement(achievementsList[i].assetName);
 					}
 				}
 			}
