@@ -102,11 +102,12 @@ public class MarketingCampaignsManager
         get { return currentMarketingState; }
         private set
         {
+            MarketingCampaignState previousMarketingState = currentMarketingState;
             currentMarketingState = value;
 
             if (currentMarketingState == MarketingCampaignState.None)
             {
-                lastMarketingState = currentMarketingState;
+                lastMarketingState = previousMarketingState;
                 lastMarketingCampaignStartDateTime = marketingCampaignStartDateTime;
                 lastMarketingCampaignEndDateTime = lastMarketingCampaignStartDateTime.Value.AddMinutes(currentCampaignTotalTime.Value.TotalMinutes);
 
@@ -758,7 +759,7 @@ public class MarketingCampaignsManager
                 boostedTimePercentage = beforePercentage;
                 regularTimePercentage = 1 - boostedTimePercentage;
 
-                boostedCashFlow = (((ratioMarketingStation * marketingBoost) + ((1 - ratioMarketingStation) * stationBoost) + (1))* actualCashFlow);
+                boostedCashFlow = (((ratioMarketingStation * marketingBoost) + stationBoost + (1))* actualCashFlow);
             }
             else
             {
@@ -768,7 +769,7 @@ public class MarketingCampaignsManager
                 boostedTimePercentage = campaignPercentage;
                 regularTimePercentage = 1 - boostedTimePercentage;
 
-                boostedCashFlow = (((ratioStationMarketing * stationBoost) + ((1 - ratioStationMarketing) * marketingBoost) + (1)) * actualCashFlow);
+                boostedCashFlow = (((ratioStationMarketing * stationBoost) + marketingBoost + (1)) * actualCashFlow);
             }
         }
     }
