@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Assembly_CSharp.Tests
 {
-    /// <summary>Issue 11: a coaster built from the start as a player builds it: its station card from the build menu, the
+    /// <summary>A coaster built from the start as a player builds it: its station card from the build menu, the
     /// builder's views and touches, its test run, its save file and the weekly challenge.</summary>
     public class CoasterTests : GameTest
     {
@@ -156,7 +156,7 @@ namespace Assembly_CSharp.Tests
             Assert.Empty(Engine.Exceptions);
         }
 
-        /// <summary>Issue 22: a coaster closed and left opens; joined by a path to the entrance's, guests ride it and pay
+        /// <summary>A coaster closed and left opens; joined by a path to the entrance's, guests ride it and pay
         /// (its cash grows) and its panel no longer calls it unfinished.</summary>
         [Fact]
         public void AFinishedCoasterIsRiddenByGuests()
@@ -236,7 +236,7 @@ namespace Assembly_CSharp.Tests
             Assert.NotNull(Engine.Find("Track Control Nodes"));
             Assert.Empty(Engine.Exceptions);
 
-            // issue 30: the colours are kept with the coaster's saved data; a second start colours its parts again
+            // the colours are kept with the coaster's saved data; a second start colours its parts again
             NewProcess();
             StartToPark();
             Engine.Seconds(2f);
@@ -303,7 +303,7 @@ namespace Assembly_CSharp.Tests
             Assert.True(brick.TrackLayoutParameters.completed);
             Assert.True(brick.ExcitementSpecialInsertBonus > 0);
             Assert.True(Engine.Find("coasterEditEINResultsView").activeInHierarchy);
-            // issue 39: the banner counts up by itself, step by step, to the coaster's totals and their ratings
+            // the banner counts up by itself, step by step, to the coaster's totals and their ratings
             var titles = new System.Collections.Generic.List<string> { Text("testResultsTitle") };
             for (int i = 0; i < 30 * 10; i++, Engine.Frame())
                 if (titles[titles.Count - 1] != Text("testResultsTitle")) titles.Add(Text("testResultsTitle"));
@@ -357,8 +357,8 @@ namespace Assembly_CSharp.Tests
             Assert.Equal("CoasterWooden01_StationLodge", loadedBrick.GetCoasterStationModifierData().identificationName);
             Assert.Equal("CoasterWooden01_TrainLong", loadedBrick.GetTrainIDToUse());
             Assert.True(loaded.GetComponent<SpecialtyPiecesContainer>().Pieces[0].GetSpecialtyPieceData().isMirrored);
-            Assert.Equal(brick.ExcitementSpecialInsertBonus, loadedBrick.ExcitementSpecialInsertBonus); // issue 22: its bonus counted as when added
-            // issue 31: before a new test its panel shows the totals it was saved with, the station modifier's storage in; a test
+            Assert.Equal(brick.ExcitementSpecialInsertBonus, loadedBrick.ExcitementSpecialInsertBonus); // its bonus counted as when added
+            // before a new test its panel shows the totals it was saved with, the station modifier's storage in; a test
             // of the unchanged track from the panel's builder button gives them again (the insert's bonus counted)
             string saved = string.Join(" ", brick.Excitement, brick.Intensity, brick.Nausea, brick.Storage);
             Assert.True(brick.Storage > brick.baseCoasterData.Storage);

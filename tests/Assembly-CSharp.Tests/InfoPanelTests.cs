@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Assembly_CSharp.Tests
 {
-    /// <summary>Issues 10 and 13: a placed ride's info panel and the park's icon markers, from the game's start.</summary>
+    /// <summary>A placed ride's info panel and the park's icon markers, from the game's start.</summary>
     public class InfoPanelTests : GameTest
     {
         /// <summary>The start, the tutorial skipped and its pack closed; the camera panned down to the entrance; the
@@ -64,7 +64,7 @@ namespace Assembly_CSharp.Tests
             Assert.True(Engine.Send("infoPanelLarge", "UI_MoneyBarPressed", null));
             Assert.Equal(coins + cash, Wallet.Instance.SoftCurrency);
             Assert.True(brick.Cash < 1f);
-            Assert.Equal(cash.ToString(), Shown("CoinsCollectedUIFeedback(Clone)/amountText")); // issue 39: its feedback shows, then goes
+            Assert.Equal(cash.ToString(), Shown("CoinsCollectedUIFeedback(Clone)/amountText")); // its feedback shows, then goes
             Engine.Seconds(2f);
             Assert.Null(Engine.Find("CoinsCollectedUIFeedback(Clone)"));
 
@@ -86,7 +86,7 @@ namespace Assembly_CSharp.Tests
             Assert.Equal(coins, Wallet.Instance.SoftCurrency);
         }
 
-        /// <summary>Issue 30: the colour card picked in the ride's colour view (Red) colours the ride's main part and is
+        /// <summary>The colour card picked in the ride's colour view (Red) colours the ride's main part and is
         /// saved with the park, so a second start gives it back. The view, once closed, leaves the park taps working: a tap
         /// on the ground closes the panel.</summary>
         [Fact]
@@ -149,7 +149,7 @@ namespace Assembly_CSharp.Tests
             Assert.Empty(Engine.Exceptions);
         }
 
-        /// <summary>Issue 13: the info panel's upgrade button opens the card's upgrade view, whose upgrade spends coins and
+        /// <summary>The info panel's upgrade button opens the card's upgrade view, whose upgrade spends coins and
         /// duplicates, raises the card's level (saved) and with it the ride's stats; a second one, with too few duplicates
         /// left, is refused with its message.</summary>
         [Fact]

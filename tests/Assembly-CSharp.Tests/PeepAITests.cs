@@ -12,8 +12,8 @@ using Xunit;
 namespace Assembly_CSharp.Tests
 {
     /// <summary>
-    /// Issue 7: the peep AI and the park simulation, through the park the game itself opens (its start, issue 9) and its
-    /// park editor. The starting park's path is the entrance row (y = 0); entities are built beside it. Issue 12: the same
+    /// The peep AI and the park simulation, through the park the game itself opens (its start) and its
+    /// park editor. The starting park's path is the entrance row (y = 0); entities are built beside it. The same
     /// from the player's side: the camera panned to the entrance, the cards tapped in the build menu and dragged into place.
     /// </summary>
     public class PeepAITests : GameTest

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Assembly_CSharp.Tests
 {
-    /// <summary>Issue 5: the player's wallet, account, cards and shop, and their saves (Wallet.gd, Account.gd, CardInventory.gd).</summary>
+    /// <summary>The player's wallet, account, cards and shop, and their saves (Wallet.gd, Account.gd, CardInventory.gd).</summary>
     public class PlayerEconomyTests : GameTest
     {
         /// <summary>What the game's start and ParkManager.LoadSystemsAndWorld do before the park: settings, save folders, the

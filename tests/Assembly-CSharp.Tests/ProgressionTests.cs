@@ -18,7 +18,7 @@ using Xunit;
 
 namespace Assembly_CSharp.Tests
 {
-    /// <summary>Issue 8: missions, achievements, challenge, marketing, tutorial — through the game's managers,
+    /// <summary>Missions, achievements, challenge, marketing, tutorial — through the game's managers,
     /// after the login and loads the game's start makes.</summary>
     public class ProgressionTests : GameTest, System.IDisposable
     {
@@ -314,7 +314,7 @@ namespace Assembly_CSharp.Tests
             System.DateTime ends = TimeManager.Instance.GetDateTime().Value.Add(ChallengeManager.Instance.GetDelta().Value).AddMinutes(1);
             Assert.Equal((System.DayOfWeek.Monday, 10), (ends.DayOfWeek, ends.Hour)); // ChallengeParameters.json: startingDay 1, startingHour 10
             var shown = Engine.Find("MissionBubblePrefab(Clone)").GetComponentsInChildren<UnityEngine.UI.Text>().Where(t => t.gameObject.activeInHierarchy);
-            Assert.DoesNotContain(shown, t => t.name.StartsWith("mission") || t.name.StartsWith("rewardTexts")); // issue 39: no mission row beside the challenge
+            Assert.DoesNotContain(shown, t => t.name.StartsWith("mission") || t.name.StartsWith("rewardTexts")); // no mission row beside the challenge
             Assert.True(Engine.Click("missionTabButton")); // back to the missions
             Assert.NotNull(Engine.Find("missionNames0"));
             Assert.True(Shown("MissionBubblePrefab(Clone)/tabs0"));

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Assembly_CSharp.Tests
 {
-    /// <summary>Issue 16: saves, settings, camera, day and night, seasons and the debug views, from the game's start.</summary>
+    /// <summary>Saves, settings, camera, day and night, seasons and the debug views, from the game's start.</summary>
     public class SavesSettingsTests : GameTest
     {
         static bool DayNightCycles() => Engine.Find("dayNightLightsAnimator").GetComponent<Animator>().enabled;

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Assembly_CSharp.Tests
 {
-    /// <summary>Issue 15: the social features and services from the game's start, through the PlayFab, sign-in, push and
+    /// <summary>The social features and services from the game's start, through the PlayFab, sign-in, push and
     /// Helpshift stand-ins.</summary>
     public class SocialTests : GameTest
     {

@@ -14,8 +14,7 @@ using Xunit;
 namespace Assembly_CSharp.Tests
 {
     /// <summary>
-    /// Issue 6: the world, the park editor and land expansions, through the game's own classes (the coaster builder: CoasterTests).
-    /// Waits for issues 5 and 7 (ParkEntitySaveData, Point, the card databases, Account/Wallet) to compile.
+    /// The world, the park editor and land expansions, through the game's own classes (the coaster builder: CoasterTests).
     /// </summary>
     public class WorldParkCoasterTests : GameTest
     {
