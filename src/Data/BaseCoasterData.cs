@@ -124,32 +124,32 @@ public class BaseCoasterData : BaseCardData
         maxCapacityTotal = 0;
         storageTotal = 0;
 
-		int TMP_INT = 0;
-		if (coasterBaseSetData.Excitement(coasterBaseSetData.GetLevel(), out TMP_INT))
+		int statValue = 0;
+		if (coasterBaseSetData.Excitement(coasterBaseSetData.GetLevel(), out statValue))
 		{
-			excitementTotal += TMP_INT;
+			excitementTotal += statValue;
 		}
-		if (coasterBaseSetData.Intensity(coasterBaseSetData.GetLevel(), out TMP_INT))
+		if (coasterBaseSetData.Intensity(coasterBaseSetData.GetLevel(), out statValue))
 		{
-			intensityTotal += TMP_INT;
+			intensityTotal += statValue;
 		}
-		if (coasterBaseSetData.Nausea(coasterBaseSetData.GetLevel(), out TMP_INT))
+		if (coasterBaseSetData.Nausea(coasterBaseSetData.GetLevel(), out statValue))
 		{
-			nauseaTotal += TMP_INT;
+			nauseaTotal += statValue;
 		}
-		if (coasterBaseSetData.LengthBonus(coasterBaseSetData.GetLevel(), out TMP_INT))
+		if (coasterBaseSetData.LengthBonus(coasterBaseSetData.GetLevel(), out statValue))
 		{
-			lengthBonusTotal += TMP_INT;
+			lengthBonusTotal += statValue;
 		}
 		
-		coasterTrainData.MaxCapacity(coasterTrainData.GetLevel(), out TMP_INT);
-		maxCapacityTotal += TMP_INT;
+		coasterTrainData.MaxCapacity(coasterTrainData.GetLevel(), out statValue);
+		maxCapacityTotal += statValue;
 		
-		coasterChainAndBreakData.Durability(coasterChainAndBreakData.GetLevel(), out TMP_INT);
-		durabilityTotal += TMP_INT;
+		coasterChainAndBreakData.Durability(coasterChainAndBreakData.GetLevel(), out statValue);
+		durabilityTotal += statValue;
 		
-		coasterStationData.Storage(coasterStationData.GetLevel(), out TMP_INT);
-		storageTotal += TMP_INT;
+		coasterStationData.Storage(coasterStationData.GetLevel(), out statValue);
+		storageTotal += statValue;
 	}
 
 	public int GetOwnedSubCards()

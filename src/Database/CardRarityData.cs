@@ -31,14 +31,14 @@ public class WeightBoost
         {
             if (weightBoost == null)
             {
-                List<WeightBoost> list = GameDataManager.GetListFromDatabase<WeightBoost>("WeightBoost");
-                if (list != null)
+                List<WeightBoost> weightBoostList = GameDataManager.GetListFromDatabase<WeightBoost>("WeightBoost");
+                if (weightBoostList != null)
                 {
                     weightBoost = new Dictionary<int, WeightBoost>();
-                    for (int i = 0, len = list.Count; i < len; i++)
+                    for (int i = 0, len = weightBoostList.Count; i < len; i++)
                     {
-                        WeightBoost e = list[i];
-                        weightBoost.Add(e.levelDifference, e);
+                        WeightBoost boost = weightBoostList[i];
+                        weightBoost.Add(boost.levelDifference, boost);
                     }
                 }
             }
@@ -68,11 +68,11 @@ public class WeightBoost
                     int cardAmount = 1;
                     for (int i = 0, len = Evrivik.RCTM.Database.CardDatabase.AllCardDatabase.Count; i < len; i++)
                     {
-                        BaseCardData card2 = Evrivik.RCTM.Database.CardDatabase.AllCardDatabase[i];
-                        if (card2.levelUnlock <= playerLevel)
+                        BaseCardData databaseCard = Evrivik.RCTM.Database.CardDatabase.AllCardDatabase[i];
+                        if (databaseCard.levelUnlock <= playerLevel)
                         {
-                            weightSum += card2.weight;
-                            if (card2.levelUnlock >= (precomputedMaxLevelUnlock - 3))
+                            weightSum += databaseCard.weight;
+                            if (databaseCard.levelUnlock >= (precomputedMaxLevelUnlock - 3))
                             {
                                 cardAmount++;
                             }

@@ -20,8 +20,8 @@ public class CoasterBaseSetData : BaseCoasterPartData
 			result = 0;
 			return false;
 		}
-		int num = Math.Max(0, Math.Min(level - 1, this.excitement.Length - 1));
-		result = this.excitement[num];
+		int levelIndex = Math.Max(0, Math.Min(level - 1, this.excitement.Length - 1));
+		result = this.excitement[levelIndex];
 		return true;
 	}
 
@@ -37,8 +37,8 @@ public class CoasterBaseSetData : BaseCoasterPartData
 			result = 0;
 			return false;
 		}
-		int num = Math.Max(0, Math.Min(level - 1, this.intensity.Length - 1));
-		result = this.intensity[num];
+		int levelIndex = Math.Max(0, Math.Min(level - 1, this.intensity.Length - 1));
+		result = this.intensity[levelIndex];
 		return true;
 	}
 
@@ -54,8 +54,8 @@ public class CoasterBaseSetData : BaseCoasterPartData
 			result = 0;
 			return false;
 		}
-		int num = Math.Max(0, Math.Min(level - 1, this.nausea.Length - 1));
-		result = this.nausea[num];
+		int levelIndex = Math.Max(0, Math.Min(level - 1, this.nausea.Length - 1));
+		result = this.nausea[levelIndex];
 		return true;
 	}
 
@@ -71,8 +71,8 @@ public class CoasterBaseSetData : BaseCoasterPartData
 			result = 0;
 			return false;
 		}
-		int num = Math.Max(0, Math.Min(level - 1, this.lengthBonus.Length - 1));
-		result = this.lengthBonus[num];
+		int levelIndex = Math.Max(0, Math.Min(level - 1, this.lengthBonus.Length - 1));
+		result = this.lengthBonus[levelIndex];
 		return true;
 	}
 }

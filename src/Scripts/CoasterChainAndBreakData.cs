@@ -17,8 +17,8 @@ public class CoasterChainAndBreakData : BaseCoasterPartData
 			result = 0;
 			return false;
 		}
-		int num = Math.Max(0, Math.Min(level - 1, this.durability.Length - 1));
-		result = this.durability[num];
+		int levelIndex = Math.Max(0, Math.Min(level - 1, this.durability.Length - 1));
+		result = this.durability[levelIndex];
 		return true;
 	}
 }

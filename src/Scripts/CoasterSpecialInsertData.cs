@@ -24,8 +24,8 @@ public class CoasterSpecialInsertData : BaseCoasterPartData
 			result = 0;
 			return false;
 		}
-		int num = Math.Max(0, Math.Min(level - 1, this.excitement.Length - 1));
-		result = this.excitement[num];
+		int levelIndex = Math.Max(0, Math.Min(level - 1, this.excitement.Length - 1));
+		result = this.excitement[levelIndex];
 		return true;
 	}
 
@@ -41,8 +41,8 @@ public class CoasterSpecialInsertData : BaseCoasterPartData
 			result = 0;
 			return false;
 		}
-		int num = Math.Max(0, Math.Min(level - 1, this.intensity.Length - 1));
-		result = this.intensity[num];
+		int levelIndex = Math.Max(0, Math.Min(level - 1, this.intensity.Length - 1));
+		result = this.intensity[levelIndex];
 		return true;
 	}
 
@@ -58,8 +58,8 @@ public class CoasterSpecialInsertData : BaseCoasterPartData
 			result = 0;
 			return false;
 		}
-		int num = Math.Max(0, Math.Min(level - 1, this.nausea.Length - 1));
-		result = this.nausea[num];
+		int levelIndex = Math.Max(0, Math.Min(level - 1, this.nausea.Length - 1));
+		result = this.nausea[levelIndex];
 		return true;
 	}
 }

@@ -17,8 +17,8 @@ public class CoasterStationModifierData : BaseCoasterPartData
 			result = 0;
 			return false;
 		}
-		int num = Math.Max(0, Math.Min(level - 1, this.storage.Length - 1));
-		result = this.storage[num];
+		int levelIndex = Math.Max(0, Math.Min(level - 1, this.storage.Length - 1));
+		result = this.storage[levelIndex];
 		return true;
 	}
 }

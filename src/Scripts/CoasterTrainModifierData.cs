@@ -17,8 +17,8 @@ public class CoasterTrainModifierData : BaseCoasterPartData
 			result = 0;
 			return false;
 		}
-		int num = Math.Max(0, Math.Min(level - 1, this.maxCapacity.Length - 1));
-		result = this.maxCapacity[num];
+		int levelIndex = Math.Max(0, Math.Min(level - 1, this.maxCapacity.Length - 1));
+		result = this.maxCapacity[levelIndex];
 		return true;
 	}
 }

@@ -19,8 +19,8 @@ public abstract class CollectiblePEData : BaseParkEntityData
 			result = 0;
 			return false;
 		}
-		int num = Math.Max(0, Math.Min(level - 1, this.storage.Length - 1));
-		result = this.storage[num];
+		int levelIndex = Math.Max(0, Math.Min(level - 1, this.storage.Length - 1));
+		result = this.storage[levelIndex];
 		return true;
 	}
 
@@ -36,8 +36,8 @@ public abstract class CollectiblePEData : BaseParkEntityData
 			result = 0;
 			return false;
 		}
-		int num = Math.Max(0, Math.Min(level - 1, this.maxCapacity.Length - 1));
-		result = this.maxCapacity[num];
+		int levelIndex = Math.Max(0, Math.Min(level - 1, this.maxCapacity.Length - 1));
+		result = this.maxCapacity[levelIndex];
 		return true;
 	}
 }

@@ -9,11 +9,11 @@ public class ColorData : BaseCardData
 
 	public Color GetCardColor()
 	{
-		Color white = Color.white;
+		Color cardColor = Color.white;
 		if (this.colorCode != null && this.colorCode != string.Empty)
 		{
-			UnityEngine.ColorUtility.TryParseHtmlString("#" + this.colorCode + "FF", out white);
+			UnityEngine.ColorUtility.TryParseHtmlString("#" + this.colorCode + "FF", out cardColor);
 		}
-		return white;
+		return cardColor;
 	}
 }

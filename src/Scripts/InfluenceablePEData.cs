@@ -17,8 +17,8 @@ public abstract class InfluenceablePEData : BaseParkEntityData
 			result = 0;
 			return false;
 		}
-		int num = Math.Max(0, Math.Min(level - 1, this.range.Length - 1));
-		result = this.range[num];
+		int levelIndex = Math.Max(0, Math.Min(level - 1, this.range.Length - 1));
+		result = this.range[levelIndex];
 		return true;
 	}
 }

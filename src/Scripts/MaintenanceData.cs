@@ -17,8 +17,8 @@ public class MaintenanceData : InfluenceablePEData
 			result = 0;
 			return false;
 		}
-		int num = Math.Max(0, Math.Min(level - 1, this.durabilityBonus.Length - 1));
-		result = this.durabilityBonus[num];
+		int levelIndex = Math.Max(0, Math.Min(level - 1, this.durabilityBonus.Length - 1));
+		result = this.durabilityBonus[levelIndex];
 		return true;
 	}
 }

@@ -17,8 +17,8 @@ public class PropData : InfluenceablePEData
 			result = 0;
 			return false;
 		}
-		int num = Math.Max(0, Math.Min(level - 1, this.decoration.Length - 1));
-		result = this.decoration[num];
+		int levelIndex = Math.Max(0, Math.Min(level - 1, this.decoration.Length - 1));
+		result = this.decoration[levelIndex];
 		return true;
 	}
 }

@@ -20,8 +20,8 @@ public class RestoData : CollectiblePEData
 			result = 0;
 			return false;
 		}
-		int num = Math.Max(0, Math.Min(level - 1, this.food.Length - 1));
-		result = this.food[num];
+		int levelIndex = Math.Max(0, Math.Min(level - 1, this.food.Length - 1));
+		result = this.food[levelIndex];
 		return true;
 	}
 
@@ -37,8 +37,8 @@ public class RestoData : CollectiblePEData
 			result = 0;
 			return false;
 		}
-		int num = Math.Max(0, Math.Min(level - 1, this.hygiene.Length - 1));
-		result = this.hygiene[num];
+		int levelIndex = Math.Max(0, Math.Min(level - 1, this.hygiene.Length - 1));
+		result = this.hygiene[levelIndex];
 		return true;
 	}
 }

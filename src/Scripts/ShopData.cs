@@ -17,8 +17,8 @@ public class ShopData : CollectiblePEData
 			result = 0;
 			return false;
 		}
-		int num = Math.Max(0, Math.Min(level - 1, this.fun.Length - 1));
-		result = this.fun[num];
+		int levelIndex = Math.Max(0, Math.Min(level - 1, this.fun.Length - 1));
+		result = this.fun[levelIndex];
 		return true;
 	}
 }
