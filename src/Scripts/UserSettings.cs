@@ -48,17 +48,17 @@ namespace Evrivik.RCTM.Data
 
 		public int GetZoomInSetting()
 		{
-			return 16;
+			return ZOOM_IN_SETTING_DEFAULT_VALUE;
 		}
 
 		public int GetZoomOutSetting()
 		{
-			return 40;
+			return ZOOM_OUT_SETTING_DEFAULT_VALUE;
 		}
 
 		public int GetLevelWidth()
 		{
-			return 64;
+			return LEVEL_WIDTH_DEFAULT_VALUE;
 		}
 
 		public bool AreShadowsOn()

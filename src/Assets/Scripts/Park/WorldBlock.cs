@@ -819,7 +819,7 @@ public class WorldBlock : GridNode {
 			}
 			
 			// Skip last bit
-			if (i != 7)
+			if (i != LEFT_NEIGHBOUR)
 			{
 				fenceConnectionCode = fenceConnectionCode << 1;
 			}

@@ -131,9 +131,9 @@ public abstract class InfoPanel : MonoBehaviour {
 		//kind of redundant, just to make sure that the info ui is disabled/enabled after the dispatch to initialize pe button data
 		ViewManager.Instance.UpdateView(ViewID.MainHUDView, MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIView);
 
-		ViewManager.Instance.RemoveView (1787026596);
+		ViewManager.Instance.RemoveView ((int)ViewID.TrainStationIconMarkerView);
 		ViewManager.Instance.RemoveView (ViewID.CoasterInfoPanel);
-		ViewManager.Instance.RemoveView (-113180429);
+		ViewManager.Instance.RemoveView ((int)ViewID.ThoughtBubblesView);
 
 	}
 

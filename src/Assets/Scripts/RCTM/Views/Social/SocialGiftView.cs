@@ -250,7 +250,7 @@ public class SocialGiftView : BaseView
     {
         EnableAllGiftButtons(false);
         OpenGift(giftData);
-        SocialInventoryManager.Instance.OpenGift(giftData.ItemInstance.ItemInstanceId, 3, null);
+        SocialInventoryManager.Instance.OpenGift(giftData.ItemInstance.ItemInstanceId, NumberOfRetries, null);
     }
 
     private void OpenGift(GiftFriendData giftData)
