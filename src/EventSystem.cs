@@ -16,10 +16,10 @@ namespace Evrivik.RCTM.Events
         {
             public IComparable gameEvent;
             public object data;
-            public GameEventData(IComparable ge, object d)
+            public GameEventData(IComparable dispatchedEvent, object eventData)
             {
-                gameEvent = ge;
-                data = d;
+                gameEvent = dispatchedEvent;
+                data = eventData;
             }
         };
         private Queue<GameEventData> gameEvents;

@@ -84,11 +84,11 @@ public class SimulationParameters
 		SimulationParameters.peepOverallSatisfaction = GameDataManager.GetListFromDatabase<PeepOverallSatisfactionData>("OverallSatisfaction");
 		SimulationParameters.peepNeedGauge = GameDataManager.GetListFromDatabase<PeepNeedGaugeData>("NeedGauge");
 		SimulationParameters.entranceBonus = GameDataManager.GetListFromDatabase<EntrancePriceBonusData>("EntrancePriceBonus");
-		List<RidePriceRatioBonusData> listFromDatabase = GameDataManager.GetListFromDatabase<RidePriceRatioBonusData>("PriceRatioBonus");
+		List<RidePriceRatioBonusData> priceRatioBonusList = GameDataManager.GetListFromDatabase<RidePriceRatioBonusData>("PriceRatioBonus");
 		SimulationParameters.ridePriceBonus = new List<RidePriceRatioBonusInfo>();
-		for (int i = 0; i < listFromDatabase.Count; i++)
+		for (int i = 0; i < priceRatioBonusList.Count; i++)
 		{
-			RidePriceRatioBonusInfo ridePriceRatioBonusInfo = new RidePriceRatioBonusInfo(listFromDatabase[i], (EntrancePriceBonusTypeEnum)(i + 1));
+			RidePriceRatioBonusInfo ridePriceRatioBonusInfo = new RidePriceRatioBonusInfo(priceRatioBonusList[i], (EntrancePriceBonusTypeEnum)(i + 1));
 			SimulationParameters.ridePriceBonus.Add(ridePriceRatioBonusInfo);
 		}
 		SimulationParameters.hygienePerRide = GameDataManager.GetListFromDatabase<HygienePerRideData>("HPerRide");
@@ -103,15 +103,15 @@ public class SimulationParameters
 		SimulationParameters.peepChoiceListData = GameDataManager.GetInstanceFromDatabase<PeepChoiceListData>("ChoiceList");
 		SimulationParameters.peepTravelOvertimeDecay = GameDataManager.GetInstanceFromDatabase<PeepTravelOvertimeDecayData>("TravelOvertimeDecay");
 		SimulationParameters.peepActivityOvertimeDecay = GameDataManager.GetInstanceFromDatabase<PeepActivityOvertimeDecayData>("ActivityOvertimeDecay");
-		List<FillToCollectData> listFromDatabase2 = GameDataManager.GetListFromDatabase<FillToCollectData>("FillToCollect");
+		List<FillToCollectData> fillToCollectList = GameDataManager.GetListFromDatabase<FillToCollectData>("FillToCollect");
 		SimulationParameters.fillToCollectPerLevel = new List<float>();
-		if (listFromDatabase2 != null)
+		if (fillToCollectList != null)
 		{
 			int i = 0;
-			int count = listFromDatabase2.Count;
+			int count = fillToCollectList.Count;
 			while (i < count)
 			{
-				SimulationParameters.fillToCollectPerLevel.Add(listFromDatabase2[i].fillToCollect);
+				SimulationParameters.fillToCollectPerLevel.Add(fillToCollectList[i].fillToCollect);
 				i++;
 			}
 		}
@@ -256,8 +256,8 @@ public class SimulationParameters
 
 	public static float GetPeepNeedGaugeValue(int index, bool higherLimit = false)
 	{
-		int num = Mathf.Max(0, Mathf.Min(4, index));
-		return (!higherLimit) ? SimulationParameters.peepNeedGauge[num].satisfactionTresholdMin : SimulationParameters.peepNeedGauge[num].satisfactionTresholdMax;
+		int gaugeIndex = Mathf.Max(0, Mathf.Min(4, index));
+		return (!higherLimit) ? SimulationParameters.peepNeedGauge[gaugeIndex].satisfactionTresholdMin : SimulationParameters.peepNeedGauge[gaugeIndex].satisfactionTresholdMax;
 	}
 
 	public static EntrancePriceBonusData GetBestEntrancePriceBonus()

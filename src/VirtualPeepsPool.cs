@@ -76,8 +76,8 @@ public class VirtualPeepsPool : IDisposable
 		this.virtualPeepsAvailable.Clear();
 		if (this.virtualPeepsForProcessing != null)
 		{
-			int num = this.virtualPeepsForProcessing.Length;
-			for (int i = 0; this.virtualPeepsForProcessing != null && i < num; i++)
+			int peepCount = this.virtualPeepsForProcessing.Length;
+			for (int i = 0; this.virtualPeepsForProcessing != null && i < peepCount; i++)
 			{
 				if (this.virtualPeepsForProcessing[i] != null)
 				{
@@ -94,8 +94,8 @@ public class VirtualPeepsPool : IDisposable
 		this.virtualPeepsAvailable.Clear();
 		if (this.virtualPeepsForProcessing != null)
 		{
-			int num = this.virtualPeepsForProcessing.Length;
-			for (int i = 0; this.virtualPeepsForProcessing != null && i < num; i++)
+			int peepCount = this.virtualPeepsForProcessing.Length;
+			for (int i = 0; this.virtualPeepsForProcessing != null && i < peepCount; i++)
 			{
 				if (this.virtualPeepsForProcessing[i] != null)
 				{
@@ -112,8 +112,8 @@ public class VirtualPeepsPool : IDisposable
 		this.virtualPeepsAvailable.Clear();
 		if (this.virtualPeepsForProcessing != null)
 		{
-			int num = this.virtualPeepsForProcessing.Length;
-			for (int i = 0; this.virtualPeepsForProcessing != null && i < num; i++)
+			int peepCount = this.virtualPeepsForProcessing.Length;
+			for (int i = 0; this.virtualPeepsForProcessing != null && i < peepCount; i++)
 			{
 				if (this.virtualPeepsForProcessing[i] != null)
 				{
@@ -130,14 +130,14 @@ public class VirtualPeepsPool : IDisposable
 		{
 			this.virtualPeepsForProcessing = new Actor[this.numOfPeepsToSimulation];
 		}
-		int num = Mathf.Max(0, amount - this.currentAmountOfPeeps);
-		int num2 = Mathf.Min(this.numOfPeepsToSimulation, this.currentAmountOfPeeps + num);
-		for (int i = this.currentAmountOfPeeps; i < num2; i++)
+		int peepsToAdd = Mathf.Max(0, amount - this.currentAmountOfPeeps);
+		int newAmountOfPeeps = Mathf.Min(this.numOfPeepsToSimulation, this.currentAmountOfPeeps + peepsToAdd);
+		for (int i = this.currentAmountOfPeeps; i < newAmountOfPeeps; i++)
 		{
 			this.GenerateVirtualPeep(out this.virtualPeepsForProcessing[i], EntitiesForPresimulation, EntrancePoint);
 			this.virtualPeepsAvailable.Add(this.virtualPeepsForProcessing[i]);
 		}
-		this.currentAmountOfPeeps = num2;
+		this.currentAmountOfPeeps = newAmountOfPeeps;
 		return this.virtualPeepsForProcessing;
 	}
 

@@ -77,12 +77,12 @@ public class DemoPeepController
 
 	private void MovePeepToRandomPosition(GameObject peep)
 	{
-		int num = Settings.Instance.UserSettingsData.GetLevelWidth() / 2 * this.worldScale;
-		int num2 = UnityEngine.Random.Range(num * -1, num);
-		int num3 = UnityEngine.Random.Range(num * -1, num);
-		Vector3 b = new Vector3((float)num2, 0f, (float)num3);
-		b = (b - peep.transform.position) * (4f / (Vector3.Distance(peep.transform.position, b) / (float)this.worldScale)) + peep.transform.position;
-		peep.transform.DOMove(b, Vector3.Distance(peep.transform.position, b) / (float)this.worldScale, false).OnComplete(delegate()
+		int halfRange = Settings.Instance.UserSettingsData.GetLevelWidth() / 2 * this.worldScale;
+		int randomX = UnityEngine.Random.Range(halfRange * -1, halfRange);
+		int randomZ = UnityEngine.Random.Range(halfRange * -1, halfRange);
+		Vector3 targetPosition = new Vector3((float)randomX, 0f, (float)randomZ);
+		targetPosition = (targetPosition - peep.transform.position) * (4f / (Vector3.Distance(peep.transform.position, targetPosition) / (float)this.worldScale)) + peep.transform.position;
+		peep.transform.DOMove(targetPosition, Vector3.Distance(peep.transform.position, targetPosition) / (float)this.worldScale, false).OnComplete(delegate()
 		{
 			this.MovePeepToRandomPosition(peep);
 		});

@@ -46,40 +46,40 @@ public class DefaultProfilesDistribution
 	public static void GetPeepGenerationData(out PeepGenerationProfileData profileData, out PeepGenerationPriceToleranceData priceToleranceData, out PeepGenerationFoodPreferenceData foodPreferenceData)
 	{
 		profileData = null;
-		float num = 0f;
-		float num2 = RandomNumberGenerator.Instance.Range(0f, 1f) * 100f;
+		float cumulativeWeight = 0f;
+		float randomRoll = RandomNumberGenerator.Instance.Range(0f, 1f) * 100f;
 		foreach (PeepGenerationProfileData peepGenerationProfileData in DefaultProfilesDistribution.peepsCategories)
 		{
-			if (num2 > num && num2 <= peepGenerationProfileData.profileWeight + num)
+			if (randomRoll > cumulativeWeight && randomRoll <= peepGenerationProfileData.profileWeight + cumulativeWeight)
 			{
 				profileData = peepGenerationProfileData;
 				break;
 			}
-			num += peepGenerationProfileData.profileWeight;
+			cumulativeWeight += peepGenerationProfileData.profileWeight;
 		}
 		priceToleranceData = null;
-		num = 0f;
-		num2 = UnityEngine.Random.Range(0f, 1f) * 100f;
+		cumulativeWeight = 0f;
+		randomRoll = UnityEngine.Random.Range(0f, 1f) * 100f;
 		foreach (PeepGenerationPriceToleranceData peepGenerationPriceToleranceData in DefaultProfilesDistribution.peepsPriceTolerances)
 		{
-			if (num2 > num && num2 <= peepGenerationPriceToleranceData.priceToleranceWeight + num)
+			if (randomRoll > cumulativeWeight && randomRoll <= peepGenerationPriceToleranceData.priceToleranceWeight + cumulativeWeight)
 			{
 				priceToleranceData = peepGenerationPriceToleranceData;
 				break;
 			}
-			num += peepGenerationPriceToleranceData.priceToleranceWeight;
+			cumulativeWeight += peepGenerationPriceToleranceData.priceToleranceWeight;
 		}
 		foodPreferenceData = null;
-		num = 0f;
-		num2 = UnityEngine.Random.Range(0f, 1f) * 100f;
+		cumulativeWeight = 0f;
+		randomRoll = UnityEngine.Random.Range(0f, 1f) * 100f;
 		foreach (PeepGenerationFoodPreferenceData peepGenerationFoodPreferenceData in DefaultProfilesDistribution.peepsFoodPreferences)
 		{
-			if (num2 > num && num2 <= peepGenerationFoodPreferenceData.foodPrefWeight + num)
+			if (randomRoll > cumulativeWeight && randomRoll <= peepGenerationFoodPreferenceData.foodPrefWeight + cumulativeWeight)
 			{
 				foodPreferenceData = peepGenerationFoodPreferenceData;
 				break;
 			}
-			num += peepGenerationFoodPreferenceData.foodPrefWeight;
+			cumulativeWeight += peepGenerationFoodPreferenceData.foodPrefWeight;
 		}
 	}
 }

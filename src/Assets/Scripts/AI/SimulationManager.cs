@@ -239,7 +239,7 @@ namespace Evrivik.RCTM.AI
 
 			basePeepSimulAmount = simulationData.basePeepSimulAmount;
 
-			float tempIntervalForCurvesCalculation = (float)timeForPresimulations / (float)NumberOfIntervalsForCurves;
+			float tempIntervalForCurvesCalculation = timeForPresimulations / (float)NumberOfIntervalsForCurves;
 
 			if(tempIntervalForCurvesCalculation > 0)
 				intervalDurationForCurvesCalculation = tempIntervalForCurvesCalculation;
@@ -587,7 +587,7 @@ namespace Evrivik.RCTM.AI
 						{
 							if ((int)(elapsedTime / intervalDurationForCurvesCalculation) > amountOfPeepsCurve.Count - 1 && observationCounter != 0)
 							{
-								amountOfPeepsCurve.Add(new AmountOfPeepsPoint((int)(peepsThatLeftInObs / observationCounter), elapsedTime));
+								amountOfPeepsCurve.Add(new AmountOfPeepsPoint(peepsThatLeftInObs / observationCounter, elapsedTime));
 								peepsThatLeftInObs = 0;
 								observationCounter = 0;
 							}
@@ -600,11 +600,11 @@ namespace Evrivik.RCTM.AI
 
 					if (elapsedTime == 0 || dequeueableAmountOfPresimPeeps >= 1)
 					{
-						Actor tempActor = virtualPeepsForProcessing.GetNewActor();
+						Actor newActor = virtualPeepsForProcessing.GetNewActor();
 
-						if (tempActor != null)
+						if (newActor != null)
 						{
-							presimulationpeepsInThePark.Add(tempActor);
+							presimulationpeepsInThePark.Add(newActor);
 							lastPeepEnteredIndex++;
 						}
 						else
@@ -624,11 +624,11 @@ namespace Evrivik.RCTM.AI
 							break;
 
 						//Generation acceleration
-						Actor tempActor = virtualPeepsForProcessing.GetNewActor();
+						Actor newActor = virtualPeepsForProcessing.GetNewActor();
 
-						if (tempActor != null)
+						if (newActor != null)
 						{
-							presimulationpeepsInThePark.Add(tempActor);
+							presimulationpeepsInThePark.Add(newActor);
 							if (peepGeneration > 0)
 							{
 								elapsedTime = lastIntervalThatAPeepWentInTheParkInSeconds + 1 / peepGeneration;
@@ -1154,51 +1154,51 @@ namespace Evrivik.RCTM.AI
 		protected void LoadSimulation()
 		{
 			isLoaded = true;
-			SimulationManagerSaveData tempSimulationData = SaveData<SimulationManager, SimulationManagerSaveData>.LoadSaveData();
+			SimulationManagerSaveData savedSimulationData = SaveData<SimulationManager, SimulationManagerSaveData>.LoadSaveData();
 
-			if(tempSimulationData != null)
+			if(savedSimulationData != null)
 			{
-				parkValue = tempSimulationData.parkValue;
+				parkValue = savedSimulationData.parkValue;
 
 				lock (presimulationResults)
 				{
-					peepSatisfaction = presimulationResults.presimulationSatisfactionInitialValue = tempSimulationData.peepSatisfactionInitialValue;
-					peepFunSatisfaction = presimulationResults.presimulationFunSatisfactionInitialValue = tempSimulationData.peepFunSatisfactionInitialValue;
-					peepHygieneSatisfaction = presimulationResults.presimulationHygieneSatisfactionInitialValue = tempSimulationData.peepHygieneSatisfactionInitialValue;
-					peepSatietySatisfaction = presimulationResults.presimulationSatietySatisfactionInitialValue = tempSimulationData.peepSatietySatisfactionInitialValue;
+					peepSatisfaction = presimulationResults.presimulationSatisfactionInitialValue = savedSimulationData.peepSatisfactionInitialValue;
+					peepFunSatisfaction = presimulationResults.presimulationFunSatisfactionInitialValue = savedSimulationData.peepFunSatisfactionInitialValue;
+					peepHygieneSatisfaction = presimulationResults.presimulationHygieneSatisfactionInitialValue = savedSimulationData.peepHygieneSatisfactionInitialValue;
+					peepSatietySatisfaction = presimulationResults.presimulationSatietySatisfactionInitialValue = savedSimulationData.peepSatietySatisfactionInitialValue;
 					
-					presimulationResults.peepGeneration = tempSimulationData.peepGeneration;
+					presimulationResults.peepGeneration = savedSimulationData.peepGeneration;
 
-					presimulationResults.presimulationSatisfactionFinalValue = tempSimulationData.peepSatisfactionFinalValue;
-					presimulationResults.presimulationFunSatisfactionFinalValue = tempSimulationData.peepFunSatisfactionFinalValue;
-					presimulationResults.presimulationHygieneSatisfactionFinalValue = tempSimulationData.peepHygieneSatisfactionFinalValue;
-					presimulationResults.presimulationSatietySatisfactionFinalValue = tempSimulationData.peepSatietySatisfactionFinalValue;
-					presimulationResults.peepSatisfactionChangeRate = tempSimulationData.peepSatisfactionChangeRate;
-					presimulationResults.peepFunSatisfactionChangeRate = tempSimulationData.peepFunSatisfactionChangeRate;
-					presimulationResults.peepHygieneSatisfactionChangeRate = tempSimulationData.peepHygieneSatisfactionChangeRate;
-					presimulationResults.peepSatietySatisfactionChangeRate = tempSimulationData.peepSatietySatisfactionChangeRate;
+					presimulationResults.presimulationSatisfactionFinalValue = savedSimulationData.peepSatisfactionFinalValue;
+					presimulationResults.presimulationFunSatisfactionFinalValue = savedSimulationData.peepFunSatisfactionFinalValue;
+					presimulationResults.presimulationHygieneSatisfactionFinalValue = savedSimulationData.peepHygieneSatisfactionFinalValue;
+					presimulationResults.presimulationSatietySatisfactionFinalValue = savedSimulationData.peepSatietySatisfactionFinalValue;
+					presimulationResults.peepSatisfactionChangeRate = savedSimulationData.peepSatisfactionChangeRate;
+					presimulationResults.peepFunSatisfactionChangeRate = savedSimulationData.peepFunSatisfactionChangeRate;
+					presimulationResults.peepHygieneSatisfactionChangeRate = savedSimulationData.peepHygieneSatisfactionChangeRate;
+					presimulationResults.peepSatietySatisfactionChangeRate = savedSimulationData.peepSatietySatisfactionChangeRate;
 
-					presimulationResults.peepAmountChangeRate = tempSimulationData.peepAmountChangeRate;
-					presimulationResults.presimulationPeepsInTheParkInitialValue = tempSimulationData.peepsInTheParkInitialValue;
+					presimulationResults.peepAmountChangeRate = savedSimulationData.peepAmountChangeRate;
+					presimulationResults.presimulationPeepsInTheParkInitialValue = savedSimulationData.peepsInTheParkInitialValue;
 					peepsInThePark = GetPeepsInThePark();
-					presimulationResults.presimulationPeepsInTheParkFinalValue = tempSimulationData.peepsInTheParkFinalValue;
+					presimulationResults.presimulationPeepsInTheParkFinalValue = savedSimulationData.peepsInTheParkFinalValue;
 
-					revenuePerHourMax = tempSimulationData.revenuePerHourMax;
-					revenuePerHourMin = tempSimulationData.revenuePerHourMin;
+					revenuePerHourMax = savedSimulationData.revenuePerHourMax;
+					revenuePerHourMin = savedSimulationData.revenuePerHourMin;
 				}
 
 				amountOfPeepsCurve.Clear();
 
-				int totalAmountOfPoints = tempSimulationData.amountOfPeepsCurve.Length;
+				int totalAmountOfPoints = savedSimulationData.amountOfPeepsCurve.Length;
 
 				for (int currentPoint = 0; currentPoint < totalAmountOfPoints; currentPoint++)
 				{
-					amountOfPeepsCurve.Add(new AmountOfPeepsPoint(tempSimulationData.amountOfPeepsCurve[currentPoint], ((timeForPresimulations * 3600f) / NumberOfIntervalsForCurves) * currentPoint));
+					amountOfPeepsCurve.Add(new AmountOfPeepsPoint(savedSimulationData.amountOfPeepsCurve[currentPoint], ((timeForPresimulations * 3600f) / NumberOfIntervalsForCurves) * currentPoint));
 				}
 
-				if (tempSimulationData.time != string.Empty)
+				if (savedSimulationData.time != string.Empty)
 				{
-					timeForLastSimulation = JsonUtilityX.String2DateTime(tempSimulationData.time);
+					timeForLastSimulation = JsonUtilityX.String2DateTime(savedSimulationData.time);
 				}
 
 				peepSatisfaction = GetPeepsSatisfaction();

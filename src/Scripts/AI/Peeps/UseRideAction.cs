@@ -104,12 +104,12 @@ namespace Evrivik.RCTM.AI.Peeps
 				case CardTypeEnum.FlatRide:
 					{
 						int coolness = 0;
-						int intens = 0;
+						int intensity = 0;
 						int nausea = 0;
 
-						if (actor.DestinationEntity.Excitement(actor.DestinationEntity.Level, out coolness) && actor.DestinationEntity.Intensity(actor.DestinationEntity.Level, out intens))
+						if (actor.DestinationEntity.Excitement(actor.DestinationEntity.Level, out coolness) && actor.DestinationEntity.Intensity(actor.DestinationEntity.Level, out intensity))
 						{
-							int ipBonusValue = SimulationParameters.GetIPrefBonusValue(intens, actor.Profile.peepCategory.ridePreference);
+							int ipBonusValue = SimulationParameters.GetIPrefBonusValue(intensity, actor.Profile.peepCategory.ridePreference);
 
 							int decoVal = 0;
 

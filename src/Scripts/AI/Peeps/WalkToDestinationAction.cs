@@ -82,13 +82,13 @@ namespace Evrivik.RCTM.AI.Peeps
 		
 		protected void WalkEnded(System.EventArgs args)
 		{
-			WalkingFinishedEventArgs anim = args as WalkingFinishedEventArgs;
+			WalkingFinishedEventArgs walkingFinished = args as WalkingFinishedEventArgs;
 			
-			if (anim != null)
+			if (walkingFinished != null)
 			{
-				blocksWalked = anim.Distance/10;
-				result = anim.Result;
-				finalPosition = anim.FinalPosition;
+				blocksWalked = walkingFinished.Distance/10;
+				result = walkingFinished.Result;
+				finalPosition = walkingFinished.FinalPosition;
 			}
 			else
 			{

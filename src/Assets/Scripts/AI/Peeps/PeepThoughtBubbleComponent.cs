@@ -253,8 +253,8 @@ public class PeepThoughtBubbleComponent : MonoBehaviour
                 float dropRate = messageSpecs.heartDropRate * 100;
                 if(dropRate > 0)
                 {
-                    int num = RandomNumberGenerator.Instance.Range(0, 100);
-                    if(num < dropRate)
+                    int heartRoll = RandomNumberGenerator.Instance.Range(0, 100);
+                    if(heartRoll < dropRate)
                     {
                         // For the first time a heart is received, we should mark this.
                         if(!MarketingCampaignsManager.Instance.HasReceivedFirstHeart)

@@ -225,8 +225,8 @@ namespace Evrivik.RCTM.AI
                 var randomizationParams = SimulationParameters.GetPeepRandomizationParameters();
                 float timeFactor = rdGen.Range(randomizationParams.timeAliveLeftFactor, 1f);
                 timeAliveLeft *= timeFactor;
-                int aux = rdGen.Range(-1, 2);
-                float needSubtractor = timeFactor * aux;
+                int randomSign = rdGen.Range(-1, 2);
+                float needSubtractor = timeFactor * randomSign;
 
                 var presimResults = SimulationManager.Instance.ResultsFromPresimulation;
                 needs.SetNeedsToValues(presimResults.presimulationFunSatisfactionFinalValue + needSubtractor * randomizationParams.funChangingFactor,

@@ -68,12 +68,12 @@ public class SimulationManagerSaveData : SaveData<SimulationManager, SimulationM
         peepsInTheParkInitialValue = parkToSave.ResultsFromPresimulation.presimulationPeepsInTheParkInitialValue;
         peepsInTheParkFinalValue= parkToSave.ResultsFromPresimulation.presimulationPeepsInTheParkFinalValue;
         
-        List<SimulationManager.AmountOfPeepsPoint> tempAmountOfPeepsList = new List<SimulationManager.AmountOfPeepsPoint>();
-        tempAmountOfPeepsList = parkToSave.AmountOfPeepsCurve;
-        amountOfPeepsCurve = new int[tempAmountOfPeepsList.Count];
+        List<SimulationManager.AmountOfPeepsPoint> amountOfPeepsPoints = new List<SimulationManager.AmountOfPeepsPoint>();
+        amountOfPeepsPoints = parkToSave.AmountOfPeepsCurve;
+        amountOfPeepsCurve = new int[amountOfPeepsPoints.Count];
         for (int i = 0, tmax = amountOfPeepsCurve.Length; i < tmax; i++)
         {
-            amountOfPeepsCurve[i] = tempAmountOfPeepsList[i].amountOfPeeps;
+            amountOfPeepsCurve[i] = amountOfPeepsPoints[i].amountOfPeeps;
         }
 
         if (parkToSave.TimeForLastSimulation.HasValue)
