@@ -357,13 +357,13 @@ public class CoasterBrick : Brick
         }
         else if (stationData is CoasterStationModifierData)
         {
-            CoasterStationModifierData temp = (CoasterStationModifierData)stationData;
+            CoasterStationModifierData stationModifier = (CoasterStationModifierData)stationData;
 
-            if (coasterStationModifierData == temp)
+            if (coasterStationModifierData == stationModifier)
                 return false;
 
             RemoveStationModifier();
-            AddStationModifier(temp, successCallback);
+            AddStationModifier(stationModifier, successCallback);
             return true;
         }
         return false;
@@ -417,13 +417,13 @@ public class CoasterBrick : Brick
         }
         else if (trainData is CoasterTrainModifierData)
         {
-            CoasterTrainModifierData temp = (CoasterTrainModifierData)trainData;
+            CoasterTrainModifierData trainModifier = (CoasterTrainModifierData)trainData;
 
-            if (coasterTrainModifierData == temp)
+            if (coasterTrainModifierData == trainModifier)
                 return false;
 
             RemoveTrainModifier();
-            AddTrainModifier(temp);
+            AddTrainModifier(trainModifier);
             return true;
         }
 

@@ -48,14 +48,14 @@ namespace Evrivik.RCTM.Database
 		private static void InitCoasterLimitationsDatabase()
 		{
 			CoasterDatabase.coasterLimitationsDatabase = new Dictionary<CoasterTypeEnum, CoasterLimitationData>();
-			List<CoasterLimitationData> listFromDatabase = GameDataManager.GetListFromDatabase<CoasterLimitationData>("CoasterLimitation");
+			List<CoasterLimitationData> coasterLimitationList = GameDataManager.GetListFromDatabase<CoasterLimitationData>("CoasterLimitation");
 			int i = 0;
-			int count = listFromDatabase.Count;
+			int count = coasterLimitationList.Count;
 			while (i < count)
 			{
-				if (!CoasterDatabase.coasterLimitationsDatabase.ContainsKey(listFromDatabase[i].coasterType))
+				if (!CoasterDatabase.coasterLimitationsDatabase.ContainsKey(coasterLimitationList[i].coasterType))
 				{
-					CoasterDatabase.coasterLimitationsDatabase.Add(listFromDatabase[i].coasterType, listFromDatabase[i]);
+					CoasterDatabase.coasterLimitationsDatabase.Add(coasterLimitationList[i].coasterType, coasterLimitationList[i]);
 				}
 				i++;
 			}

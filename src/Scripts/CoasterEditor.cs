@@ -412,7 +412,7 @@ public class CoasterEditor : IEventObserver
         {
             return;
         }
-        GameObject widgets = (GameObject)UnityEngine.Object.Instantiate(widgetsPrefab);
+        GameObject widgets = UnityEngine.Object.Instantiate(widgetsPrefab);
         nodeWidgets = widgets.GetComponent<CoasterNodeWidgets>();
         if (nodeWidgets == null)
         {
@@ -630,7 +630,7 @@ public class CoasterEditor : IEventObserver
         }
         string trainId = brick.GetTrainIDToUse();
         GameObject trainPrefab = Resources.Load<GameObject>(CoasterResourcesFolder + trainId);
-        GameObject trainObject = trainPrefab != null ? (GameObject)UnityEngine.Object.Instantiate(trainPrefab) : new GameObject(TRAIN_OBJECT_NAME);
+        GameObject trainObject = trainPrefab != null ? UnityEngine.Object.Instantiate(trainPrefab) : new GameObject(TRAIN_OBJECT_NAME);
         trainObject.name = TRAIN_OBJECT_NAME;
         trainObject.transform.SetParent(splineComputer.transform, false);
 

@@ -72,7 +72,7 @@ public class CoasterStationVisuals : MonoBehaviour
             {
                 Destroy(currentStationModel);
             }
-            currentStationModel = (GameObject)Instantiate(prefab);
+            currentStationModel = Instantiate(prefab);
             currentStationModel.name = stationId;
             currentStationModel.transform.SetParent(transform, false);
             currentStationId = stationId;

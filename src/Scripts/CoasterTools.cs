@@ -78,12 +78,12 @@ public static class CoasterTools
         {
             return null;
         }
-        List<SpecialtyPiece> list = pieces.Pieces;
-        for (int i = 0; i < list.Count; i++)
+        List<SpecialtyPiece> pieceList = pieces.Pieces;
+        for (int i = 0; i < pieceList.Count; i++)
         {
-            if (index >= list[i].StartIndex && index <= list[i].EndIndex)
+            if (index >= pieceList[i].StartIndex && index <= pieceList[i].EndIndex)
             {
-                return list[i];
+                return pieceList[i];
             }
         }
         return null;

@@ -48,9 +48,9 @@ public class WoodenSupportBuilder : MonoBehaviour
 			GameObject newSupport = Instantiate(supportPrefab);
 			newSupport.name = "post" + woodenSupports.Count;
 			newSupport.transform.position = followerResult.position;
-			Vector3 le = followerResult.direction;
-			le.y = 0;
-			newSupport.transform.rotation = Quaternion.LookRotation(le);
+			Vector3 flatDirection = followerResult.direction;
+			flatDirection.y = 0;
+			newSupport.transform.rotation = Quaternion.LookRotation(flatDirection);
 			newSupport.transform.SetParent(this.transform, true);
 			newSupport.GetComponent<WoodenSupport>().Show(true);
 			newSupport.GetComponent<WoodenSupport>().FastGenerate();
@@ -104,9 +104,9 @@ public class WoodenSupportBuilder : MonoBehaviour
 			if (supportCount < woodenSupports.Count)
 			{
 				woodenSupports[supportCount].transform.position = followerResult.position;
-				Vector3 le = followerResult.direction;
-			le.y = 0;
-			woodenSupports[supportCount].transform.rotation = Quaternion.LookRotation(le);
+				Vector3 flatDirection = followerResult.direction;
+			flatDirection.y = 0;
+			woodenSupports[supportCount].transform.rotation = Quaternion.LookRotation(flatDirection);
 				woodenSupports[supportCount].GetComponent<WoodenSupport>().Show(true);
 			}
 			else
@@ -114,9 +114,9 @@ public class WoodenSupportBuilder : MonoBehaviour
 				GameObject newSupport = Instantiate(supportPrefab);
 				newSupport.name = "post" + woodenSupports.Count;
 				newSupport.transform.position = followerResult.position;
-				Vector3 le = followerResult.direction;
-			le.y = 0;
-			newSupport.transform.rotation = Quaternion.LookRotation(le);
+				Vector3 flatDirection = followerResult.direction;
+			flatDirection.y = 0;
+			newSupport.transform.rotation = Quaternion.LookRotation(flatDirection);
 				newSupport.transform.SetParent(this.transform, true);
 				newSupport.GetComponent<WoodenSupport>().Show(true);
 				woodenSupports.Add(newSupport);

@@ -430,7 +430,7 @@ public class Train : MonoBehaviour
         averageBanking /= pointsLength <= CoasterEditor.NonEditableNodesIndex + 1 ? 0 : (pointsLength - 1) - CoasterEditor.NonEditableNodesIndex;
 
 
-        int i2 = 0;
+        int trackPointIndex = 0;
         int count = trackPoints.Count;
 
         float deltaPerUpdate = 0.1f;
@@ -440,7 +440,7 @@ public class Train : MonoBehaviour
         float previousHeightProjection = trackPoints[0].position.y;
 
         float previousSpeed = 0;
-        float ssspeed = 0;
+        float currentSpeed = 0;
         float trainDuration = 0;
         int trainIndex = 0;
 
@@ -452,31 +452,31 @@ public class Train : MonoBehaviour
 
         float wagonPos = 0;
 
-        while (i2 < count)
+        while (trackPointIndex < count)
         {
             previousSpeed = wagonPos;
             int nextPosition;
-            if (i2 + 1 >= trackPoints.Count)
+            if (trackPointIndex + 1 >= trackPoints.Count)
             {
-                nextPosition = i2 + 1 - trackPoints.Count;
+                nextPosition = trackPointIndex + 1 - trackPoints.Count;
             }
             else
             {
-                nextPosition = i2 + 1;
+                nextPosition = trackPointIndex + 1;
             }
 
-            Vector3 p1 = localToWorldMatrix * trackPoints[i2].position.toVector4(1);
+            Vector3 p1 = localToWorldMatrix * trackPoints[trackPointIndex].position.toVector4(1);
             Vector3 p2 = localToWorldMatrix * trackPoints[nextPosition].position.toVector4(1);
 
             float heightProjection = previousHeightProjection - previousHeight;
             previousHeight = previousHeightProjection;
             previousHeightProjection = p1.y;
 
-            float currentTotalEnergy = ssspeed - heightProjection / kineticEnergyGain;
+            float currentTotalEnergy = currentSpeed - heightProjection / kineticEnergyGain;
 
             currentTotalEnergy = System.Math.Max(0, currentTotalEnergy);
 
-            ssspeed = currentTotalEnergy;
+            currentSpeed = currentTotalEnergy;
 
             if (wagonPos != 0)
             {
@@ -484,22 +484,22 @@ public class Train : MonoBehaviour
             }
             trainIndex++;
 
-            averageSpeed += (MinSpeed + ssspeed);
+            averageSpeed += (MinSpeed + currentSpeed);
 
-            if ((MinSpeed + ssspeed) < minSpeed)
+            if ((MinSpeed + currentSpeed) < minSpeed)
             {
-                minSpeed = (MinSpeed + ssspeed);
+                minSpeed = (MinSpeed + currentSpeed);
             }
-            else if ((MinSpeed + ssspeed) > maxSpeed)
+            else if ((MinSpeed + currentSpeed) > maxSpeed)
             {
-                maxSpeed = (MinSpeed + ssspeed);
+                maxSpeed = (MinSpeed + currentSpeed);
             }
 
-            float speed = ((MinSpeed + ssspeed) * deltaPerUpdate);
+            float speed = ((MinSpeed + currentSpeed) * deltaPerUpdate);
 
             wagonPos = previousSpeed + speed;
 
-            i2 = (int)wagonPos;
+            trackPointIndex = (int)wagonPos;
         }
 
         if (trainIndex != 0)

@@ -21,11 +21,11 @@ namespace Evrivik.RCTM.Views {
         
         public override void UpdateView(object data) {
             if (data is CoasterNodeEditorData) {
-                CoasterNodeEditorData tmpData = data as CoasterNodeEditorData;
-                switch (tmpData.updateType) {
+                CoasterNodeEditorData nodeEditorData = data as CoasterNodeEditorData;
+                switch (nodeEditorData.updateType) {
                 case CoasterNodeEditorUpdateType.AttachNodeWidgets:
-                    tmpData.widgets.transform.SetParent(transform);
-                    nodeWidgets = tmpData.widgets.GetComponent<CoasterNodeWidgets>();
+                    nodeEditorData.widgets.transform.SetParent(transform);
+                    nodeWidgets = nodeEditorData.widgets.GetComponent<CoasterNodeWidgets>();
                     break;
                 case CoasterNodeEditorUpdateType.DetachNodeWidgets:
                     transform.DetachChildren();

@@ -42,27 +42,27 @@ namespace Evrivik.RCTM.Views {
         }
 
         public bool IsMoveButtonPressed(Vector2 position) {
-            Vector3 tmpPosition = moveWidget.gameObject.transform.position;
-            Vector2 tmp1 = new Vector2(tmpPosition.x, tmpPosition.y);
-            Vector2 diff = position - tmp1;
+            Vector3 widgetPosition = moveWidget.gameObject.transform.position;
+            Vector2 widgetPosition2D = new Vector2(widgetPosition.x, widgetPosition.y);
+            Vector2 diff = position - widgetPosition2D;
 
             return (Mathf.Abs(diff.x) < moveWidget.GetWidth() / 2.0f &&
                 Mathf.Abs(diff.y) < moveWidget.GetHeight() / 2.0f);
         }
 
         public bool IsTwistButtonPressed(Vector2 position) {
-            Vector3 tmpPosition = twistWidget.gameObject.transform.position;
-            Vector2 tmp1 = new Vector2(tmpPosition.x, tmpPosition.y);
-            Vector2 diff = position - tmp1;
+            Vector3 widgetPosition = twistWidget.gameObject.transform.position;
+            Vector2 widgetPosition2D = new Vector2(widgetPosition.x, widgetPosition.y);
+            Vector2 diff = position - widgetPosition2D;
 
             return (Mathf.Abs(diff.x) < twistWidget.GetWidth() / 2.0f &&
                 Mathf.Abs(diff.y) < twistWidget.GetHeight() / 2.0f);
         }
 
         public bool IsHeightButtonPressed(Vector2 position) {
-            Vector3 tmpPosition = heightWidget.gameObject.transform.position;
-            Vector2 tmp1 = new Vector2(tmpPosition.x, tmpPosition.y);
-            Vector2 diff = position - tmp1;
+            Vector3 widgetPosition = heightWidget.gameObject.transform.position;
+            Vector2 widgetPosition2D = new Vector2(widgetPosition.x, widgetPosition.y);
+            Vector2 diff = position - widgetPosition2D;
 
             return (Mathf.Abs(diff.x) < heightWidget.GetWidth() / 2.0f &&
                 Mathf.Abs(diff.y) < heightWidget.GetHeight() / 2.0f);

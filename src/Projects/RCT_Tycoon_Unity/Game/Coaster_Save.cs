@@ -87,8 +87,8 @@ public class CoasterSaveData : SaveData<ParkEntity, CoasterSaveData>
 				
 				for (int i = 0, length = specialtyPieceContainer.Pieces.Count; i < length; i++)
 				{
-					ref var datae = ref this.specialtyPieces[i];
-					datae = specialtyPieceContainer.Pieces[i].GetSpecialtyPieceData();
+					ref var pieceData = ref this.specialtyPieces[i];
+					pieceData = specialtyPieceContainer.Pieces[i].GetSpecialtyPieceData();
 				}				
 			}
 

@@ -227,7 +227,7 @@ public class SpecialtyPiece : IDisposable
         data.manualRotation = 0f;
         DisconnectControlNodes();//disconnects the control nodes
 
-        SplinePoint[] splin = curSplineComputer.GetPoints();
+        SplinePoint[] splinePoints = curSplineComputer.GetPoints();
         SplinePoint[] points = this.points.GetSplinePoints(inverted);
         data.isMirrored = !data.isMirrored;
         if (data.isMirrored)
@@ -258,14 +258,14 @@ public class SpecialtyPiece : IDisposable
         {
             Vector3 pos = rotation * points[p].position;
             Vector3 normal = rotation2 * points[p].normal;
-            splin[index].position = pos + data.offset;
-            splin[index].normal = normal;
+            splinePoints[index].position = pos + data.offset;
+            splinePoints[index].normal = normal;
         }
 
-        curSplineComputer.SetPoints(splin);
+        curSplineComputer.SetPoints(splinePoints);
         Vector3 positionBeforeUpdateControls = selectionNode.transform.position;
         ReconnectControlNodes(curSplineComputer, true);
-        curSplineComputer.SetPoints(splin);
+        curSplineComputer.SetPoints(splinePoints);
         selectionNode.transform.position = positionBeforeUpdateControls;
     }
 
@@ -431,7 +431,7 @@ public class SpecialtyPiece : IDisposable
             for (int p = 0; p < selectionNode.transform.childCount; p++)
             {
                 Node node = selectionNode.transform.GetChild(p).GetComponent<Node>();
-                node.transform.position = (Vector3)positions[p];
+                node.transform.position = positions[p];
             }
         }
     }

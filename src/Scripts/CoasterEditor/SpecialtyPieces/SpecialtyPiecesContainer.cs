@@ -22,13 +22,13 @@ public class SpecialtyPiecesContainer : MonoBehaviour
 
     public SpecialtyPiece AddPiece(CoasterSpecialInsertData specialtyPiece)
     {
-        SpecialtyPiece p = new SpecialtyPiece();
-        if (p.LoadPointsFromFile(specialtyPiece))
+        SpecialtyPiece newPiece = new SpecialtyPiece();
+        if (newPiece.LoadPointsFromFile(specialtyPiece))
         {
-            pieces.Add(p);
-            return p;
+            pieces.Add(newPiece);
+            return newPiece;
         }
-        p.Dispose();
+        newPiece.Dispose();
         return null;
     }
 
@@ -43,15 +43,15 @@ public class SpecialtyPiecesContainer : MonoBehaviour
         for (int i = 0, iCount = piecesArray.Length; i < iCount; i++)
         {
             var piece = piecesArray[i];
-            SpecialtyPiece p = new SpecialtyPiece(piece);
+            SpecialtyPiece newPiece = new SpecialtyPiece(piece);
 
             if (string.IsNullOrEmpty(piece.identificationName))
             {
-                p.SetSpecialtyPieceDataIdentificationName(CardDatabase.BestGuessSpecialtyPieceId(piece.filename, coasterType));
+                newPiece.SetSpecialtyPieceDataIdentificationName(CardDatabase.BestGuessSpecialtyPieceId(piece.filename, coasterType));
             }
 
-            p.LoadPointsFromFile();
-            pieces.Add(p);
+            newPiece.LoadPointsFromFile();
+            pieces.Add(newPiece);
         }
     }
 

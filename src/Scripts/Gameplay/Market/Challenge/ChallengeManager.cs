@@ -922,7 +922,7 @@ public class ChallengeManager
     {
         if (coasterBrick != null)
         {
-            currentDuration = (float)coasterBrick.TrackLayoutParameters.duration;
+            currentDuration = coasterBrick.TrackLayoutParameters.duration;
             IsMinDurationValid = (currentChallenge.minDuration == 0.0f || Mathf.RoundToInt(currentDuration) >= currentChallenge.minDuration);
         }
         else
@@ -940,7 +940,7 @@ public class ChallengeManager
     {
         if (coasterBrick != null)
         {
-            currentDuration = (float)coasterBrick.TrackLayoutParameters.duration;
+            currentDuration = coasterBrick.TrackLayoutParameters.duration;
             IsMaxDurationValid = (currentChallenge.maxDuration == 0.0f || Mathf.RoundToInt(currentDuration) <= currentChallenge.maxDuration);
         }
         else
@@ -1335,10 +1335,10 @@ public class ChallengeManager
 
     private IEnumerator DelayedRewards(ChallengeTable currentChallenge)
     {
-        CoasterBuildingView cbv = UnityEngine.Object.FindObjectOfType<CoasterBuildingView>();
-        if (cbv != null)
+        CoasterBuildingView coasterBuildingView = UnityEngine.Object.FindObjectOfType<CoasterBuildingView>();
+        if (coasterBuildingView != null)
         {
-            cbv.ValidateButtonPressed(true);
+            coasterBuildingView.ValidateButtonPressed(true);
             yield return null;
             MissionManager.Instance.OpenCloseBubble();
             MissionBubble.SelectMissionPrefabTab((int)MissionManager.MissionPrefab.CHALLENGE);

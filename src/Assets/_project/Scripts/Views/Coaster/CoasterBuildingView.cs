@@ -398,9 +398,9 @@ namespace Evrivik.RCTM.Views
         {
             // CALCULATE LENGTH OF SPLINE:
             SplineComputer spline = this.entity.gameObject.GetComponentInChildren<SplineComputer>();
-            int length = Mathf.CeilToInt((float)spline.CalculateLength());
+            int length = Mathf.CeilToInt(spline.CalculateLength());
 
-            this.coasterLengthText.text = Localization.Instance.StringFormatGameCurrency((int)length);
+            this.coasterLengthText.text = Localization.Instance.StringFormatGameCurrency(length);
 
             trackLengthIsOverHardLimit = length > MAX_COASTER_LENGTH;
             coasterEditorButtonsPanel.UpdateSpecialInsertVisualState(trackLengthIsOverHardLimit);

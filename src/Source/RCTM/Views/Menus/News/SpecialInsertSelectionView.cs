@@ -370,8 +370,8 @@ namespace Evrivik.RCTM.Views
             }
 
             // Owned Cards:
-            CoasterStationModifierData tempCoasterStationModifierData0 = coasterBrick.GetCoasterStationModifierData();
-            bool enableRegularCheckmark = (tempCoasterStationModifierData0 == null);
+            CoasterStationModifierData coasterStationModifierData = coasterBrick.GetCoasterStationModifierData();
+            bool enableRegularCheckmark = (coasterStationModifierData == null);
             if (enableRegularCheckmark)
                 parkEntityDataButton0.EnableGreenCheckmark();
 
@@ -406,7 +406,7 @@ namespace Evrivik.RCTM.Views
                             parkEntityDataButton.transform.localPosition = anchoredPosition;
                         }
 
-                        if (!enableRegularCheckmark && (string.Equals(tempCoasterStationModifierData.identificationName, tempCoasterStationModifierData0.identificationName)))
+                        if (!enableRegularCheckmark && (string.Equals(tempCoasterStationModifierData.identificationName, coasterStationModifierData.identificationName)))
                             parkEntityDataButton.EnableGreenCheckmark();
                     }
                 }
