@@ -350,10 +350,10 @@ public class ParkEntrance : MonoBehaviour
             {
                 for (int i = 0; i < renderers.Length; ++i)
                 {
-                    Renderer r = renderers[i];
+                    Renderer buildingRenderer = renderers[i];
 
-                    r.material.SetFloat("_Toggle", level);
-                    r.material.SetColor("_Color", colorToTint);
+                    buildingRenderer.material.SetFloat("_Toggle", level);
+                    buildingRenderer.material.SetColor("_Color", colorToTint);
                 }
             }
 
@@ -365,7 +365,7 @@ public class ParkEntrance : MonoBehaviour
     {
         if (timePassed != null)
         {
-            float cashToAdd = (float)(((regularTimePercentage * actualCashFlow + boostedTimePercentage * boostedCashFlow) / (60.0f)) * (float)timePassed.Value.TotalMinutes);
+            float cashToAdd = ((regularTimePercentage * actualCashFlow + boostedTimePercentage * boostedCashFlow) / (60.0f)) * (float)timePassed.Value.TotalMinutes;
             if (cashToAdd > 0)
             {
                 cash += cashToAdd;

@@ -212,8 +212,8 @@ public class World
         j = (int)UnityEngine.Mathf.Round((position.z - 5) / 10 + (worldSize / 2));
 
         //  check for out of block range
-        if (i >= (int)worldSize ||
-            j >= (int)worldSize ||
+        if (i >= worldSize ||
+            j >= worldSize ||
             i < 0 ||
             j < 0)
         {
@@ -228,9 +228,7 @@ public class World
 		lock (this) {
 		    int i = -1;
 		    int j = -1;
-		    bool operation = GetBlockIndexFromPosition(position, ref i, ref j);
-
-		    if (!operation)
+		    if (!GetBlockIndexFromPosition(position, ref i, ref j))
 		    {
 		        return null;
 		    }
@@ -243,9 +241,7 @@ public class World
     {
         int i = -1;
         int j = -1;
-        bool operation = GetBlockIndexFromPosition(position, ref i, ref j);
-
-        if (!operation)
+        if (!GetBlockIndexFromPosition(position, ref i, ref j))
         {
             return;
         }
@@ -332,9 +328,7 @@ public class World
 
         int i = -1;
         int j = -1;
-        bool operation = GetBlockIndexFromPosition(position, ref i, ref j);
-
-        if (!operation)
+        if (!GetBlockIndexFromPosition(position, ref i, ref j))
         {
             return;
         }
@@ -454,7 +448,7 @@ public class World
 	            worldBlocks[i].UpdateParkTile(false);
 	        }
 
-	        System.Collections.Generic.List<WorldBlock> rangedWorldBlocks = GetWorldBlocks(position, elementSize, (int)SimulationParameters.GetPeepParkKnowledge());
+	        System.Collections.Generic.List<WorldBlock> rangedWorldBlocks = GetWorldBlocks(position, elementSize, SimulationParameters.GetPeepParkKnowledge());
 	        for (int i = 0; i < rangedWorldBlocks.Count; ++i)
 	        {
 	            rangedWorldBlocks[i].RemoveFromSightList(parkEntity);

@@ -120,7 +120,7 @@ public class Park : MonoBehaviour, IEventObserver
         parkEntitiesByType = new Dictionary<CardTypeEnum, List<ParkEntity>>();
         parkEntitiesCount = 0;
         ParkEntitySelectionView.SetNeedRedBadgesComputationNextTime();
-        cinemascopeAnimator = (UnityEngine.Object.Instantiate(cinemascopeAnimator) as Animator);
+        cinemascopeAnimator = UnityEngine.Object.Instantiate(cinemascopeAnimator);
         ParkManager.SetPark(this);
         peepSpawnerGO = new GameObject();
         peepSpawnerGO.name = PEEP_SPAWNER_NAME;
@@ -130,7 +130,7 @@ public class Park : MonoBehaviour, IEventObserver
         this.peepSpawner = peepSpawner;
         parkEntrance.InitializeParkEntrance();
         parkSurroundings = GameObject.FindWithTag(TAG_PARK_SURROUNDINGS);
-        SetDayNightCyclesEnabled(Account.Instance.PlayerLevel >= 4);
+        SetDayNightCyclesEnabled(Account.Instance.PlayerLevel >= ParkConstants.MinPlayerLevelForDayAndNightCycles);
     }
 
     private void Start()
@@ -154,23 +154,23 @@ public class Park : MonoBehaviour, IEventObserver
 
     private void AddEntity(ParkEntity parkEntity, bool isNewEntity, bool fromSwap = false)
     {
-        bool flag = false;
+        bool wasNewCard = false;
         if (!fromSwap && isNewEntity)
         {
             Card card = parkEntity.parkEntityData.GetCard();
             if (card != null)
             {
-                flag = card.IsNewCard();
+                wasNewCard = card.IsNewCard();
             }
         }
-        List<ParkEntity> value = null;
+        List<ParkEntity> entitiesOfType = null;
         CardTypeEnum cardType = parkEntity.parkEntityData.cardType;
-        parkEntitiesByType.TryGetValue(parkEntity.parkEntityData.cardType, out value);
-        if (value == null)
+        parkEntitiesByType.TryGetValue(parkEntity.parkEntityData.cardType, out entitiesOfType);
+        if (entitiesOfType == null)
         {
-            value = new List<ParkEntity>();
+            entitiesOfType = new List<ParkEntity>();
         }
-        else if (value.Contains(parkEntity))
+        else if (entitiesOfType.Contains(parkEntity))
         {
             return;
         }
@@ -181,8 +181,8 @@ public class Park : MonoBehaviour, IEventObserver
         parkEntitiesById[parkEntity.parkEntityData.identificationName].Add(parkEntity);
         if (!fromSwap && isNewEntity)
         {
-            Card card2 = parkEntity.parkEntityData.GetCard();
-            if (card2 != null && flag && !card2.IsNewCard())
+            Card card = parkEntity.parkEntityData.GetCard();
+            if (card != null && wasNewCard && !card.IsNewCard())
             {
                 ParkEntitySelectionView.AddRedBadges(parkEntity.parkEntityData, -1);
             }
@@ -190,14 +190,14 @@ public class Park : MonoBehaviour, IEventObserver
         if (isNewEntity)
         {
             parkEntities.Insert(0, parkEntity);
-            value.Insert(0, parkEntity);
+            entitiesOfType.Insert(0, parkEntity);
         }
         else
         {
             parkEntities.Add(parkEntity);
-            value.Add(parkEntity);
+            entitiesOfType.Add(parkEntity);
         }
-        parkEntitiesByType[cardType] = value;
+        parkEntitiesByType[cardType] = entitiesOfType;
         parkEntitiesCount++;
         mechanicBoothCoverageDirty = true;
         if (isNewEntity)
@@ -208,10 +208,10 @@ public class Park : MonoBehaviour, IEventObserver
 
     public void RemoveEntity(ParkEntity parkEntity, bool fromSwap = false)
     {
-        List<ParkEntity> value = null;
+        List<ParkEntity> entitiesOfType = null;
         CardTypeEnum cardType = parkEntity.parkEntityData.cardType;
-        parkEntitiesByType.TryGetValue(parkEntity.parkEntityData.cardType, out value);
-        if (value == null || !value.Contains(parkEntity))
+        parkEntitiesByType.TryGetValue(parkEntity.parkEntityData.cardType, out entitiesOfType);
+        if (entitiesOfType == null || !entitiesOfType.Contains(parkEntity))
         {
             return;
         }
@@ -229,8 +229,8 @@ public class Park : MonoBehaviour, IEventObserver
             }
         }
         parkEntities.Remove(parkEntity);
-        value.Remove(parkEntity);
-        parkEntitiesByType[cardType] = value;
+        entitiesOfType.Remove(parkEntity);
+        parkEntitiesByType[cardType] = entitiesOfType;
         parkEntitiesCount--;
         mechanicBoothCoverageDirty = true;
         AchievementManager.Instance.UpdateAchievementLists(parkEntity, isAdding: false);
@@ -284,16 +284,15 @@ public class Park : MonoBehaviour, IEventObserver
 
     public List<ParkEntity> GetAllDecorations()
     {
-        List<ParkEntity> parkEntitiesByType = GetParkEntitiesByType(CardTypeEnum.Prop);
-        return parkEntitiesByType;
+        return GetParkEntitiesByType(CardTypeEnum.Prop);
     }
 
     public List<ParkEntity> GetAllRides()
     {
-        List<ParkEntity> parkEntitiesByType = GetParkEntitiesByType(CardTypeEnum.Blueprint);
-        parkEntitiesByType.AddRange(GetParkEntitiesByType(CardTypeEnum.BYO));
-        parkEntitiesByType.AddRange(GetParkEntitiesByType(CardTypeEnum.FlatRide));
-        return parkEntitiesByType;
+        List<ParkEntity> rides = GetParkEntitiesByType(CardTypeEnum.Blueprint);
+        rides.AddRange(GetParkEntitiesByType(CardTypeEnum.BYO));
+        rides.AddRange(GetParkEntitiesByType(CardTypeEnum.FlatRide));
+        return rides;
     }
 
     public List<ParkEntity> GetAllBYOCoasters()
@@ -303,58 +302,58 @@ public class Park : MonoBehaviour, IEventObserver
 
     public List<ParkEntity> GetAllMechanicalBooths()
     {
-        List<ParkEntity> parkEntitiesByType = GetParkEntitiesByType(CardTypeEnum.Utilities);
-        for (int num = parkEntitiesByType.Count - 1; num >= 0; num--)
+        List<ParkEntity> mechanicalBooths = GetParkEntitiesByType(CardTypeEnum.Utilities);
+        for (int i = mechanicalBooths.Count - 1; i >= 0; i--)
         {
-            if (!ParkEntityIdentityHelper.IsParkEntityMaintenanceBooth(parkEntitiesByType[num]))
+            if (!ParkEntityIdentityHelper.IsParkEntityMaintenanceBooth(mechanicalBooths[i]))
             {
-                parkEntitiesByType.Remove(parkEntitiesByType[num]);
+                mechanicalBooths.Remove(mechanicalBooths[i]);
             }
         }
-        return parkEntitiesByType;
+        return mechanicalBooths;
     }
 
     public List<ParkEntity> GetAllBathrooms()
     {
-        List<ParkEntity> parkEntitiesByType = GetParkEntitiesByType(CardTypeEnum.Utilities);
-        for (int num = parkEntitiesByType.Count - 1; num >= 0; num--)
+        List<ParkEntity> bathrooms = GetParkEntitiesByType(CardTypeEnum.Utilities);
+        for (int i = bathrooms.Count - 1; i >= 0; i--)
         {
-            if (!ParkEntityIdentityHelper.IsParkEntityBathroomBooth(parkEntitiesByType[num]))
+            if (!ParkEntityIdentityHelper.IsParkEntityBathroomBooth(bathrooms[i]))
             {
-                parkEntitiesByType.Remove(parkEntitiesByType[num]);
+                bathrooms.Remove(bathrooms[i]);
             }
         }
-        return parkEntitiesByType;
+        return bathrooms;
     }
 
     public Dictionary<CardTypeEnum, List<ParkEntity>> CopyParkEntities()
     {
         lock (this)
         {
-            Dictionary<CardTypeEnum, List<ParkEntity>> dictionary = new Dictionary<CardTypeEnum, List<ParkEntity>>();
+            Dictionary<CardTypeEnum, List<ParkEntity>> entitiesByTypeCopy = new Dictionary<CardTypeEnum, List<ParkEntity>>();
             using (Dictionary<CardTypeEnum, List<ParkEntity>>.Enumerator enumerator = parkEntitiesByType.GetEnumerator())
             {
                 while (enumerator.MoveNext())
                 {
                     KeyValuePair<CardTypeEnum, List<ParkEntity>> current = enumerator.Current;
-                    List<ParkEntity> value = current.Value;
-                    if (value != null && value.Count > 0)
+                    List<ParkEntity> entitiesOfType = current.Value;
+                    if (entitiesOfType != null && entitiesOfType.Count > 0)
                     {
-                        List<ParkEntity> list = new List<ParkEntity>();
-                        for (int i = 0; i < value.Count; i++)
+                        List<ParkEntity> entitiesCopy = new List<ParkEntity>();
+                        for (int i = 0; i < entitiesOfType.Count; i++)
                         {
-                            ParkEntity parkEntity = new ParkEntity(value[i]);
+                            ParkEntity parkEntity = new ParkEntity(entitiesOfType[i]);
                             BasicBrick brick = parkEntity.construction.GetBrick<BasicBrick>();
                             if (brick != null)
                             {
                                 brick.ResetPresimulationValues();
                             }
-                            list.Add(parkEntity);
+                            entitiesCopy.Add(parkEntity);
                         }
-                        dictionary[current.Key] = list;
+                        entitiesByTypeCopy[current.Key] = entitiesCopy;
                     }
                 }
-                return dictionary;
+                return entitiesByTypeCopy;
             }
         }
     }
@@ -366,7 +365,7 @@ public class Park : MonoBehaviour, IEventObserver
 
     public int GetRidesCountWithAverageDecoration(int percentToCompare)
     {
-        int num = 0;
+        int decoratedRidesCount = 0;
         List<ParkEntity> allRides = GetAllRides();
         int count = allRides.Count;
         for (int i = 0; i < count; i++)
@@ -374,10 +373,10 @@ public class Park : MonoBehaviour, IEventObserver
             DecoratedBrick brick = allRides[i].construction.GetBrick<DecoratedBrick>();
             if (brick != null && brick.DecoValue >= (float)percentToCompare)
             {
-                num++;
+                decoratedRidesCount++;
             }
         }
-        return num;
+        return decoratedRidesCount;
     }
 
     public ParkEntrance GetParkEntrance()
@@ -421,14 +420,14 @@ public class Park : MonoBehaviour, IEventObserver
         {
             return;
         }
-        Renderer[] componentsInChildren = parkSurroundings.GetComponentsInChildren<Renderer>();
-        if (componentsInChildren == null)
+        Renderer[] renderers = parkSurroundings.GetComponentsInChildren<Renderer>();
+        if (renderers == null)
         {
             return;
         }
-        for (int i = 0; i < componentsInChildren.Length; i++)
+        for (int i = 0; i < renderers.Length; i++)
         {
-            Renderer renderer = componentsInChildren[i];
+            Renderer renderer = renderers[i];
             if (!renderer.gameObject.tag.Contains(TAG_VFX_MARKER))
             {
                 renderer.material.SetFloat("_Toggle", level);
@@ -524,10 +523,9 @@ public class Park : MonoBehaviour, IEventObserver
 
     public void PrepareToGoAwayFromPark()
     {
-        ViewManager instance = ViewManager.Instance;
-        MainHUDView stayAliveView = instance.GetStayAliveView<MainHUDView>(1092875299);
-        stayAliveView.ViewLostFocus();
-        instance.GetMainCanvas().gameObject.SetActive(value: false);
+        ViewManager viewManager = ViewManager.Instance;
+        viewManager.GetStayAliveView<MainHUDView>((int)ViewID.MainHUDView).ViewLostFocus();
+        viewManager.GetMainCanvas().gameObject.SetActive(value: false);
         parkEntrance.gameObject.SetActive(value: false);
         SetStaticLightMode(staticLightMode: true);
         staticLightGameObject.SetActive(value: false);
@@ -551,10 +549,9 @@ public class Park : MonoBehaviour, IEventObserver
 
     public void GoToPark()
     {
-        ViewManager instance = ViewManager.Instance;
-        MainHUDView stayAliveView = instance.GetStayAliveView<MainHUDView>(1092875299);
-        stayAliveView.ViewGainedFocus();
-        instance.GetMainCanvas().gameObject.SetActive(value: true);
+        ViewManager viewManager = ViewManager.Instance;
+        viewManager.GetStayAliveView<MainHUDView>((int)ViewID.MainHUDView).ViewGainedFocus();
+        viewManager.GetMainCanvas().gameObject.SetActive(value: true);
         parkEntrance.gameObject.SetActive(value: true);
         staticLightGameObject.SetActive(value: true);
         SetStaticLightMode(staticLightMode: false);
@@ -588,18 +585,18 @@ public class Park : MonoBehaviour, IEventObserver
         {
             return -1f;
         }
-        float num = 0f;
+        float coveredRidesCount = 0f;
         for (int i = 0; i < allRides.Count; i++)
         {
             ParkEntity parkEntity = allRides[i];
             BreakableBrick brick = parkEntity.construction.GetBrick<BreakableBrick>();
             if (brick != null && brick.DurabilityBonusValue > 0)
             {
-                num += 1f;
+                coveredRidesCount += 1f;
             }
         }
         mechanicBoothCoverageDirty = false;
-        mechanicBoothCoverage = num / (float)allRides.Count;
+        mechanicBoothCoverage = coveredRidesCount / (float)allRides.Count;
         return mechanicBoothCoverage;
     }
 
@@ -607,21 +604,21 @@ public class Park : MonoBehaviour, IEventObserver
     {
         if (gameEvent is NatureEvents)
         {
-            if ((NatureEvents)(object)gameEvent == NatureEvents.DayNightTimeChanged)
+            if ((NatureEvents)gameEvent == NatureEvents.DayNightTimeChanged)
             {
                 CoroutineRunner.RunCoroutine(SetParkEntranceNightLighsState());
             }
         }
         else if (gameEvent is LocalizationEvent)
         {
-            if ((LocalizationEvent)(object)gameEvent == LocalizationEvent.LanguageChanged)
+            if ((LocalizationEvent)gameEvent == LocalizationEvent.LanguageChanged)
             {
                 CoroutineRunner.RunCoroutine(LocalizeParkEntitiesNames());
             }
         }
         else if (gameEvent is SeasonalEvent)
         {
-            switch ((SeasonalEvent)(object)gameEvent)
+            switch ((SeasonalEvent)gameEvent)
             {
                 case SeasonalEvent.DisableSeasonal:
                     DisableSeasonal();
@@ -633,7 +630,7 @@ public class Park : MonoBehaviour, IEventObserver
         }
         else if (gameEvent is GameStateEvent)
         {
-            switch ((GameStateEvent)(object)gameEvent)
+            switch ((GameStateEvent)gameEvent)
             {
                 case GameStateEvent.CoasterBuildingState:
                 case GameStateEvent.HeatmapsState:
@@ -649,11 +646,10 @@ public class Park : MonoBehaviour, IEventObserver
                     break;
             }
         }
-        else if (gameEvent is TutorialEvent && (TutorialEvent)(object)gameEvent == TutorialEvent.Tutorial)
+        else if (gameEvent is TutorialEvent && (TutorialEvent)gameEvent == TutorialEvent.Tutorial)
         {
-            object obj = data;
-            string text = obj as string;
-            if (text != null && text == "Sequence1")
+            string tutorialData = data as string;
+            if (tutorialData != null && tutorialData == "Sequence1")
             {
                 SetMarketingPlaneVisibility(enable: true);
             }
@@ -695,13 +691,13 @@ public class Park : MonoBehaviour, IEventObserver
     {
         if (parkEntrance != null)
         {
-            float num = (!(ParkManager.currentPark != null) || !ParkManager.currentPark.IsNightTime()) ? 0f : 1f;
-            Renderer[] componentsInChildren = parkEntrance.GetComponentsInChildren<Renderer>();
-            if (componentsInChildren != null)
+            float nightLightsToggle = (!(ParkManager.currentPark != null) || !ParkManager.currentPark.IsNightTime()) ? 0f : 1f;
+            Renderer[] renderers = parkEntrance.GetComponentsInChildren<Renderer>();
+            if (renderers != null)
             {
-                for (int i = 0; i < componentsInChildren.Length; i++)
+                for (int i = 0; i < renderers.Length; i++)
                 {
-                    componentsInChildren[i].material.SetFloat("_NightLights", num);
+                    renderers[i].material.SetFloat("_NightLights", nightLightsToggle);
                     yield return null;
                 }
             }

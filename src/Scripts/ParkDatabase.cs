@@ -17,9 +17,9 @@ namespace Evrivik.RCTM.Database
 		{
 			ParkDatabase.maxNumberOfEntities = GameDataManager.GetInstanceFromDatabase<ParkEntitiesLimitation>("ParkLimitation").maxEntities;
 			ParkDatabase.parkExpansions = GameDataManager.GetListFromDatabase<ParkExpansionData>("ParkExpansion");
-			List<ParkStartingResources> listFromDatabase = GameDataManager.GetListFromDatabase<ParkStartingResources>("GameStartResources");
-			ParkDatabase.startingSoftCurrency = listFromDatabase[0].softCurrency;
-			ParkDatabase.startingHardCurrency = listFromDatabase[0].hardCurrency;
+			List<ParkStartingResources> startingResourcesList = GameDataManager.GetListFromDatabase<ParkStartingResources>("GameStartResources");
+			ParkDatabase.startingSoftCurrency = startingResourcesList[0].softCurrency;
+			ParkDatabase.startingHardCurrency = startingResourcesList[0].hardCurrency;
 		}
 
 		public static ParkExpansionData GetParkExpansionDataByID(int idNumber)

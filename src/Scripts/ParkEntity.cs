@@ -664,10 +664,10 @@ public class ParkEntity : IEventObserver
         // Update the internal "Entrance" dependencies
         if (oldConnectedToEntrance != ConnectedToEntrance)
         {
-            CollectableBrick cb = construction.GetBrick<CollectableBrick>();
-            if (cb != null)
+            CollectableBrick collectableBrick = construction.GetBrick<CollectableBrick>();
+            if (collectableBrick != null)
             {
-                cb.EntityAvailabilityStatusChanged(ConnectedToEntrance, true);
+                collectableBrick.EntityAvailabilityStatusChanged(ConnectedToEntrance, true);
             }
             
             if (ParkEntityIdentityHelper.DoesParkEntityInfluenceOthers(this))
@@ -1211,8 +1211,8 @@ public class ParkEntity : IEventObserver
     private void UpdateIconMarkerPosition()
     {
         int parkSideCount = ParkManager.currentParkManager.GetWorld().WorldSize;
-        float sizeX = (float)((positionInGrid.x - (parkSideCount / 2f)) + (GetHorizontalSize() / 2f)) * 10;
-        float sizeZ = (float)((positionInGrid.y - (parkSideCount / 2f)) + (GetVerticalSize() / 2f)) * 10;
+        float sizeX = ((positionInGrid.x - (parkSideCount / 2f)) + (GetHorizontalSize() / 2f)) * ParkConstants.PARK_TILE_SIZE;
+        float sizeZ = ((positionInGrid.y - (parkSideCount / 2f)) + (GetVerticalSize() / 2f)) * ParkConstants.PARK_TILE_SIZE;
         iconMarkerPositionAnchor = new Vector3(sizeX, 0, sizeZ);
     }
 
@@ -1229,13 +1229,13 @@ public class ParkEntity : IEventObserver
             hasLoggedCoasterOpening = true; //Make sure there's no duplicate
 
             SpecialtyPiecesContainer piecesContainer = this.visualComponentsParent.GetComponentInChildren<SpecialtyPiecesContainer>();
-            int invLength = piecesContainer.Pieces.Count;
+            int specialInsertCount = piecesContainer.Pieces.Count;
             AnalyticsWrapper.SendEvent(
                 AnalyticsConstants.CoasterCompletedEventName,
                 new System.Collections.Generic.Dictionary<string, object>
                 {
                     {"coasterType", this.parkEntityData.identificationName},
-                    {"numberOfSpecialInsert", invLength}
+                    {"numberOfSpecialInsert", specialInsertCount}
                 }
             );
         }

@@ -59,7 +59,7 @@ public class ParkExpansionIconMarkerManager
         {
             cachedResourceMarker = Resources.Load<GameObject>(PARK_EXPANSION_MARKER_PATH);
         }
-        GameObject markerObject = (GameObject)Object.Instantiate(cachedResourceMarker);
+        GameObject markerObject = Object.Instantiate(cachedResourceMarker);
         markerObject.name = "ParkExpansionIconMarker_" + parkExpansion.ParkExpansionID;
         markerObject.transform.SetParent(iconMarkersParent.transform, false);
 

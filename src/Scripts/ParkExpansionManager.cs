@@ -75,9 +75,9 @@ public class ParkExpansionManager : IEventObserver
         for (int i = 0; i < ParkDatabase.parkExpansions.Count; i++)
 		{
             int parkExpansionID = i+1;
-            ParkExpansionData parkExpensionData = ParkDatabase.GetParkExpansionDataByID(parkExpansionID);
+            ParkExpansionData parkExpansionData = ParkDatabase.GetParkExpansionDataByID(parkExpansionID);
 
-            if (parkExpensionData == null)
+            if (parkExpansionData == null)
             {
                 continue;
             }
@@ -89,11 +89,11 @@ public class ParkExpansionManager : IEventObserver
                 isLocked = parkExpansionSaveData == null || parkExpansionSaveData.isLocked;
             }
 
-			int bottomLeftXIndex = parkExpensionData.bottomLeftXIndex;
-			int bottomLeftYIndex = parkExpensionData.bottomLeftYIndex;
+			int bottomLeftXIndex = parkExpansionData.bottomLeftXIndex;
+			int bottomLeftYIndex = parkExpansionData.bottomLeftYIndex;
 
-			int topRightXIndex = parkExpensionData.topRightXIndex;
-			int topRightYIndex = parkExpensionData.topRightYIndex;
+			int topRightXIndex = parkExpansionData.topRightXIndex;
+			int topRightYIndex = parkExpansionData.topRightYIndex;
 
 			List<WorldBlock> worldBlocks = new List<WorldBlock>();
 
@@ -108,7 +108,7 @@ public class ParkExpansionManager : IEventObserver
 			GameObject parkExpansionGO = Object.Instantiate(parkExpansionManagerPrefab) as GameObject;
 			ParkExpansion parkExpansion = parkExpansionGO.GetComponent<ParkExpansion>();
 
-            parkExpansion.InitializeParkExpansion(parkExpensionData,
+            parkExpansion.InitializeParkExpansion(parkExpansionData,
                                                   worldBlocks.ToArray(),
                                                   worldObject[bottomLeftXIndex, bottomLeftYIndex],
                                                   worldObject[topRightXIndex, topRightYIndex],
@@ -120,8 +120,8 @@ public class ParkExpansionManager : IEventObserver
             int xFactor = (topRightXIndex - bottomLeftXIndex) / 2;
             int yFactor = (topRightYIndex - bottomLeftYIndex) / 2;
 
-			int xPosInWorld = (topRightXIndex - xFactor - worldSize) * 10;
-			int yPosInWorld = (topRightYIndex - yFactor - worldSize) * 10;			
+			int xPosInWorld = (topRightXIndex - xFactor - worldSize) * ParkConstants.PARK_TILE_SIZE;
+			int yPosInWorld = (topRightYIndex - yFactor - worldSize) * ParkConstants.PARK_TILE_SIZE;			
 
 			parkExpansionGO.transform.position = new Vector3(xPosInWorld, 0f, yPosInWorld);
 

@@ -50,7 +50,7 @@ public class TrainStationIconMarkerManager
     {
         if (iconMarker == null)
         {
-            iconMarker = (GameObject)Object.Instantiate(Resources.Load<GameObject>(TRAIN_STATION_MARKER_PATH));
+            iconMarker = Object.Instantiate(Resources.Load<GameObject>(TRAIN_STATION_MARKER_PATH));
         }
         iconMarker.transform.SetParent(viewGameObject.transform, false);
         iconMarker.SetActive(true);

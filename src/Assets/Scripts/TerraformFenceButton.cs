@@ -139,15 +139,15 @@ public class TerraformFenceButton : MonoBehaviour {
         // check all props with matching filters
         for (int i = 0, iMax = CardDatabase.PropMenuDatabase.Count; i < iMax; i++)
         {
-            var j = CardDatabase.PropMenuDatabase[i];
+            var propData = CardDatabase.PropMenuDatabase[i];
 
             // match, ignoring seasonals, which are checked with IsOwningAllSeasonalProps
-            if (j.filter == filter
-                && (j.seasonal == null
-                || j.seasonal == string.Empty))
+            if (propData.filter == filter
+                && (propData.seasonal == null
+                || propData.seasonal == string.Empty))
             {
                 // short circuit: not owning even one all by itself sees no use in checking other props
-                if (j.GetCard() == null)
+                if (propData.GetCard() == null)
                 {
                     return false;
                 }
@@ -162,12 +162,12 @@ public class TerraformFenceButton : MonoBehaviour {
         // only need to check props since background does not describe a kind of prop
         for (int i = 0, iMax = CardDatabase.PropDatabase.Count; i < iMax; i++)
         {
-            var j = CardDatabase.PropDatabase[i];
+            var propData = CardDatabase.PropDatabase[i];
 
             // match
-            if (j.seasonal == seasonal)
+            if (propData.seasonal == seasonal)
             {
-                if (j.GetCard() == null)
+                if (propData.GetCard() == null)
                 {
                     return false;
                 }

@@ -268,7 +268,7 @@ public class PathPropManager : IEventObserver
         RemovePathProp(i, j);
 
         ParkConstants.RotationAngleMultiplier propsRotation0 =
-            (ParkConstants.RotationAngleMultiplier)((int)pathTileRotation);
+            pathTileRotation;
 
         AddPathPropToSlot(i, j, 0, PathPropType.Bench, positionInWorld, propsRotation0);
     }

@@ -100,9 +100,9 @@ public class ParkEntityIconMarker : MonoBehaviour
         isEntranceMarker = true;
         markerHeight = 30;
 
-        int entrW = world.WorldSize / 2;
-        var blockRotConstraint = world[entrW, 0];
-        var rotationHelperBlock = world[entrW - 1, 0];
+        int entranceX = world.WorldSize / 2;
+        var blockRotConstraint = world[entranceX, 0];
+        var rotationHelperBlock = world[entranceX - 1, 0];
 
         var entrancePos = (blockRotConstraint.Get3DPosition() + rotationHelperBlock.Get3DPosition()) / 2;
         entrancePos.z = entrancePos.z - 30;

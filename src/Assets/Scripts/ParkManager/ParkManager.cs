@@ -353,19 +353,19 @@ public class ParkManager : IEventObserver
 		if ((message != null && message.Length > 0) || (info != null && info.Length > 0))
 		{
 			Localization loc = Localization.Instance;
-			string sMessage = loc.GetLocalizedString("generic__error_message");
+			string fullMessage = loc.GetLocalizedString("generic__error_message");
 
 			if (message != null && message != string.Empty)
 			{
-				sMessage = message + "\n\n" + sMessage;
+				fullMessage = message + "\n\n" + fullMessage;
 			}
 
 			if (info != null && info != string.Empty)
 			{
-				sMessage = sMessage + "\n\n" + info;
+				fullMessage = fullMessage + "\n\n" + info;
 			}
 
-			GameDialog popup = new GameDialog(sMessage);
+			GameDialog popup = new GameDialog(fullMessage);
 			popup.title = loc.GetLocalizedString("generic__error");
 			popup.acceptButtonString = loc.GetLocalizedString("generic__ok");
 			popup.acceptButtonCallback = AppQuit;
@@ -460,14 +460,14 @@ public class ParkManager : IEventObserver
 			}
 		}
 
-		GameDialog gd = new GameDialog(message);
-		gd.title = title;
-		gd.acceptButtonString = okButtonText;
-		gd.acceptButtonCallback = OnRequestPermissionDialogDismissed;
-		gd.closeButtonEnabled = true;
-		gd.closeButtonCallback = AppQuit;
+		GameDialog permissionDialog = new GameDialog(message);
+		permissionDialog.title = title;
+		permissionDialog.acceptButtonString = okButtonText;
+		permissionDialog.acceptButtonCallback = OnRequestPermissionDialogDismissed;
+		permissionDialog.closeButtonEnabled = true;
+		permissionDialog.closeButtonCallback = AppQuit;
 
-		ViewManager.Instance.AddView(ViewID.GameDialogView, gd);
+		ViewManager.Instance.AddView(ViewID.GameDialogView, permissionDialog);
 	}
 
 	private bool firstTimeLaunched = true;
@@ -488,9 +488,9 @@ public class ParkManager : IEventObserver
 
 	void HandleGoToAppSettings()
 	{
-		var up = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-		var ca = up.GetStatic<AndroidJavaObject>("currentActivity");
-		var packageName = ca.Call<string>("getPackageName");
+		var unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+		var currentActivity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
+		var packageName = currentActivity.Call<string>("getPackageName");
 
 		var uriClass = new AndroidJavaClass("android.net.Uri");
 		var uriObject = uriClass.CallStatic<AndroidJavaObject>("fromParts", "package", packageName, null);
@@ -499,7 +499,7 @@ public class ParkManager : IEventObserver
 		intentObject.Call<AndroidJavaObject>("addCategory", "android.intent.category.DEFAULT");
 		intentObject.Call<AndroidJavaObject>("setFlags", 0x10000000);
 
-		ca.Call("startActivity", intentObject);
+		currentActivity.Call("startActivity", intentObject);
 	}
 
 	void HandleActionPermissionsRequestCompleted(AN_GrantPermissionsResult res)

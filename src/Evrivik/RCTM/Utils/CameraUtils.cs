@@ -52,7 +52,7 @@ namespace Evrivik.RCTM.Utils
 		
 			Ray ray = Camera.main.ScreenPointToRay( screenInputPosition );
 		
-			RaycastHit outInfo;
+			RaycastHit hitInfo;
 		
 			var cameraTransform = Camera.main.transform;
 		
@@ -62,9 +62,9 @@ namespace Evrivik.RCTM.Utils
 		
 			var maxRayCastDist = cameraHeightFromPark * cameraHeightFromPark + maxRayCharactHalfDimension * maxRayCharactHalfDimension;
 		
-			collider.Raycast( ray, out outInfo, maxRayCastDist );
+			collider.Raycast( ray, out hitInfo, maxRayCastDist );
 
-			bool targetsCollider = (outInfo.collider != null);
+			bool targetsCollider = (hitInfo.collider != null);
 
 			return targetsCollider;
 		}

@@ -620,8 +620,8 @@ namespace Evrivik.RCTM.Database {
 
         public static int GetCoasterCount() {
             int count = 0;
-            Array a = Enum.GetValues(typeof(CoasterTypeEnum));
-            count = a.Length - 2;
+            Array coasterTypes = Enum.GetValues(typeof(CoasterTypeEnum));
+            count = coasterTypes.Length - 2;
 
             return count;
         }

@@ -408,11 +408,11 @@ public class ParkEntityComponent : MonoBehaviour
 
         horizontalRunner = (entityHSize < entityVSize) ? -halfTileLenghtX * 2 : -halfTileLenghtX * 3;
 
-        int start = (int)availableTiles.Length;
+        int start = availableTiles.Length;
 
         for (int i = start, c = 0; i < this.movingTiles.Length; i++, c++)
         {
-            float verticalRunner2 = (entityHSize > entityVSize) ? -halfTileLenghtX * 2 : -halfTileLenghtX * 3;
+            float safeTileVerticalRunner = (entityHSize > entityVSize) ? -halfTileLenghtX * 2 : -halfTileLenghtX * 3;
 
             for (var r = 0; r < coasterSafeTiles[c].Length; ++r)
             {
@@ -432,20 +432,20 @@ public class ParkEntityComponent : MonoBehaviour
                 if (movingTiles[i][r] == null)
                 {
                     //Check if the tile is safe for a coaster
-                    bool tile = coasterSafeTiles[c][r];
+                    bool isCoasterSafeTile = coasterSafeTiles[c][r];
 
-                    movingTiles[i][r] = GameObject.Instantiate(Resources.Load<GameObject>(tile ? yellowTileAssetPath : redTileAssetPath));
+                    movingTiles[i][r] = GameObject.Instantiate(Resources.Load<GameObject>(isCoasterSafeTile ? yellowTileAssetPath : redTileAssetPath));
                     movingTiles[i][r].transform.SetParent(movingTilesParent.transform);
                 }
 
-                movingTiles[i][r].transform.position = new Vector3(modifiedPosition.x + horizontalRunner, 0.1f, modifiedPosition.y + verticalRunner2);
+                movingTiles[i][r].transform.position = new Vector3(modifiedPosition.x + horizontalRunner, 0.1f, modifiedPosition.y + safeTileVerticalRunner);
                 if (entityHSize > entityVSize)
                 {
-                    verticalRunner2 += coasterSafeTiles[c].Length <= 2 ? 10f * (entityVSize + 1) : 10.0f;
+                    safeTileVerticalRunner += coasterSafeTiles[c].Length <= 2 ? 10f * (entityVSize + 1) : 10.0f;
                 }
                 else
                 {
-                    verticalRunner2 += coasterSafeTiles[c].Length <= 4 ? r != 1 ? 10f : (entityVSize + 1) * 10.0f : 10.0f;
+                    safeTileVerticalRunner += coasterSafeTiles[c].Length <= 4 ? r != 1 ? 10f : (entityVSize + 1) * 10.0f : 10.0f;
                 }
             }
 
