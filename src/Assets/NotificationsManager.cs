@@ -61,9 +61,9 @@ public class NotificationsManager : IEventObserver {
 			RegisterNotifications();
 		}
 
-		DateTime mt = time.ToLocalTime();
+		DateTime localTime = time.ToLocalTime();
 		int notificationId = (id == 0) ? IdFactory.NextId : id;
-		int inSecond = System.Convert.ToInt32((mt - DateTime.Now).TotalSeconds);
+		int inSecond = System.Convert.ToInt32((localTime - DateTime.Now).TotalSeconds);
 
 		AndroidNotificationBuilder notification = new AndroidNotificationBuilder(notificationId, UnityEngine.Application.productName, message, inSecond);
 		Singleton<AndroidNotificationManager>.Instance.ScheduleLocalNotification(notification);

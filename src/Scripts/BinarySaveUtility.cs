@@ -15,8 +15,7 @@ namespace Evrivik.RCTM.Data
 			try
 			{
 				string path = string.Format("{0}{1}/{2}", Application.persistentDataPath, "/Settings", filename);
-				string directoryName = Path.GetDirectoryName(path);
-				Directory.CreateDirectory(directoryName);
+				Directory.CreateDirectory(Path.GetDirectoryName(path));
 				BinaryFormatter binaryFormatter = new BinaryFormatter();
 				FileStream fileStream = File.Open(path, FileMode.OpenOrCreate);
 				binaryFormatter.Serialize(fileStream, data);
@@ -37,7 +36,7 @@ namespace Evrivik.RCTM.Data
 			}
 			BinaryFormatter binaryFormatter = new BinaryFormatter();
 			FileStream fileStream = File.Open(path, FileMode.Open);
-			T result = (T)((object)binaryFormatter.Deserialize(fileStream));
+			T result = (T)binaryFormatter.Deserialize(fileStream);
 			fileStream.Close();
 			return result;
 		}

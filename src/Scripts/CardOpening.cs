@@ -131,7 +131,7 @@ public class CardOpening : MonoBehaviour
         this.gameObject.SetActive(true);
 
         float rotationDelta = 30f / pack.cards.Count;
-        float translatioOffset = 0f / pack.cards.Count;
+        float translationOffset = 0f / pack.cards.Count;
         float translationDelta = -10f / pack.cards.Count;
         for (int i = 0, n = pack.cards.Count; i < n; i++)
         {
@@ -176,7 +176,7 @@ public class CardOpening : MonoBehaviour
             cardParent.EdgeParticlesFlyOutRare.transform.Rotate(Vector3.forward, rot);
 
             float transx = i * translationDelta;
-            float transy = i * translatioOffset;
+            float transy = i * translationOffset;
             cardParent.Card.Translate(transx, transy, 0);
             cardParent.CardBackSide.Translate(transx, transy, 0);
             cardParent.CardBackCounter.Translate(transx, transy, 0);
@@ -252,10 +252,10 @@ public class CardOpening : MonoBehaviour
 
         {
             int ii = 0;
-            int n = ishow - 4;
+            int lowestIndexToShow = ishow - 4;
 
 
-            while (ishow >= 0 && ishow >= n)
+            while (ishow >= 0 && ishow >= lowestIndexToShow)
             {
                 GameObject cardButton = cardButtons[ishow];
                 cardButton.SetActive(true);
@@ -332,9 +332,9 @@ public class CardOpening : MonoBehaviour
 
             if (ishow >= 0)
             {
-                GameObject c = cardButtons[ishow];
-                c.SetActive(true);
-                CardParent cardParentInner = c.GetComponent<CardParent>();
+                GameObject fanCardButton = cardButtons[ishow];
+                fanCardButton.SetActive(true);
+                CardParent cardParentInner = fanCardButton.GetComponent<CardParent>();
                 cardParentInner.EdgeParticlesParentEdgeParticles.Stop();
                 cardParentInner.EdgeParticlesFlyOut.Stop();
                 cardParentInner.EdgeParticlesFlyOutRare.Stop();
@@ -456,8 +456,8 @@ public class CardOpening : MonoBehaviour
 
         while (a >= 0 && a < cardButtons.Count && a < ishow + 6)
         {
-            GameObject c = cardButtons[a];
-            CardParent cardParentInner = c.GetComponent<CardParent>();
+            GameObject cardButton = cardButtons[a];
+            CardParent cardParentInner = cardButton.GetComponent<CardParent>();
 
             cardParentInner.Card.localRotation = Quaternion.identity;
             cardParentInner.CardBackSide.localRotation = Quaternion.identity;
@@ -647,68 +647,68 @@ public class CardOpening : MonoBehaviour
             cardButton.transform.GetComponent<RectTransform>().localPosition = Vector3.zero;
             cardButton.transform.GetComponent<RectTransform>().anchoredPosition = Vector3.zero;
 
-            Transform t;
-            t = cardParent.Trail;
-            if (t)
+            Transform partTransform;
+            partTransform = cardParent.Trail;
+            if (partTransform)
             {
-                t.gameObject.SetActive(false);
+                partTransform.gameObject.SetActive(false);
             }
 
-            t = cardParent.EdgeParticlesParent;
-            if (t)
+            partTransform = cardParent.EdgeParticlesParent;
+            if (partTransform)
             {
-                t.gameObject.SetActive(false);
+                partTransform.gameObject.SetActive(false);
             }
 
-            t = cardParent.EdgeParticlesFlyOut.transform;
-            if (t)
+            partTransform = cardParent.EdgeParticlesFlyOut.transform;
+            if (partTransform)
             {
-                t.gameObject.SetActive(false);
+                partTransform.gameObject.SetActive(false);
             }
 
-            t = cardParent.GodRays.transform;
-            if (t)
+            partTransform = cardParent.GodRays.transform;
+            if (partTransform)
             {
-                t.gameObject.SetActive(false);
+                partTransform.gameObject.SetActive(false);
             }
 
-            t = cardParent.EdgeParticlesFlyOutRare.transform;
-            if (t)
+            partTransform = cardParent.EdgeParticlesFlyOutRare.transform;
+            if (partTransform)
             {
-                t.gameObject.SetActive(false);
+                partTransform.gameObject.SetActive(false);
             }
 
-            t = cardParent.CardHighlight.transform;
-            if (t)
+            partTransform = cardParent.CardHighlight.transform;
+            if (partTransform)
             {
-                t.gameObject.SetActive(false);
+                partTransform.gameObject.SetActive(false);
             }
            
-            t = cardParent.CardGlowReveal;
-            if (t)
+            partTransform = cardParent.CardGlowReveal;
+            if (partTransform)
             {
-                t.gameObject.SetActive(false);
+                partTransform.gameObject.SetActive(false);
             }
 
-            t = cardParent.CardConfettiCanvas.transform;
-            if (t)
+            partTransform = cardParent.CardConfettiCanvas.transform;
+            if (partTransform)
             {
-                t.gameObject.SetActive(false);
+                partTransform.gameObject.SetActive(false);
             }
 
-            t = cardParent.CardConfettiCanvas.transform;
-            if (t)
+            partTransform = cardParent.CardConfettiCanvas.transform;
+            if (partTransform)
             {
-                t.gameObject.SetActive(false);
+                partTransform.gameObject.SetActive(false);
             }
 
-            t = cardParent.Card;
-            if (t)
+            partTransform = cardParent.Card;
+            if (partTransform)
             {
-                t.localRotation = Quaternion.identity;
-                t.localPosition = Vector3.zero;
-                t.GetComponent<RectTransform>().localPosition = Vector3.zero;
-                t.GetComponent<RectTransform>().anchoredPosition = Vector3.zero;
+                partTransform.localRotation = Quaternion.identity;
+                partTransform.localPosition = Vector3.zero;
+                partTransform.GetComponent<RectTransform>().localPosition = Vector3.zero;
+                partTransform.GetComponent<RectTransform>().anchoredPosition = Vector3.zero;
             }
 
             cardParent.CardBadgeBadgeIcon.gameObject.SetActive(true);
@@ -750,19 +750,19 @@ public class CardOpening : MonoBehaviour
             {
                 scroll.horizontal = false;
                 var offset = 5.4f;
-                var r = cardParent.Card.GetComponent<RectTransform>();
+                var cardRect = cardParent.Card.GetComponent<RectTransform>();
                 if (n <= 3)
                 {
                     listContent.constraintCount = 1;
-                    r.anchoredPosition = 0.5f * (offset - n) * Vector3.right * r.rect.width * r.localScale.x - Vector3.up * 0.5f * r.rect.height * r.localScale.y;
+                    cardRect.anchoredPosition = 0.5f * (offset - n) * Vector3.right * cardRect.rect.width * cardRect.localScale.x - Vector3.up * 0.5f * cardRect.rect.height * cardRect.localScale.y;
                 }
                 else if (n % 2 == 1 && i % 2 == 1)
                 {
-                    r.anchoredPosition = 0.5f * (offset - Mathf.Ceil(n / 2f)) * Vector3.right * r.rect.width * r.localScale.x + Vector3.right * 0.5f * r.rect.width * r.localScale.x;
+                    cardRect.anchoredPosition = 0.5f * (offset - Mathf.Ceil(n / 2f)) * Vector3.right * cardRect.rect.width * cardRect.localScale.x + Vector3.right * 0.5f * cardRect.rect.width * cardRect.localScale.x;
                 }
                 else
                 {
-                    r.anchoredPosition = 0.5f * (offset - Mathf.Ceil(n / 2f)) * Vector3.right * r.rect.width * r.localScale.x;
+                    cardRect.anchoredPosition = 0.5f * (offset - Mathf.Ceil(n / 2f)) * Vector3.right * cardRect.rect.width * cardRect.localScale.x;
                 }
             }
             else if (customPos)

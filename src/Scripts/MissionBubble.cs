@@ -111,13 +111,13 @@ public class MissionBubble : MonoBehaviour
 		{
 			yield break;
 		}
-		Text text = rewardTexts[pos];
+		Text rewardText = rewardTexts[pos];
 		for (float t = 0f; t < CEREMONY_DURATION; t += Time.deltaTime)
 		{
-			text.text = Localization.Instance.StringFormatGameCurrency(Mathf.RoundToInt(Mathf.Lerp(from, to, t / CEREMONY_DURATION)));
+			rewardText.text = Localization.Instance.StringFormatGameCurrency(Mathf.RoundToInt(Mathf.Lerp(from, to, t / CEREMONY_DURATION)));
 			yield return null;
 		}
-		text.text = Localization.Instance.StringFormatGameCurrency(Mathf.RoundToInt(to));
+		rewardText.text = Localization.Instance.StringFormatGameCurrency(Mathf.RoundToInt(to));
 	}
 
 	/// <summary>Opens the bubble, or closes it when it is open.</summary>

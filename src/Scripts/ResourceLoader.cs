@@ -28,35 +28,35 @@ public static class ResourceLoader
 
     private static void OnAssetLoaded(string bundleName, AssetBundle bundle, object callbackParameter, Action<object, GameObject> OnPrefabLoaded)
     {
-        GameObject newObj = null;
+        GameObject prefab = null;
         if (bundle != null)
         {
-            newObj = (GameObject)bundle.LoadAsset(bundleName);
+            prefab = (GameObject)bundle.LoadAsset(bundleName);
         }
 
-        OnPrefabLoaded(callbackParameter, newObj);
+        OnPrefabLoaded(callbackParameter, prefab);
     }
 
     private static void GetAssetBundleFromFile(string bundleName, object callbackParameter, Action<string, AssetBundle, object, Action<object, GameObject>> OnAssetLoaded, Action<object, GameObject> OnPrefabLoaded)
     {
-        AssetBundleReference data = null;
+        AssetBundleReference bundleReference = null;
         bundleName = bundleName.ToLower();
         bundleName = bundleName.Trim();
-        if (loadedBundles.TryGetValue(bundleName, out data))
+        if (loadedBundles.TryGetValue(bundleName, out bundleReference))
         {
-            if (data.IsLoaded)
+            if (bundleReference.IsLoaded)
             {
-                OnAssetLoaded(bundleName, data.assetBundle, callbackParameter, OnPrefabLoaded);
+                OnAssetLoaded(bundleName, bundleReference.assetBundle, callbackParameter, OnPrefabLoaded);
             }
             else
             {
                 if (GooglePlayDownloader.RunningOnAndroid())
                 {
-                    CoroutineRunner.RunCoroutine(LoadAssetFromDisk(bundleName, data, callbackParameter, OnAssetLoaded, OnPrefabLoaded));
+                    CoroutineRunner.RunCoroutine(LoadAssetFromDisk(bundleName, bundleReference, callbackParameter, OnAssetLoaded, OnPrefabLoaded));
                 }
                 else
                 {
-                    CoroutineRunner.RunCoroutine(FakeAsynchLoading(bundleName, data, callbackParameter, OnAssetLoaded, OnPrefabLoaded));
+                    CoroutineRunner.RunCoroutine(FakeAsynchLoading(bundleName, bundleReference, callbackParameter, OnAssetLoaded, OnPrefabLoaded));
                 }
             }
         }

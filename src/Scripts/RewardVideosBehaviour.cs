@@ -166,10 +166,10 @@ public class RewardVideosBehaviour : MonoBehaviour, IEventObserver
         EventSystem.Register(this,
                 typeof(ApplicationStateEvent));
 
-        GameObject obj = Resources.Load(TapjoyPrefabName) as GameObject;
-        if (obj != null)
+        GameObject tapjoyPrefab = Resources.Load(TapjoyPrefabName) as GameObject;
+        if (tapjoyPrefab != null)
         {
-            GameObject go = Instantiate(obj) as GameObject;
+            GameObject go = Instantiate(tapjoyPrefab);
             go.name = TapjoyPrefabName;
 
             // Keep alive across scenes

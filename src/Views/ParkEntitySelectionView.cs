@@ -229,9 +229,9 @@ namespace Evrivik.RCTM.Views {
 					if (card is BYOCoasterData || card.cardType == CardTypeEnum.BaseSet) {
 						collectionCards.Add(card);
 					} else {
-						Card c = card.GetCard();
+						Card ownedCard = card.GetCard();
 						
-						if (c != null) {
+						if (ownedCard != null) {
 							ownCards.Add(card);
 						} else if (card.levelUnlock > Account.Instance.PlayerLevel) {
 							lockedCards.Add(card);
@@ -328,7 +328,7 @@ namespace Evrivik.RCTM.Views {
 				if (coasterCollectionButton != null) {
 					coasterCollectionButton.gameObject.SetActive(true);
 				} else {
-					CollectionButton collection = (CollectionButton)Instantiate(collectionButton);
+					CollectionButton collection = Instantiate(collectionButton);
 					collection.transform.SetParent(cardListContent.transform, false);
 					collection.transform.localPosition = Vector3.zero;
 					coasterCollectionButton = collection;
@@ -341,14 +341,14 @@ namespace Evrivik.RCTM.Views {
 		void ComputeDefaultFilter() {
 			if (selectedSubFilter == null) {
 				for (int i = 0, n = CardDatabase.buildMenuFilterDatabase.Count; i < n; ++i) {
-					BuildMenuFilter f = CardDatabase.buildMenuFilterDatabase[i];
+					BuildMenuFilter buildMenuFilter = CardDatabase.buildMenuFilterDatabase[i];
 					
-					if (f.isActive) {
-						if (selectedFilter == null || f.filter == selectedFilter) {
-							selectedSubFilter = f.subFilter;
+					if (buildMenuFilter.isActive) {
+						if (selectedFilter == null || buildMenuFilter.filter == selectedFilter) {
+							selectedSubFilter = buildMenuFilter.subFilter;
 
 							if (selectedFilter == null) {
-								selectedFilter = f.filter;
+								selectedFilter = buildMenuFilter.filter;
 							}
 
 							return;
@@ -372,11 +372,11 @@ namespace Evrivik.RCTM.Views {
 					int j = 0;
 					
 					for (int i = 0, n = CardDatabase.buildMenuFilterDatabase.Count; i < n; ++i) {
-						BuildMenuFilter f = CardDatabase.buildMenuFilterDatabase[i];
+						BuildMenuFilter buildMenuFilter = CardDatabase.buildMenuFilterDatabase[i];
 
-						if (f.isActive && f.filter == selectedFilter) {
-							if (f.subFilter == SEASONAL && string.IsNullOrEmpty(SeasonalManager.Instance.Seasonal)) {
-								List<BaseCardData> filteredCards = CardDatabase.GetCardsByFilter(f.subFilter);
+						if (buildMenuFilter.isActive && buildMenuFilter.filter == selectedFilter) {
+							if (buildMenuFilter.subFilter == SEASONAL && string.IsNullOrEmpty(SeasonalManager.Instance.Seasonal)) {
+								List<BaseCardData> filteredCards = CardDatabase.GetCardsByFilter(buildMenuFilter.subFilter);
 							
 								for (int k = filteredCards.Count - 1; k >= 0; --k) {
 									BaseCardData card = filteredCards[k];
@@ -408,8 +408,8 @@ namespace Evrivik.RCTM.Views {
 							
 							pos += 210 * Vector3.right;
 
-							categoryButton.name = categoryButtonPrefab.name + "_" + f.subFilter;
-							categoryButton.buildMenuCategory = new BuildMenuFilter(f);
+							categoryButton.name = categoryButtonPrefab.name + "_" + buildMenuFilter.subFilter;
+							categoryButton.buildMenuCategory = new BuildMenuFilter(buildMenuFilter);
 							categoryButton.selectionView = this;
 							categoryButton.redBadge.SetActive(false);
 							categoryButton.Refresh(categoryButton.buildMenuCategory.subFilter == selectedSubFilter, false);
@@ -540,9 +540,9 @@ namespace Evrivik.RCTM.Views {
 						yield return null;
 					}
 					
-					Card c = CardDatabase.AllCardDatabase[i].GetCard();
+					Card ownedCard = CardDatabase.AllCardDatabase[i].GetCard();
 
-					if (c != null && c.IsNewCard()) {
+					if (ownedCard != null && ownedCard.IsNewCard()) {
 						AddRedBadges(CardDatabase.AllCardDatabase[i], 1);
 					}
 				}

@@ -5,29 +5,29 @@ public class UiTools : MonoBehaviour {
 	
 	public static void SetAlphaRecursively(Transform t, float a)
 	{
-		Text q =t.GetComponent<Text>();
-		if(q != null)
+		Text text =t.GetComponent<Text>();
+		if(text != null)
 		{
-			q.color = new Color(q.color.r,q.color.g,q.color.b,a);
+			text.color = new Color(text.color.r,text.color.g,text.color.b,a);
 		}
-		Image i =t.GetComponent<Image>();
-		if(i != null)
+		Image image =t.GetComponent<Image>();
+		if(image != null)
 		{
-			i.color = new Color(i.color.r,i.color.g,i.color.b,a);
+			image.color = new Color(image.color.r,image.color.g,image.color.b,a);
 		}
 
 		for(int k=0;k<t.childCount;k++)
 		{
 			Transform child = t.GetChild(k);
-			Text qq =child.GetComponent<Text>();
-			if(qq != null)
+			Text childText =child.GetComponent<Text>();
+			if(childText != null)
 			{
-				qq.color = new Color(qq.color.r,qq.color.g,qq.color.b,a);
+				childText.color = new Color(childText.color.r,childText.color.g,childText.color.b,a);
 			}
-			Image ii =child.GetComponent<Image>();
-			if(ii != null)
+			Image childImage =child.GetComponent<Image>();
+			if(childImage != null)
 			{
-				ii.color = new Color(ii.color.r,ii.color.g,ii.color.b,a);
+				childImage.color = new Color(childImage.color.r,childImage.color.g,childImage.color.b,a);
 			}
 		}
 	}

@@ -243,10 +243,10 @@ public class StatItem : MonoBehaviour {
 				yield return null;
 			}
 			if (add) {
-				LayoutMaxSize lms = add.GetComponent<LayoutMaxSize>();
-				if (lms) {
-					lms.enabled = false;
-					lms.enabled = true;
+				LayoutMaxSize layoutMaxSize = add.GetComponent<LayoutMaxSize>();
+				if (layoutMaxSize) {
+					layoutMaxSize.enabled = false;
+					layoutMaxSize.enabled = true;
 				}
 			}
 		}

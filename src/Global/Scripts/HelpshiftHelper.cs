@@ -81,7 +81,7 @@ public class HelpshiftHelper : MonoBehaviour
             }
         }
 
-        Dictionary<string, object> dictionaryLevel = new Dictionary<string, object>() {
+        Dictionary<string, object> customMetadata = new Dictionary<string, object>() {
                 {PlayerIdParameter, SocialPlatformsManager.Instance.PlayerBasicInfo.PlayfabId},
                 {ConnectStatusParameter, connectedPlatforms.ToString()},
                 {PlayerLevelParameter, Account.Instance.PlayerLevel},
@@ -90,11 +90,11 @@ public class HelpshiftHelper : MonoBehaviour
 
         if (lifeTimeSpendings > 0)
         {
-            dictionaryLevel.Add("hs-tags", new string[] { PaidUserTag });
+            customMetadata.Add("hs-tags", new string[] { PaidUserTag });
         }
 
         Dictionary<string, object> config = new Dictionary<string, object>() {
-                {"hs-custom-metadata", dictionaryLevel}
+                {"hs-custom-metadata", customMetadata}
         };
 
         help.showFAQs(config);

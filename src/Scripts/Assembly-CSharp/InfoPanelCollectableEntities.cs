@@ -424,9 +424,9 @@ public class InfoPanelCollectableEntities : InfoPanelCollectable
     }
     void SetDurabilityStarBarValue()
     {
-        int dura;
-        currentParkEntity.Durability(currentParkEntity.Level, out dura);
-        durabilityValueText.text = InfoPanel.MinutesToDaysAndHours(dura);
+        int durability;
+        currentParkEntity.Durability(currentParkEntity.Level, out durability);
+        durabilityValueText.text = InfoPanel.MinutesToDaysAndHours(durability);
         BreakableBrick breakBrick = currentParkEntity.construction.GetBrick<BreakableBrick>();
         if(breakBrick != null && breakBrick.DurabilityBonusValue > 0)
             durabilityValueText.text += string.Format(" + {0}", InfoPanel.MinutesToDaysAndHours(breakBrick.DurabilityBonusValue));

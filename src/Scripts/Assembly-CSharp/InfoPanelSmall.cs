@@ -166,8 +166,7 @@ public class InfoPanelSmall : InfoPanel
 		int hygiene = 0;
         if (currentParkEntity.parkEntityData is RestoData)
         {
-            bool decoratedInt = ((RestoData)currentParkEntity.parkEntityData).Hygiene(currentParkEntity.Level, out hygiene);
-            decoratedInt.ToString();
+            ((RestoData)currentParkEntity.parkEntityData).Hygiene(currentParkEntity.Level, out hygiene).ToString();
         }
         else if (currentParkEntity.parkEntityData is BathroomData)
         {

@@ -155,9 +155,9 @@ namespace Evrivik.RCTM.DeLorean {
 			object messageValue;
 			jsonResult.TryGetValue( "messageValue", out messageValue ); // note how "messageValue" directly corresponds to the JSON values set in Cloud Script
 
-			string str = (string) messageValue;
+			string messageString = (string) messageValue;
 			double value;
-			if (double.TryParse(str, out value)) {
+			if (double.TryParse(messageString, out value)) {
 				   
 				System.DateTime time = new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc);
 				time = time.AddMilliseconds(value);

@@ -154,7 +154,7 @@ namespace Evrivik.RCTM.Social
 			EventSystem.Dispatch<LoadingEvents>(LoadingEvents.GameDataChecking, null);
 			if (socialManager == null) {
 
-				GameObject instance = (GameObject) GameObject.Instantiate(Resources.Load<GameObject>(PrefabPath));
+				GameObject instance = GameObject.Instantiate(Resources.Load<GameObject>(PrefabPath));
 				this.socialManager = instance.GetComponent<SocialManager>();
 				GameObject.DontDestroyOnLoad(this.socialManager);
 			}
@@ -542,7 +542,7 @@ namespace Evrivik.RCTM.Social
 				var playfabPackage = new Dictionary<string, string>();
 				int currentPacketsNumber = 0;
 				int currentSize = 0;
-				int amountOfRetries = (int)3;
+				int amountOfRetries = 3;
 
 				var entry = saveDictionaryByPrivacy.ElementAt (privacyIndex);
 				bool isPrivate = entry.Key;
@@ -1057,14 +1057,14 @@ namespace Evrivik.RCTM.Social
 
 		private bool CheckIfPackageAppIsPresent(string package) {
 
-			AndroidJavaClass up = new AndroidJavaClass("com.unity3d.player.UnityPlayer"); 
-			AndroidJavaObject currentActivity = up.GetStatic<AndroidJavaObject> ("currentActivity"); 
+			AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"); 
+			AndroidJavaObject currentActivity = unityPlayer.GetStatic<AndroidJavaObject> ("currentActivity"); 
 			AndroidJavaObject PackageManager = currentActivity.Call<AndroidJavaObject> ("getPackageManager");
 
 			AndroidJavaObject appList = PackageManager.Call<AndroidJavaObject> ("getInstalledPackages", 0);
 
-			int num = appList.Call<int> ("size");
-			for (int i = 0; i < num; i++) {
+			int appCount = appList.Call<int> ("size");
+			for (int i = 0; i < appCount; i++) {
 				AndroidJavaObject appInfo = appList.Call<AndroidJavaObject> ("get", i);
 				string currentPackage = appInfo.Get<string>("packageName");
 
@@ -1076,11 +1076,11 @@ namespace Evrivik.RCTM.Social
 		}
 
 		private void CleanFriendsList (SocialNetworkType socialNetworkLost) {
-			List<FriendInfo> aux = new List<FriendInfo>(friendsList);
+			List<FriendInfo> friendsListCopy = new List<FriendInfo>(friendsList);
 
-			for (int i = 0; i < aux.Count; i++) {
-				if (socialNetworkLost == aux[i].SocialNetworkOrigin) {
-					friendsList.Remove (aux[i]);
+			for (int i = 0; i < friendsListCopy.Count; i++) {
+				if (socialNetworkLost == friendsListCopy[i].SocialNetworkOrigin) {
+					friendsList.Remove (friendsListCopy[i]);
 				}
 			}
 		}

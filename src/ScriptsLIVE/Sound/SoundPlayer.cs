@@ -214,7 +214,7 @@ namespace Evrivik.RCTM.Sound
 
 		private int PlayLoopingClipAtPoint(AudioClip clip, Vector3 position, float volume, int maxDistance)
 		{
-			GameObject go = Instantiate(looping3DSoundTemplate) as GameObject;
+			GameObject go = Instantiate(looping3DSoundTemplate);
 			AudioSource source = go.GetComponent<AudioSource>();
 			source.clip = clip;
 			source.transform.position = position;

@@ -190,12 +190,12 @@ public class MissionManager : IEventObserver
                 MissionItem mission = missions[i];
                 if(mission != null)
                 {
-                    string s = mission.MissionTable.missionGoalSeasonal;
-                    if(s != null && s != string.Empty)
+                    string seasonal = mission.MissionTable.missionGoalSeasonal;
+                    if(seasonal != null && seasonal != string.Empty)
                     {
                         if(SeasonalManager.Instance.Seasonal == null || 
                             SeasonalManager.Instance.Seasonal == string.Empty ||
-                            (s != SeasonalManager.Instance.Seasonal && s != "All")
+                            (seasonal != SeasonalManager.Instance.Seasonal && seasonal != "All")
                         )
                         {
                             mission.state = MissionState.Closed;
@@ -264,8 +264,8 @@ public class MissionManager : IEventObserver
             isSame = false;
             for(int i = 0; i < 3; ++i)
             {
-                MissionItem me = GetMissionAtPos(i);
-                if(me == null || me.state == MissionState.Closed)
+                MissionItem missionItem = GetMissionAtPos(i);
+                if(missionItem == null || missionItem.state == MissionState.Closed)
                 {
                     GenerateMissionInner(i);
                     isSame = true;
@@ -812,10 +812,10 @@ public class MissionManager : IEventObserver
 
     public void CheckCompletedReachMissionInner(int pos)
     {
-        MissionItem m = GetMissionAtPos(pos);
-        if (m != null)
+        MissionItem missionItem = GetMissionAtPos(pos);
+        if (missionItem != null)
         {
-            MissionTable mission = m.MissionTable;
+            MissionTable mission = missionItem.MissionTable;
             switch (mission.missionGoal)
             {
                 case MissionGoalEnum.ParkValue:
@@ -845,7 +845,7 @@ public class MissionManager : IEventObserver
                     break;
                 case MissionGoalEnum.Decoration:
                     EventSystem.Dispatch<MissionEnum>(MissionEnum.Mission,
-                        new MissionActionGoal(MissionActionEnum.Reach, MissionGoalEnum.Decoration, GetDecoration(m),
+                        new MissionActionGoal(MissionActionEnum.Reach, MissionGoalEnum.Decoration, GetDecoration(missionItem),
                             mission.setSpecific, mission.missionGoalCardType, mission.missionGoalFilter, mission.missionGoalSeasonal,
                             mission.missionGoalRarity, mission.missionGoalFoodType, mission.missionGoalUtilityType,
                             mission.missionGoalCoasterType)
@@ -853,7 +853,7 @@ public class MissionManager : IEventObserver
                     break;
                 case MissionGoalEnum.Revenue:
                     EventSystem.Dispatch<MissionEnum>(MissionEnum.Mission,
-                        new MissionActionGoal(MissionActionEnum.Reach, MissionGoalEnum.Revenue, GetRevenue(m),
+                        new MissionActionGoal(MissionActionEnum.Reach, MissionGoalEnum.Revenue, GetRevenue(missionItem),
                             mission.setSpecific, mission.missionGoalCardType, mission.missionGoalFilter, mission.missionGoalSeasonal,
                             mission.missionGoalRarity, mission.missionGoalFoodType, mission.missionGoalUtilityType,
                             mission.missionGoalCoasterType)
@@ -861,7 +861,7 @@ public class MissionManager : IEventObserver
                     break;
                 case MissionGoalEnum.PeepLoad:
                     EventSystem.Dispatch<MissionEnum>(MissionEnum.Mission,
-                        new MissionActionGoal(MissionActionEnum.Reach, MissionGoalEnum.PeepLoad, GetPeepLoad(m),
+                        new MissionActionGoal(MissionActionEnum.Reach, MissionGoalEnum.PeepLoad, GetPeepLoad(missionItem),
                             mission.setSpecific, mission.missionGoalCardType, mission.missionGoalFilter, mission.missionGoalSeasonal,
                             mission.missionGoalRarity, mission.missionGoalFoodType, mission.missionGoalUtilityType,
                             mission.missionGoalCoasterType)
@@ -869,7 +869,7 @@ public class MissionManager : IEventObserver
                     break;
                 case MissionGoalEnum.Satisfaction:
                     EventSystem.Dispatch<MissionEnum>(MissionEnum.Mission,
-                        new MissionActionGoal(MissionActionEnum.Reach, MissionGoalEnum.Satisfaction, GetSatisfaction(m),
+                        new MissionActionGoal(MissionActionEnum.Reach, MissionGoalEnum.Satisfaction, GetSatisfaction(missionItem),
                             mission.setSpecific, mission.missionGoalCardType, mission.missionGoalFilter, mission.missionGoalSeasonal,
                             mission.missionGoalRarity, mission.missionGoalFoodType, mission.missionGoalUtilityType,
                             mission.missionGoalCoasterType)
@@ -877,7 +877,7 @@ public class MissionManager : IEventObserver
                     break;
                 case MissionGoalEnum.Influence:
                     EventSystem.Dispatch<MissionEnum>(MissionEnum.Mission,
-                        new MissionActionGoal(MissionActionEnum.Reach, MissionGoalEnum.Influence, GetInfluence(m),
+                        new MissionActionGoal(MissionActionEnum.Reach, MissionGoalEnum.Influence, GetInfluence(missionItem),
                             mission.setSpecific, mission.missionGoalCardType, mission.missionGoalFilter, mission.missionGoalSeasonal,
                             mission.missionGoalRarity, mission.missionGoalFoodType, mission.missionGoalUtilityType,
                             mission.missionGoalCoasterType)
@@ -889,88 +889,88 @@ public class MissionManager : IEventObserver
 
     public void CheckAlreadyCompletedMission(int pos)
     {
-        MissionItem m = GetMissionAtPos(pos);
-        if (m != null)
+        MissionItem missionItem = GetMissionAtPos(pos);
+        if (missionItem != null)
         {
-            if (m.needed <= 0)
+            if (missionItem.needed <= 0)
             {
-                m.state = MissionState.Closed;
+                missionItem.state = MissionState.Closed;
             }
             else
             {
-                if (m.MissionTable.missionAction == MissionActionEnum.Reach)
+                if (missionItem.MissionTable.missionAction == MissionActionEnum.Reach)
                 {
-                    switch (m.MissionTable.missionGoal)
+                    switch (missionItem.MissionTable.missionGoal)
                     {
                         case MissionGoalEnum.ParkValue:
-                            if (GetParkValue() >= m.needed)
+                            if (GetParkValue() >= missionItem.needed)
                             {
-                                m.state = MissionState.Closed;
+                                missionItem.state = MissionState.Closed;
                             }
                             break;
                         case MissionGoalEnum.PeepCount:
-                            if (GetAmountOfPeeps() >= m.needed)
+                            if (GetAmountOfPeeps() >= missionItem.needed)
                             {
-                                m.state = MissionState.Closed;
+                                missionItem.state = MissionState.Closed;
                             }
                             break;
                         case MissionGoalEnum.PeepSatisfaction:
-                            if (GetPeepSatisfaction() >= m.needed)
+                            if (GetPeepSatisfaction() >= missionItem.needed)
                             {
-                                m.state = MissionState.Closed;
+                                missionItem.state = MissionState.Closed;
                             }
                             break;
                         case MissionGoalEnum.PlayerLevel:
-                            if (GetPlayerLevel() >= m.needed)
+                            if (GetPlayerLevel() >= missionItem.needed)
                             {
-                                m.state = MissionState.Closed;
+                                missionItem.state = MissionState.Closed;
                             }
                             break;
                         case MissionGoalEnum.RideCount:
-                            if (GetTotalParkEntitiesAmount() >= m.needed)
+                            if (GetTotalParkEntitiesAmount() >= missionItem.needed)
                             {
-                                m.state = MissionState.Closed;
+                                missionItem.state = MissionState.Closed;
                             }
                             break;
                         case MissionGoalEnum.Decoration:
-                            if (GetDecoration(m) >= m.needed)
+                            if (GetDecoration(missionItem) >= missionItem.needed)
                             {
-                                m.state = MissionState.Closed;
+                                missionItem.state = MissionState.Closed;
                             }
                             break;
                         case MissionGoalEnum.Revenue:
-                            if (GetRevenue(m) >= m.needed)
+                            if (GetRevenue(missionItem) >= missionItem.needed)
                             {
-                                m.state = MissionState.Closed;
+                                missionItem.state = MissionState.Closed;
                             }
                             break;
                         case MissionGoalEnum.PeepLoad:
-                            if (GetPeepLoad(m) >= m.needed)
+                            if (GetPeepLoad(missionItem) >= missionItem.needed)
                             {
-                                m.state = MissionState.Closed;
+                                missionItem.state = MissionState.Closed;
                             }
                             break;
                         case MissionGoalEnum.Satisfaction:
-                            if (GetSatisfaction(m) >= m.needed)
+                            if (GetSatisfaction(missionItem) >= missionItem.needed)
                             {
-                                m.state = MissionState.Closed;
+                                missionItem.state = MissionState.Closed;
                             }
                             break;
                         case MissionGoalEnum.Influence:
-                            if (GetInfluence(m) >= m.needed)
+                            if (GetInfluence(missionItem) >= missionItem.needed)
                             {
-                                m.state = MissionState.Closed;
+                                missionItem.state = MissionState.Closed;
                             }
                             break;
                     }
                 }
-                else if (m.counter >= m.needed)
+                else if (missionItem.counter >= missionItem.needed)
                 {
-                    m.state = MissionState.Closed;
+                    missionItem.state = MissionState.Closed;
                 }
                 else
                 {
-                    if(m.MissionTable.missionAction == MissionActionEnum.ConnectPath)
+                    if(missionItem.MissionTable.missionAction == MissionActionEnum.ConnectPath)
                     {
                         if(ParkManager.currentPark != null)
                         {
@@ -978,7 +978,7 @@ public class MissionManager : IEventObserver
                             for(int i = 0, l = entities.Count; i < l; ++i)
                             {
                                 ParkEntity parkEntity = entities[i];
-                                if(m.setSpecific == string.Empty || parkEntity.parkEntityData.identificationName == m.setSpecific)
+                                if(missionItem.setSpecific == string.Empty || parkEntity.parkEntityData.identificationName == missionItem.setSpecific)
                                 {
                                     if(parkEntity.ConnectedToEntrance == true)
                                     {
@@ -998,19 +998,19 @@ public class MissionManager : IEventObserver
                             }
                         }
                     }
-                    else if(m.MissionTable.missionAction == MissionActionEnum.Place && m.MissionTable.type == MissionTypeEnum.Tutorial && ParkManager.currentPark != null && m.setSpecific != string.Empty)                    {
+                    else if(missionItem.MissionTable.missionAction == MissionActionEnum.Place && missionItem.MissionTable.type == MissionTypeEnum.Tutorial && ParkManager.currentPark != null && missionItem.setSpecific != string.Empty)                    {
                         // Tutorial
-                        BaseCardData c = CardDatabase.GetCardByIdentificationName(m.setSpecific);
-                        if(c != null)
+                        BaseCardData cardData = CardDatabase.GetCardByIdentificationName(missionItem.setSpecific);
+                        if(cardData != null)
                         {
-                            Card card = c.GetCard();
+                            Card card = cardData.GetCard();
                             if(card != null && card.IsCardPlaced() == true)
                             {
                                 EventSystem.Dispatch<MissionEnum>(
                                     MissionEnum.Mission,
                                     new MissionActionGoal(MissionActionEnum.Place, MissionGoalEnum.Specific, 1, 
-                                        c.identificationName, c.cardType, c.filter, c.seasonal, c.cardRarity, 
-                                        c.GetFoodType(), c.GetUtilityType(), c.GetCoasterType()
+                                        cardData.identificationName, cardData.cardType, cardData.filter, cardData.seasonal, cardData.cardRarity, 
+                                        cardData.GetFoodType(), cardData.GetUtilityType(), cardData.GetCoasterType()
                                     )
                                 );
                             }
@@ -1036,14 +1036,14 @@ public class MissionManager : IEventObserver
 	    int[] poss = GetPosfromMissionActionGoal(goal);
 	    for (int i = 0, l = poss.Length; i < l; ++i)
 	    {
-		    MissionItem m = GetMissionAtPos(poss[i]);
-            if (m != null && m.state != MissionState.Closed && m.state != MissionState.Resolved)
+		    MissionItem missionItem = GetMissionAtPos(poss[i]);
+            if (missionItem != null && missionItem.state != MissionState.Closed && missionItem.state != MissionState.Resolved)
             {
-                if (m.MissionTable.missionAction != MissionActionEnum.Reach || goal.amount != m.counter)
+                if (missionItem.MissionTable.missionAction != MissionActionEnum.Reach || goal.amount != missionItem.counter)
                 {
                     ProgressMissionStateAtPos(poss[i]);
 
-                    if (m.MissionTable.missionAction == MissionActionEnum.Reach)
+                    if (missionItem.MissionTable.missionAction == MissionActionEnum.Reach)
                     {
                         SetMissionCounterAtPos(poss[i], goal.amount);
                     }
@@ -1073,16 +1073,16 @@ public class MissionManager : IEventObserver
 
     public void GiveReward(int pos)
     {
-	    MissionItem m = GetMissionAtPos(pos);
+	    MissionItem missionItem = GetMissionAtPos(pos);
         string rewardLabel = string.Empty;
-        if (m != null)
+        if (missionItem != null)
         {
-		    if(m.MissionTable.cardPack != string.Empty)
+		    if(missionItem.MissionTable.cardPack != string.Empty)
 		    {
-			    CardPack packToRemove = CardPack.GetCardPackOfPackId(m.MissionTable.cardPack);
+			    CardPack packToRemove = CardPack.GetCardPackOfPackId(missionItem.MissionTable.cardPack);
                 if(packToRemove == null)
                 {
-                    if(m.MissionTable.type == MissionTypeEnum.Tutorial)
+                    if(missionItem.MissionTable.type == MissionTypeEnum.Tutorial)
                     {
                         packToRemove = CardPack.GetRandomCardPackOfPackType(PackTypeEnum.Tutorial);
                     }
@@ -1098,10 +1098,10 @@ public class MissionManager : IEventObserver
                     newPack.Generate(packToRemove);
                     rewardLabel += "Cards ";
 
-                    if(m.MissionTable.rewardXp > 0)
+                    if(missionItem.MissionTable.rewardXp > 0)
                     {
                         rewardLabel += "XP ";
-                        CoroutineRunner.RunCoroutine(DelayedGiveXp(pos, m));
+                        CoroutineRunner.RunCoroutine(DelayedGiveXp(pos, missionItem));
 
                         EventSystem.Dispatch<UIEvent>(UIEvent.OpenPackPressed, newPack, false);
                     }
@@ -1118,26 +1118,26 @@ public class MissionManager : IEventObserver
 		    }
 		    else
 		    {
-			    if(m.MissionTable.tickets)
+			    if(missionItem.MissionTable.tickets)
 			    {
                     int last = Wallet.Instance.HardCurrency;
-                    Wallet.Instance.AddHardCurrency(m.reward, true);
+                    Wallet.Instance.AddHardCurrency(missionItem.reward, true);
                     rewardLabel += "HardCurrency ";
 
                     StartTicketCeremony(pos, last, Wallet.Instance.HardCurrency);
 			    }
-                else if(m.MissionTable.coins)
+                else if(missionItem.MissionTable.coins)
                 {
                     float last = Wallet.Instance.SoftCurrency;
-                    Wallet.Instance.AddSoftCurrency(m.reward);
+                    Wallet.Instance.AddSoftCurrency(missionItem.reward);
                     rewardLabel += "SoftCurrency ";
 
                     StartCoinCeremony(pos, last, Wallet.Instance.SoftCurrency);
                 }
 
-                if(m.MissionTable.rewardXp > 0)
+                if(missionItem.MissionTable.rewardXp > 0)
                 {
-                    Account.Instance.AddXP(m.MissionTable.rewardXp);
+                    Account.Instance.AddXP(missionItem.MissionTable.rewardXp);
                     rewardLabel += "XP ";
 
                     StartXpCeremony(pos);
@@ -1146,14 +1146,14 @@ public class MissionManager : IEventObserver
 	    }
 
         AnalyticsWrapper.SendEvent(AnalyticsConstants.MissionCompletedEventName, new Dictionary<string,object> { 
-            { "missionID", m.assetName }, 
+            { "missionID", missionItem.assetName }, 
             { "rewardType", rewardLabel }, 
-            { "missionSkipped", m.wasSkipped}
+            { "missionSkipped", missionItem.wasSkipped}
         });
 
-        AnalyticsWrapper.SendTapjoyEvent("MissionCompleted", "MissionId", m.assetName, 0L);
+        AnalyticsWrapper.SendTapjoyEvent("MissionCompleted", "MissionId", missionItem.assetName, 0L);
 
-        if ( m.assetName == NOTIFICATION_MISSION_NAME )
+        if ( missionItem.assetName == NOTIFICATION_MISSION_NAME )
         {
             PlayerNotificationPopupManager.Instance.StartShowingPushNotificationsPopup();
         }
@@ -1162,12 +1162,12 @@ public class MissionManager : IEventObserver
         Refresh();
     }
 
-    IEnumerator DelayedGiveXp(int pos, MissionItem m)
+    IEnumerator DelayedGiveXp(int pos, MissionItem missionItem)
     {
         bool xpGiven = false;
-        if(m.MissionTable.rewardXp > 0)
+        if(missionItem.MissionTable.rewardXp > 0)
         {
-            Account.Instance.AddXP(m.MissionTable.rewardXp);
+            Account.Instance.AddXP(missionItem.MissionTable.rewardXp);
             xpGiven = true;
         }
 
@@ -1224,25 +1224,25 @@ public class MissionManager : IEventObserver
         float current = Time.time;
         if(current >= nextTime)
         {
-            DateTime? current2 = TimeManager.Instance.GetDateTime();
-            if(current2 != null)
+            DateTime? now = TimeManager.Instance.GetDateTime();
+            if(now != null)
             {
                 bool hasAnim = false;
                 for (int i = 0; i < 3; i++)
                 {
-                    MissionItem m = GetMissionAtPos(i);
-                    if (m != null)
+                    MissionItem missionItem = GetMissionAtPos(i);
+                    if (missionItem != null)
                     {
-                        if (m.state == MissionState.Closed)
+                        if (missionItem.state == MissionState.Closed)
                         {
                             GenerateMission(i);
                             hasAnim = true;
                         }
                         else
                         {
-                            if (m.start == null)
+                            if (missionItem.start == null)
                             {
-                                m.start = current2;
+                                missionItem.start = now;
                                 hasAnim = true;
                             }
                             else
@@ -1250,11 +1250,11 @@ public class MissionManager : IEventObserver
                                 TimeSpan? delta = GetDelta(i);
                                 if(delta == null || delta.Value.TotalSeconds <= 0)
                                 {
-                                    if(m.state != MissionState.Resolved)
+                                    if(missionItem.state != MissionState.Resolved)
                                     {
-                                        if (m.MissionTable.type == MissionTypeEnum.Tutorial)
+                                        if (missionItem.MissionTable.type == MissionTypeEnum.Tutorial)
                                         {
-                                            if(m.state == MissionState.Closed)
+                                            if(missionItem.state == MissionState.Closed)
                                             {
                                                 // Tutorial
                                                 GenerateMission(i);
@@ -1345,80 +1345,80 @@ public class MissionManager : IEventObserver
 
     public MissionActionGoal GetMissionActionGoalAtPos(int pos)
     {
-        MissionItem m = GetMissionAtPos(pos);
-        if(m != null)
+        MissionItem missionItem = GetMissionAtPos(pos);
+        if(missionItem != null)
         {
-            return m.GetActionGoal();
+            return missionItem.GetActionGoal();
         }
         return null;
     }
 
     public MissionState? GetMissionStateAtPos(int pos)
     {
-        MissionItem m = GetMissionAtPos(pos);
-        if (m != null)
+        MissionItem missionItem = GetMissionAtPos(pos);
+        if (missionItem != null)
         {
-            return m.state;
+            return missionItem.state;
         }
         return null;
     }
 
     public void IncreaseMissionCounterAtPos(int pos, int amount = 1)
     {
-        MissionItem m = GetMissionAtPos(pos);
-        if(m != null)
+        MissionItem missionItem = GetMissionAtPos(pos);
+        if(missionItem != null)
         {
-            m.counter = Mathf.Max(0, m.counter + amount);
+            missionItem.counter = Mathf.Max(0, missionItem.counter + amount);
         }
     }
 
     public void SetMissionCounterAtPos(int pos, int amount)
     {
-        MissionItem m = GetMissionAtPos(pos);
-        if(m != null)
+        MissionItem missionItem = GetMissionAtPos(pos);
+        if(missionItem != null)
         {
-           m.counter = Mathf.Max(0, amount);
+           missionItem.counter = Mathf.Max(0, amount);
         }
     }
 
     public int? GetMissionCounterAtPos(int pos)
     {
-        MissionItem m = GetMissionAtPos(pos);
-        if (m != null)
+        MissionItem missionItem = GetMissionAtPos(pos);
+        if (missionItem != null)
         {
-            return m.counter;
+            return missionItem.counter;
         }
         return null;
     }
 
     public int? GetMissionNeededAtPos(int pos)
     {
-        MissionItem m = GetMissionAtPos(pos);
-        if (m != null)
+        MissionItem missionItem = GetMissionAtPos(pos);
+        if (missionItem != null)
         {
-            return m.needed;
+            return missionItem.needed;
         }
         return null;
     }
 
     public void ProgressMissionStateAtPos(int pos)
     {
-        MissionItem m = GetMissionAtPos(pos);
-        if(m != null)
+        MissionItem missionItem = GetMissionAtPos(pos);
+        if(missionItem != null)
         {
-            m.state = MissionState.InProgress;
+            missionItem.state = MissionState.InProgress;
             SaveMission();
         }
     }
 
     public void ResolveMissionStateAtPos(int pos)
     {
-        MissionItem m = GetMissionAtPos(pos);
-        if(m != null)
+        MissionItem missionItem = GetMissionAtPos(pos);
+        if(missionItem != null)
         {
-            m.state = MissionState.Resolved;
-            m.counter = m.needed;
-            m.hasNewBadge = false;
+            missionItem.state = MissionState.Resolved;
+            missionItem.counter = missionItem.needed;
+            missionItem.hasNewBadge = false;
 
             OpenPopup(pos);
             SaveMission();
@@ -1427,11 +1427,11 @@ public class MissionManager : IEventObserver
 
     public void CloseMissionStateAtPos(int pos)
     {
-        MissionItem m = GetMissionAtPos(pos);
-        if(m != null)
+        MissionItem missionItem = GetMissionAtPos(pos);
+        if(missionItem != null)
         {
-            m.state = MissionState.Closed;
-            AddFinishedMission(m.assetName);
+            missionItem.state = MissionState.Closed;
+            AddFinishedMission(missionItem.assetName);
         }
         GenerateMission(pos);
         SaveMission();
@@ -1439,126 +1439,126 @@ public class MissionManager : IEventObserver
 
     public string GetMissionDisplayNameAtPos(int pos)
     {
-        string s = string.Empty;
-        MissionItem m = GetMissionAtPos(pos);
-        if(m != null)
+        string displayName = string.Empty;
+        MissionItem missionItem = GetMissionAtPos(pos);
+        if(missionItem != null)
         {
-            if(m.MissionTable.missionActionLocId != string.Empty)
+            if(missionItem.MissionTable.missionActionLocId != string.Empty)
             {
-                string loc = Localization.Instance.GetLocalizedString(m.MissionTable.missionActionLocId);
+                string loc = Localization.Instance.GetLocalizedString(missionItem.MissionTable.missionActionLocId);
 
                 if(loc.Contains("{0}") == true)
                 {
-                    if(m.setSpecific != string.Empty)
+                    if(missionItem.setSpecific != string.Empty)
                     {
-                        BaseCardData c = CardDatabase.GetCardByIdentificationName(m.setSpecific);
-                        if(c != null)
+                        BaseCardData cardData = CardDatabase.GetCardByIdentificationName(missionItem.setSpecific);
+                        if(cardData != null)
                         {
-                            if(m.MissionTable.missionGoal == MissionGoalEnum.Decoration ||
-                                m.MissionTable.missionGoal == MissionGoalEnum.PeepLoad ||
-                                m.MissionTable.missionGoal == MissionGoalEnum.Satisfaction
+                            if(missionItem.MissionTable.missionGoal == MissionGoalEnum.Decoration ||
+                                missionItem.MissionTable.missionGoal == MissionGoalEnum.PeepLoad ||
+                                missionItem.MissionTable.missionGoal == MissionGoalEnum.Satisfaction
                             )
                             {
-                                s = string.Format(loc, 
-                                    Localization.Instance.StringFormatGameCurrency(m.needed),
-				                    Localization.Instance.GetLocalizedString(c.locNameId),
-                                    Localization.Instance.StringFormatIntPercentage(m.MissionTable.flatAmount)
+                                displayName = string.Format(loc, 
+                                    Localization.Instance.StringFormatGameCurrency(missionItem.needed),
+				                    Localization.Instance.GetLocalizedString(cardData.locNameId),
+                                    Localization.Instance.StringFormatIntPercentage(missionItem.MissionTable.flatAmount)
                                 );
                             }
-                            else if(m.MissionTable.missionGoal == MissionGoalEnum.Revenue ||
-                                m.MissionTable.missionGoal == MissionGoalEnum.Influence
+                            else if(missionItem.MissionTable.missionGoal == MissionGoalEnum.Revenue ||
+                                missionItem.MissionTable.missionGoal == MissionGoalEnum.Influence
                             )
                             {
-                                s = string.Format(loc, 
-                                        Localization.Instance.StringFormatGameCurrency(m.needed),
-                                        Localization.Instance.GetLocalizedString(c.locNameId),
-                                        Localization.Instance.StringFormatGameCurrency(m.MissionTable.flatAmount)
+                                displayName = string.Format(loc, 
+                                        Localization.Instance.StringFormatGameCurrency(missionItem.needed),
+                                        Localization.Instance.GetLocalizedString(cardData.locNameId),
+                                        Localization.Instance.StringFormatGameCurrency(missionItem.MissionTable.flatAmount)
                                     );
                             }
                             else
                             {
-                                s = string.Format(loc, 
-                                    Localization.Instance.GetLocalizedString(c.locNameId)
+                                displayName = string.Format(loc, 
+                                    Localization.Instance.GetLocalizedString(cardData.locNameId)
                                 );
                             }
                         }
                         else
                         {
-                            if(m.MissionTable.missionGoal == MissionGoalEnum.Decoration ||
-                                m.MissionTable.missionGoal == MissionGoalEnum.PeepLoad ||
-                                m.MissionTable.missionGoal == MissionGoalEnum.Satisfaction
+                            if(missionItem.MissionTable.missionGoal == MissionGoalEnum.Decoration ||
+                                missionItem.MissionTable.missionGoal == MissionGoalEnum.PeepLoad ||
+                                missionItem.MissionTable.missionGoal == MissionGoalEnum.Satisfaction
                             )
                             {
-                                s = string.Format(loc, 
-                                    Localization.Instance.StringFormatGameCurrency(m.needed),
-				                    m.setSpecific,
-                                    Localization.Instance.StringFormatIntPercentage(m.MissionTable.flatAmount)
+                                displayName = string.Format(loc, 
+                                    Localization.Instance.StringFormatGameCurrency(missionItem.needed),
+				                    missionItem.setSpecific,
+                                    Localization.Instance.StringFormatIntPercentage(missionItem.MissionTable.flatAmount)
                                 );
                             }
-                            else if(m.MissionTable.missionGoal == MissionGoalEnum.Revenue ||
-                                m.MissionTable.missionGoal == MissionGoalEnum.Influence
+                            else if(missionItem.MissionTable.missionGoal == MissionGoalEnum.Revenue ||
+                                missionItem.MissionTable.missionGoal == MissionGoalEnum.Influence
                             )
                             {
-                                s = string.Format(loc, 
-                                    Localization.Instance.StringFormatGameCurrency(m.needed),
-				                    m.setSpecific,
-                                    Localization.Instance.StringFormatGameCurrency(m.MissionTable.flatAmount)
+                                displayName = string.Format(loc, 
+                                    Localization.Instance.StringFormatGameCurrency(missionItem.needed),
+				                    missionItem.setSpecific,
+                                    Localization.Instance.StringFormatGameCurrency(missionItem.MissionTable.flatAmount)
                                 );
                             }
                             else
                             {
-                                s = string.Format(loc, 
-                                    m.setSpecific
+                                displayName = string.Format(loc, 
+                                    missionItem.setSpecific
                                 );
                             }
                         }
                     }
-                    else if(m.needed > 0)
+                    else if(missionItem.needed > 0)
                     {
-                        if(m.MissionTable.missionGoal == MissionGoalEnum.Decoration ||
-                            m.MissionTable.missionGoal == MissionGoalEnum.PeepLoad ||
-                            m.MissionTable.missionGoal == MissionGoalEnum.Satisfaction
+                        if(missionItem.MissionTable.missionGoal == MissionGoalEnum.Decoration ||
+                            missionItem.MissionTable.missionGoal == MissionGoalEnum.PeepLoad ||
+                            missionItem.MissionTable.missionGoal == MissionGoalEnum.Satisfaction
                         )
                         {
-                            s = string.Format(loc,
-                                Localization.Instance.StringFormatGameCurrency(m.needed),
-                                Localization.Instance.StringFormatIntPercentage(m.MissionTable.flatAmount)
+                            displayName = string.Format(loc,
+                                Localization.Instance.StringFormatGameCurrency(missionItem.needed),
+                                Localization.Instance.StringFormatIntPercentage(missionItem.MissionTable.flatAmount)
                             );
                         }
-                        else if(m.MissionTable.missionGoal == MissionGoalEnum.Revenue ||
-                            m.MissionTable.missionGoal == MissionGoalEnum.Influence
+                        else if(missionItem.MissionTable.missionGoal == MissionGoalEnum.Revenue ||
+                            missionItem.MissionTable.missionGoal == MissionGoalEnum.Influence
                         )
                         {
-                            s = string.Format(loc,
-                                Localization.Instance.StringFormatGameCurrency(m.needed),
-                                Localization.Instance.StringFormatGameCurrency(m.MissionTable.flatAmount)
+                            displayName = string.Format(loc,
+                                Localization.Instance.StringFormatGameCurrency(missionItem.needed),
+                                Localization.Instance.StringFormatGameCurrency(missionItem.MissionTable.flatAmount)
                             );
                         }
-                        else if(m.MissionTable.missionGoal == MissionGoalEnum.ParkValue)
+                        else if(missionItem.MissionTable.missionGoal == MissionGoalEnum.ParkValue)
                         {
-                            s = string.Format(loc, 
-				                Localization.Instance.StringFormatParkValue(m.needed)
+                            displayName = string.Format(loc, 
+				                Localization.Instance.StringFormatParkValue(missionItem.needed)
                             );
                         }
                         else
                         {
-                            s = string.Format(loc, 
-				                Localization.Instance.StringFormatGameCurrency(m.needed)
+                            displayName = string.Format(loc, 
+				                Localization.Instance.StringFormatGameCurrency(missionItem.needed)
                             );
                         }
 
                         // Remove Trailling Text
-                        s = Regex.Replace(s, "(<[^/=>]*>)", "<$1>")
+                        displayName = Regex.Replace(displayName, "(<[^/=>]*>)", "<$1>")
                             .Replace("<<b>>", "<b>")
                             .Replace("<<i>>", "<i>")
                         ;
-                        if(m.needed == 1)
+                        if(missionItem.needed == 1)
                         {
-                            s = Regex.Replace(s, "(<<[^>]*>>)", string.Empty);
+                            displayName = Regex.Replace(displayName, "(<<[^>]*>>)", string.Empty);
                         }
                         else
                         {
-                            s = s
+                            displayName = displayName
                                 .Replace("<<", string.Empty)
                                 .Replace(">>", string.Empty)
                             ;
@@ -1566,63 +1566,63 @@ public class MissionManager : IEventObserver
                     }
                     else
                     {
-                        if(m.MissionTable.missionGoal == MissionGoalEnum.Decoration ||
-                            m.MissionTable.missionGoal == MissionGoalEnum.PeepLoad ||
-                            m.MissionTable.missionGoal == MissionGoalEnum.Satisfaction
+                        if(missionItem.MissionTable.missionGoal == MissionGoalEnum.Decoration ||
+                            missionItem.MissionTable.missionGoal == MissionGoalEnum.PeepLoad ||
+                            missionItem.MissionTable.missionGoal == MissionGoalEnum.Satisfaction
                         )
                         {
-                            s = string.Format(loc,
+                            displayName = string.Format(loc,
                                 string.Empty,
-                                Localization.Instance.StringFormatIntPercentage(m.MissionTable.flatAmount)
+                                Localization.Instance.StringFormatIntPercentage(missionItem.MissionTable.flatAmount)
                             );
                         }
-                        else if(m.MissionTable.missionGoal == MissionGoalEnum.Revenue ||
-                            m.MissionTable.missionGoal == MissionGoalEnum.Influence
+                        else if(missionItem.MissionTable.missionGoal == MissionGoalEnum.Revenue ||
+                            missionItem.MissionTable.missionGoal == MissionGoalEnum.Influence
                         )
                         {
-                            s = string.Format(loc,
+                            displayName = string.Format(loc,
                                 string.Empty,
-                                Localization.Instance.StringFormatGameCurrency(m.MissionTable.flatAmount)
+                                Localization.Instance.StringFormatGameCurrency(missionItem.MissionTable.flatAmount)
                             );
                         }
                         else
                         {
-                            s = loc.Replace("{0}", string.Empty);
+                            displayName = loc.Replace("{0}", string.Empty);
                         }
                     }
                 }
                 else
                 {
-                    s = loc;
+                    displayName = loc;
                 }
 
                 // Remove Last Text
-                s = Regex.Replace(Regex.Replace(s.Replace("{0}", string.Empty).Replace("{1}", string.Empty), @"(<[^>]*>)", string.Empty), @"(<[^>]*>)", string.Empty);
+                displayName = Regex.Replace(Regex.Replace(displayName.Replace("{0}", string.Empty).Replace("{1}", string.Empty), @"(<[^>]*>)", string.Empty), @"(<[^>]*>)", string.Empty);
             }
             else
             {
-                s = m.MissionTable.missionAction.ToString() + " ";
-                if(m.setSpecific != string.Empty)
+                displayName = missionItem.MissionTable.missionAction.ToString() + " ";
+                if(missionItem.setSpecific != string.Empty)
                 {
-                    BaseCardData c = CardDatabase.GetCardByIdentificationName(m.setSpecific);
-                    if(c != null)
+                    BaseCardData cardData = CardDatabase.GetCardByIdentificationName(missionItem.setSpecific);
+                    if(cardData != null)
                     {
-                        s += Localization.Instance.GetLocalizedString(c.locNameId) + " ";
+                        displayName += Localization.Instance.GetLocalizedString(cardData.locNameId) + " ";
                     }
                     else
                     {
-                        s += m.setSpecific + " ";
+                        displayName += missionItem.setSpecific + " ";
                     }
                 }
-                else if(m.needed > 0)
+                else if(missionItem.needed > 0)
                 {
-                    s += m.needed + " ";
+                    displayName += missionItem.needed + " ";
                 }
-                s += m.MissionTable.missionGoal.ToString();
+                displayName += missionItem.MissionTable.missionGoal.ToString();
             }
         }
 
-        return s;
+        return displayName;
     }
 
 	public void completeMissionWithHardCurrency(object data)
@@ -1630,13 +1630,13 @@ public class MissionManager : IEventObserver
 		if (data != null) 
 		{
 			int pos = (int)data;
-			MissionItem m = GetMissionAtPos (pos);
-			if (m != null)
+			MissionItem missionItem = GetMissionAtPos (pos);
+			if (missionItem != null)
 			{
-				if (Wallet.Instance.ConsumeHardCurrency (m.MissionTable.skipValue)) 
+				if (Wallet.Instance.ConsumeHardCurrency (missionItem.MissionTable.skipValue)) 
 				{
                     ResolveMissionStateAtPos (pos);
-					m.wasSkipped = true;
+					missionItem.wasSkipped = true;
 					MissionBubble.MissionPrefabPressed (pos);
 				}
 			}
@@ -1645,19 +1645,19 @@ public class MissionManager : IEventObserver
 
 	public void CompleteMission(int pos)
 	{
-		MissionItem m = GetMissionAtPos (pos);
-		if (m != null)
+		MissionItem missionItem = GetMissionAtPos (pos);
+		if (missionItem != null)
 		{
 			Localization loc = Localization.Instance;
 
-			string message = string.Format(loc.GetLocalizedString("mission_manager__complete_mission_cost_message"), m.MissionTable.skipValue.ToString());
+			string message = string.Format(loc.GetLocalizedString("mission_manager__complete_mission_cost_message"), missionItem.MissionTable.skipValue.ToString());
 			GameDialog gameDialog = new GameDialog(message);
 			gameDialog.title = loc.GetLocalizedString("mission_manager__complete_mission__title");
 			gameDialog.acceptButtonString = loc.GetLocalizedString("mission_manager__complete_mission__button");
 			gameDialog.acceptButtonCallback = completeMissionWithHardCurrency;
 			gameDialog.acceptButtonCallbackData = pos;
 			gameDialog.ticketIconEnabled = true;
-			gameDialog.cost = m.MissionTable.skipValue.ToString();
+			gameDialog.cost = missionItem.MissionTable.skipValue.ToString();
 			ViewManager.Instance.AddView(ViewID.GameDialogView, gameDialog);
 		}
 	}

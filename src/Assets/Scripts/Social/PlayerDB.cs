@@ -40,15 +40,15 @@ namespace Evrivik.RCTM.Player
         static PlayerLevelData GetPlayerLevelData(int level = 0)
         {
             if (level == 0) level = Account.Instance.PlayerLevel;
-            var obj = playerLevelData.Find((PlayerLevelData e) => { return e.playerLevel.Equals(level + 1); });
-            if (obj == null) return new PlayerLevelData();
-            return obj;
+            var levelData = playerLevelData.Find((PlayerLevelData e) => { return e.playerLevel.Equals(level + 1); });
+            if (levelData == null) return new PlayerLevelData();
+            return levelData;
         }
         public static int GetPreviousXpNeeded(int level = 0)
         {
             if (level == 0) level = Account.Instance.PlayerLevel;
-            var obj = playerLevelData.Find((PlayerLevelData e) => { return e.playerLevel.Equals(level); });
-            if (obj != null) return obj.xpNeeded;
+            var levelData = playerLevelData.Find((PlayerLevelData e) => { return e.playerLevel.Equals(level); });
+            if (levelData != null) return levelData.xpNeeded;
             return 0;
         }
         public static int GetXpNeeded(int level = 0)
@@ -68,8 +68,8 @@ namespace Evrivik.RCTM.Player
             cardRarityUnlockLevel = new Dictionary<CardRarityEnum, int>();
             for (int i = 0, len = cardRarityUnlockLevelData.Count; i < len; i++)
             {
-                CardRarityUnlockLevel e = cardRarityUnlockLevelData[i];
-                cardRarityUnlockLevel[e.cardRarity] = e.levelUnlock;
+                CardRarityUnlockLevel unlockLevelEntry = cardRarityUnlockLevelData[i];
+                cardRarityUnlockLevel[unlockLevelEntry.cardRarity] = unlockLevelEntry.levelUnlock;
             }
         }
         public static float GetCardAmountMultiplierForPlayerLevel(CardPack pack)
@@ -115,10 +115,10 @@ namespace Evrivik.RCTM.Player
             {
                 ring.fillAmount = (float)Account.Instance.PlayerXP / (float)GetXpNeeded();
             }
-            int playerLevelTemp = Account.Instance.PlayerLevel;
+            int currentPlayerLevel = Account.Instance.PlayerLevel;
             if (level)
             {
-                level.text = playerLevelTemp.ToString();
+                level.text = currentPlayerLevel.ToString();
             }
         }
         public void StartRefreshLerp()

@@ -43,9 +43,9 @@ namespace Evrivik.RCTM.Social
                 if (OnSuccessAction != null)
                     OnSuccessAction ();
             } else {
-                GetCatalogItemsRequest req = new GetCatalogItemsRequest();
-                req.CatalogVersion = "0.1";
-                PlayFabClientAPI.GetCatalogItems(req, (result) =>
+                GetCatalogItemsRequest request = new GetCatalogItemsRequest();
+                request.CatalogVersion = "0.1";
+                PlayFabClientAPI.GetCatalogItems(request, (result) =>
                     {
                         catalogItems = result.Catalog;
                         if (OnSuccessAction != null)
@@ -64,9 +64,9 @@ namespace Evrivik.RCTM.Social
         {
             for (int i = 0; i < catalogItems.Count; i++) {
                 if (catalogItems [i].ItemId == itemID) {
-                    Dictionary<string, uint> dic = catalogItems [i].Container.VirtualCurrencyContents;
-                    if (dic != null) {
-                        foreach (var current in dic) {
+                    Dictionary<string, uint> currencyContents = catalogItems [i].Container.VirtualCurrencyContents;
+                    if (currencyContents != null) {
+                        foreach (var current in currencyContents) {
                             if (current.Key == "CO") {
                                 giftAmount = (int)current.Value;
                                 return 2;
@@ -86,9 +86,9 @@ namespace Evrivik.RCTM.Social
         {
             for (int i = 0; i < catalogItems.Count; i++) {
                 if (catalogItems [i].ItemId == itemID) {
-                    Dictionary<string, uint> dic = catalogItems [i].Container.VirtualCurrencyContents;
-                    if (dic != null) {
-                        foreach (var current in dic) {
+                    Dictionary<string, uint> currencyContents = catalogItems [i].Container.VirtualCurrencyContents;
+                    if (currencyContents != null) {
+                        foreach (var current in currencyContents) {
                             if (current.Key == "CO") {
                                 Wallet.Instance.AddSoftCurrency((int)current.Value);
                             } else if (current.Key == "TK") {
@@ -122,8 +122,8 @@ namespace Evrivik.RCTM.Social
         }
 
         public void GetUserInventory (Action<List<ItemInstance>> OnSuccessAction = null, Action OnFailAction = null) {
-            GetUserInventoryRequest req = new GetUserInventoryRequest ();
-            PlayFabClientAPI.GetUserInventory(req, 
+            GetUserInventoryRequest request = new GetUserInventoryRequest ();
+            PlayFabClientAPI.GetUserInventory(request, 
                 (result) => {
                     if (OnSuccessAction != null)
                         OnSuccessAction(result.Inventory);

@@ -73,12 +73,12 @@ public class TutorialManager : IEventObserver {
 			return;
 		}
 
-		bool datMigration = true;
+		bool needsDataMigration = true;
 		bool wasFinished = finishedTutorialSeq.Contains(1);
 		finishedTutorialSeq.Clear();
 		if (loadedTutorialSaveData.finishedTutorialSeq != null) {
 			finishedTutorialSeq.AddRange(loadedTutorialSaveData.finishedTutorialSeq);
-			datMigration = false;
+			needsDataMigration = false;
 		}
 		if (wasFinished && !finishedTutorialSeq.Contains(1)) {
 			finishedTutorialSeq.Add(1);
@@ -89,7 +89,7 @@ public class TutorialManager : IEventObserver {
 			finishedTutorialSeqStep.Add(new KeyValuePair<int, int>(loadedTutorialSaveData.seq[i], loadedTutorialSaveData.step[i]));
 		}
 
-		if (datMigration) {
+		if (needsDataMigration) {
 			for (int i = 0, imax = finishedTutorialSeqStep.Count; i < imax; i++) {
 				int seq = finishedTutorialSeqStep[i].Key;
 				if (!finishedTutorialSeq.Contains(seq)) {
@@ -116,8 +116,8 @@ public class TutorialManager : IEventObserver {
 		List<TutorialSequenceData> rows = GameDataManager.GetListFromDatabase<TutorialSequenceData>("TutorialSequence");
 
 		for (int i = 0, imax = rows.Count; i < imax; i++) {
-			var simulationData = rows[i];
-			tutorialDatabase.Add(new KeyValuePair<int, int>(simulationData.sequence, simulationData.step), simulationData);
+			var tutorialData = rows[i];
+			tutorialDatabase.Add(new KeyValuePair<int, int>(tutorialData.sequence, tutorialData.step), tutorialData);
 		}
 	}
 
@@ -214,20 +214,20 @@ public class TutorialManager : IEventObserver {
 
 		if (gameEvent is TutorialEvent) {
 			if (data is object[]) {
-				object[] oData = (object[])data;
-				string eventName = (string)oData[0];
+				object[] eventData = (object[])data;
+				string eventName = (string)eventData[0];
 				switch (eventName) {
 					case "LastDestinationPosition":
-						TutorialView.LastDestinationPosition = (Vector3)oData[1];
+						TutorialView.LastDestinationPosition = (Vector3)eventData[1];
 						break;
 					case "LastHoldEntity":
-						TutorialView.LastHoldEntity = (ParkEntity)oData[1];
+						TutorialView.LastHoldEntity = (ParkEntity)eventData[1];
 						break;
 					case "IsPlacementValid":
-						TutorialView.IsPlacementValid = (bool)oData[1];
+						TutorialView.IsPlacementValid = (bool)eventData[1];
 						break;
 					case "LastTapEntity":
-						TutorialView.LastTapEntity = (ParkEntity)oData[1];
+						TutorialView.LastTapEntity = (ParkEntity)eventData[1];
 						break;
 					case "MoveCamera":
 						TutorialView.needMoveCamera++;
@@ -259,10 +259,10 @@ public class TutorialManager : IEventObserver {
 						TutorialView.coasterTestCoaster++;
 						break;
 					case "CoasterTooLongCoaster":
-						TutorialView.coasterTooLongCoaster = (bool)oData[1];
+						TutorialView.coasterTooLongCoaster = (bool)eventData[1];
 						break;
 					case "CoasterTrackIsClosed":
-						TutorialView.coasterTrackIsClosed = (bool)oData[1];
+						TutorialView.coasterTrackIsClosed = (bool)eventData[1];
 						break;
 					case "CoasterExitCoaster":
 						TutorialView.coasterExitCoaster++;

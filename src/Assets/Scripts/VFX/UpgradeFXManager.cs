@@ -68,14 +68,14 @@ public class UpgradeFXManager : MonoBehaviour
 		SwitchFXWave ();
 	}
 	private void SwitchFXWave() {
-		List<ParticleSystem> playingVFXEntitiesTemp = new List<ParticleSystem>();
+		List<ParticleSystem> stillPlayingVFXEntities = new List<ParticleSystem>();
 		for (int i = 0; i < playingVFXEntities.Count; i++) {
 			if (playingVFXEntities [i] != null) {
-				playingVFXEntitiesTemp.Add (playingVFXEntities [i]);
+				stillPlayingVFXEntities.Add (playingVFXEntities [i]);
 			}
 		}
 
-		playingVFXEntities = playingVFXEntitiesTemp;
+		playingVFXEntities = stillPlayingVFXEntities;
 
 		int maxAmountToFire = maxSimultaneousPlaiyinVFX - playingVFXEntities.Count;
 		while (maxAmountToFire > 0 && waitingVFXEntities.Count > 0) {

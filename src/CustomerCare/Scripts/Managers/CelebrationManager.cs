@@ -49,7 +49,7 @@ public class CelebrationManager {
         }
         MainHUDView.ClearScreen();
         ParkManager.currentPark.GetParkEntrance().PlayLevelUpVFX();
-        for (int i = playerLevel, playerLevel2 = Account.Instance.PlayerLevel; i <= playerLevel2; i++) {
+        for (int i = playerLevel, currentPlayerLevel = Account.Instance.PlayerLevel; i <= currentPlayerLevel; i++) {
             ViewManager.Instance.AddView(ViewID.LevelUpView, i);
             yield return null;
             while (ViewManager.Instance.IsActiveView(ViewID.LevelUpView)) {

@@ -685,26 +685,26 @@ namespace Evrivik.RCTM.Achievements
 		/// <summary>
 		/// Fills an achievement list
 		/// </summary>
-		private void FillAchievementList(string id, List<string> list, bool isAdding, AchievementGoalEnum goal)
+		private void FillAchievementList(string id, List<string> placedItems, bool isAdding, AchievementGoalEnum goal)
 		{
 			bool needsUpdate = false;
 			if (isAdding)
 			{
-				if (!list.Contains(id))
+				if (!placedItems.Contains(id))
 				{
-					list.Add(id);
+					placedItems.Add(id);
 					needsUpdate = true;
 				}
 			}
 			else
 			{
-				list.Remove(id);
+				placedItems.Remove(id);
 				needsUpdate = true;
 			} 
 
 			if (needsUpdate)
 			{
-				EventSystem.Dispatch(AchievementEvents.AchievementGoal, goal, list.Count);
+				EventSystem.Dispatch(AchievementEvents.AchievementGoal, goal, placedItems.Count);
 			}
 		}
 

@@ -41,7 +41,7 @@ namespace Evrivik.RCTM.Debugging
 					{
 
 // ReSharper disable once RedundantNameQualifier
-						global::System.Diagnostics.StackFrame stackFrame = stackTrace.GetFrame( i );
+						System.Diagnostics.StackFrame stackFrame = stackTrace.GetFrame( i );
 						if (!IsValid( stackFrame ))
 						{
 							textBuilder.AppendLine( "-- No information --- " );

@@ -117,17 +117,17 @@ namespace Evrivik.RCTM.Social
                 return false;
             }
 
-            int i = 0;
+            int giftedPlayersOnTimer = 0;
 
             foreach(var pair in mappingPlayerIDToDateTime)
             {
                 if(pair.Value != string.Empty && this.GetDelta(pair.Value.String2DateTime())?.TotalSeconds > 0)
                 {
-                    i++;
+                    giftedPlayersOnTimer++;
                 }
             }
 
-            if(i < MaximumGiftedPlayers)
+            if(giftedPlayersOnTimer < MaximumGiftedPlayers)
             {
                 return false;
             }
@@ -182,10 +182,10 @@ namespace Evrivik.RCTM.Social
                 smallestGiftedDelta = deltaToCompare[0];
                 for(int i = 0, lenI = deltaToCompare.Count; i < lenI; i++)
                 {
-                    var d = deltaToCompare[i];
-                    if(d.CompareTo(smallestGiftedDelta) < 0)
+                    var delta = deltaToCompare[i];
+                    if(delta.CompareTo(smallestGiftedDelta) < 0)
                     {
-                        smallestGiftedDelta = d;
+                        smallestGiftedDelta = delta;
                     }
                 }
 

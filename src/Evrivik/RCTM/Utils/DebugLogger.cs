@@ -133,9 +133,7 @@ namespace Evrivik.RCTM.Utils
 		
 		public override void UpdateView(object data)
 		{
-			DebugLogger instance = DebugLogger.Instance;
-			
-			lock(instance)
+			lock(DebugLogger.Instance)
 			{			
 				LogViewData viewData = (LogViewData)data;
 				
@@ -184,9 +182,7 @@ namespace Evrivik.RCTM.Utils
 		public void Update()
 		{
 			
-			DebugLogger instance = DebugLogger.Instance;
-			
-			lock(instance)
+			lock(DebugLogger.Instance)
 			{
 				this.windowText.ClearBuffer();
 			

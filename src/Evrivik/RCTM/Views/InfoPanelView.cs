@@ -41,7 +41,7 @@ namespace Evrivik.RCTM.Views
 		[SerializeField]
 		private InfoPanelParkEntrance infoPanelParkEntrance;
 
-		private readonly global::System.Type[] eventsToListen = new global::System.Type[2]
+		private readonly System.Type[] eventsToListen = new System.Type[2]
 		{
 			typeof(GameStateEvent),
 			typeof(UIEvent)
@@ -53,7 +53,7 @@ namespace Evrivik.RCTM.Views
 			EventSystem.Dispatch(CampaignBoostEvents.OnCloseMarketingCampaignFeedBack, null);
 		}
 
-		public void HandleEvent(global::System.IComparable gameEvent, object data)
+		public void HandleEvent(System.IComparable gameEvent, object data)
 		{
 			if (!(gameEvent is GameStateEvent))
 			{
@@ -79,8 +79,7 @@ namespace Evrivik.RCTM.Views
 		{
 			if (currentActiveInfoPanel is InfoPanelCollectable)
 			{
-				InfoPanelCollectable infoPanelCollectable = (InfoPanelCollectable)currentActiveInfoPanel;
-				infoPanelCollectable.ClosePricePanel();
+				((InfoPanelCollectable)currentActiveInfoPanel).ClosePricePanel();
 			}
 			Dispose();
 			ViewManager.Instance.RemoveView(viewID);

@@ -55,10 +55,10 @@ namespace Evrivik.RCTM.Views
 		{
 			if (data is float)
 			{
-				float? num = (float?)data;
-				if (num != 1f)
+				float percentage = (float)data;
+				if (percentage != 1f)
 				{
-					AddToLoadedPercentage(num.Value);
+					AddToLoadedPercentage(percentage);
 				}
 				else
 				{
@@ -69,8 +69,7 @@ namespace Evrivik.RCTM.Views
 
 		private void AddToLoadedPercentage(float percentage)
 		{
-			Slider slider = loadingBar;
-			slider.normalizedValue += percentage;
+			loadingBar.normalizedValue += percentage;
 		}
 
 		private void SetLoadComplete()
@@ -95,10 +94,10 @@ namespace Evrivik.RCTM.Views
 
 		private void SetPlayerIdValue()
 		{
-			string text = (!SocialPlatformsManager.Instance.IsPlayfabConnected()) ? string.Empty : SocialPlatformsManager.Instance.PlayerBasicInfo.PlayfabId;
-			playerId.text = text;
-			playerId.gameObject.SetActive(text != string.Empty);
-			playerIdLabel.gameObject.SetActive(text != string.Empty);
+			string shownPlayerId = (!SocialPlatformsManager.Instance.IsPlayfabConnected()) ? string.Empty : SocialPlatformsManager.Instance.PlayerBasicInfo.PlayfabId;
+			playerId.text = shownPlayerId;
+			playerId.gameObject.SetActive(shownPlayerId != string.Empty);
+			playerIdLabel.gameObject.SetActive(shownPlayerId != string.Empty);
 		}
 
 		public override void TransitionIn(ViewTransitionComplete onInComplete)
@@ -117,7 +116,7 @@ namespace Evrivik.RCTM.Views
 			base.TransitionOut(onOutComplete);
 		}
 
-		public void HandleEvent(global::System.IComparable gameEvent, object data)
+		public void HandleEvent(System.IComparable gameEvent, object data)
 		{
 			if (gameEvent is LoadingEvents)
 			{
@@ -148,8 +147,8 @@ namespace Evrivik.RCTM.Views
 
 		private void RandomizeLoadingMessageTip()
 		{
-			int num = RandomNumberGenerator.Instance.Range(0, 47);
-			string localizedString = Localization.Instance.GetLocalizedString("view__loading__tip_message_" + num.ToString());
+			int tipNumber = RandomNumberGenerator.Instance.Range(0, LAST_LOADING_MESSAGE_NUMBERED_VALUE);
+			string localizedString = Localization.Instance.GetLocalizedString("view__loading__tip_message_" + tipNumber.ToString());
 			if (!localizedString.StartsWith("view__loading__tip_message_"))
 			{
 				tipMessage.text = localizedString;

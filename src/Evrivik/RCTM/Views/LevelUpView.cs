@@ -43,8 +43,7 @@ namespace Evrivik.RCTM.Views
 			{
 				levelText.text = prevPlayerLevel.ToString();
 			}
-			Image[] img = levelBubbleView.img;
-			foreach (Image image in img)
+			foreach (Image image in levelBubbleView.img)
 			{
 				if (image != null)
 				{
@@ -58,8 +57,7 @@ namespace Evrivik.RCTM.Views
 			Reset();
 			yield return new WaitForSeconds(0.2f);
 			WaitForSeconds waitForSecondsInstance = new WaitForSeconds(0.1f);
-			Image[] img = levelBubbleView.img;
-			foreach (Image imgUnlock in img)
+			foreach (Image imgUnlock in levelBubbleView.img)
 			{
 				if (imgUnlock != null)
 				{

@@ -163,19 +163,19 @@ public class ShopButton : MonoBehaviour
 			{
 				localizedPrice = Localization.Instance.StringFormatGameCurrencyWithSign(shopPack.price);
 			}
-			string text = string.Empty;
+			string pastLocalizedPrice = string.Empty;
 			if (shopPack.price != shopPack.pastPrice)
 			{
 				if (shopPack.identificationtName == CARD_PACK_COASTERS_50OFF)
 				{
-					text = InAppPurchaseManager.Instance.GetLocalizedPrice(CARD_PACK_COASTERS);
+					pastLocalizedPrice = InAppPurchaseManager.Instance.GetLocalizedPrice(CARD_PACK_COASTERS);
 				}
-				if (text.Length == 0)
+				if (pastLocalizedPrice.Length == 0)
 				{
-					text = Localization.Instance.StringFormatGameCurrencyWithSign(shopPack.pastPrice);
+					pastLocalizedPrice = Localization.Instance.StringFormatGameCurrencyWithSign(shopPack.pastPrice);
 				}
 			}
-			SetPriceMoney(localizedPrice, text);
+			SetPriceMoney(localizedPrice, pastLocalizedPrice);
 			break;
 		}
 		case CurrencyTypeEnum.None:
@@ -261,22 +261,22 @@ public class ShopButton : MonoBehaviour
 				{
 					this.cardPack = cardPack;
 					float cardAmountMultiplierForPlayerLevel = PlayerLevel.GetCardAmountMultiplierForPlayerLevel(cardPack);
-					int num = Mathf.FloorToInt((float)cardPack.total * cardAmountMultiplierForPlayerLevel);
+					int cardCount = Mathf.FloorToInt((float)cardPack.total * cardAmountMultiplierForPlayerLevel);
 					if (cardPack.identificationName == PACK_COLORS)
 					{
-						List<BaseCardData> list = new List<BaseCardData>();
+						List<BaseCardData> colorCards = new List<BaseCardData>();
 						int i = 0;
 						for (int count = CardDatabase.ColorDatabase.Count; i < count; i++)
 						{
 							ColorData colorData = CardDatabase.ColorDatabase[i];
 							if (CardDatabase.IsInclude(colorData, cardPack))
 							{
-								list.Add(colorData);
+								colorCards.Add(colorData);
 							}
 						}
-						num = list.Count;
+						cardCount = colorCards.Count;
 					}
-					amountLabel.text = num + " " + Localization.Instance.GetLocalizedString("shop_button__cards");
+					amountLabel.text = cardCount + " " + Localization.Instance.GetLocalizedString("shop_button__cards");
 					amountLabel.enabled = true;
 				}
 			}
@@ -334,12 +334,12 @@ public class ShopButton : MonoBehaviour
 
 	public void SetSticker(string name, string hexcolor)
 	{
-		Color blue = Color.blue;
+		Color stickerColor = Color.blue;
 		if (hexcolor != string.Empty)
 		{
-			ColorUtility.TryParseHtmlString(hexcolor, out blue);
+			ColorUtility.TryParseHtmlString(hexcolor, out stickerColor);
 		}
-		SetSticker(name, blue);
+		SetSticker(name, stickerColor);
 	}
 
 	public void SetSticker(string name, Color color)
@@ -388,37 +388,37 @@ public class ShopButton : MonoBehaviour
 
 	private void SetPriceAmount<T>(T price, T pastPrice, Sprite sprite = null)
 	{
-		int num;
-		float num2;
+		int priceInt;
+		float priceFloat;
 		if (price is float)
 		{
-			num2 = (float)(object)price;
-			num = (int)num2;
+			priceFloat = (float)(object)price;
+			priceInt = (int)priceFloat;
 		}
 		else
 		{
-			num = (int)(object)price;
-			num2 = num;
+			priceInt = (int)(object)price;
+			priceFloat = priceInt;
 		}
-		int num3;
-		float num4;
+		int pastPriceInt;
+		float pastPriceFloat;
 		if (price is float)
 		{
-			num4 = (float)(object)pastPrice;
-			num3 = (int)num4;
+			pastPriceFloat = (float)(object)pastPrice;
+			pastPriceInt = (int)pastPriceFloat;
 		}
 		else
 		{
-			num3 = (int)(object)pastPrice;
-			num4 = num3;
+			pastPriceInt = (int)(object)pastPrice;
+			pastPriceFloat = pastPriceInt;
 		}
 		if (price is float)
 		{
-			priceLabel.text = num2.ToString("0.00");
+			priceLabel.text = priceFloat.ToString("0.00");
 		}
 		else
 		{
-			priceLabel.text = num.ToString();
+			priceLabel.text = priceInt.ToString();
 		}
 
 		priceLabel.enabled = true;
@@ -431,15 +431,15 @@ public class ShopButton : MonoBehaviour
 		{
 			priceLabel.text = "$ " + priceLabel.text;
 		}
-		if (num4 > 0f && num2 != num4)
+		if (pastPriceFloat > 0f && priceFloat != pastPriceFloat)
 		{
 			if (pastPrice is float)
 			{
-				pricePastLabel.text = num4.ToString("0.00");
+				pricePastLabel.text = pastPriceFloat.ToString("0.00");
 			}
 			else
 			{
-				pricePastLabel.text = num3.ToString();
+				pricePastLabel.text = pastPriceInt.ToString();
 			}
 			pricePastLabel.enabled = true;
 			pricePastStroke.enabled = true;

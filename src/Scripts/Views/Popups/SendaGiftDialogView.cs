@@ -182,10 +182,10 @@ public class SendaGiftDialogView : BaseView
 
         messageSendGift.text = activeMessage;
 
-        Image[] items = gift.GetComponentsInChildren<Image>();
-        for(int i = 0, iMax = items.Length; i < iMax; ++i )
+        Image[] giftImages = gift.GetComponentsInChildren<Image>();
+        for(int i = 0, iMax = giftImages.Length; i < iMax; ++i )
         {
-            items[i].enabled = hasSendGiftAvailable;
+            giftImages[i].enabled = hasSendGiftAvailable;
         }
     }
 
@@ -247,10 +247,10 @@ public class SendaGiftDialogView : BaseView
         }
         sendGiftButtonOn.interactable = true;
             
-        DateTime? dt = TimeManager.Instance.GetDateTime();
-        dt = dt == null ? TimeManager.Instance.GetLastKnownDateTime() : dt;
+        DateTime? giftDateTime = TimeManager.Instance.GetDateTime();
+        giftDateTime = giftDateTime == null ? TimeManager.Instance.GetLastKnownDateTime() : giftDateTime;
 
-        SocialInventoryManager.Instance.PlayerGiftingInfo.AddPlayerGifted(giftedFriendInfo.PlayfabInfo.FriendPlayFabId, dt);
+        SocialInventoryManager.Instance.PlayerGiftingInfo.AddPlayerGifted(giftedFriendInfo.PlayfabInfo.FriendPlayFabId, giftDateTime);
             
         EventSystem.Dispatch(MissionEnum.Mission,
             new MissionActionGoal(MissionActionEnum.Send, MissionGoalEnum.Friend, 1, string.Empty, CardTypeEnum.None, string.Empty, string.Empty, CardRarityEnum.None, FoodTypeEnum.None, UtilityTypeEnum.None, CoasterTypeEnum.None ));

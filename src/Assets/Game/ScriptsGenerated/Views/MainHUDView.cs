@@ -305,10 +305,10 @@ namespace Evrivik.RCTM.Views
 
                             if (peepSatisfactionText != null)
                             {
-                                float intValue = SimulationManager.Instance.GetPeepsSatisfactionOnEnterPark();
-                                if (intValue != peepSatisfaction)
+                                float currentSatisfaction = SimulationManager.Instance.GetPeepsSatisfactionOnEnterPark();
+                                if (currentSatisfaction != peepSatisfaction)
                                 {
-                                    peepSatisfaction = intValue;
+                                    peepSatisfaction = currentSatisfaction;
                                     peepSatisfactionText.text = Localization.Instance.StringFormatPercentage(peepSatisfaction);
 
                                     int peepOverallEmoticonIndex = SimulationParameters.GetPeepOverallSatisfactionIndex(peepSatisfaction/100);
@@ -471,10 +471,10 @@ namespace Evrivik.RCTM.Views
                 {
                     if (peepSatisfactionText != null)
                     {
-                        float intValue = SimulationManager.Instance.GetPeepsSatisfactionOnEnterPark();
-                        if (intValue != peepSatisfaction)
+                        float currentSatisfaction = SimulationManager.Instance.GetPeepsSatisfactionOnEnterPark();
+                        if (currentSatisfaction != peepSatisfaction)
                         {
-                            peepSatisfaction = intValue;
+                            peepSatisfaction = currentSatisfaction;
                             peepSatisfactionText.text = Localization.Instance.StringFormatPercentage(peepSatisfaction);
 
                             int peepOverallEmoticonIndex = SimulationParameters.GetPeepOverallSatisfactionIndex(peepSatisfaction/100);
@@ -592,9 +592,9 @@ namespace Evrivik.RCTM.Views
         private IEnumerator ComputeRedBadge()
         {
             int totalRedBadge = 0;
-            int n = CardDatabase.AllCardDatabase.Count;
+            int cardCount = CardDatabase.AllCardDatabase.Count;
 
-            for (int i = 0; i < n; ++i)
+            for (int i = 0; i < cardCount; ++i)
             {
                 if (CardDatabase.AllCardDatabase[i].cardType != CardTypeEnum.Color)
                 {
@@ -888,10 +888,10 @@ namespace Evrivik.RCTM.Views
 
         private void UpdateParkValueText()
         {
-            float intValue = SimulationManager.Instance.ParkValue;
-            if (intValue != parkValue)
+            float currentParkValue = SimulationManager.Instance.ParkValue;
+            if (currentParkValue != parkValue)
             {
-                parkValue = intValue;
+                parkValue = currentParkValue;
                 parkValueText.text = Localization.Instance.StringFormatParkValue((parkValue != 1) ? parkValue : 0, false);
             }
         }

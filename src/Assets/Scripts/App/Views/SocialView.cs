@@ -90,13 +90,13 @@ namespace Evrivik.RCTM.Views
             MainHUDView.ClearScreen();
 
             // views
-            ViewManager m_vm = ViewManager.Instance;
-            m_vm.UpdateView(ViewID.MainHUDView, MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIView);
+            ViewManager viewManager = ViewManager.Instance;
+            viewManager.UpdateView(ViewID.MainHUDView, MainHUDView.UpdateViewCommand.ChangeToOnlyInfoUIView);
 
-            if (m_vm.IsActiveView((int)ViewID.HelpView))
-                m_vm.RemoveView((int)ViewID.HelpView, null);
+            if (viewManager.IsActiveView((int)ViewID.HelpView))
+                viewManager.RemoveView((int)ViewID.HelpView, null);
 
-            m_vm.RemoveView((int)ViewID.BuildMenuView, null);
+            viewManager.RemoveView((int)ViewID.BuildMenuView, null);
             EventSystem.Dispatch(GameStateEvent.CleanUIGameState);
 
             currentPlayerLevel = Account.Instance.PlayerLevel;
@@ -391,16 +391,16 @@ namespace Evrivik.RCTM.Views
         public void UI_CloseView()
         {
             // Views manager
-            ViewManager m_vw = ViewManager.Instance;
+            ViewManager viewManager = ViewManager.Instance;
 
             // Close social
-            m_vw.RemoveView((int)ViewID.SocialView);
-            m_vw.UpdateView(ViewID.MainHUDView, MainHUDView.UpdateViewCommand.ChangeToFullView);
+            viewManager.RemoveView((int)ViewID.SocialView);
+            viewManager.UpdateView(ViewID.MainHUDView, MainHUDView.UpdateViewCommand.ChangeToFullView);
 
             // Open the buttons manager 
-            m_vw.AddView((int)ViewID.BuildMenuView);
-            m_vw.AddView((int)ViewID.MainHUDView);
-            m_vw.AddView((int)ViewID.HelpView);
+            viewManager.AddView((int)ViewID.BuildMenuView);
+            viewManager.AddView((int)ViewID.MainHUDView);
+            viewManager.AddView((int)ViewID.HelpView);
 
             EventSystem.Dispatch(GameStateEvent.NormalGameState);
         }

@@ -141,11 +141,11 @@ namespace Evrivik.RCTM.Social {
 					(GetTitleDataResult result) => {
 						if (result.Data.ContainsKey(localFileVersions.VersionInfoKey[0])) {
 							try{
-								VersionInfoSaveData tempFileVersions = new VersionInfoSaveData();
+								VersionInfoSaveData serverVersionsSaveData = new VersionInfoSaveData();
 
-								JsonUtility.FromJsonOverwrite(result.Data[localFileVersions.VersionInfoKey[0]], tempFileVersions);
+								JsonUtility.FromJsonOverwrite(result.Data[localFileVersions.VersionInfoKey[0]], serverVersionsSaveData);
 
-								serverFileVersions.CompileLoadedData(tempFileVersions);
+								serverFileVersions.CompileLoadedData(serverVersionsSaveData);
 
 								var keysToUpdate = new List<string>();
 								foreach (var fileVersions in serverFileVersions.FileVersions) {

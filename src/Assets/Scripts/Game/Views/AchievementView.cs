@@ -289,8 +289,8 @@ namespace Evrivik.RCTM.Views
                 }
             }
 
-            int count1 = achievementItems.Count;
-            for (int i = 0; i < count1; i++)
+            int achievementItemCount = achievementItems.Count;
+            for (int i = 0; i < achievementItemCount; i++)
             {
                 if (achievementItems[i].Filter == currentFilter)
                 {
@@ -313,12 +313,12 @@ namespace Evrivik.RCTM.Views
         {
             if (data is object[])
             {
-                AchievementProgress achivement =
+                AchievementProgress achievementProgress =
                     (AchievementProgress)((object[])data)[0];
 
                 string achievementId = (string)((object[])data)[1];
 
-                SetSpecificAchievementProgress(achivement, achievementId);
+                SetSpecificAchievementProgress(achievementProgress, achievementId);
 
             }
 

@@ -66,8 +66,8 @@ namespace Evrivik.RCTM.Achievements
             var output = new List<AchievementData>();
             if (assetName != null && assetName != "")
             {
-                var inital = GetAchievementData(assetName);
-                if (inital != null && inital.isTier && assetName.Length > 1)
+                var initial = GetAchievementData(assetName);
+                if (initial != null && initial.isTier && assetName.Length > 1)
                 {
                     var shared = assetName.Substring(0, assetName.Length - 1);
 

@@ -55,8 +55,7 @@ namespace Evrivik.RCTM.SaveManager
         {
             if (!isAllowedToSave || saveData.SAVE_PATH == null) return;
 
-            S obj = saveData as S;
-            var json = UnityEngine.JsonUtility.ToJson(obj);
+            var json = UnityEngine.JsonUtility.ToJson(saveData as S);
             var jsonCompressedString = SaveJSON(json, saveData.SAVE_PATH, false);
 
             if (saveData.SaveToPlayfab)
@@ -67,61 +66,60 @@ namespace Evrivik.RCTM.SaveManager
         {
             if (saveData.SAVE_PATH == null) return;
 
-            S obj = saveData as S;
-            var json = UnityEngine.JsonUtility.ToJson(obj);
+            var json = UnityEngine.JsonUtility.ToJson(saveData as S);
             SaveJSON(json, saveData.SAVE_PATH, false);
         }
 
         public static S Load<T, S>() where S : SaveData<T, S>, new()
         {
-            S tempSave = new S();
+            S loadedSave = new S();
 
             string jsonString;
 
             try
             {
-                jsonString = GetJsonFileAsString(tempSave.SAVE_PATH, true);
+                jsonString = GetJsonFileAsString(loadedSave.SAVE_PATH, true);
 
                 //if the file is empty
                 if (jsonString.Length == 0)
                     return null;
 
-                UnityEngine.JsonUtility.FromJsonOverwrite(jsonString, tempSave);
+                UnityEngine.JsonUtility.FromJsonOverwrite(jsonString, loadedSave);
             }
             //in case there was an exception, try to recover from backup file
             catch (Exception)
             {
-                DebugTools.LogError("SaveManager: Exception reading json for " + tempSave.SAVE_PATH + "; possibly it's corrupted! Will try to find backup now.");
-                bool backupFound = BackupManager.TryGetContentFromBackup<T, S>(savePath, tempSave);
+                DebugTools.LogError("SaveManager: Exception reading json for " + loadedSave.SAVE_PATH + "; possibly it's corrupted! Will try to find backup now.");
+                bool backupFound = BackupManager.TryGetContentFromBackup<T, S>(savePath, loadedSave);
 
                 if (backupFound)
                 {
-                    jsonString = GetJsonFileAsString(tempSave.SAVE_PATH, true);
+                    jsonString = GetJsonFileAsString(loadedSave.SAVE_PATH, true);
 
                     //if the backup file isn't empty
                     if (jsonString.Length != 0)
                     {
                         try
                         {
-                            UnityEngine.JsonUtility.FromJsonOverwrite(jsonString, tempSave);
-                            AnalyticsWrapper.SendCorruptedSaveEvent(tempSave.SAVE_PATH, AnalyticsConstants.BackupRecoveredEventValue);
+                            UnityEngine.JsonUtility.FromJsonOverwrite(jsonString, loadedSave);
+                            AnalyticsWrapper.SendCorruptedSaveEvent(loadedSave.SAVE_PATH, AnalyticsConstants.BackupRecoveredEventValue);
                         }
                         catch (Exception)
                         {
-                            AnalyticsWrapper.SendCorruptedSaveEvent(tempSave.SAVE_PATH, AnalyticsConstants.BackupCorruptedEventValue);
+                            AnalyticsWrapper.SendCorruptedSaveEvent(loadedSave.SAVE_PATH, AnalyticsConstants.BackupCorruptedEventValue);
                         }
                     }
 
                     //if the backup file has nothing
                     else
                     {
-                        AnalyticsWrapper.SendCorruptedSaveEvent(tempSave.SAVE_PATH, AnalyticsConstants.NoBackupEventValue);
+                        AnalyticsWrapper.SendCorruptedSaveEvent(loadedSave.SAVE_PATH, AnalyticsConstants.NoBackupEventValue);
                         return null;
                     }
                 }
             }
 
-            return tempSave;
+            return loadedSave;
         }
 
         public static void LoadCoasterData(CoasterSaveData coasterSaveData)

@@ -225,8 +225,7 @@ public class MarketingCampaignsManager
             return;
         }
 
-        SaveData<MarketingCampaignsManager, MarketingCampaignSaveData> data = SaveData<MarketingCampaignsManager, MarketingCampaignSaveData>.CreateSaveDataObject(this);
-        data.Save();
+        SaveData<MarketingCampaignsManager, MarketingCampaignSaveData>.CreateSaveDataObject(this).Save();
     }
 
     public void Dispose()
