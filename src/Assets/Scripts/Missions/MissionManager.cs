@@ -812,10 +812,10 @@ public class MissionManager : IEventObserver
 
     public void CheckCompletedReachMissionInner(int pos)
     {
-        MissionItem missionItem = GetMissionAtPos(pos);
-        if (missionItem != null)
+        MissionItem m = GetMissionAtPos(pos);
+        if (m != null)
         {
-            MissionTable mission = missionItem.MissionTable;
+            MissionTable mission = m.MissionTable;
             switch (mission.missionGoal)
             {
                 case MissionGoalEnum.ParkValue:
@@ -845,7 +845,7 @@ public class MissionManager : IEventObserver
                     break;
                 case MissionGoalEnum.Decoration:
                     EventSystem.Dispatch<MissionEnum>(MissionEnum.Mission,
-                        new MissionActionGoal(MissionActionEnum.Reach, MissionGoalEnum.Decoration, GetDecoration(missionItem),
+                        new MissionActionGoal(MissionActionEnum.Reach, MissionGoalEnum.Decoration, GetDecoration(m),
                             mission.setSpecific, mission.missionGoalCardType, mission.missionGoalFilter, mission.missionGoalSeasonal,
                             mission.missionGoalRarity, mission.missionGoalFoodType, mission.missionGoalUtilityType,
                             mission.missionGoalCoasterType)
@@ -853,7 +853,7 @@ public class MissionManager : IEventObserver
                     break;
                 case MissionGoalEnum.Revenue:
                     EventSystem.Dispatch<MissionEnum>(MissionEnum.Mission,
-                        new MissionActionGoal(MissionActionEnum.Reach, MissionGoalEnum.Revenue, GetRevenue(missionItem),
+                        new MissionActionGoal(MissionActionEnum.Reach, MissionGoalEnum.Revenue, GetRevenue(m),
                             mission.setSpecific, mission.missionGoalCardType, mission.missionGoalFilter, mission.missionGoalSeasonal,
                             mission.missionGoalRarity, mission.missionGoalFoodType, mission.missionGoalUtilityType,
                             mission.missionGoalCoasterType)
@@ -861,7 +861,7 @@ public class MissionManager : IEventObserver
                     break;
                 case MissionGoalEnum.PeepLoad:
                     EventSystem.Dispatch<MissionEnum>(MissionEnum.Mission,
-                        new MissionActionGoal(MissionActionEnum.Reach, MissionGoalEnum.PeepLoad, GetPeepLoad(missionItem),
+                        new MissionActionGoal(MissionActionEnum.Reach, MissionGoalEnum.PeepLoad, GetPeepLoad(m),
                             mission.setSpecific, mission.missionGoalCardType, mission.missionGoalFilter, mission.missionGoalSeasonal,
                             mission.missionGoalRarity, mission.missionGoalFoodType, mission.missionGoalUtilityType,
                             mission.missionGoalCoasterType)
@@ -869,7 +869,7 @@ public class MissionManager : IEventObserver
                     break;
                 case MissionGoalEnum.Satisfaction:
                     EventSystem.Dispatch<MissionEnum>(MissionEnum.Mission,
-                        new MissionActionGoal(MissionActionEnum.Reach, MissionGoalEnum.Satisfaction, GetSatisfaction(missionItem),
+                        new MissionActionGoal(MissionActionEnum.Reach, MissionGoalEnum.Satisfaction, GetSatisfaction(m),
                             mission.setSpecific, mission.missionGoalCardType, mission.missionGoalFilter, mission.missionGoalSeasonal,
                             mission.missionGoalRarity, mission.missionGoalFoodType, mission.missionGoalUtilityType,
                             mission.missionGoalCoasterType)
@@ -877,7 +877,7 @@ public class MissionManager : IEventObserver
                     break;
                 case MissionGoalEnum.Influence:
                     EventSystem.Dispatch<MissionEnum>(MissionEnum.Mission,
-                        new MissionActionGoal(MissionActionEnum.Reach, MissionGoalEnum.Influence, GetInfluence(missionItem),
+                        new MissionActionGoal(MissionActionEnum.Reach, MissionGoalEnum.Influence, GetInfluence(m),
                             mission.setSpecific, mission.missionGoalCardType, mission.missionGoalFilter, mission.missionGoalSeasonal,
                             mission.missionGoalRarity, mission.missionGoalFoodType, mission.missionGoalUtilityType,
                             mission.missionGoalCoasterType)
@@ -889,88 +889,88 @@ public class MissionManager : IEventObserver
 
     public void CheckAlreadyCompletedMission(int pos)
     {
-        MissionItem missionItem = GetMissionAtPos(pos);
-        if (missionItem != null)
+        MissionItem m = GetMissionAtPos(pos);
+        if (m != null)
         {
-            if (missionItem.needed <= 0)
+            if (m.needed <= 0)
             {
-                missionItem.state = MissionState.Closed;
+                m.state = MissionState.Closed;
             }
             else
             {
-                if (missionItem.MissionTable.missionAction == MissionActionEnum.Reach)
+                if (m.MissionTable.missionAction == MissionActionEnum.Reach)
                 {
-                    switch (missionItem.MissionTable.missionGoal)
+                    switch (m.MissionTable.missionGoal)
                     {
                         case MissionGoalEnum.ParkValue:
-                            if (GetParkValue() >= missionItem.needed)
+                            if (GetParkValue() >= m.needed)
                             {
-                                missionItem.state = MissionState.Closed;
+                                m.state = MissionState.Closed;
                             }
                             break;
                         case MissionGoalEnum.PeepCount:
-                            if (GetAmountOfPeeps() >= missionItem.needed)
+                            if (GetAmountOfPeeps() >= m.needed)
                             {
-                                missionItem.state = MissionState.Closed;
+                                m.state = MissionState.Closed;
                             }
                             break;
                         case MissionGoalEnum.PeepSatisfaction:
-                            if (GetPeepSatisfaction() >= missionItem.needed)
+                            if (GetPeepSatisfaction() >= m.needed)
                             {
-                                missionItem.state = MissionState.Closed;
+                                m.state = MissionState.Closed;
                             }
                             break;
                         case MissionGoalEnum.PlayerLevel:
-                            if (GetPlayerLevel() >= missionItem.needed)
+                            if (GetPlayerLevel() >= m.needed)
                             {
-                                missionItem.state = MissionState.Closed;
+                                m.state = MissionState.Closed;
                             }
                             break;
                         case MissionGoalEnum.RideCount:
-                            if (GetTotalParkEntitiesAmount() >= missionItem.needed)
+                            if (GetTotalParkEntitiesAmount() >= m.needed)
                             {
-                                missionItem.state = MissionState.Closed;
+                                m.state = MissionState.Closed;
                             }
                             break;
                         case MissionGoalEnum.Decoration:
-                            if (GetDecoration(missionItem) >= missionItem.needed)
+                            if (GetDecoration(m) >= m.needed)
                             {
-                                missionItem.state = MissionState.Closed;
+                                m.state = MissionState.Closed;
                             }
                             break;
                         case MissionGoalEnum.Revenue:
-                            if (GetRevenue(missionItem) >= missionItem.needed)
+                            if (GetRevenue(m) >= m.needed)
                             {
-                                missionItem.state = MissionState.Closed;
+                                m.state = MissionState.Closed;
                             }
                             break;
                         case MissionGoalEnum.PeepLoad:
-                            if (GetPeepLoad(missionItem) >= missionItem.needed)
+                            if (GetPeepLoad(m) >= m.needed)
                             {
-                                missionItem.state = MissionState.Closed;
+                                m.state = MissionState.Closed;
                             }
                             break;
                         case MissionGoalEnum.Satisfaction:
-                            if (GetSatisfaction(missionItem) >= missionItem.needed)
+                            if (GetSatisfaction(m) >= m.needed)
                             {
-                                missionItem.state = MissionState.Closed;
+                                m.state = MissionState.Closed;
                             }
                             break;
                         case MissionGoalEnum.Influence:
-                            if (GetInfluence(missionItem) >= missionItem.needed)
+                            if (GetInfluence(m) >= m.needed)
                             {
-                                missionItem.state = MissionState.Closed;
+                                m.state = MissionState.Closed;
                             }
                             break;
                     }
                 }
-                else if (missionItem.counter >= missionItem.needed)
+                else if (m.counter >= m.needed)
                 {
-                    missionItem.state = MissionState.Closed;
+                    m.state = MissionState.Closed;
                 }
                 else
                 {
-                    if(missionItem.MissionTable.missionAction == MissionActionEnum.ConnectPath)
+                    if(m.MissionTable.missionAction == MissionActionEnum.ConnectPath)
                     {
                         if(ParkManager.currentPark != null)
                         {
@@ -978,7 +978,7 @@ public class MissionManager : IEventObserver
                             for(int i = 0, l = entities.Count; i < l; ++i)
                             {
                                 ParkEntity parkEntity = entities[i];
-                                if(missionItem.setSpecific == string.Empty || parkEntity.parkEntityData.identificationName == missionItem.setSpecific)
+                                if(m.setSpecific == string.Empty || parkEntity.parkEntityData.identificationName == m.setSpecific)
                                 {
                                     if(parkEntity.ConnectedToEntrance == true)
                                     {
@@ -998,9 +998,9 @@ public class MissionManager : IEventObserver
                             }
                         }
                     }
-                    else if(missionItem.MissionTable.missionAction == MissionActionEnum.Place && missionItem.MissionTable.type == MissionTypeEnum.Tutorial && ParkManager.currentPark != null && missionItem.setSpecific != string.Empty)                    {
+                    else if(m.MissionTable.missionAction == MissionActionEnum.Place && m.MissionTable.type == MissionTypeEnum.Tutorial && ParkManager.currentPark != null && m.setSpecific != string.Empty)                    {
                         // Tutorial
-                        BaseCardData cardData = CardDatabase.GetCardByIdentificationName(missionItem.setSpecific);
+                        BaseCardData cardData = CardDatabase.GetCardByIdentificationName(m.setSpecific);
                         if(cardData != null)
                         {
                             Card card = cardData.GetCard();
@@ -1036,14 +1036,14 @@ public class MissionManager : IEventObserver
 	    int[] poss = GetPosfromMissionActionGoal(goal);
 	    for (int i = 0, l = poss.Length; i < l; ++i)
 	    {
-		    MissionItem missionItem = GetMissionAtPos(poss[i]);
-            if (missionItem != null && missionItem.state != MissionState.Closed && missionItem.state != MissionState.Resolved)
+		    MissionItem m = GetMissionAtPos(poss[i]);
+            if (m != null && m.state != MissionState.Closed && m.state != MissionState.Resolved)
             {
-                if (missionItem.MissionTable.missionAction != MissionActionEnum.Reach || goal.amount != missionItem.counter)
+                if (m.MissionTable.missionAction != MissionActionEnum.Reach || goal.amount != m.counter)
                 {
                     ProgressMissionStateAtPos(poss[i]);
 
-                    if (missionItem.MissionTable.missionAction == MissionActionEnum.Reach)
+                    if (m.MissionTable.missionAction == MissionActionEnum.Reach)
                     {
                         SetMissionCounterAtPos(poss[i], goal.amount);
                     }
@@ -1073,16 +1073,16 @@ public class MissionManager : IEventObserver
 
     public void GiveReward(int pos)
     {
-	    MissionItem missionItem = GetMissionAtPos(pos);
+	    MissionItem m = GetMissionAtPos(pos);
         string rewardLabel = string.Empty;
-        if (missionItem != null)
+        if (m != null)
         {
-		    if(missionItem.MissionTable.cardPack != string.Empty)
+		    if(m.MissionTable.cardPack != string.Empty)
 		    {
-			    CardPack packToRemove = CardPack.GetCardPackOfPackId(missionItem.MissionTable.cardPack);
+			    CardPack packToRemove = CardPack.GetCardPackOfPackId(m.MissionTable.cardPack);
                 if(packToRemove == null)
                 {
-                    if(missionItem.MissionTable.type == MissionTypeEnum.Tutorial)
+                    if(m.MissionTable.type == MissionTypeEnum.Tutorial)
                     {
                         packToRemove = CardPack.GetRandomCardPackOfPackType(PackTypeEnum.Tutorial);
                     }
@@ -1098,10 +1098,10 @@ public class MissionManager : IEventObserver
                     newPack.Generate(packToRemove);
                     rewardLabel += "Cards ";
 
-                    if(missionItem.MissionTable.rewardXp > 0)
+                    if(m.MissionTable.rewardXp > 0)
                     {
                         rewardLabel += "XP ";
-                        CoroutineRunner.RunCoroutine(DelayedGiveXp(pos, missionItem));
+                        CoroutineRunner.RunCoroutine(DelayedGiveXp(pos, m));
 
                         EventSystem.Dispatch<UIEvent>(UIEvent.OpenPackPressed, newPack, false);
                     }
@@ -1118,26 +1118,26 @@ public class MissionManager : IEventObserver
 		    }
 		    else
 		    {
-			    if(missionItem.MissionTable.tickets)
+			    if(m.MissionTable.tickets)
 			    {
                     int last = Wallet.Instance.HardCurrency;
-                    Wallet.Instance.AddHardCurrency(missionItem.reward, true);
+                    Wallet.Instance.AddHardCurrency(m.reward, true);
                     rewardLabel += "HardCurrency ";
 
                     StartTicketCeremony(pos, last, Wallet.Instance.HardCurrency);
 			    }
-                else if(missionItem.MissionTable.coins)
+                else if(m.MissionTable.coins)
                 {
                     float last = Wallet.Instance.SoftCurrency;
-                    Wallet.Instance.AddSoftCurrency(missionItem.reward);
+                    Wallet.Instance.AddSoftCurrency(m.reward);
                     rewardLabel += "SoftCurrency ";
 
                     StartCoinCeremony(pos, last, Wallet.Instance.SoftCurrency);
                 }
 
-                if(missionItem.MissionTable.rewardXp > 0)
+                if(m.MissionTable.rewardXp > 0)
                 {
-                    Account.Instance.AddXP(missionItem.MissionTable.rewardXp);
+                    Account.Instance.AddXP(m.MissionTable.rewardXp);
                     rewardLabel += "XP ";
 
                     StartXpCeremony(pos);
@@ -1146,14 +1146,14 @@ public class MissionManager : IEventObserver
 	    }
 
         AnalyticsWrapper.SendEvent(AnalyticsConstants.MissionCompletedEventName, new Dictionary<string,object> { 
-            { "missionID", missionItem.assetName }, 
+            { "missionID", m.assetName }, 
             { "rewardType", rewardLabel }, 
-            { "missionSkipped", missionItem.wasSkipped}
+            { "missionSkipped", m.wasSkipped}
         });
 
-        AnalyticsWrapper.SendTapjoyEvent("MissionCompleted", "MissionId", missionItem.assetName, 0L);
+        AnalyticsWrapper.SendTapjoyEvent("MissionCompleted", "MissionId", m.assetName, 0L);
 
-        if ( missionItem.assetName == NOTIFICATION_MISSION_NAME )
+        if ( m.assetName == NOTIFICATION_MISSION_NAME )
         {
             PlayerNotificationPopupManager.Instance.StartShowingPushNotificationsPopup();
         }
@@ -1162,12 +1162,12 @@ public class MissionManager : IEventObserver
         Refresh();
     }
 
-    IEnumerator DelayedGiveXp(int pos, MissionItem missionItem)
+    IEnumerator DelayedGiveXp(int pos, MissionItem m)
     {
         bool xpGiven = false;
-        if(missionItem.MissionTable.rewardXp > 0)
+        if(m.MissionTable.rewardXp > 0)
         {
-            Account.Instance.AddXP(missionItem.MissionTable.rewardXp);
+            Account.Instance.AddXP(m.MissionTable.rewardXp);
             xpGiven = true;
         }
 
@@ -1230,19 +1230,19 @@ public class MissionManager : IEventObserver
                 bool hasAnim = false;
                 for (int i = 0; i < 3; i++)
                 {
-                    MissionItem missionItem = GetMissionAtPos(i);
-                    if (missionItem != null)
+                    MissionItem m = GetMissionAtPos(i);
+                    if (m != null)
                     {
-                        if (missionItem.state == MissionState.Closed)
+                        if (m.state == MissionState.Closed)
                         {
                             GenerateMission(i);
                             hasAnim = true;
                         }
                         else
                         {
-                            if (missionItem.start == null)
+                            if (m.start == null)
                             {
-                                missionItem.start = now;
+                                m.start = now;
                                 hasAnim = true;
                             }
                             else
@@ -1250,11 +1250,11 @@ public class MissionManager : IEventObserver
                                 TimeSpan? delta = GetDelta(i);
                                 if(delta == null || delta.Value.TotalSeconds <= 0)
                                 {
-                                    if(missionItem.state != MissionState.Resolved)
+                                    if(m.state != MissionState.Resolved)
                                     {
-                                        if (missionItem.MissionTable.type == MissionTypeEnum.Tutorial)
+                                        if (m.MissionTable.type == MissionTypeEnum.Tutorial)
                                         {
-                                            if(missionItem.state == MissionState.Closed)
+                                            if(m.state == MissionState.Closed)
                                             {
                                                 // Tutorial
                                                 GenerateMission(i);
@@ -1345,80 +1345,80 @@ public class MissionManager : IEventObserver
 
     public MissionActionGoal GetMissionActionGoalAtPos(int pos)
     {
-        MissionItem missionItem = GetMissionAtPos(pos);
-        if(missionItem != null)
+        MissionItem m = GetMissionAtPos(pos);
+        if(m != null)
         {
-            return missionItem.GetActionGoal();
+            return m.GetActionGoal();
         }
         return null;
     }
 
     public MissionState? GetMissionStateAtPos(int pos)
     {
-        MissionItem missionItem = GetMissionAtPos(pos);
-        if (missionItem != null)
+        MissionItem m = GetMissionAtPos(pos);
+        if (m != null)
         {
-            return missionItem.state;
+            return m.state;
         }
         return null;
     }
 
     public void IncreaseMissionCounterAtPos(int pos, int amount = 1)
     {
-        MissionItem missionItem = GetMissionAtPos(pos);
-        if(missionItem != null)
+        MissionItem m = GetMissionAtPos(pos);
+        if(m != null)
         {
-            missionItem.counter = Mathf.Max(0, missionItem.counter + amount);
+            m.counter = Mathf.Max(0, m.counter + amount);
         }
     }
 
     public void SetMissionCounterAtPos(int pos, int amount)
     {
-        MissionItem missionItem = GetMissionAtPos(pos);
-        if(missionItem != null)
+        MissionItem m = GetMissionAtPos(pos);
+        if(m != null)
         {
-           missionItem.counter = Mathf.Max(0, amount);
+           m.counter = Mathf.Max(0, amount);
         }
     }
 
     public int? GetMissionCounterAtPos(int pos)
     {
-        MissionItem missionItem = GetMissionAtPos(pos);
-        if (missionItem != null)
+        MissionItem m = GetMissionAtPos(pos);
+        if (m != null)
         {
-            return missionItem.counter;
+            return m.counter;
         }
         return null;
     }
 
     public int? GetMissionNeededAtPos(int pos)
     {
-        MissionItem missionItem = GetMissionAtPos(pos);
-        if (missionItem != null)
+        MissionItem m = GetMissionAtPos(pos);
+        if (m != null)
         {
-            return missionItem.needed;
+            return m.needed;
         }
         return null;
     }
 
     public void ProgressMissionStateAtPos(int pos)
     {
-        MissionItem missionItem = GetMissionAtPos(pos);
-        if(missionItem != null)
+        MissionItem m = GetMissionAtPos(pos);
+        if(m != null)
         {
-            missionItem.state = MissionState.InProgress;
+            m.state = MissionState.InProgress;
             SaveMission();
         }
     }
 
     public void ResolveMissionStateAtPos(int pos)
     {
-        MissionItem missionItem = GetMissionAtPos(pos);
-        if(missionItem != null)
+        MissionItem m = GetMissionAtPos(pos);
+        if(m != null)
         {
-            missionItem.state = MissionState.Resolved;
-            missionItem.counter = missionItem.needed;
-            missionItem.hasNewBadge = false;
+            m.state = MissionState.Resolved;
+            m.counter = m.needed;
+            m.hasNewBadge = false;
 
             OpenPopup(pos);
             SaveMission();
@@ -1427,11 +1427,11 @@ public class MissionManager : IEventObserver
 
     public void CloseMissionStateAtPos(int pos)
     {
-        MissionItem missionItem = GetMissionAtPos(pos);
-        if(missionItem != null)
+        MissionItem m = GetMissionAtPos(pos);
+        if(m != null)
         {
-            missionItem.state = MissionState.Closed;
-            AddFinishedMission(missionItem.assetName);
+            m.state = MissionState.Closed;
+            AddFinishedMission(m.assetName);
         }
         GenerateMission(pos);
         SaveMission();
@@ -1440,39 +1440,39 @@ public class MissionManager : IEventObserver
     public string GetMissionDisplayNameAtPos(int pos)
     {
         string displayName = string.Empty;
-        MissionItem missionItem = GetMissionAtPos(pos);
-        if(missionItem != null)
+        MissionItem m = GetMissionAtPos(pos);
+        if(m != null)
         {
-            if(missionItem.MissionTable.missionActionLocId != string.Empty)
+            if(m.MissionTable.missionActionLocId != string.Empty)
             {
-                string loc = Localization.Instance.GetLocalizedString(missionItem.MissionTable.missionActionLocId);
+                string loc = Localization.Instance.GetLocalizedString(m.MissionTable.missionActionLocId);
 
                 if(loc.Contains("{0}") == true)
                 {
-                    if(missionItem.setSpecific != string.Empty)
+                    if(m.setSpecific != string.Empty)
                     {
-                        BaseCardData cardData = CardDatabase.GetCardByIdentificationName(missionItem.setSpecific);
+                        BaseCardData cardData = CardDatabase.GetCardByIdentificationName(m.setSpecific);
                         if(cardData != null)
                         {
-                            if(missionItem.MissionTable.missionGoal == MissionGoalEnum.Decoration ||
-                                missionItem.MissionTable.missionGoal == MissionGoalEnum.PeepLoad ||
-                                missionItem.MissionTable.missionGoal == MissionGoalEnum.Satisfaction
+                            if(m.MissionTable.missionGoal == MissionGoalEnum.Decoration ||
+                                m.MissionTable.missionGoal == MissionGoalEnum.PeepLoad ||
+                                m.MissionTable.missionGoal == MissionGoalEnum.Satisfaction
                             )
                             {
                                 displayName = string.Format(loc, 
-                                    Localization.Instance.StringFormatGameCurrency(missionItem.needed),
+                                    Localization.Instance.StringFormatGameCurrency(m.needed),
 				                    Localization.Instance.GetLocalizedString(cardData.locNameId),
-                                    Localization.Instance.StringFormatIntPercentage(missionItem.MissionTable.flatAmount)
+                                    Localization.Instance.StringFormatIntPercentage(m.MissionTable.flatAmount)
                                 );
                             }
-                            else if(missionItem.MissionTable.missionGoal == MissionGoalEnum.Revenue ||
-                                missionItem.MissionTable.missionGoal == MissionGoalEnum.Influence
+                            else if(m.MissionTable.missionGoal == MissionGoalEnum.Revenue ||
+                                m.MissionTable.missionGoal == MissionGoalEnum.Influence
                             )
                             {
                                 displayName = string.Format(loc, 
-                                        Localization.Instance.StringFormatGameCurrency(missionItem.needed),
+                                        Localization.Instance.StringFormatGameCurrency(m.needed),
                                         Localization.Instance.GetLocalizedString(cardData.locNameId),
-                                        Localization.Instance.StringFormatGameCurrency(missionItem.MissionTable.flatAmount)
+                                        Localization.Instance.StringFormatGameCurrency(m.MissionTable.flatAmount)
                                     );
                             }
                             else
@@ -1484,66 +1484,66 @@ public class MissionManager : IEventObserver
                         }
                         else
                         {
-                            if(missionItem.MissionTable.missionGoal == MissionGoalEnum.Decoration ||
-                                missionItem.MissionTable.missionGoal == MissionGoalEnum.PeepLoad ||
-                                missionItem.MissionTable.missionGoal == MissionGoalEnum.Satisfaction
+                            if(m.MissionTable.missionGoal == MissionGoalEnum.Decoration ||
+                                m.MissionTable.missionGoal == MissionGoalEnum.PeepLoad ||
+                                m.MissionTable.missionGoal == MissionGoalEnum.Satisfaction
                             )
                             {
                                 displayName = string.Format(loc, 
-                                    Localization.Instance.StringFormatGameCurrency(missionItem.needed),
-				                    missionItem.setSpecific,
-                                    Localization.Instance.StringFormatIntPercentage(missionItem.MissionTable.flatAmount)
+                                    Localization.Instance.StringFormatGameCurrency(m.needed),
+				                    m.setSpecific,
+                                    Localization.Instance.StringFormatIntPercentage(m.MissionTable.flatAmount)
                                 );
                             }
-                            else if(missionItem.MissionTable.missionGoal == MissionGoalEnum.Revenue ||
-                                missionItem.MissionTable.missionGoal == MissionGoalEnum.Influence
+                            else if(m.MissionTable.missionGoal == MissionGoalEnum.Revenue ||
+                                m.MissionTable.missionGoal == MissionGoalEnum.Influence
                             )
                             {
                                 displayName = string.Format(loc, 
-                                    Localization.Instance.StringFormatGameCurrency(missionItem.needed),
-				                    missionItem.setSpecific,
-                                    Localization.Instance.StringFormatGameCurrency(missionItem.MissionTable.flatAmount)
+                                    Localization.Instance.StringFormatGameCurrency(m.needed),
+				                    m.setSpecific,
+                                    Localization.Instance.StringFormatGameCurrency(m.MissionTable.flatAmount)
                                 );
                             }
                             else
                             {
                                 displayName = string.Format(loc, 
-                                    missionItem.setSpecific
+                                    m.setSpecific
                                 );
                             }
                         }
                     }
-                    else if(missionItem.needed > 0)
+                    else if(m.needed > 0)
                     {
-                        if(missionItem.MissionTable.missionGoal == MissionGoalEnum.Decoration ||
-                            missionItem.MissionTable.missionGoal == MissionGoalEnum.PeepLoad ||
-                            missionItem.MissionTable.missionGoal == MissionGoalEnum.Satisfaction
+                        if(m.MissionTable.missionGoal == MissionGoalEnum.Decoration ||
+                            m.MissionTable.missionGoal == MissionGoalEnum.PeepLoad ||
+                            m.MissionTable.missionGoal == MissionGoalEnum.Satisfaction
                         )
                         {
                             displayName = string.Format(loc,
-                                Localization.Instance.StringFormatGameCurrency(missionItem.needed),
-                                Localization.Instance.StringFormatIntPercentage(missionItem.MissionTable.flatAmount)
+                                Localization.Instance.StringFormatGameCurrency(m.needed),
+                                Localization.Instance.StringFormatIntPercentage(m.MissionTable.flatAmount)
                             );
                         }
-                        else if(missionItem.MissionTable.missionGoal == MissionGoalEnum.Revenue ||
-                            missionItem.MissionTable.missionGoal == MissionGoalEnum.Influence
+                        else if(m.MissionTable.missionGoal == MissionGoalEnum.Revenue ||
+                            m.MissionTable.missionGoal == MissionGoalEnum.Influence
                         )
                         {
                             displayName = string.Format(loc,
-                                Localization.Instance.StringFormatGameCurrency(missionItem.needed),
-                                Localization.Instance.StringFormatGameCurrency(missionItem.MissionTable.flatAmount)
+                                Localization.Instance.StringFormatGameCurrency(m.needed),
+                                Localization.Instance.StringFormatGameCurrency(m.MissionTable.flatAmount)
                             );
                         }
-                        else if(missionItem.MissionTable.missionGoal == MissionGoalEnum.ParkValue)
+                        else if(m.MissionTable.missionGoal == MissionGoalEnum.ParkValue)
                         {
                             displayName = string.Format(loc, 
-				                Localization.Instance.StringFormatParkValue(missionItem.needed)
+				                Localization.Instance.StringFormatParkValue(m.needed)
                             );
                         }
                         else
                         {
                             displayName = string.Format(loc, 
-				                Localization.Instance.StringFormatGameCurrency(missionItem.needed)
+				                Localization.Instance.StringFormatGameCurrency(m.needed)
                             );
                         }
 
@@ -1552,7 +1552,7 @@ public class MissionManager : IEventObserver
                             .Replace("<<b>>", "<b>")
                             .Replace("<<i>>", "<i>")
                         ;
-                        if(missionItem.needed == 1)
+                        if(m.needed == 1)
                         {
                             displayName = Regex.Replace(displayName, "(<<[^>]*>>)", string.Empty);
                         }
@@ -1566,23 +1566,23 @@ public class MissionManager : IEventObserver
                     }
                     else
                     {
-                        if(missionItem.MissionTable.missionGoal == MissionGoalEnum.Decoration ||
-                            missionItem.MissionTable.missionGoal == MissionGoalEnum.PeepLoad ||
-                            missionItem.MissionTable.missionGoal == MissionGoalEnum.Satisfaction
+                        if(m.MissionTable.missionGoal == MissionGoalEnum.Decoration ||
+                            m.MissionTable.missionGoal == MissionGoalEnum.PeepLoad ||
+                            m.MissionTable.missionGoal == MissionGoalEnum.Satisfaction
                         )
                         {
                             displayName = string.Format(loc,
                                 string.Empty,
-                                Localization.Instance.StringFormatIntPercentage(missionItem.MissionTable.flatAmount)
+                                Localization.Instance.StringFormatIntPercentage(m.MissionTable.flatAmount)
                             );
                         }
-                        else if(missionItem.MissionTable.missionGoal == MissionGoalEnum.Revenue ||
-                            missionItem.MissionTable.missionGoal == MissionGoalEnum.Influence
+                        else if(m.MissionTable.missionGoal == MissionGoalEnum.Revenue ||
+                            m.MissionTable.missionGoal == MissionGoalEnum.Influence
                         )
                         {
                             displayName = string.Format(loc,
                                 string.Empty,
-                                Localization.Instance.StringFormatGameCurrency(missionItem.MissionTable.flatAmount)
+                                Localization.Instance.StringFormatGameCurrency(m.MissionTable.flatAmount)
                             );
                         }
                         else
@@ -1601,24 +1601,24 @@ public class MissionManager : IEventObserver
             }
             else
             {
-                displayName = missionItem.MissionTable.missionAction.ToString() + " ";
-                if(missionItem.setSpecific != string.Empty)
+                displayName = m.MissionTable.missionAction.ToString() + " ";
+                if(m.setSpecific != string.Empty)
                 {
-                    BaseCardData cardData = CardDatabase.GetCardByIdentificationName(missionItem.setSpecific);
+                    BaseCardData cardData = CardDatabase.GetCardByIdentificationName(m.setSpecific);
                     if(cardData != null)
                     {
                         displayName += Localization.Instance.GetLocalizedString(cardData.locNameId) + " ";
                     }
                     else
                     {
-                        displayName += missionItem.setSpecific + " ";
+                        displayName += m.setSpecific + " ";
                     }
                 }
-                else if(missionItem.needed > 0)
+                else if(m.needed > 0)
                 {
-                    displayName += missionItem.needed + " ";
+                    displayName += m.needed + " ";
                 }
-                displayName += missionItem.MissionTable.missionGoal.ToString();
+                displayName += m.MissionTable.missionGoal.ToString();
             }
         }
 
@@ -1630,13 +1630,13 @@ public class MissionManager : IEventObserver
 		if (data != null) 
 		{
 			int pos = (int)data;
-			MissionItem missionItem = GetMissionAtPos (pos);
-			if (missionItem != null)
+			MissionItem m = GetMissionAtPos (pos);
+			if (m != null)
 			{
-				if (Wallet.Instance.ConsumeHardCurrency (missionItem.MissionTable.skipValue)) 
+				if (Wallet.Instance.ConsumeHardCurrency (m.MissionTable.skipValue)) 
 				{
                     ResolveMissionStateAtPos (pos);
-					missionItem.wasSkipped = true;
+					m.wasSkipped = true;
 					MissionBubble.MissionPrefabPressed (pos);
 				}
 			}
@@ -1645,19 +1645,19 @@ public class MissionManager : IEventObserver
 
 	public void CompleteMission(int pos)
 	{
-		MissionItem missionItem = GetMissionAtPos (pos);
-		if (missionItem != null)
+		MissionItem m = GetMissionAtPos (pos);
+		if (m != null)
 		{
 			Localization loc = Localization.Instance;
 
-			string message = string.Format(loc.GetLocalizedString("mission_manager__complete_mission_cost_message"), missionItem.MissionTable.skipValue.ToString());
+			string message = string.Format(loc.GetLocalizedString("mission_manager__complete_mission_cost_message"), m.MissionTable.skipValue.ToString());
 			GameDialog gameDialog = new GameDialog(message);
 			gameDialog.title = loc.GetLocalizedString("mission_manager__complete_mission__title");
 			gameDialog.acceptButtonString = loc.GetLocalizedString("mission_manager__complete_mission__button");
 			gameDialog.acceptButtonCallback = completeMissionWithHardCurrency;
 			gameDialog.acceptButtonCallbackData = pos;
 			gameDialog.ticketIconEnabled = true;
-			gameDialog.cost = missionItem.MissionTable.skipValue.ToString();
+			gameDialog.cost = m.MissionTable.skipValue.ToString();
 			ViewManager.Instance.AddView(ViewID.GameDialogView, gameDialog);
 		}
 	}
