@@ -68,6 +68,28 @@ namespace Assembly_CSharp.Tests
             Engine.Seconds(2f);
             Assert.Null(Engine.Find("CoinsCollectedUIFeedback(Clone)"));
 
+            // Held and moved away from the paths, the ride hands over its cash, and earns nothing until it is moved back.
+            TimePasses(1);
+            cash = Mathf.FloorToInt(brick.Cash);
+            Assert.True(cash > 0);
+            coins = Wallet.Instance.SoftCurrency;
+            Vector3 from = Camera.main.WorldToScreenPoint(ParkManager.currentParkManager.GetWorld()[32, 1].Get3DPosition());
+            Vector3 to = Camera.main.WorldToScreenPoint(ParkManager.currentParkManager.GetWorld()[36, 4].Get3DPosition());
+            Engine.Hold(863, 676);
+            Engine.Drag(from.x, from.y, to.x, to.y);
+            Assert.True(Engine.Click("confirmButton"));
+            Engine.Frames(10);
+            Assert.False(ride.ConnectedToEntrance);
+            Assert.Equal(coins + cash, Wallet.Instance.SoftCurrency);
+            TimePasses(10);
+            Engine.Hold(to.x, to.y);
+            Engine.Drag(to.x, to.y, from.x, from.y);
+            Assert.True(Engine.Click("confirmButton"));
+            Engine.Seconds(4);
+            Assert.True(ride.ConnectedToEntrance);
+            Assert.True(brick.Cash < 1f); // it fills again from its return
+            TapTheRide();
+
             // The price panel's slider pushed to its end asks three times the default price; closing the panel sets it.
             Assert.True(Engine.Send("infoPanelLarge", "UI_PriceTuningButtonPressed", null));
             Engine.Find("priceSlider").GetComponent<Slider>().normalizedValue = 1f;

@@ -336,14 +336,13 @@ public class CollectableBrick : Brick
     {
         if (!entityAvaibleToCollectCash)
         {
-            lastCashCollectDateTime = null;
-            lastCashAddDateTime = null;
-
             if (shouldCollectCurrentCash)
             {
                 CollectCash();
             }
 
+            lastCashCollectDateTime = null;
+            lastCashAddDateTime = null;
             cash = 0;
         }
         else
