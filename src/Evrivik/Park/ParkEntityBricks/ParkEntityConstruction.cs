@@ -176,6 +176,7 @@ public class ParkEntityConstruction {
 
 	public void AddBrick(Brick brick)
 	{
+		brick.construction = this;
 		bricks.Add(brick.GetType().ToString(), brick);
 	}
 

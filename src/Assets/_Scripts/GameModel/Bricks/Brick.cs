@@ -11,7 +11,7 @@ using Evrivik.RCTM.Sound;
 /// </summary>
 public class Brick
 {
-	private ParkEntityConstruction construction;
+	internal ParkEntityConstruction construction;
 
 	public Brick(ParkEntityConstruction construction)
 	{
