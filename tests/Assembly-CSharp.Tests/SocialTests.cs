@@ -65,6 +65,31 @@ namespace Assembly_CSharp.Tests
             foreach (var save in SaveManager.GetAllLocalSaves())
                 Assert.Equal(save.Value.ToString(), cloud[save.Key.ToString()]);
             Assert.Empty(Engine.Exceptions);
+
+            // Installed anew (the device's saves and preferences gone), the game loads the cloud save; when a file of
+            // it arrives empty, the load error shows instead and the cloud save is kept.
+            string storeFile = System.IO.Path.Combine(DataFolder, "PlayFabLocalStore.json");
+            Action reinstall = () =>
+            {
+                NewProcess();
+                foreach (string folder in new[] { "SaveFolder", "BackupFolder" }) System.IO.Directory.Delete(System.IO.Path.Combine(DataFolder, folder), true);
+                System.IO.File.Delete(System.IO.Path.Combine(DataFolder, "PlayerPrefs.json"));
+                Engine.Start();
+            };
+            reinstall();
+            FramesToPark();
+            Assert.Equal(cloud["Account.gd"], LocalSave("Account.gd"));
+            Engine.Seconds(5);
+            var store = System.Text.Json.Nodes.JsonNode.Parse(System.IO.File.ReadAllText(storeFile));
+            store["UserData"]["Tutorial.gd0"]["Value"] = "";
+            string account = store["UserData"]["Account.gd0"]["Value"].ToString();
+            System.IO.File.WriteAllText(storeFile, store.ToJsonString());
+            reinstall();
+            FramesUntil(() => ViewManager.Instance.IsActiveView(ViewID.GameDialogView));
+            Assert.Equal("Your park could not be loaded.", Engine.Find("GameDialogView/Message").GetComponent<UnityEngine.UI.Text>().text.Split('\n')[0]);
+            Engine.Seconds(5);
+            Assert.Equal(account, System.Text.Json.Nodes.JsonNode.Parse(System.IO.File.ReadAllText(storeFile))["UserData"]["Account.gd0"]["Value"].ToString());
+            Assert.Empty(Engine.Exceptions);
         }
 
         /// <summary>Below level 5 the leaderboard tab shows its refusal; the shop opened clears the social view away.</summary>

@@ -822,7 +822,8 @@ namespace Evrivik.RCTM.Social
 
 								CoroutineRunner.RunCoroutine(CalculateAndSetPlayerSaveGameInfo());
 							} catch (Exception ex) {
-
+								SocialEventManager.DispatchPlayerSaveGameLoaded (false);
+								return;
 							}
 						}
 						AllowSaving = true;
