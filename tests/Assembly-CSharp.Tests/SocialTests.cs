@@ -86,7 +86,7 @@ namespace Assembly_CSharp.Tests
             System.IO.File.WriteAllText(storeFile, store.ToJsonString());
             reinstall();
             FramesUntil(() => ViewManager.Instance.IsActiveView(ViewID.GameDialogView));
-            Assert.Equal("Your park could not be loaded.", Engine.Find("GameDialogView/Message").GetComponent<UnityEngine.UI.Text>().text.Split('\n')[0]);
+            Assert.StartsWith("Your park could not be loaded.", Engine.Find("GameDialogView/Message").GetComponent<UnityEngine.UI.Text>().text);
             Engine.Seconds(5);
             Assert.Equal(account, System.Text.Json.Nodes.JsonNode.Parse(System.IO.File.ReadAllText(storeFile))["UserData"]["Account.gd0"]["Value"].ToString());
             Assert.Empty(Engine.Exceptions);
